@@ -1,0 +1,29 @@
+using UnityEngine;
+
+/// <summary>
+/// Swaps the font on every child UILabel, including inactive ones, whose trueTypeFont equals
+/// "from". A null "from" matches labels without a dynamic font.
+/// </summary>
+public class GUIChangeFontInspector : MonoBehaviour
+{
+    public Font from;
+    public Font to;
+    public UILabel[] labels;
+
+    public void Execute()
+    {
+        labels = this.transform.gameObject.GetComponentsInChildren<UILabel>();
+
+        Debug.Log( "Found Labels : " + labels.Length );
+
+        for ( int i = 0; i < labels.Length; i++ )
+        {
+            if ( labels[i].trueTypeFont == from )
+            {
+                labels[i].trueTypeFont = to;
+
+                Debug.Log( labels[i].name + " was changed : " + from.name + " to : " + to.name );
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// PURCHASED is 0, so an unassigned field of this type reads as PURCHASED.
+/// </summary>
+public enum GooglePurchaseState
+{
+	PURCHASED,
+	CANCELED,
+	REFUNDED
+}

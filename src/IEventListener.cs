@@ -1,0 +1,7 @@
+public interface IEventListener
+{
+	/// <summary>
+	/// Every listener gets any IEvent and must filter by GetName itself.
+	/// </summary>
+	bool HandleEvent(IEvent evt);
+}

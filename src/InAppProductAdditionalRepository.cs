@@ -1,0 +1,7 @@
+public interface InAppProductAdditionalRepository
+{
+	/// <summary>
+	/// Looks up additional product data by numeric id.
+	/// </summary>
+	InAppProductAdditional FindById(int id);
+}

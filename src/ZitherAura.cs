@@ -1,0 +1,11 @@
+using UnityEngine;
+using Ec;
+
+/// <summary>
+/// Holds references to the three aura particle systems, set in the inspector.
+/// </summary>
+public class ZitherAura : BaseMonoBehaviour {
+    public ParticleSystem powerRing;
+    public ParticleSystem zitherRock;
+    public ParticleSystem zitherSprike;
+}
