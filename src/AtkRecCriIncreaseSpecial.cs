@@ -1,4 +1,5 @@
 using UnityEngine;
+using Ixrovel.SymphonicPuzzle;
 
 /// <summary>
 /// Timed boost to attack, recovery and critical rate. Missing parameters are logged and left at

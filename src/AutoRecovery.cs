@@ -1,4 +1,5 @@
 using UnityEngine;
+using Ixrovel.SymphonicPuzzle;
 
 /// <summary>
 /// Heals a fixed share of max HP on an interval, either as a timed active or as a passive buff.

@@ -1,3 +1,5 @@
+using Ixrovel.SymphonicPuzzle;
+
 public class ChangeGenre : BaseCharacterSkill, DurationSkill 
 {
     public const string EFFECT_PREFAB = "LoopTest";

@@ -79,4 +79,12 @@ public partial class ChangeGenreAction : IDeserialized, CharacterAction, Delayed
 
         return false;
     }
+
+    /// <summary>
+    /// The band's damage takes the caster's genre while the action lasts.
+    /// </summary>
+    private void ChangeAttackGenre(ref Damage damage, bool prediction)
+    {
+        damage = new Damage(damage.Value, characterGenre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+    }
 }

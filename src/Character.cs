@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Com.ZalviVo.Scripts.Repositories;
-using Com.ZalviVo.Scripts.Repositories.Character;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 

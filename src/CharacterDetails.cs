@@ -1,5 +1,4 @@
 using System;
-using Com.ZalviVo.Scripts.Repositories;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
 using System.Xml.Serialization;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Ixrovel.SymphonicPuzzle;
 
 /// <summary>
 /// Builds character skills from configs, with names and descriptions from encrypted and localized

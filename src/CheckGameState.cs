@@ -43,8 +43,6 @@ public class CheckGameState : BaseMonoBehaviour {
 
 		// Players who have not passed the tutorial start from language selection.
 		if (!Player.Instance.IsPassTutorial && DynamicSingleton<SceneLoader>.Instance.enableTutorial) {
-			DynamicSingleton<SceneLoader>.Instance.LoadSelectLanguageScene ();
-
 			// Off Android there are no expansion files to check, so the scene is loaded directly.
 			if (!GooglePlayDownloader.RunningOnAndroid ()) {
 				DynamicSingleton<SceneLoader>.Instance.LoadSelectLanguageScene ();

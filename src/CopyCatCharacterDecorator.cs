@@ -1,4 +1,3 @@
-using Com.ZalviVo.Scripts.Repositories;
 
 /// <summary>
 /// Overrides the stats with fixed values instead of interpolating them by level; the base class

@@ -1,3 +1,5 @@
+using Ixrovel.SymphonicPuzzle;
+
 public class DamageInPercentToPhantomAndCharacter : BaseCharacterSkill {
 
     private float percentToPhantom;

@@ -92,7 +92,7 @@ public class DamagePerSecondState : IDeserialized, IEventListener
         EnemyData enemyData = Singleton<DataInitializer>.Instance.GameContext.EnemyData;
         PlayerData playerData = Singleton<DataInitializer>.Instance.GameContext.PlayerData;
         GameController gameController = GameController.Instance;
-        while (!isEnemyDeath && !enemyData.IsFlee && gameController.currentState != GameController.State.TodoList)
+        while (!isEnemyDeath && !enemyData.IsFlee && !gameController.currentState.Equals(GameController.State.GameOver))
         {
             if(!isSkillSilence)
             {

@@ -1,3 +1,5 @@
+using Ixrovel.SymphonicPuzzle;
+
 public class DebuffAndSilentPassive : BaseCharacterSkill, DurationSkill {
 
     public const string EFFECT_PREFAB = "Mass_recover";

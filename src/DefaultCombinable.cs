@@ -1,5 +1,4 @@
 using UnityEngine;
-using Unigram;
 
 /// <summary>
 /// Only the four instrument types and Recover can combine. Every other type is fixed at

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Ixrovel.SymphonicPuzzle;
 
 public class DefendUp : BaseCharacterSkill , StackSkill {
 

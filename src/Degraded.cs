@@ -21,7 +21,7 @@ public class Degraded : BaseEnemySkill
     public override String SkillLogo { get { return EFFECT_PREFAB; } }
 
     /// <summary>
-    /// Runs as a coroutine so the downgrade waits until the board is idle or resolving passives.
+    /// Runs as a coroutine so the downgrade waits until the board is idle or stunned.
     /// </summary>
     public override void Execute()
     {
@@ -32,7 +32,7 @@ public class Degraded : BaseEnemySkill
     {
         GameController gameController = GameController.Instance;
 
-        while (gameController.currentState != GameController.State.Idle && gameController.currentState != GameController.State.PassiveSkill)
+        while (!gameController.currentState.Equals(GameController.State.Idle) && !gameController.currentState.Equals(GameController.State.Stunning))
         {
             yield return null;
         }

@@ -1,4 +1,3 @@
-using Ixrovel.Stones;
 using UnityEngine;
 using System.Collections;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Ixrovel.SymphonicPuzzle;
-using Keg.Utilities;
 
 /// <summary>
 /// Drives the enemy sprite's appear, flee, death and fade animations, drops loot toward the

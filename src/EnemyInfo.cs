@@ -768,7 +768,7 @@ public class EnemyInfo : BaseMonoBehaviour, IEventListener
             firstStepInfo.SetActive(true);
             firstStepInfoAtk.text = mainBehaviour.Atk.ToString(NUMBER_FORMAT);
             firstStepInfoCd.text = mainBehaviour.Cd.ToString(CD_NUMBER_FORMAT);
-            if (enemy.Genre != EnemyGenre.None)
+            if (enemy.Genre != Genre.None)
             {
                firstStepInfoGenre.spriteName = enemy.Genre.ToString();
             }
@@ -789,7 +789,7 @@ public class EnemyInfo : BaseMonoBehaviour, IEventListener
          else
          {
             firstStepInfoSingleRow.SetActive(true);
-            if (enemy.Genre != EnemyGenre.None)
+            if (enemy.Genre != Genre.None)
             {
                firstStepInfoSingleRowGenre.spriteName = enemy.Genre.ToString();
             }
@@ -937,7 +937,7 @@ public class EnemyInfo : BaseMonoBehaviour, IEventListener
             firstStepInfo.SetActive(true);
             firstStepInfoAtk.text = mainBehaviour.Atk.ToString(NUMBER_FORMAT);
             firstStepInfoCd.text = mainBehaviour.Cd.ToString(CD_NUMBER_FORMAT);
-            if (enemy.Genre != EnemyGenre.None)
+            if (enemy.Genre != Genre.None)
             {
                firstStepInfoGenre.spriteName = enemy.Genre.ToString();
             }
@@ -962,7 +962,7 @@ public class EnemyInfo : BaseMonoBehaviour, IEventListener
          else
          {
             firstStepInfoSingleRow.SetActive(true);
-            if (enemy.Genre != EnemyGenre.None)
+            if (enemy.Genre != Genre.None)
             {
                firstStepInfoSingleRowGenre.spriteName = enemy.Genre.ToString();
             }

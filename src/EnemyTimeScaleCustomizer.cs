@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using DataTable;
 
 /// <summary>
 /// Passive skill that only sets the enemy time scale while game data is built.

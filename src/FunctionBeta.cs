@@ -115,11 +115,11 @@ public class FunctionBeta : MonoBehaviour
     {
         // Default is all five instruments combined as flags, meaning no instrument is filtered
         // out.
-        MusicalInstrument getType = (MusicalInstrument) (MusicalInstrument.Guitar | MusicalInstrument.Bass | MusicalInstrument.Drum | MusicalInstrument.Keyboard | MusicalInstrument.Violin);
+        MusicalInstrument getType = (MusicalInstrument) (MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery);
         
         if (PlayerPrefs.HasKey(_key))
         {
-            // Stored as the enum's ToString text, e.g. "Guitar, Bass" for a combination;
+            // Stored as the enum's ToString text, e.g. "String, Keyboard" for a combination;
             // Enum.Parse accepts that comma list back.
             string value = PlayerPrefs.GetString(_key, getType.ToString());
             if (!string.IsNullOrEmpty(value))

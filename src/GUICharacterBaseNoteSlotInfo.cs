@@ -1,5 +1,3 @@
-using Pelmevel.Resource.Client;
-using Pelmevel.UI.Resident;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Pelmevel.Resource.Client;
 using UnityEngine;
 
 /// <summary>

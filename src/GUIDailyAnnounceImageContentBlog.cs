@@ -2,9 +2,7 @@ using System;
 
 using UnityEngine;
 
-using TalesOfMasked;
 
-using FFPriority;
 
 /// <summary>
 /// One announcement entry in the daily announce list: a title, an optional downloaded image and a

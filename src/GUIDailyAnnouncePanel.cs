@@ -2,12 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using TalesOfMasked;
 
 using CodeStage.AntiCheat.ObscuredTypes;
 
-using FFPriority;
-using Holoville.HOTween;
 
 /// <summary>
 /// Announcement popup: builds one entry per announcement, lays out the table off screen, then

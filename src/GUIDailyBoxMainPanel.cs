@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using TalesOfMasked;
 
 /// <summary>
 /// Runs the daily popups in a fixed order: announcements, then rewards, then events. Each step is

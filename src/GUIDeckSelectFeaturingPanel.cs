@@ -412,7 +412,7 @@ public class GUIDeckSelectFeaturingPanel : GUIBaseFadePanel
         GUISortFilterTypes sort = FunctionBeta.GetSortFilterType(GUIPlayerPrefKey.Instance.Musician_Feat_Sort_Key);
         // All flags set means no instrument or genre filter. They are stored as ints so the sort
         // panel opens with the same filter.
-        MusicalInstrument mt = MusicalInstrument.Guitar | MusicalInstrument.Bass | MusicalInstrument.Drum | MusicalInstrument.Keyboard | MusicalInstrument.Optional;
+        MusicalInstrument mt = MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery;
         Genre gl = Genre.Rock | Genre.Jazz | Genre.Classic | Genre.Country;
         lastMusicianType = FunctionBeta.getEnumValue(mt);
         lastGenre = FunctionBeta.getEnumValue(gl);
@@ -748,7 +748,7 @@ public class GUIDeckSelectFeaturingPanel : GUIBaseFadePanel
     void TestFriendDailog(GUIDeckSelectFeaturingSlot _slot)
     {
         GUIMsgMainTextBox msg = myManager.CreateMessageTextBoxMainPanel();
-        msg.FadeIn(_slot.Value, _slot.Image);
+        msg.FadeIn(_slot.Value, _slot.Image, null);
         msg.onSelect = (ok, type) =>
         {
             msg.onCloseFinished = () =>
@@ -815,7 +815,7 @@ public class GUIDeckSelectFeaturingPanel : GUIBaseFadePanel
 			// The main sound is muted for twice the slide-out duration, starting after the
 			// slide-out delay.
 			myManager.SleepMainSound (slotVal.durationOut * 2.0f, slotVal.delayOut);
-            if (myManager.DeckMainPanel.Type == GUIStageMainPanel.PanelType.Button)
+            if (myManager.DeckMainPanel.Type == GUIDeckMainPanel.MenuType.Deck)
             {
                 if (myManager.DeckMainPanel.Stage != null)
                 {

@@ -156,7 +156,7 @@ public class GUIDeckSelectMusicianPanel : GUIBaseFadePanel, GUIMomentumFluctuate
         {
             onInsideCloseFinished = delegate()
             {
-                myManager.DeckMainPanel.OnCloseFinished();
+                myManager.DeckMainPanel.OnCloseFinished(true);
 
                 // If the deck panel has no close handler of its own, control goes back to the
                 // beginning screen.

@@ -150,7 +150,7 @@ public class GUIDeckSelectPhantomkeyPanel : GUIBaseFadePanel, GUIIReduceReputati
         {
             onInsideCloseFinished = delegate
             {
-                myManager.DeckMainPanel.OnCloseFinished();
+                myManager.DeckMainPanel.OnCloseFinished(true);
 
                 if(myManager.DeckMainPanel.onCloseFinished == null)
                 {

@@ -179,7 +179,7 @@ public class GUIDeckTabMainPanel : GUIBaseFadePanel, GUIIReduceReputation
 				myManager.BackToBeginning();
 			}
 			
-			myManager.DeckMainPanel.OnCloseFinished();
+			myManager.DeckMainPanel.OnCloseFinished(true);
 
 			if(myManager.DeckMainPanel.Type == GUIDeckMainPanel.MenuType.WorldBoss)
 			{
@@ -210,7 +210,7 @@ public class GUIDeckTabMainPanel : GUIBaseFadePanel, GUIIReduceReputation
             else
             { mainRegion.FadeBack(myManager.DeckMainPanel.Region, myManager.DeckMainPanel.Stage.Chapter); }
 
-            myManager.DeckMainPanel.OnCloseFinished();
+            myManager.DeckMainPanel.OnCloseFinished(false);
         }
 
         if (myManager.DeckMainPanel.Type == GUIDeckMainPanel.MenuType.WorldBoss)
@@ -219,13 +219,14 @@ public class GUIDeckTabMainPanel : GUIBaseFadePanel, GUIIReduceReputation
 			
 			backWorldBoss.FadeBack();
 
-            // WorldBoss closes the deck panel with false, unlike the Deck and Band paths.
+            // WorldBoss and Deck go back to a panel and close the deck panel with false; Band goes
+            // back to the main map.
             myManager.DeckMainPanel.OnCloseFinished(false);
         }
 
 		if(myManager.DeckMainPanel.Type == GUIDeckMainPanel.MenuType.Band)
 		{
-			myManager.DeckMainPanel.OnCloseFinished();
+			myManager.DeckMainPanel.OnCloseFinished(true);
 		}
     }
 

@@ -165,7 +165,7 @@ public class GUIFinalMachineLuckySlotMotion : MonoBehaviour {
           SpriteProviderFactory.Instance.GetSpriteProvider(_giftbox, delegate(GiftBoxSpriteProvider _sp) {
             resultItem = daily;
             // Gift box types other than these two leave resultImage empty.
-            if(daily.giftBox.Type == GiftBoxType.GENERAL)
+            if(daily.giftBox.Type == GiftBoxType.STAMINA)
               resultImage = FindResultImage(daily.Type, 1);
             if(daily.giftBox.Type == GiftBoxType.LEADERBOARD_STAMINA)
               resultImage = FindResultImage(daily.Type, 2);

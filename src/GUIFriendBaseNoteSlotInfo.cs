@@ -110,7 +110,7 @@ public class GUIFriendBaseNoteSlotInfo : GUIBaseSlotInformation<FriendData> {
     }
 
     protected virtual void SetShareName(Character _character) {
-        nameLabel.text = GUILimitText.Get(_character.Name, maxNameTextLength, GUILimitText.Type.Max).ToUpper();
+        nameLabel.text = GUILimitText.Get(_character.Name, maxNameTextLength).ToUpper();
     }
 
     protected virtual void SetImage(Sprite _image) {
@@ -194,7 +194,7 @@ public class GUIFriendBaseNoteSlotInfo : GUIBaseSlotInformation<FriendData> {
         }
 
         if (_character.HasSkill) {
-            skillDescriptionLabel.text = GUILimitText.Get(space + _character.Skill.Description, maxSkillDescriptionTextLength, GUILimitText.Type.Max).ToUpper();
+            skillDescriptionLabel.text = GUILimitText.Get(space + _character.Skill.Description, maxSkillDescriptionTextLength).ToUpper();
             return;
         }
 

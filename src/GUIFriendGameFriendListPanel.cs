@@ -289,7 +289,7 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 		// The sort order comes from player prefs, but the instrument and genre filters are always
 		// reset to every value listed here.
 		GUISortFilterTypes sortFilterType = FunctionBeta.GetSortFilterType(GUIPlayerPrefKey.Instance.Musician_Friends_Sort_Key);
-		MusicalInstrument val = MusicalInstrument.GuitarClassic | MusicalInstrument.GuitarAcoustic | MusicalInstrument.GuitarBass | MusicalInstrument.GuitarElectric | MusicalInstrument.Piano;
+		MusicalInstrument val = MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery;
 		Genre val2 = Genre.Rock | Genre.Jazz | Genre.Classic | Genre.Country;
 		lastMusicianType = FunctionBeta.getEnumValue(val);
 		lastGenre = FunctionBeta.getEnumValue(val2);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Facebook.MiniJSON;
 
 /// <summary>
 /// Main menu entry of the friends screen; its label text comes from the menu type, and it can be

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using MadLevelManager;
 
 /// <summary>
 /// Main friends menu panel: builds one button per Menus value, slides them in from the side given

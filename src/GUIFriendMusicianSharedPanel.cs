@@ -243,7 +243,7 @@ public class GUIFriendMusicianSharedPanel : GUIBaseFadePanel
         GUISortFilterTypes sortFilter = FunctionBeta.GetSortFilterType(GUIPlayerPrefKey.Instance.Musician_Share_Sort_Key);
         // The starting filter always includes every instrument and genre listed here, regardless
         // of what the player chose last time.
-        MusicalInstrument initMusicianTypes = MusicalInstrument.Vocal | MusicalInstrument.Drum | MusicalInstrument.Guitar | MusicalInstrument.Bass | MusicalInstrument.Saxophone;
+        MusicalInstrument initMusicianTypes = MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery;
         Genre initGenres = Genre.Rock | Genre.Jazz | Genre.Classic | Genre.Country;
         // The filter is stored as ints so OnSortButtonClicked can rebuild the enum flags and
         // reopen the sort panel with the current selection.
@@ -509,9 +509,9 @@ public class GUIFriendMusicianSharedPanel : GUIBaseFadePanel
     private void ConfirmCharacterTextbox(GUIFriendMusicianShareSlot _slot)
     {
         AllowClick(false);
-        PopupWindow.Layout _layout = PopupWindow.Layout.Vertical;
-        _layout = isInGameTutorial ? PopupWindow.Layout.Vertical_3D : PopupWindow.Layout.Vertical;
-        // The tutorial uses the 3D vertical layout; otherwise the layout is plain vertical.
+        PopupWindow.Layout _layout = PopupWindow.Layout.OK_CANCEL;
+        _layout = isInGameTutorial ? PopupWindow.Layout.OK_CANCEL : PopupWindow.Layout.OK_CANCEL;
+        // The tutorial uses the same OK and Cancel layout; it points at the OK button.
         PopupWindow msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), _layout, true, true);
         
         // Lets the caller, for example the tutorial, adjust the popup before its labels are filled
@@ -563,8 +563,8 @@ public class GUIFriendMusicianSharedPanel : GUIBaseFadePanel
 			// A non-null error string means the share failed; the error becomes the popup header.
 			if (error != null) 
 			{
-                PopupWindow.Layout _layout = PopupWindow.Layout.Vertical;
-				_layout = isInGameTutorial ? PopupWindow.Layout.Vertical_3D : PopupWindow.Layout.Vertical;
+                PopupWindow.Layout _layout = PopupWindow.Layout.OK_CANCEL;
+				_layout = isInGameTutorial ? PopupWindow.Layout.OK_CANCEL : PopupWindow.Layout.OK_CANCEL;
                 PopupWindow msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), _layout, true, true);
 				msg.HeaderLabel = error;
 				msg.DescriptionLabel = Localization.Get("try_again_message");

@@ -165,7 +165,7 @@ public class GUIFriendRequestFriendListPanel : GUIBaseFadePanel {
 			// Slots are built only inside this callback, so each slot is created with its sprite
 			// ready. Until it fires, itemSlots holds null entries, and FadeIn is started from
 			// here, not directly.
-			SpriteProviderFactory.Instance.GetSpriteProvider<Character>(modelImage, (_images) => {
+			SpriteProviderFactory.Instance.GetSpriteProvider(modelImage, (_images) => {
 				// Should spawn friends prefab when all image is get.
 				for(int i = 0 ; i < this.itemSlots.Length ; i++){
 					this.itemSlots[i] = FunctionBeta.CreatePrefab<GUIFriendListNoteSlot>(this.slotPrefab, this.mScrollView.transform);

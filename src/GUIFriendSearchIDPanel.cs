@@ -798,7 +798,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 			if (error != null)
 			{
 				_loadingBox.FadeOut();
-				PopupWindow _msgPop = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, isScale: true);
+				PopupWindow _msgPop = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, scaleTransfrom: true);
 				_msgPop.HeaderLabel = error;
 				_msgPop.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.try_again);
 				// onClosed is set inside onSelected, so the retry or the re-enable runs only after
@@ -825,7 +825,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 				{
 					// Loby
 					_loadingBox.FadeOut();
-					var _popup = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_ONLY, isScale: true);
+					var _popup = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_ONLY, scaleTransfrom: true);
 					_popup.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.friend_not_found_head);
 					_popup.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.friend_not_found_text);
 					_popup.onClosed = delegate
@@ -868,7 +868,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 			{
 				if (_type == GUIFriendMsgDisplayPanel.MenuTypes.AddFriend)
 				{
-					PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, isScale: true);
+					PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, scaleTransfrom: true);
 					_msg.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.add_friend_conf_head);
 					_msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.add_friend_conf_text).Replace("{name}", _friend.username);
 					_msg.onSelected = delegate(bool _adok)
@@ -888,7 +888,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 				}
 				if (_type == GUIFriendMsgDisplayPanel.MenuTypes.Remove)
 				{
-					PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, isScale: true);
+					PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, scaleTransfrom: true);
 					_msg.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.remove_friend_conf_head);
 					_msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.remove_friend_conf_text).Replace("{name}", _friend.username);
 					_msg.onSelected = delegate(bool _adok)
@@ -942,7 +942,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 			_loadingBox.FadeOut();
 			if (_error != null)
 			{
-				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, isScale: true);
+				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, scaleTransfrom: true);
 				_msg.HeaderLabel = _error;
 				_msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.try_again);
 				_msg.onSelected = delegate(bool _ok)
@@ -963,7 +963,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 			}
 			else
 			{
-				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_ONLY, isScale: true);
+				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_ONLY, scaleTransfrom: true);
 				_msg.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.add_friend_success_head);
 				_msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.add_friend_success_text).Replace("{name}", _friend.username);
 				_msg.onClosed = delegate
@@ -989,7 +989,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 			// so what is shown is what is compared.
 			int _price = DataManager.Instance.ExtendLimitFriendsNumberPrice;
 			int _unit = DataManager.Instance.ExtendLimitFriendsNumberSize;
-			PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, isScale: true);
+			PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, scaleTransfrom: true);
 			_msg.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.my_friend_full_head);
 			// The "#,0" format adds group separators with no decimals, e.g. 1500 becomes "1,500"
 			// in an invariant-style culture.
@@ -1007,7 +1007,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 						{
 							// Reassigns the captured _msg; the outer popup has already closed by
 							// this point.
-							_msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, isScale: true);
+							_msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, scaleTransfrom: true);
 							_msg.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.ms_not_head);
 							_msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.ms_not_text);
 							_msg.onSelected = delegate(bool _ok)
@@ -1058,7 +1058,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 			_loadingBox.FadeOut();
 			if (_error != null)
 			{
-				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, isScale: true);
+				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, scaleTransfrom: true);
 				_msg.HeaderLabel = _error;
 				_msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.try_again);
 				_msg.onSelected = delegate(bool _ok)
@@ -1079,7 +1079,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 			}
 			else
 			{
-				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_ONLY, isScale: true);
+				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_ONLY, scaleTransfrom: true);
 				_msg.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.remove_friend_success_head);
 				// The success text is built from the header key and then has {name} replaced.
 				_msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.remove_friend_success_head).Replace("{name}", _friend.username);
@@ -1102,7 +1102,7 @@ public class GUIFriendSearchIDPanel : GUIBaseFadePanel
 			_loadingBox.FadeOut();
 			if (error != null)
 			{
-				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, isScale: true);
+				PopupWindow _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, scaleTransfrom: true);
 				_msg.HeaderLabel = error;
 				_msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.try_again);
 				_msg.onSelected = delegate(bool ok)

@@ -137,7 +137,7 @@ public class GUIFullcardBasePanel : MonoBehaviour
         
         // Child cards get the kid background texture, so their exp text switches to black to stay
         // readable.
-        Color bgColor = m.Age != AgeType.Child ? Color.white : Color.black;
+        Color bgColor = m.Age != Age.Kid ? Color.white : Color.black;
         expLabel.color = bgColor;
         expPercentLabel.color = bgColor;
 
@@ -170,7 +170,7 @@ public class GUIFullcardBasePanel : MonoBehaviour
         Texture2D bgTexture = null;
         GameObject frameObject = null;
 
-        if (c.Age == AgeType.Child)
+        if (c.Age == Age.Kid)
         {
             bgTexture = Resources.Load(p.CARD_BG_KID_TEXTURE) as Texture2D;
         }else

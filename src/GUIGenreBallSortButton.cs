@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using OneWay;
 
 /// <summary>
 /// A toggleable genre filter ball: grey with the cancel mark shown while disabled, white otherwise.

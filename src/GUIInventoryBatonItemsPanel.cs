@@ -314,7 +314,7 @@ public class GUIInventoryBatonItemsPanel : GUIBaseFadePanel
 	private List<Baton> GetInitialSort(List<Baton> _input)
 	{
 		GUISortFilterTypes filter  = FunctionBeta.GetSortFilterType(GUIPlayerPrefKey.Instance.Baton_Inventory_Sort_Key);
-		List<Baton> results = GUISortFunction.GetInitSort(_input, filter);
+		List<Baton> results = GUISortFunction.GetInitSort(_input, filter, 0);
 		
 		return results;
 	}
@@ -592,7 +592,7 @@ public class GUIInventoryBatonItemsPanel : GUIBaseFadePanel
 		GUIMsgMainTextBox textBox = myManager.CreateMessageTextBoxMainPanel();
 		if(onSelectBaton != null)
 			onSelectBaton(textBox);
-        textBox.FadeIn(_slot.Value, _slot.Image);
+        textBox.FadeIn(_slot.Value, _slot.Image, null);
 		
 		textBox.onSelect = delegate(bool conf, GUIDialogButtonType types) 
 		{

@@ -1153,7 +1153,7 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 			if (!this.IsNotEnoughCoin && !this.IsNotScrollSelected)
 			{
 				// The tutorial shows only an OK button, so the player cannot decline the level-up.
-				PopupWindow.Layout _btnType = ((!isIngameTutorial) ? PopupWindow.Layout.YES_NO : PopupWindow.Layout.OK_ONLY);
+				PopupWindow.Layout _btnType = ((!isIngameTutorial) ? PopupWindow.Layout.OK_CANCEL : PopupWindow.Layout.OK_ONLY);
 				PopupWindow msg = PopupWindow.Show(mGrid.transform.root.gameObject, _btnType, true, true);
 				msg.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.levelup_conf_head);
 				msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.levelup_conf_head).Replace("{price}", currentBaton.LevelUpPrice.ToString("#,0"));
@@ -1227,7 +1227,7 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 			// button is shown, and OK also retries.
 			if (error != null)
 			{
-				PopupWindow.Layout _btnType = ((!isIngameTutorial) ? PopupWindow.Layout.YES_NO : PopupWindow.Layout.OK_ONLY);
+				PopupWindow.Layout _btnType = ((!isIngameTutorial) ? PopupWindow.Layout.OK_CANCEL : PopupWindow.Layout.OK_ONLY);
 				PopupWindow msg = PopupWindow.Show(NGUITools.GetRoot(this.gameObject), _btnType, true, true);
 				msg.HeaderLabel = error;
 				msg.DescriptionLabel = ((!isIngameTutorial) ? Localization.Get("do_you_want_to_try_again") : Localization.Get("please_try_agian"));

@@ -214,7 +214,7 @@ public class GUIInventoryMusicianItemsPanel : GUIBaseFadePanel {
     private List<Character> GetInitialSort(List<Character> _input) {
         GUISortFilterTypes _sortType = FunctionBeta.GetSortFilterType(GUIPlayerPrefKey.Instance.Musician_Inventory_Sort_Key);
 
-        MusicalInstrument _types = MusicalInstrument.AllType;
+        MusicalInstrument _types = MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery;
         Genre _genres = Genre.Rock | Genre.Jazz | Genre.Classic | Genre.Country;
 
         lastMusicianType = FunctionBeta.getEnumValue(_types);
@@ -584,12 +584,12 @@ public class GUIInventoryMusicianItemsPanel : GUIBaseFadePanel {
     #region Sell Panel CallBack
 
     /// <summary>
-    /// Entering the sell panel returns to Display mode and quitting it switches to Sell mode; the
+    /// Cancelling the sell panel returns to Display mode and quitting it switches to Sell mode; the
     /// switch happens only after the sell panel's button move ends.
     /// </summary>
     private void OnSellPanelClick(GUISellInventoryMainPanel.ProcessType _type) {
         AllowClick(false);
-        if (_type == GUISellInventoryMainPanel.ProcessType.OnEnter) {
+        if (_type == GUISellInventoryMainPanel.ProcessType.Cancel) {
             sellPanel.onButtonMoveFinished = delegate() {
                 statusPanel = StatusPanel.Display;
                 AllowClick(true);

@@ -604,12 +604,12 @@ public class GUIInventoryPhantomkeyItemsPanel : GUIBaseFadePanel {
 		};
 	}
 	/// <summary>
-	/// The sell panel's Create turns the mode to Display, and its Quit turns it to Sell. The mode
+	/// The sell panel's Cancel turns the mode to Display, and its Quit turns it to Sell. The mode
 	/// changes only when the panel's button movement ends.
 	/// </summary>
 	private void OnSellPanelClick(GUISellInventoryMainPanel.ProcessType _type) {
 		AllowClick(false);
-		if (_type == GUISellInventoryMainPanel.ProcessType.Create) {
+		if (_type == GUISellInventoryMainPanel.ProcessType.Cancel) {
 			sellPanel.onButtonMoveFinished = () => {
 				statusPanel = StatusPanel.Display;
 				AllowClick(true);

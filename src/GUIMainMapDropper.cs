@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Spine;
 
 /// <summary>
 /// Fading overlay shown over screen transitions; it destroys itself once a fade-out finishes, so

@@ -167,7 +167,7 @@ public class GUIMainmapShortcutPanel : MonoBehaviour
 				icon.iconVal.durationIn = this.durationInAll;
 				icon.standVal.durationIn = this.durationInAll;
 				
-				if(icon.iconType == GUIMainShortcutIcons.IconType.Deck || icon.iconType == GUIMainShortcutIcons.IconType.More)
+				if(icon.iconType == GUIMainShortcutIcons.IconType.Band || icon.iconType == GUIMainShortcutIcons.IconType.More)
 				{
 					icon.iconVal.delayIn = bottomIconsDelayIn;
 					icon.standVal.delayIn = bottomIconsDelayIn;
@@ -191,7 +191,7 @@ public class GUIMainmapShortcutPanel : MonoBehaviour
 		{
 			foreach (GUIMainShortcutIcons icon in this.shortcutIcons) 
 			{
-				if(icon.iconType == GUIMainShortcutIcons.IconType.Deck || icon.iconType == GUIMainShortcutIcons.IconType.More)
+				if(icon.iconType == GUIMainShortcutIcons.IconType.Band || icon.iconType == GUIMainShortcutIcons.IconType.More)
 				{
 					icon.iconVal.delayOut = bottomIconsDelayOut;
 					icon.standVal.delayOut = bottomIconsDelayOut;
@@ -272,7 +272,7 @@ public class GUIMainmapShortcutPanel : MonoBehaviour
 			}
 			
 			//Deck shortcutIcon OnClick
-			if(_icon.iconType == GUIMainShortcutIcons.IconType.Deck)
+			if(_icon.iconType == GUIMainShortcutIcons.IconType.Band)
 			{
 				GUIDeckMainPanel deckPanel = myManager.CreateDeckMainPanel(null);					
 				deckPanel.onCloseFinished = delegate(bool isToMainmap)

@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using VJData.Session;
-using VJData.Form;
 
 /// <summary>
 /// Hall of fame screen: one slot per musician card, built once and refilled in place on each sort,
@@ -309,7 +307,7 @@ public class GUIMoreShowViewHallMusicianPanel : GUIBaseFadePanel
     private List<Character> GetInitialSort(List<Character> _input)
     {
         GUISortFilterTypes filter = FunctionBeta.GetSortFilterType(GUIPlayerPrefKey.Instance.Musician_HallOfOrc_Sort_Key, GUISortFilterTypes.First);
-        MusicalInstrument types = MusicalInstrument.All;
+        MusicalInstrument types = MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery;
         this.lastMusicianType = FunctionBeta.getEnumValue(types);
 
         return GUISortFunction.GetInitSort(_input, filter, types);

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using VJData.Form;
 
 /// <summary>
 /// One musician tile: shows the card, greys it out when not in the gallery, and sends taps or long

@@ -715,7 +715,7 @@ public class GUIMsgMainTextBox : MonoBehaviour
                 // Builds the overweight message from the slot-extension price and size. For
                 // example, a price of 1500 and a size of 10 fill "{price}" with "1,500" and
                 // "{unit}" with "10".
-                case GUIWarningType.Inventory_Weight:
+                case GUIWarningType.Weight_Overflow:
                     int extendCost = DynamicSingleton<DataManager>.Instance.ExtendSlotPrice;
                     int extendSize = DynamicSingleton<DataManager>.Instance.ExtendSlotSize;
 
@@ -1554,7 +1554,7 @@ public class GUIMsgMainTextBox : MonoBehaviour
         {
             GUIDialogButtonType[] types = null;
 
-            if (warningDialogInfo.WarningType == GUIWarningType.Inventory_Weight)
+            if (warningDialogInfo.WarningType == GUIWarningType.Weight_Overflow)
             {
                 types = new GUIDialogButtonType[]{
                     GUIDialogButtonType.Ok,

@@ -30,7 +30,7 @@ public class GUIOptionSoundSettingPanel : MonoBehaviour {
 		
 		// The manager is created only after the delayed start, so FadeOut before then finds
 		// soundManager null.
-		soundManagerObj = SoundSettingManager.CreateSoundSettingManager(gameObject);
+		soundManagerObj = SoundSettingManager.CreateSoundSettingManager(gameObject, LayerMask.LayerToName(gameObject.layer), false, false);
 		
 		soundManager = soundManagerObj.GetComponent<SoundSettingManager>();
 		

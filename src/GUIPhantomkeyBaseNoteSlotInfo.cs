@@ -81,7 +81,7 @@ public class GUIPhantomkeyBaseNoteSlotInfo : GUIBaseSlotInformation<PhantomKey> 
     }
 
     protected virtual void SetPhantomkeyName(PhantomKey _phantomkey) {
-        nameLabel.text = GUILimitText.Get(_phantomkey.Name, maxNameTextLength, GUILimitText.Type.Max).ToUpper();
+        nameLabel.text = GUILimitText.Get(_phantomkey.Name, maxNameTextLength).ToUpper();
     }
 
     protected virtual void SetLevel(PhantomKey _phantomkey) {
@@ -110,7 +110,7 @@ public class GUIPhantomkeyBaseNoteSlotInfo : GUIBaseSlotInformation<PhantomKey> 
         }
 
         if (_phantomkey.PositiveBuff != null) {
-            positiveBuffDetailLabel.text = GUILimitText.Get(space + _phantomkey.PositiveBuff.Description, maxBuffDescriptionTextLength, GUILimitText.Type.Max).ToUpper();
+            positiveBuffDetailLabel.text = GUILimitText.Get(space + _phantomkey.PositiveBuff.Description, maxBuffDescriptionTextLength).ToUpper();
             positiveBuffDetailLabel.gameObject.SetActive(true);
         } else {
             // A missing buff shows the localized fallback text, which is neither truncated nor
@@ -120,7 +120,7 @@ public class GUIPhantomkeyBaseNoteSlotInfo : GUIBaseSlotInformation<PhantomKey> 
         }
 
         if (_phantomkey.NegativeBuff != null) {
-            negativeBuffDetailLabel.text = GUILimitText.Get(space + _phantomkey.NegativeBuff.Description, maxBuffDescriptionTextLength, GUILimitText.Type.Max).ToUpper();
+            negativeBuffDetailLabel.text = GUILimitText.Get(space + _phantomkey.NegativeBuff.Description, maxBuffDescriptionTextLength).ToUpper();
             negativeBuffDetailLabel.gameObject.SetActive(true);
         } else {
             negativeBuffDetailLabel.text = space + Localization.Get(LocalizeRuntimeMenu.Instance.for_consume);

@@ -34,7 +34,7 @@ public class GUIRandomSellStorePanel : GUIBaseFadePanel
 		SetValueOnStart();
 	}
 
-	public void FadeBack() { base.FadeBack(); }
+	public void FadeBack() { SetValueOnStart(); }
 
 	public void FadeOut()
 	{

@@ -163,7 +163,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
             // returns to the side story list, otherwise to the region main panel.
             onInsideCloseFinished = () => {
                 if(mPanel == null)
-                    myManager.RegionMainPanel.OnCloseFinished(fadeIn: true);
+                    myManager.RegionMainPanel.OnCloseFinished(_isToMainmap: true);
                 else
                     mPanel.FadeBack();
             };
@@ -181,7 +181,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
 
         if (myManager.RegionMainPanel != null) {
             onInsideCloseFinished = () => {
-                myManager.RegionMainPanel.OnCloseFinished(fadeIn: true);
+                myManager.RegionMainPanel.OnCloseFinished(_isToMainmap: true);
             };
         }
 
@@ -722,7 +722,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
         NGUITools.SetLayer(inventoryPanel.gameObject, gameObject.layer);
         onInsideCloseFinished = () => {
             inventoryPanel.FadeIn();
-            myManager.RegionMainPanel.OnCloseFinished(fadeIn: false);
+            myManager.RegionMainPanel.OnCloseFinished(_isToMainmap: false);
         };
         
         mDirection = GUIDirection.Right;
@@ -738,7 +738,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
         if (_stage.Stamina > Player.Instance.MaxStamina) {
             var _msg = PopupWindow.Show(NGUITools.GetRoot(gameObject),
                 PopupWindow.Layout.OK_ONLY,
-                panelDepth: 1
+                posIndex: 1
             );
             _msg.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.over_max_stamina_head);
             _msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.over_max_stamina_text);
@@ -747,7 +747,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
         else if (_stage.Stamina > Player.Instance.Stamina) {
             var msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), 
                 PopupWindow.Layout.OK_CANCEL,
-                panelDepth: 1
+                posIndex: 1
             );
             
             msg.HeaderLabel = Localization.Get("stamina_not_header");
@@ -780,7 +780,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
                     _mPanel.FadeIn(mRegion, stage);
                 }
                     
-                myManager.RegionMainPanel.OnCloseFinished(fadeIn: false);
+                myManager.RegionMainPanel.OnCloseFinished(_isToMainmap: false);
             };
 
             GetNewMover();
@@ -805,7 +805,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
                 if(error != null) {
                     var msg = PopupWindow.Show(NGUITools.GetRoot(gameObject),
                         PopupWindow.Layout.OK_CANCEL,
-                        panelDepth: 1
+                        posIndex: 1
                     );
 
                     msg.HeaderLabel = error;
@@ -827,7 +827,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
         }else{
             var msg = PopupWindow.Show(NGUITools.GetRoot(gameObject),
                  PopupWindow.Layout.OK_CANCEL,
-                panelDepth: 1
+                posIndex: 1
             );
             msg.HeaderLabel = Localization.Get("melodianstone_not_header");
             msg.DescriptionLabel = Localization.Get("melodianstone_not_text");
@@ -856,7 +856,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
                 if(error != null) {
                     var msgPop = PopupWindow.Show(NGUITools.GetRoot(gameObject), 
                         PopupWindow.Layout.OK_CANCEL,
-                        panelDepth: 1
+                        posIndex: 1
                     );
                     
                     msgPop.HeaderLabel = error;
@@ -879,7 +879,7 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
         }else{
             var msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), 
                 PopupWindow.Layout.OK_CANCEL,
-                panelDepth: 1
+                posIndex: 1
             );
             msg.HeaderLabel = Localization.Get("melodianstone_not_header");
             msg.DescriptionLabel = Localization.Get("melodianstone_not_text");

@@ -42,7 +42,7 @@ public class GUIResultBackgroundManager : Singleton<GUIResultBackgroundManager> 
 		headStatusBar = GUIHeadBarResult.Init();
 		
 		GUIResultMainPanel.ResultType resultType = 
-			DynamicSingleton<DataManager>.Instance.IsWorldBossSummary ? GUIResultMainPanel.ResultType.World_Boss : GUIResultMainPanel.ResultType.Normal;
+			DynamicSingleton<DataManager>.Instance.IsWorldBossSummary ? GUIResultMainPanel.ResultType.Leaderboard : GUIResultMainPanel.ResultType.Story;
 		resultMain = CreateResultMainPanel();
 		resultMain.Init(resultType);
 		

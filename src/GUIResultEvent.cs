@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using ServerLog;
 
 /// <summary>
 /// Result screen for a boss stage. It plays damage, then bonus, then total reveals in a chain,
@@ -579,7 +578,7 @@ public class GUIResultEvent : MonoBehaviour {
 			List<Character> characterList = new List<Character>();
 			characterList.Add(myManager.ResultMainPanel.Featuring.shared);
 			
-			SpriteProviderFactory.Instance.GetSpriteProvider<Character> (
+			SpriteProviderFactory.Instance.GetSpriteProvider (
 				characterList, delegate (SpriteProvider<Character> image) {	
 					myManager.ResultMainPanel.FeaturingImage = image.GetSprite(myManager.ResultMainPanel.Featuring.shared);	
 				transform.gameObject.SetActive(true);

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using ServerLog;
 
 /// <summary>
 /// One dropped item slot. It shows a placeholder sprite, then a light reveal that swaps in the real

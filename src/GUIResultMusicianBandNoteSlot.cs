@@ -127,7 +127,7 @@ public class GUIResultMusicianBandNoteSlot : GUICharacterBaseNoteSlotInfo
             case MusicalInstrument.Mystery:
                 levelLabel.color = tempresident.Color_Mystery;
                 break;
-            case MusicalInstrument.None:
+            case (MusicalInstrument)0:
                 // Every slot has to be one of the five instruments; None and unknown values are
                 // rejected.
                 throw new ArgumentOutOfRangeException();
@@ -221,7 +221,7 @@ public class GUIResultMusicianBandNoteSlot : GUICharacterBaseNoteSlotInfo
                 topTrueSlotSprite.spriteName = Mystery_Slot_Release;
                 break;
 
-            case MusicalInstrument.None:
+            case (MusicalInstrument)0:
                 throw new ArgumentOutOfRangeException();
             default:
                 throw new ArgumentOutOfRangeException();

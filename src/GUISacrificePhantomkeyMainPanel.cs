@@ -952,7 +952,7 @@ public class GUISacrificePhantomkeyMainPanel : GUIBaseFadePanel
 		this.mySound.OkPlaySound ();
 
 		GUISortFilterTypes currentSortFilter = FunctionBeta.GetSortFilterType(GUIPlayerPrefKey.Instance.Phantomkey_Sacrifice_Sort_Key);
-		headTitle.OpenSortPanel ( mPhantomkeys, currentSortFilter, OnSortedCallback );
+		headTitle.OpenSortPanel ( mPhantomkeys, currentSortFilter, OnSortedCallback, 0 );
 	}
 
 	private void OnSortedCallback(GUISortResultData _result){

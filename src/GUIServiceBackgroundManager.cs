@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Ixrovel.SymphonicPuzzle;
-using RVP;
 using ChartboostSDK;
 
 /// <summary>
@@ -1025,7 +1024,7 @@ public class GUIServiceBackgroundManager : Singleton<GUIServiceBackgroundManager
 		AllowClick(false);
 		btnHeadDisc.AllowClick(false);
 
-		Singleton<GUIMainSound>.Instance.ErrorPlaySound();
+		Singleton<GUIMainSound>.Instance.ErrorPlaySound(true);
 		PopupWindow msgPop = PopupWindow.Show(NGUITools.GetRoot(this.gameObject),PopupWindow.Layout.OK_CANCEL,true,true,1);
 		msgPop.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.exit_game_head);
 		msgPop.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.exit_game_text);

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using OneWay;
 
 /// <summary>
 /// Instrument filter ball. It behaves like the genre ball: clicks toggle the disabled state only

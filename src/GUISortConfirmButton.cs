@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using OneWay;
 
 /// <summary>
 /// Confirm button that slides in and out with the filter panels. It is driven by polling the mouse

@@ -4,7 +4,8 @@ using UnityEngine;
 public enum GUISortFilterTypes
 {
     /// <summary>
-    /// Explicit values zero to nineteen without gaps; Sort is zero.
+    /// Explicit values zero to twenty without gaps; Sort is zero. None is read only from a saved
+    /// value and stands for "use the default".
     /// </summary>
     Sort = 0,
     Name = 1,
@@ -26,4 +27,5 @@ public enum GUISortFilterTypes
     LevelPlayer = 17,
     First = 18,
     Last = 19,
+    None = 20,
 }

@@ -42,7 +42,7 @@ public class GUISortTypeBallPanel : MonoBehaviour
 	/// <summary>
 	/// An instrument or genre whose bit is set here starts enabled; clear bits start disabled.
 	/// </summary>
-	MusicalInstrument myMusicianFlags = MusicalInstrument.NONE;
+	MusicalInstrument myMusicianFlags = (MusicalInstrument)0;
 	Genre myGenreFlags = Genre.None;
 	
 	//--------------------------------------------
@@ -356,7 +356,7 @@ public class GUISortTypeBallPanel : MonoBehaviour
 	//--------------------------------------------
 	string GetMusicianFlags()
 	{
-		MusicalInstrument flags = MusicalInstrument.NONE;
+		MusicalInstrument flags = (MusicalInstrument)0;
 		foreach (GUISortBallTypeButton ball in musicianBalls)
 		{
 			// Disabled balls add nothing; with every ball disabled the result stays NONE.

@@ -427,7 +427,7 @@ public class GUIStoreMainmenuPanel : GUIBaseFadePanel
 
         if (_icon.IsLocked == true)
         {
-            mySound.DiscPlaySound();
+            mySound.DiscPlaySound(true);
 
             _icon.PlayButtonScaleOnTween(() => {
                 AllowClick(true);

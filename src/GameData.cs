@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using CodeStage.AntiCheat.ObscuredTypes;
-using CodeStage.AntiCheatDemo;
 
 using Ixrovel.SymphonicPuzzle;
 

@@ -6,6 +6,7 @@ using System;
 /// </summary>
 [Flags]
 public enum GameDataFlags {
+	NONE					= 0,
 	USER					= 0x0001, 
 	INVENTORY				= 0x0002, 
 	FRIENDS					= 0x0004,

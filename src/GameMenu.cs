@@ -83,7 +83,7 @@ public class GameMenu : Singleton<GameMenu>, IEventListener {
 			panel.onCloseFinished = delegate
 				{
 					isAllowClick = true;
-					Singleton<Settings>.instance.pauseAllowed = true;
+					Singleton<Settings>.Instance.pauseAllowed = true;
 					Destroy(panel.gameObject);
 					// The panel is destroyed before unloading so its assets are no longer
 					// referenced and can be freed.
@@ -110,9 +110,9 @@ public class GameMenu : Singleton<GameMenu>, IEventListener {
 				// again.
 				pi.onStartFinished = () => StartCoroutine(DelayBeforeHide());
 			}else{
-				Singleton<Settings>.instance.pauseAllowed = true;
+				Singleton<Settings>.Instance.pauseAllowed = true;
 				isAllowClick = true;
-				Singleton<Settings>.instance.OnClicked();
+				Singleton<Settings>.Instance.OnClicked();
 			}
 		}
 	}
@@ -180,7 +180,7 @@ public class GameMenu : Singleton<GameMenu>, IEventListener {
 			audio.Play();
 			Singleton<Settings>.Instance.pauseAllowed = false;
 			isAllowClick = false;
-			var soundBox = SoundSettingManager.CreateSoundSettingManager(gameObject, "Top_UILayer");
+			var soundBox = SoundSettingManager.CreateSoundSettingManager(gameObject, "Top_UILayer", true, true);
 			var script = soundBox.GetComponent<SoundSettingManager>();
 			script.OnCloseFinished = () => {
 				Singleton<Settings>.Instance.pauseAllowed = true;

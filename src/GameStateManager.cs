@@ -9,8 +9,8 @@ public class GameStateManager: BaseMonoBehaviour
 	{
 		get
 		{
-			// Falls back to LOADING when nothing has been stored yet.
-			return (GameState)ObscuredPrefs.GetInt(STATE_KEY, (int)GameState.LOADING);
+			// Falls back to WorldMap when nothing has been stored yet.
+			return (GameState)ObscuredPrefs.GetInt(STATE_KEY, (int)GameState.WorldMap);
 		}
 		set
 		{

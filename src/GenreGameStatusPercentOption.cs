@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using EventManager = EventManagerExtensions;
 
 [SerializeAll]
 public class GenreGameStatusPercentOption : BaseBatonOption
@@ -98,5 +97,15 @@ partial class GenreGameStatusPercentAction : IDeserialized, IEventListener
     public void Deserialized ()
     {
         EventManager.instance.AddListener (this, Events.Data_Initialized);
+    }
+
+    /// <summary>
+    /// Damage of the option's genre is raised by percent, floored.
+    /// </summary>
+    private void EnemyTakeDamageAction (ref Damage damage, bool prediction)
+    {
+        if (damage.Genre == genre) {
+            damage = new Damage (damage.Value + Mathf.FloorToInt (damage.Value * percent), damage.Genre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-using EventManager = EventManagerExtensions;
 
 [SerializeAll]
 public class GenreMultiplierDamageOption : BaseBatonOption, IEventListener

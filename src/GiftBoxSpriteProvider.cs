@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using GiftBox = com.veldarex.whitetiger.data.artifacts.GiftBox;
 
 public class GiftBoxSpriteProvider : SpriteProvider<GiftBox> {
 	private Texture2D atlas;

@@ -526,9 +526,9 @@ internal class GumState : IDeserialized, InputManipulation, IEventListener
 
         while (currentPerHit < maxPerHit && retry < maxRetry)
         {
-            // Outside idle or skill-creating states, the frame is skipped without counting a
+            // Outside the idle and stunning states, the frame is skipped without counting a
             // retry. Placement waits for the board to settle.
-            if (gameController.currentState == GameController.STATE_IDLE || gameController.currentState == GameController.STATE_CREATING_SKILL)
+            if (gameController.currentState.Equals(GameController.State.Idle) || gameController.currentState.Equals(GameController.State.Stunning))
             {
                 if (current >= limit)
                 {

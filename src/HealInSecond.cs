@@ -113,7 +113,7 @@ public class HealInSecondState : IDeserialized, IEventListener
         EnemyData enemyData = DataInitializer.Instance.GameContext.EnemyData;
         GameController gameController = GameController.Instance;
 
-        while (!isEnemyDeath && !enemyData.IsFlee && gameController.currentState != LevelState.Passed)
+        while (!isEnemyDeath && !enemyData.IsFlee && !gameController.currentState.Equals(GameController.State.GameOver))
         {
             if(!isSkillSilence)
             {

@@ -730,7 +730,7 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
             loadingPanel.FadeOut();
         };
         // Main music is muted while the gacha hall plays and restored when it closes.
-        backGroundManager.SleepMainSound(delay: 0.15f);
+        backGroundManager.SleepMainSound(_delay: 0.15f);
         gachaHallMainPanel.FadeIn(startCharacters);
         gachaHallMainPanel.onCloseFinished = delegate {
             backGroundManager.WakeUpMainSound(0.35f, 0.05f);
@@ -2223,7 +2223,7 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
             SetEnableHomeAndSettingButton(false);
             inventoryBatonLevelUpPanel.SetEnableItemSlot(0, true);
             inventoryBatonLevelUpPanel.setEnableLevelUpBtn(false);
-            inventoryBatonLevelUpPanel.setEnableScrollSlotBtn(disable: false);
+            inventoryBatonLevelUpPanel.setEnableScrollSlotBtn(false);
             here_MM.SetActive(true);
             here_MM_Transform.position = inventoryBatonLevelUpPanel.GetBatonScrollPos(0);
         };
@@ -2231,21 +2231,21 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
             SetEnableHomeAndSettingButton(false);
             inventoryBatonLevelUpPanel.setEnableAllItemSlots(false);
             inventoryBatonLevelUpPanel.setEnableLevelUpBtn(true);
-            inventoryBatonLevelUpPanel.setEnableScrollSlotBtn(disable: false);
+            inventoryBatonLevelUpPanel.setEnableScrollSlotBtn(false);
             here_MM_Transform.position = inventoryBatonLevelUpPanel.GetBatonLevelUpButtonPos();
         };
         inventoryBatonLevelUpPanel.onLevelUpClick = delegate {
             SetEnableHomeAndSettingButton(false);
             inventoryBatonLevelUpPanel.setEnableAllItemSlots(false);
             inventoryBatonLevelUpPanel.setEnableLevelUpBtn(true);
-            inventoryBatonLevelUpPanel.setEnableScrollSlotBtn(disable: false);
+            inventoryBatonLevelUpPanel.setEnableScrollSlotBtn(false);
             here_MM.SetActive(false);
         };
         inventoryBatonLevelUpPanel.onLevelSuccessFinished = delegate (int batonLevel) {
             finished = true;
             inventoryBatonLevelUpPanel.setEnableLevelUpBtn(false);
             inventoryBatonLevelUpPanel.setEnableAllItemSlots(false);
-            inventoryBatonLevelUpPanel.setEnableScrollSlotBtn(disable: false);
+            inventoryBatonLevelUpPanel.setEnableScrollSlotBtn(false);
         };
 
         while (!finished)
@@ -2708,9 +2708,9 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
             yield return null;
         }
 
-        // The new layout is applied only once the board is back in PlayerBoard state, so no stone
+        // The new layout is applied only once the board is back in Idle state, so no stone
         // changes overlap the resolution of the previous match.
-        while ((GameController.State)GameController.Instance.currentState != GameController.State.PlayerBoard)
+        while ((GameController.State)GameController.Instance.currentState != GameController.State.Idle)
         {
             yield return null;
         }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ixrovel.Mvc;
-using Log = Ixrovel.Debugger;
 using Ixrovel;
 
 /// <summary>

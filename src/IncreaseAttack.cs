@@ -1,4 +1,5 @@
 using UnityEngine;
+using Ixrovel.SymphonicPuzzle;
 
 /// <summary>
 /// Timed attack boost by a fraction of attack power, shown with a configurable effect prefab.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Ixrovel.SymphonicPuzzle;
 
 /// <summary>
 /// Timed boost that lengthens the combo timeout by a fixed number of seconds.

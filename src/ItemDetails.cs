@@ -1,4 +1,3 @@
-using Mvc.Impl;
 using System;
 using Ixrovel;
 

@@ -190,4 +190,15 @@ internal partial class LoveIsTruePowerState : IDeserialized, IEventListener
         return false;
     }
     #endregion
+
+    /// <summary>
+    /// Only damage from Recover stones reaches the enemy.
+    /// </summary>
+    private void OnlyHeartCanAttack(ref Damage damage, bool prediction)
+    {
+        if (damage.StoneType != StoneType.Recover)
+        {
+            damage = new Damage(0, damage.Genre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+        }
+    }
 }

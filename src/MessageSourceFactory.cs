@@ -9,7 +9,7 @@ public static class MessageSourceFactory {
         string targetFilePath = Keys.GetPatchI18nFilePath(filename, "en");
 	    if (System.IO.File.Exists(targetFilePath))
         {
-            return new PropertiesMessageSource(filename);
+            return new PropertiesMessageSource(targetFilePath);
         }
         else
         {

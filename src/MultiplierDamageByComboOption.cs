@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using EventManager = EventManagerExtensions;
 
 [SerializeAll]
 public class MultiplierDamageByComboOption : BaseBatonOption

@@ -76,8 +76,8 @@ public class Noise : BaseEnemySkill {
 			if(state.enemyDeath) break;
 			// Stones are only placed while the board is idle or the enemy is acting; in any other
 			// state the loop just waits a frame without using a retry.
-			if(gameController.currentState == GameController.GameState.Idle
-			|| gameController.currentState == GameController.GameState.EnemyAction) {
+			if(gameController.currentState.Equals(GameController.State.Idle)
+			|| gameController.currentState.Equals(GameController.State.Stunning)) {
 				// Rubbish left from an earlier cast is cleared once, on the first usable frame,
 				// before new stones are placed.
 				if(clearStone) {

@@ -101,4 +101,15 @@ public class NormalAttackCharacterAction : CharacterAction
 		}
 		return false;
 	}
+
+	/// <summary>
+	/// Rolls chance like the overload above and gives atk as damage of genre, raised on a critical
+	/// by floor(atk * criticalRate) the same way Execute does.
+	/// </summary>
+	public static bool CalculateCritical(int atk, float chance, float criticalRate, out Damage damage, Genre genre, int hit)
+	{
+		bool isCritical = CalculateCritical(chance);
+		damage = new Damage(isCritical ? atk + Mathf.FloorToInt((float)atk * criticalRate) : atk, genre, isCritical, hit);
+		return isCritical;
+	}
 }

@@ -122,4 +122,13 @@ public partial class OnlyLv3StoneCanAttackState : IDeserialized, IEventListener 
 			showConnectFX = false;			
 		}
 	}
+
+	/// <summary>
+	/// Only damage from third-level or Recover stones reaches the enemy.
+	/// </summary>
+	void SpecialDamageFilter(ref Damage damage, bool prediction) {
+		if(damage.StoneLevel != StoneLevel.Third && damage.StoneType != StoneType.Recover) {
+			damage = new Damage(0, damage.Genre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+		}
+	}
 }

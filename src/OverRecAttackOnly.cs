@@ -93,7 +93,7 @@ public partial class OverRecAttackOnlyState : IDeserialized, IEventListener {
 							recover = (recover + gameContext.PlayerData.Hp) - gameContext.PlayerData.MaxHp;
 							// Damage carries the stone's type and level so damage filters can tell
 							// it apart.
-							var damage = new Puzzle.Character.Damage(recover, Genre.None, false, 1, false, info.stoneGroup.Type, info.stoneGroup.Level);
+							var damage = new Damage(recover, Genre.None, false, 1, false, info.stoneGroup.Type, info.stoneGroup.Level);
 							gameContext.EnemyData.TakeDamage(damage);
 						}
 					}
@@ -110,5 +110,14 @@ public partial class OverRecAttackOnlyState : IDeserialized, IEventListener {
         EventManager.instance.AddListener(this, Events.SilencePassiveSkillActive);
         EventManager.instance.AddListener(this, Events.SilencePassiveSkillInActive);
 		EventManager.instance.AddListener(this, Events.Stones_Combined);
+	}
+
+	/// <summary>
+	/// Only damage from Recover stones reaches the enemy.
+	/// </summary>
+	private void OnlyHeartCanAttack(ref Damage damage, bool prediction) {
+		if(damage.StoneType != StoneType.Recover) {
+			damage = new Damage(0, damage.Genre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+		}
 	}
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DRALEVO.Data;
 
 /// <summary>
 /// Per-enemy state that turns the enemy's attack into a direct hit worth a share of the player's

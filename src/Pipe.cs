@@ -1,7 +1,5 @@
 using UnityEngine;
-using BestHTTP;
 using UnityEngine.SocialPlatforms;
-using Facebook.MiniJSON;
 
 public class Pipe : BaseMonoBehaviour, IEventListener {
 	private TweenScale tweenScale;

@@ -330,4 +330,21 @@ public partial class RandomGenreState : IDeserialized, IEventListener
                 return Genre.None;
         }
     }
+
+    /// <summary>
+    /// A hit that would kill the enemy without a genre that wins against its current one leaves
+    /// it at 1 HP, and the enemy heals to full 0.3 seconds later.
+    /// </summary>
+    private void CheckIfEnemyDeath(ref Damage damage, bool prediction)
+    {
+        EnemyData enemyData = DataInitializer.Instance.GameContext.EnemyData;
+        if (damage.Value >= enemyData.Hp && enemyData.CheckGenreStatus(damage) == 0)
+        {
+            damage = new Damage(enemyData.Hp - 1, damage.Genre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+            if (!prediction)
+            {
+                EventManager.instance.StartCoroutine(DelayBeforeCure(enemyData));
+            }
+        }
+    }
 }

@@ -84,7 +84,7 @@ class RandomPercentTimeAction : IDeserialized, DelayedAction, IEventListener
                 // created on init and not in the constructor.
                 if (skillType == RandomPercentTimeOption.SkillType.MiniShock)
                 {
-                    shockAction = new ShockAction(time,Effect_Name,"Tube_electric");
+                    shockAction = new ShockAction(time,Effect_Name,"Tube_electric", null);
                     Debug.Log("Create Option Skill ShockAction MiniShock :");
                 }
                 break;

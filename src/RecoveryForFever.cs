@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Com.ZalviVo.Scripts.Repositories;
 using UnityEngine;
 
 [SerializeAll]

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Com.ZalviVo.Scripts.Repositories;
 using System;
 
 [SerializeAll]

@@ -1,8 +1,5 @@
 using CodeStage.AntiCheat.ObscuredTypes;
 using Common.Cryptography;
-using Common.Json;
-using Common.Log;
-using Common.Util;
 using SimpleJSON;
 using System;
 using System.Collections;

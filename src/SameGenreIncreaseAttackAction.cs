@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Ixrovel.Stones;
 
 [SerializeAll]
 public partial class SameGenreIncreaseAttackAction : CharacterAction, DelayedAction, IEventListener, IDeserialized
@@ -102,4 +101,15 @@ public partial class SameGenreIncreaseAttackAction : CharacterAction, DelayedAct
 		return false;
 	}
 	#endregion
+
+	/// <summary>
+	/// Damage of the caster's genre is raised by percent, floored: 100 at 0.2 gives 120.
+	/// </summary>
+	private void AttackDamageFilter(ref Damage damage, bool prediction)
+	{
+		if (damage.Genre == characterGenre)
+		{
+			damage = new Damage(damage.Value + Mathf.FloorToInt(damage.Value * percent), damage.Genre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+		}
+	}
 }

@@ -5,8 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
 using CodeStage.AntiCheat.ObscuredTypes;
-using DeviceDB;
-using DeviceDB.Serialization;
 using SimpleJSON;
 using UnityEngine;
 using DateTime = System.DateTime;
@@ -428,7 +426,7 @@ public class SceneLoader : DynamicSingleton<SceneLoader>, IEventListener {
 
         // The excluded stone type is removed from the chances before any passive skill runs, so
         // later effects cannot bring it back via this table.
-        if (SelectedStage.ExcludeType != StoneType.NONE) {
+        if (SelectedStage.ExcludeType != ExcludeType.None) {
             StoneType stoneType = EnumHelper.Parse<StoneType>(SelectedStage.ExcludeType.ToString());
             gameDataBuilder.Chances.Remove(stoneType);
         }

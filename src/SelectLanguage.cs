@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using Neko;
-using Neko.Commons;
 
 /// <summary>
 /// One selectable language tile; isActive marks the tile currently chosen, and at most one tile is

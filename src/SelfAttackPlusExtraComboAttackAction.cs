@@ -1,4 +1,3 @@
-using Ixrovel.Stones;
 using System.Collections.Generic;
 using System;
 using UnityEngine;
@@ -151,4 +150,18 @@ public partial class SelfAttackPlusExtraComboAttackAction : CharacterAction, Del
 		return null;
 	}
 
+
+	/// <summary>
+	/// While the hits last, damage of the caster's genre gains 1 % per combo, floored: 100 at
+	/// combo 20 gives 120.
+	/// </summary>
+	private void AttackDamageFilter(ref Damage damage, bool prediction)
+	{
+		Character character = GetCharacter();
+		if (character != null && damage.Genre == character.Genre)
+		{
+			int combo = Singleton<DataInitializer>.Instance.GameContext.GameData.Combo;
+			damage = new Damage(damage.Value + Mathf.FloorToInt(damage.Value * combo / 100f), damage.Genre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+		}
+	}
 }

@@ -38,8 +38,7 @@ public class Shield : BaseEnemyPassvieSkill
 		// sequences start at 1.
 		sequence = generateSequence = generateSequence + 1;
 
-        // A missing "percent" is only logged and percent stays zero. ShieldState keeps percent but
-        // none of its shown code reads it.
+        // A missing "percent" is only logged and percent stays zero.
         if (!context.TryGet("percent", out percent)) {
 			SkillContext.LogParameterMissing ("percent");
 		}
@@ -196,5 +195,16 @@ partial class ShieldState : IDeserialized, IEventListener {
         // back on load.
         Shield.SKILLLOGO = this.skillLogo;
         EventManager.instance.AddListener(this, Events.Data_Initialized);
+    }
+
+    /// <summary>
+    /// Cuts this enemy's damage by percent (rounded up) while the shield is not silenced; critical
+    /// hits pass unless blockCritical is set.
+    /// </summary>
+    private void DamageFilter(ref Damage damage, bool prediction) {
+        EnemyData enemyData = gameContext.EnemyData;
+        if (!isSkillSilence && enemyData.IsReady && enemyData.Enemy.Id == enemyId && (blockCritical || !damage.IsCritical)) {
+            damage = new Damage(damage.Value - Mathf.CeilToInt(percent * damage.Value), damage.Genre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+        }
     }
 }

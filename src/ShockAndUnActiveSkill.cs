@@ -1,4 +1,5 @@
 using UnityEngine;
+using Ixrovel.SymphonicPuzzle;
 
 public class ShockAndUnActiveSkill : BaseCharacterSkill,DurationSkill {
 	public const string STATE_KEY = "ShockAndUnActiveSkill";

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using Ixrovel.Stones;
 
 [SerializeAll]
 public class ShockAndUnActiveSkillState : CharacterAction, IEventListener,IDeserialized {

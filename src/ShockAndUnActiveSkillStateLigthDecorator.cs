@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Ixrovel.Stones;
 
 [SerializeAll]
 internal class ShockAndUnActiveSkillStateLigthDecorator : ShockAndUnActiveSkillState {

@@ -1,4 +1,3 @@
-using Friflon.Json;
 
 [SerializeAll]
 public class SideStoryStage : BaseStage, IDeserialized {

@@ -109,7 +109,7 @@ public class SilencePassiveAction : CharacterAction, DelayedAction, SkillCharact
 
 	public bool HandleEvent(IEvent evt)
 	{
-		Events evtName = Ixrovel.Enums.EnumHelper.Parse<Events>(evt.GetName());
+		Events evtName = EnumHelper.Parse<Events>(evt.GetName());
 		switch (evtName) {
 		case Events.Data_Initialized:
 			// The effect object is not saved, so it is recreated after a load only if the silence

@@ -1,4 +1,3 @@
-using Com.ZalviVo.Scripts.Repositories;
 using UnityEngine;
 
 [SerializeAll]

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Ec;
-using Line.System.Serialize;
 
 /// <summary>
 /// Indicator light for one band member in the tutorial scene; it raises its frame and shows a

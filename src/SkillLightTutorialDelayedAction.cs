@@ -1,6 +1,4 @@
 using System;
-using Line.System.Serialize;
-using Ec;
 using System.Collections;
 using UnityEngine;
 

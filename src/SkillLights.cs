@@ -1,6 +1,3 @@
-using Ec;
-using EnumeratedTypes;
-using Line.System.Serialize;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

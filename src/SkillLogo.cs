@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using Ec;
-using Line.System.Serialize;
 
 /// <summary>
 /// Pool of logo slots for showing skill icons. A logo that is already on screen gets refreshed

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Ec;
-using EnumeratedTypes;
 
 /// <summary>
 /// Particle effect that plays when an enemy is attacked and is wiped during the enemy's special

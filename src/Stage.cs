@@ -1,5 +1,4 @@
 using UnityEngine;
-using Friflon.Json;
 
 [SerializeAll]
 public class Stage : BaseStage, IDeserialized {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Unigram;
 
 [SerializeAll]
 public class Stone : IDeserialized, Combinable, IComparable<Stone> {

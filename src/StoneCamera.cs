@@ -1,6 +1,4 @@
 using UnityEngine;
-using EnumeratedTypes;
-using Ec;
 
 /// <summary>
 /// The stone camera is switched off while the game is paused and for good once the game is over.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Com.ZalviVo.Scripts.Repositories;
 using UnityEngine;
 
 [SerializeAll]

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SimpleJSON;
-using Friflon.Json;
 
 public class StoryConversation {
     public StoryConversation() {}

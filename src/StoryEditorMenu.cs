@@ -5,8 +5,6 @@ using System.Collections;
 using Ideafixxxer.CsvParser;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
-using Assets.Scripts.Common.DelegateManager.DetailRepositories;
-using Assets.Scripts.Model2.Masters.Entities;
 using UnityEngine;
 using System.Security.Cryptography;
 
@@ -52,9 +50,9 @@ public class StoryEditorMenu : BaseMonoBehaviour{
 
 	private BigScrollView bigScrollView;
 
-	private Dictionary<string,StageData> normalStages;
+	private Dictionary<string,Stage> normalStages;
 
-	private Dictionary<string,StageData> sideStages;
+	private Dictionary<string,SideStoryStage> sideStages;
 
 	private Dictionary<string,int> phantomKeyOrders;
 
@@ -73,8 +71,8 @@ public class StoryEditorMenu : BaseMonoBehaviour{
 		phantomKeyNames = new List<string>();
 		phantomKeyIds = new List<int>();
 		phantomKeyOrders = new Dictionary<string, int> ();
-		normalStages = new Dictionary<string, StageData> ();
-		sideStages = new Dictionary<string, StageData> ();
+		normalStages = new Dictionary<string, Stage> ();
+		sideStages = new Dictionary<string, SideStoryStage> ();
 		normalStageNames = new List<string> ();
 		sideStageNames = new List<string> ();
 	}
@@ -93,7 +91,7 @@ public class StoryEditorMenu : BaseMonoBehaviour{
 		{
 			if(StoryEditorService.IsInit)
 			{
-				foreach (StageData data in StoryEditorService.Stages) {
+				foreach (Stage data in StoryEditorService.Stages) {
 					normalStageNames.Add (data.Name);
 					// Dictionary.Add throws if two stages share a name, so stage names must be
 					// unique within each list.
@@ -104,7 +102,7 @@ public class StoryEditorMenu : BaseMonoBehaviour{
 				// Assumes at least one normal stage exists; an empty list makes items[0] throw.
 				stageSelectionPopUpList.value = stageSelectionPopUpList.items[0];
 				
-				foreach (StageData data in StoryEditorService.SideStoryStages) {
+				foreach (SideStoryStage data in StoryEditorService.SideStoryStages) {
 					sideStageNames.Add (data.Name);
 					sideStages.Add(data.Name,data);
 				}
@@ -372,7 +370,7 @@ public class StoryEditorMenu : BaseMonoBehaviour{
 					
 					if(addItemBar.rewardTypeSelection.value == "BATON_BOX")
 					{
-						_BatonBox batonBox = addItemBar.getBatonBoxDetail(addItemBar.rewardItemSelection.value);
+						BatonBoxDetails batonBox = addItemBar.getBatonBoxDetail(addItemBar.rewardItemSelection.value);
 						// int.Parse throws on an empty or non-numeric quantity field, which aborts
 						// the whole build.
 						BatonBoxReward batonBoxReward = new BatonBoxReward(batonBox,int.Parse(addItemBar.rewardQuantityInput.text));
@@ -380,13 +378,13 @@ public class StoryEditorMenu : BaseMonoBehaviour{
 					}
 					else if(addItemBar.rewardTypeSelection.value == "CHARACTER")
 					{
-						CharacterSelectionDetails character = addItemBar.getCharacterDetail(addItemBar.rewardItemSelection.value);
+						CharacterDetails character = addItemBar.getCharacterDetail(addItemBar.rewardItemSelection.value);
 						CharacterReward characterReward = new CharacterReward(character,int.Parse(addItemBar.rewardQuantityInput.text));
 						conversation.Messages[j].characterRewards.Add(characterReward);
 					}
 					else if(addItemBar.rewardTypeSelection.value == "ITEM")
 					{
-						ItemDetail item = addItemBar.getItemDetail(addItemBar.rewardItemSelection.value);
+						ItemDetails item = addItemBar.getItemDetail(addItemBar.rewardItemSelection.value);
 						ItemReward itemReward = new ItemReward(item,int.Parse(addItemBar.rewardQuantityInput.text));
 						conversation.Messages[j].itemRewards.Add(itemReward);
 					}
@@ -398,7 +396,7 @@ public class StoryEditorMenu : BaseMonoBehaviour{
 					}	
 					else if(addItemBar.rewardTypeSelection.value == "BATON")
 					{
-						_Baton baton = addItemBar.getBatonDetail(addItemBar.rewardItemSelection.value);
+						FixedBatonBox baton = addItemBar.getBatonDetail(addItemBar.rewardItemSelection.value);
 						BatonReward batonReward = new BatonReward(baton,int.Parse(addItemBar.rewardQuantityInput.text));
 						conversation.Messages[j].batonRewards.Add(batonReward);
 					}

@@ -1,4 +1,3 @@
-using Ec;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,4 @@
 using UnityEngine;
-using EnumeratedTypes;
-using Ec;
 
 /// <summary>
 /// The floor shakes when the player is hit and turns golden at fever step 4.

@@ -134,10 +134,10 @@ public class TheUnpass : BaseEnemySkill
                 break;
             }
 
-            // Picks only while play is live or a move is being prepared. In any other state it
+            // Picks only while the board is idle or stunned. In any other state it
             // waits a frame without using a retry, so the coroutine can last a long time.
-            if (gameController.currentState == GameState.Playing ||
-                gameController.currentState == GameState.PreparingNextMove)
+            if (gameController.currentState.Equals(GameController.State.Idle) ||
+                gameController.currentState.Equals(GameController.State.Stunning))
             {
                 int row = posibleRows[UnityEngine.Random.Range(0, posibleRows.Count)];
                 int column = posibleColumns[UnityEngine.Random.Range(0, posibleColumns.Count)];

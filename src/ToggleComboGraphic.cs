@@ -1,6 +1,4 @@
 using UnityEngine;
-using Ec;
-using EnumeratedTypes;
 
 /// <summary>
 /// Fades the combo display in when a combo starts and out when it drops to zero or the game ends.

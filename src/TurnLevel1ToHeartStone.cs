@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ixrovel.Stones;
 
 public class TurnLevel1ToHeartStone : BaseCharacterSkill {
 	public const string EFFECT_PREFAB = "Wonder_girl";

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Ixrovel.Stones;
 
 
 public class TurnLevel1ToHeartStoneAction : CharacterAction, SkillCharacterAction
@@ -68,9 +67,9 @@ public class TurnLevel1ToHeartStoneAction : CharacterAction, SkillCharacterActio
 
 		while (level1Stones.Count >0 && amount > 0 && retrys < maxRetrys) {
 			var state = gameController.currentState;
-			// Conversions happen only in Recover or Playing states; otherwise the loop waits a
+			// Conversions happen only while the board is idle or stunned; otherwise the loop waits a
 			// frame without using a retry.
-			if(  state == GameState.Recover || state == GameState.Playing )
+			if(  state.Equals(GameController.State.Stunning) || state.Equals(GameController.State.Idle) )
 			{
 				int index = UnityEngine.Random.Range(0,level1Stones.Count);
 				int row = level1Stones[index].RowIndex;

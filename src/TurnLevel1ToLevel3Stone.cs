@@ -69,9 +69,9 @@ public class TurnLevel1ToLevel3StoneAction : CharacterAction, SkillCharacterActi
 
 		while (level1Stones.Count > 0 && (amount > 0 && retrys < maxRetrys))
 		{
-			// Only acts while the board is idle or resolving passives; in any other state the
+			// Only acts while the board is idle or stunned; in any other state the
 			// frame passes without counting a retry.
-			if (gameController.currentState == GameController.State.Idle || gameController.currentState == GameController.State.PassiveSkill)
+			if (gameController.currentState.Equals(GameController.State.Idle) || gameController.currentState.Equals(GameController.State.Stunning))
 			{
                 int randomIndex = UnityEngine.Random.Range(0, level1Stones.Count);
                 int row = level1Stones[randomIndex].RowIndex;

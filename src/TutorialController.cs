@@ -1671,8 +1671,9 @@ public class TutorialController : StateMachineBehaviourEx, IEventListener
                 }
 
                 // Conversation 8, line 1 is the combine segment. Input is on until the controller
-                // enters Combine_Attack and then goes back to Idle. MinCombToAttack is then raised
-                // to 20 and time is frozen for the dialogue that follows.
+                // enters WaitingCombineAndDestroyAnimation and then goes back to Idle.
+                // MinCombToAttack is then raised to 20 and time is frozen for the dialogue that
+                // follows.
                 if (i == 8 && j == 1)
                 {
                     finished = false;
@@ -1699,11 +1700,11 @@ public class TutorialController : StateMachineBehaviourEx, IEventListener
                     gameContext.PlayerData.ExtraStonesForSkillLevel1 = 20;
                     gameContext.PlayerData.ExtraStonesForSkillLevel2 = 20;
 
-                    // Watching for Combine_Attack first and then Idle makes sure the whole combine
-                    // attack has finished before the dialogue takes over again.
+                    // Watching for WaitingCombineAndDestroyAnimation first and then Idle makes sure
+                    // the whole combine attack has finished before the dialogue takes over again.
                     while (!didCombine)
                     {
-                        if ((GameController.State)gameController.currentState == GameController.State.Combine_Attack)
+                        if ((GameController.State)gameController.currentState == GameController.State.WaitingCombineAndDestroyAnimation)
                         {
                             didCombine = true;
                         }

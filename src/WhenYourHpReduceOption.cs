@@ -64,4 +64,15 @@ partial class WhenYourHpReduceAction : IDeserialized, IEventListener
         // Listeners are not saved, so a loaded action subscribes again here.
         EventManager.instance.AddListener(this, Events.Data_Initialized);
     }
+
+    /// <summary>
+    /// Raises the band's damage by attackPercent times the share of HP lost, floored: 100 at 0.5
+    /// with half the HP left gives 125.
+    /// </summary>
+    private void AttackDamageFilter(ref Damage damage, bool prediction)
+    {
+        PlayerData playerData = Singleton<DataInitializer>.Instance.GameContext.PlayerData;
+        int bonus = Mathf.FloorToInt(damage.Value * attackPercent * (1f - playerData.HpPercent));
+        damage = new Damage(damage.Value + bonus, damage.Genre, damage.IsCritical, damage.Hit, damage.DirectDamage, damage.StoneType, damage.StoneLevel);
+    }
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ec;
 
 /// <summary>
 /// Holds references to the three aura particle systems, set in the inspector.

@@ -1,5 +1,3 @@
-using Ixrovel.Event;
-using Ixrovel.Storable;
 using UnityEngine;
 
 namespace Ixrovel.SymphonicPuzzle

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Ixrovel.Storable;
-using Ixrovel.Event;
 using System.Collections.Generic;
 
 namespace Ixrovel.SymphonicPuzzle

@@ -1,4 +1,3 @@
-using Ixrovel.Storable;
 using System;
 using UnityEngine;
 

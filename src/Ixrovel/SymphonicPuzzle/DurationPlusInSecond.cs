@@ -1,7 +1,4 @@
-using Ixrovel.Storable;
-using Ixrovel.Resource;
 using UnityEngine;
-using Ixrovel.Event;
 using System.Collections.Generic;
 
 namespace Ixrovel.SymphonicPuzzle

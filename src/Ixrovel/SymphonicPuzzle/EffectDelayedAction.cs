@@ -1,5 +1,3 @@
-using Ixrovel.Storable;
-using Ixrovel.Resource;
 using UnityEngine;
 
 namespace Ixrovel.SymphonicPuzzle

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Text.Json;
+using UnityEngine;
+
+/// <summary>
+/// The start's settings (host/settings.json): the port of the stand-in game server on 127.0.0.1, the keys
+/// that the Server and CacheManager prefabs carry as inspector values, and how many frames to run.
+/// </summary>
+public class HostSettings
+{
+    public int ServerPort { get; set; }
+    public string ServerSecret { get; set; }
+    public string ServerSalt { get; set; }
+    public string ServerIv { get; set; }
+    public string CachePassword { get; set; }
+    public string CacheIv { get; set; }
+    public int Frames { get; set; }
+
+    public static HostSettings Load(string path)
+    {
+        return JsonSerializer.Deserialize<HostSettings>(File.ReadAllText(path));
+    }
+}
+
+/// <summary>
+/// Plays the engine's part before the first scene: resets the stand-in engine on a data folder and on
+/// src/Resources, and registers the prefabs the game loads by name with their inspector values.
+/// </summary>
+public static class GameStart
+{
+    /// <summary>The repository's root: the first folder above this program that holds Game.sln.</summary>
+    public static string RepoRoot()
+    {
+        DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.sln")))
+        {
+            dir = dir.Parent;
+        }
+        return dir == null ? Directory.GetCurrentDirectory() : dir.FullName;
+    }
+
+    public static GameServerSettings ServerSettings(HostSettings settings)
+    {
+        return new GameServerSettings {
+            Secret = settings.ServerSecret,
+            Salt = settings.ServerSalt,
+            Iv = settings.ServerIv,
+            DataFolder = Path.Combine(RepoRoot(), "src", "PatchData")
+        };
+    }
+
+    /// <summary>Resets the engine and registers the prefabs "Server", "GameService", "PatchService" and
+    /// the other server-side services (pointed at serverUrl), "SceneLoader" and "CacheManager".</summary>
+    public static void Boot(string persistentDataPath, HostSettings settings, string serverUrl)
+    {
+        EngineHost.Reset(persistentDataPath, Path.Combine(RepoRoot(), "src", "Resources"));
+        ClientWiring.RegisterServerPrefabs(serverUrl, settings.ServerSecret, settings.ServerSalt, settings.ServerIv);
+
+        SceneLoader sceneLoader = EngineHost.NewPrefab("SceneLoader").AddComponent<SceneLoader>();
+        sceneLoader.patchScene = "Scenes/PatchScene";
+        sceneLoader.mainMapScene = "Scenes/MainMapScene";
+        sceneLoader.summaryScene = "Scenes/SummaryScene";
+        sceneLoader.startScene = "Scenes/StartScene";
+        sceneLoader.chooseCharacterScene = "Scenes/ChooseCharacterScene";
+        sceneLoader.selectLanguageScene = "Scenes/SelectLanguageScene";
+        sceneLoader.gameTutorialScene = "Scenes/GameTutorialScene";
+        sceneLoader.enableTutorial = true;
+
+        CacheManager cacheManager = EngineHost.NewPrefab("CacheManager").AddComponent<CacheManager>();
+        cacheManager.password = settings.CachePassword;
+        cacheManager.iv = settings.CacheIv;
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// A skill whose effect stacks; its state is kept in the game context under stateKey.
+/// </summary>
+public interface StackSkill
+{
+    void ResetAllStackEffectPos(string stateKey, int currentStack);
+
+    int GetCurrentStack(string stateKey);
+}
