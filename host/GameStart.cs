@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text.Json;
 using UnityEngine;
 
@@ -29,15 +30,17 @@ public class HostSettings
 /// </summary>
 public static class GameStart
 {
-    /// <summary>The repository's root: the first folder above this program that holds Game.sln.</summary>
+    /// <summary>The repository's root, as the build recorded it.</summary>
     public static string RepoRoot()
     {
-        DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.sln")))
+        foreach (AssemblyMetadataAttribute a in typeof(GameStart).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>())
         {
-            dir = dir.Parent;
+            if (a.Key == "RepoRoot")
+            {
+                return a.Value;
+            }
         }
-        return dir == null ? Directory.GetCurrentDirectory() : dir.FullName;
+        return Directory.GetCurrentDirectory();
     }
 
     public static GameServerSettings ServerSettings(HostSettings settings)
