@@ -54,7 +54,8 @@ public static class GameStart
     }
 
     /// <summary>Resets the engine and registers the prefabs "Server", "GameService", "PatchService" and
-    /// the other server-side services (pointed at serverUrl), "SceneLoader" and "CacheManager".</summary>
+    /// the other server-side services (pointed at serverUrl), "SceneLoader", "CacheManager" and the
+    /// singletons whose tables are inspector values.</summary>
     public static void Boot(string persistentDataPath, HostSettings settings, string serverUrl)
     {
         EngineHost.Reset(persistentDataPath, Path.Combine(RepoRoot(), "src", "Resources"));
@@ -73,5 +74,12 @@ public static class GameStart
         CacheManager cacheManager = EngineHost.NewPrefab("CacheManager").AddComponent<CacheManager>();
         cacheManager.password = settings.CachePassword;
         cacheManager.iv = settings.CacheIv;
+
+        // Tables that are inspector values on their prefabs: no quest items, one default theme a region.
+        EngineHost.NewPrefab("QuestItemManager").AddComponent<QuestItemManager>().questItemSets = new QuestItemSet[0];
+        EngineHost.NewPrefab("StageQuestItemSetter").AddComponent<StageQuestItemSetter>().stageQuestItems = new StageQuestItem[0];
+        AlternativeBgmRepositoryHolder bgms = EngineHost.NewPrefab("AlternativeBgmRepositoryHolder").AddComponent<AlternativeBgmRepositoryHolder>();
+        bgms.defaultBmgs = Array.ConvertAll((Region[])Enum.GetValues(typeof(Region)),
+            region => new DefaultBgmMapping { region = region, name = region.ToString(), resource = "Themes/" + region });
     }
 }

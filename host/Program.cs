@@ -1,10 +1,11 @@
 using System;
 using System.IO;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The start: runs the stand-in game server on this machine, plays the engine's part (GameStart.Boot),
-/// creates the first scene's object, CheckGameState, and runs frames, printing the game's log and
+/// creates the first scene's objects, StatisticsService and CheckGameState, and runs frames, printing the game's log and
 /// how far its start-up got. Optional argument: the data folder (default host/run under the repo).
 /// </summary>
 public static class Program
@@ -22,6 +23,8 @@ public static class Program
             GameStart.Boot(dataPath, settings, server.BaseUrl);
             Console.WriteLine("[host] data folder " + dataPath);
 
+            // The first scene's objects.
+            Object.Instantiate(Resources.Load<GameObject>("StatisticsService"));
             new GameObject("CheckGameState").AddComponent<CheckGameState>();
 
             string lastScene = null;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 /// <summary>
 /// Common stage data; the chapter is not serialized and must be restored by the owner.
 /// </summary>
@@ -17,6 +19,11 @@ public abstract class BaseStage : IStage
     protected ExcludeType mExcludeType;
     protected int mRounds;
     protected int mFixedCost;
+
+    /// <summary>
+    /// The enemy of each round, in order; only the story editor's stage lists fill it.
+    /// </summary>
+    public List<int> PhantomKeys { get; set; }
 
     public abstract bool IsCurrentStage(UserProgress userProgress);
 

@@ -65,7 +65,7 @@ public class BgmController : Singleton<BgmController>, IEventListener {
 		string alterBgm = null;
 		// Alternative music applies only to regular stages; other stage types, or a missing asset,
 		// fall back to themeResource.
-		if (curStage != null && curStage.StageType == StageType.Stage) {
+		if (curStage != null && curStage.StageType == StageType.Normal) {
 			// Only change bgm on Stage
 			if (!string.IsNullOrEmpty(
 				alterBgm = Player.GetSelectedAlternativeBgm(((Stage)curStage).Region))) {

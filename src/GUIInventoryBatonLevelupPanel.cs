@@ -1156,7 +1156,7 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 				PopupWindow.Layout _btnType = ((!isIngameTutorial) ? PopupWindow.Layout.OK_CANCEL : PopupWindow.Layout.OK_ONLY);
 				PopupWindow msg = PopupWindow.Show(mGrid.transform.root.gameObject, _btnType, true, true);
 				msg.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.levelup_conf_head);
-				msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.levelup_conf_head).Replace("{price}", currentBaton.LevelUpPrice.ToString("#,0"));
+				msg.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.levelup_conf_text).Replace("{price}", currentBaton.LevelUpPrice.ToString("#,0"));
 				// The choice is acted on only in onClosed, after the popup has finished closing.
 				// Clicks stay disabled from the confirm press until then.
 				msg.onSelected = delegate(bool ok)

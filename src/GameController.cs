@@ -716,9 +716,10 @@ public class GameController : StateMachineBehaviourEx, IEventListener
                 this.gcState = this.gameContext.GetValue<GameControllerState>(GameController.STATE_KEY);
                 if (this.gcState == null)
                 {
-                    this.currentState = GameController.State.NextEnemy;
+                    // The state exists before NextEnemy is entered, since entering reads it.
                     this.gcState = new GameControllerState();
                     this.gameContext.SetValue(GameController.STATE_KEY, gcState);
+                    this.currentState = GameController.State.NextEnemy;
                 }
                 else if (this.gcState.currentState.Equals(GameController.State.Initializing) || this.gcState.currentState.Equals(GameController.State.NextEnemy))
                 {

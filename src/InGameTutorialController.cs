@@ -2931,7 +2931,7 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
     /// </summary>
     private void OnCheckDidEnterStage4()
     {
-        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Story && 
+        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Normal && 
             ((Stage)sceneLoader.SelectedStage).Sequence == 4 &&
             sceneLoader.LoadingLevel == "SceneConfigs/Destra")
         {
@@ -3408,7 +3408,7 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
     /// </summary>
     private void OnCheckDidEnterStage8()
     {
-        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Story && 
+        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Normal && 
             ((Stage)sceneLoader.SelectedStage).Region == Region.Festa && 
             ((Stage)sceneLoader.SelectedStage).Sequence == 4 &&
             sceneLoader.LoadingLevel == "SceneConfigs/Festa")
@@ -3617,7 +3617,7 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
     /// </summary>
     private void OnCheckDidEnterStageTwelve()
     {
-        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Story &&
+        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Normal &&
             ((Stage)sceneLoader.SelectedStage).Region == Region.Heimlich && 
             ((Stage)sceneLoader.SelectedStage).Sequence == 4 &&
             sceneLoader.LoadingLevel.Equals("SceneConfigs/Heimlich"))
@@ -3849,7 +3849,7 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
     /// </summary>
     private void OnCheckDidEnterStage13()
     {
-        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Story && 
+        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Normal && 
             ((Stage)sceneLoader.SelectedStage).Region == Region.Glanzend && 
             ((Stage)sceneLoader.SelectedStage).Sequence == 1 &&
             sceneLoader.LoadingLevel == "SceneConfigs/Glanzend")
@@ -4562,7 +4562,7 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
     /// </summary>
     private void OnCheckDidEnterStage16()
     {
-        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Story && 
+        if (((Stage)sceneLoader.SelectedStage).StageType == StageType.Normal && 
             ((Stage)sceneLoader.SelectedStage).Region == Region.Glanzend && 
             ((Stage)sceneLoader.SelectedStage).Sequence == 4 &&
             sceneLoader.LoadingLevel == "SceneConfigs/Glanzend")

@@ -1061,7 +1061,7 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 		string relativeUrl = Server.GetRelativeUrl(getFriendRequestsUrl);
 		Execute(relativeUrl, data, delegate(string error, JSONNode data2)
 		{
-			callback(error, data2["friendRequests"]);
+			callback(error, error == null ? data2["friendRequests"] : null);
 		});
 	}
 

@@ -12,6 +12,4 @@ public enum StageType
 	WorldBoss,
 	Debug,
 	GameTutorial,
-	Story,
-	Stage,
 }

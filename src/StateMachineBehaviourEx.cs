@@ -18,6 +18,7 @@ public class StateMachineBehaviourEx : BaseMonoBehaviour
 
     /// <summary>
     /// Any enum value; null until the first state is set. Setting the same state again re-enters it.
+    /// Setting it ends any pending Call, so a later Return of the called state does nothing.
     /// </summary>
     public object currentState
     {
@@ -28,6 +29,7 @@ public class StateMachineBehaviourEx : BaseMonoBehaviour
         set
         {
             InvokeStateMethod("ExitState", null);
+            callers.Clear();
             Enter(value);
         }
     }

@@ -10,6 +10,12 @@ using SimpleJSON;
 /// conversation a line, encrypted like every patch file), which it loads and saves per stage.
 /// </summary>
 public static class StoryEditorService {
+	/// <summary>
+	/// Each stage's enemies, one row a stage: id, then the enemy ids of its rounds in order, comma-separated.
+	/// </summary>
+	public const string stageEnemiesFilename = "StageEnemies";
+	public const string sideStoryStageEnemiesFilename = "SideStoryStageEnemies";
+
 	private static List<Stage> stages;
 	private static List<SideStoryStage> sideStoryStages;
 	private static Dictionary<int, FixedBatonBox> fixedBatonBoxes;
@@ -88,14 +94,28 @@ public static class StoryEditorService {
 		}
 		StageRepository stageRepository = new FlatFileStageRepository();
 		stages = new List<Stage>();
+		Dictionary<int, List<int>> enemies = ReadEnemies(stageEnemiesFilename);
 		foreach (FieldSet row in Player.ParseEncryptedFile(Keys.GetPathFilePath(FlatFileStageRepository.stageDetailsFilename), 10)) {
-			stages.Add(stageRepository.FindById(row.GetInt(0)));
+			Stage stage = stageRepository.FindById(row.GetInt(0));
+			stage.PhantomKeys = enemies[stage.Id];
+			stages.Add(stage);
 		}
 		SideStoryStageRepository sideStoryRepository = new FlatFileSideStoryStageRepository();
 		sideStoryStages = new List<SideStoryStage>();
+		enemies = ReadEnemies(sideStoryStageEnemiesFilename);
 		foreach (FieldSet row in Player.ParseEncryptedFile(Keys.GetPathFilePath(FlatFileSideStoryStageRepository.sideStoryStageDetailsFilename), 8)) {
-			sideStoryStages.Add(sideStoryRepository.FindSideStoryStageById(row.GetInt(0)));
+			SideStoryStage stage = sideStoryRepository.FindSideStoryStageById(row.GetInt(0));
+			stage.PhantomKeys = enemies[stage.Id];
+			sideStoryStages.Add(stage);
 		}
+	}
+
+	private static Dictionary<int, List<int>> ReadEnemies(string filename) {
+		var enemies = new Dictionary<int, List<int>>();
+		foreach (FieldSet row in Player.ParseEncryptedFile(Keys.GetPathFilePath(filename), 2)) {
+			enemies[row.GetInt(0)] = new List<int>(Array.ConvertAll(row.GetString(1).Split(','), int.Parse));
+		}
+		return enemies;
 	}
 
 	private static void Load(Func<List<StoryConversation>> find, Action<string, List<StoryConversation>> callback) {

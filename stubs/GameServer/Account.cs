@@ -98,6 +98,10 @@ public sealed partial class GameServer
         {
             user.Decks.Add(deck);
         }
+        foreach (JsonNode box in start["giftBoxes"].AsArray())
+        {
+            AddGiftBox(user, (string)box["type"], (int)box["itemId"], (int)box["number"]);
+        }
         users[user.UserId] = user;
         return Reply.Json(new JsonObject { ["userId"] = user.UserId });
     }
@@ -142,10 +146,7 @@ public sealed partial class GameServer
         return WithUser(request, user =>
         {
             int flags = request.Int("flags");
-            if (request.Has("tester"))
-            {
-                user.Tester = testers.Contains(user.UserId);
-            }
+            user.Tester = testers.Contains(user.UserId);
             JsonObject data = new JsonObject { ["serverTime"] = Now() };
             if ((flags & 0x0001) != 0)
             {
@@ -211,24 +212,23 @@ public sealed partial class GameServer
         });
     }
 
-    /// <summary>Once a day: the login chips; and the chips earned as others' featuring since the last claim.</summary>
+    /// <summary>Once a day: the login chips; and the chips earned as others' featuring since the last claim.
+    /// Both are sent on every sync, 0 when there is nothing, since the client keeps the last value sent.</summary>
     private void AddDailyReward(JsonObject data, UserState user)
     {
+        int chips = 0;
         if (user.LastDailyReward.Date < DateTime.UtcNow.Date)
         {
-            int chips = tables.ServerInt("rewards", "dailyChips");
+            chips = tables.ServerInt("rewards", "dailyChips");
             user.LastDailyReward = DateTime.UtcNow;
             user.LoginDaysCount++;
             user.Chips += chips;
-            data["rewardChips"] = chips;
             data["loginDaysCount"] = user.LoginDaysCount;
         }
-        if (user.PendingFeaturingPoint > 0)
-        {
-            data["featuringPoint"] = user.PendingFeaturingPoint;
-            user.Chips += user.PendingFeaturingPoint;
-            user.PendingFeaturingPoint = 0;
-        }
+        data["rewardChips"] = chips;
+        data["featuringPoint"] = user.PendingFeaturingPoint;
+        user.Chips += user.PendingFeaturingPoint;
+        user.PendingFeaturingPoint = 0;
     }
 
     private Reply UpdateUsername(Request request)
@@ -351,11 +351,8 @@ public sealed partial class GameServer
     {
         return WithUser(request, user =>
         {
-            if (user.RateUsRewarded)
-            {
-                return Reply.Error("ITEM_OUT_OF_STOCK");
-            }
-            int diamonds = tables.ServerInt("rewards", "rateUsDiamonds");
+            // Paid once; later asks get 0, which the result screen takes as already rewarded.
+            int diamonds = user.RateUsRewarded ? 0 : tables.ServerInt("rewards", "rateUsDiamonds");
             user.RateUsRewarded = true;
             user.Diamonds += diamonds;
             return Reply.Json(new JsonObject { ["diamonds"] = diamonds });

@@ -167,9 +167,9 @@ public sealed partial class GameServer
     }
 
     /// <summary>
-    /// One enemy a round, taken in turn from the card-drop enemies starting at the stage id; the last round
-    /// is the boss. Hit points and attack grow with the stage's place in the play order and with the round.
-    /// The world boss is the league's boss enemy.
+    /// One enemy a round, as the stage enemy tables list it (else taken in turn from the card-drop enemies
+    /// starting at the stage id); the last round is the boss. Hit points and attack grow with the stage's place
+    /// in the play order and with the round. The world boss is the league's boss enemy.
     /// </summary>
     private JsonArray Enemies(StageRow stage, int level, bool worldBoss)
     {
@@ -177,7 +177,7 @@ public sealed partial class GameServer
         JsonArray enemies = new JsonArray();
         for (int round = 1; round <= Math.Max(1, stage.Rounds); round++)
         {
-            int detailId = worldBoss ? stage.Id : pool[(stage.Id - 1 + round - 1) % pool.Count].Id;
+            int detailId = worldBoss ? stage.Id : stage.Enemies != null ? stage.Enemies[round - 1] : pool[(stage.Id - 1 + round - 1) % pool.Count].Id;
             JsonObject behaviour = new JsonObject { ["atk"] = 10 * level + 5 * round, ["cd"] = round == stage.Rounds ? 2.5 : 3.0 };
             JsonNode skill = tables.Server["enemySkills"].AsArray().FirstOrDefault(s => (int)s["enemy"] == detailId);
             if (skill != null)
@@ -312,29 +312,36 @@ public sealed partial class GameServer
         }
     }
 
-    /// <summary>Each level reached refills the stamina and raises its maximum and the reputation.</summary>
+    /// <summary>One entry per level the exp fills, then the level reached with the exp left (the result screen
+    /// counts up through them). Each level reached refills the stamina and raises its maximum and the reputation.</summary>
     private JsonArray UserExp(UserState user, int exp)
     {
         JsonArray levelUps = new JsonArray();
         user.Exp += exp;
         while (user.Exp >= user.NextLevelExp)
         {
+            levelUps.Add(UserLevel(user, user.NextLevelExp));
             user.Exp -= user.NextLevelExp;
             user.Level++;
             user.NextLevelExp = 100 * user.Level;
             user.MaxStamina++;
             user.Stamina = Math.Max(user.Stamina, user.MaxStamina);
             user.MaxReputation++;
-            levelUps.Add(new JsonObject
-            {
-                ["level"] = user.Level, ["exp"] = user.Exp, ["nextLevelExp"] = user.NextLevelExp, ["stamina"] = user.MaxStamina, ["reputation"] = user.MaxReputation
-            });
         }
+        levelUps.Add(UserLevel(user, user.Exp));
         return levelUps;
     }
 
-    /// <summary>One entry per level step, the last one holding the exp left; at the details' max level the
-    /// exp stops.</summary>
+    private static JsonObject UserLevel(UserState user, int exp)
+    {
+        return new JsonObject
+        {
+            ["level"] = user.Level, ["exp"] = exp, ["nextLevelExp"] = user.NextLevelExp, ["stamina"] = user.MaxStamina, ["reputation"] = user.MaxReputation
+        };
+    }
+
+    /// <summary>One entry per level the exp fills, the last one holding the level reached and the exp left; at
+    /// the details' max level the exp stops.</summary>
     private JsonArray CharacterExp(OwnedCharacter character, int exp)
     {
         int maxLevel = tables.Characters[character.DetailId].MaxLevel;
@@ -342,13 +349,10 @@ public sealed partial class GameServer
         character.Exp += exp;
         while (character.Level < maxLevel && character.Exp >= character.NextLevelExp)
         {
+            steps.Add(new JsonObject { ["level"] = character.Level, ["exp"] = character.NextLevelExp, ["nextLevelExp"] = character.NextLevelExp });
             character.Exp -= character.NextLevelExp;
             character.Level++;
             character.NextLevelExp = CharacterNextLevelExp(character.Level);
-            if (character.Level < maxLevel && character.Exp >= character.NextLevelExp)
-            {
-                steps.Add(new JsonObject { ["level"] = character.Level, ["exp"] = 0, ["nextLevelExp"] = character.NextLevelExp });
-            }
         }
         if (character.Level >= maxLevel)
         {
@@ -420,7 +424,7 @@ public sealed partial class GameServer
             {
                 return Reply.Error("GAME_SESSION_DOES_NOT_EXISTS");
             }
-            return Spend(user, tables.ServerInt("rules", "revivePrice"), () => Reply.Json(new JsonObject { ["diamonds"] = user.Diamonds }));
+            return Spend(user, tables.ServerInt("prices", "buyBackPrice"), () => Reply.Json(new JsonObject { ["diamonds"] = user.Diamonds }));
         });
     }
 

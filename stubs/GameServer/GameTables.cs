@@ -55,6 +55,8 @@ public sealed class StageRow
     public int GlobalSequence;
     /// <summary>The side story of a side-story stage.</summary>
     public int Owner;
+    /// <summary>The enemy of each round, from the stage enemy tables; null for stages they don't list.</summary>
+    public List<int> Enemies;
     public string ConfigResource;
 }
 
@@ -174,6 +176,7 @@ public sealed class GameTables
             Stages[stage.Id] = stage;
             stages.Add(new KeyValuePair<string[], StageRow>(row, stage));
         }
+        ReadEnemies(StoryEditorService.stageEnemiesFilename, Stages);
         List<int[]> regions = new List<int[]>();
         foreach (string[] row in Rows(FlatFileStageRepository.regionSequenceFilename))
         {
@@ -207,6 +210,15 @@ public sealed class GameTables
                 Id = Int(row[0]), Sequence = Int(row[2]), Stamina = Int(row[3]), Rounds = Int(row[6]), Owner = chapter[1],
                 GlobalSequence = chapter[0] * 100 + Int(row[2])
             };
+        }
+        ReadEnemies(StoryEditorService.sideStoryStageEnemiesFilename, SideStoryStages);
+    }
+
+    private void ReadEnemies(string name, Dictionary<int, StageRow> stages)
+    {
+        foreach (string[] row in Rows(name))
+        {
+            stages[Int(row[0])].Enemies = row[1].Split(',').Select(Int).ToList();
         }
     }
 

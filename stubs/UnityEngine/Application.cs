@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Application, Screen and SystemInfo (plain stand-in): a desktop player
-// (LinuxPlayer, not the editor); the paths are the folders EngineHost.Reset was given; the screen is a
-// fixed 1280x720.
+// (LinuxPlayer unless EngineHost.Platform says otherwise; not the editor); the paths are the folders
+// EngineHost.Reset was given; the screen is a fixed 1280x720.
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -28,6 +28,7 @@ namespace UnityEngine
         {
             persistentPath = persistentDataPath;
             resourcesPath = resourcesFolder;
+            platform = RuntimePlatform.LinuxPlayer;
             targetFrameRate = -1;
             runInBackground = false;
         }
@@ -48,10 +49,7 @@ namespace UnityEngine
             get { return string.IsNullOrEmpty(resourcesPath) ? "" : Path.GetDirectoryName(Path.GetFullPath(resourcesPath).TrimEnd('/', '\\')); }
         }
 
-        public static RuntimePlatform platform
-        {
-            get { return RuntimePlatform.LinuxPlayer; }
-        }
+        public static RuntimePlatform platform { get; internal set; } = RuntimePlatform.LinuxPlayer;
 
         public static bool isEditor
         {

@@ -98,6 +98,13 @@ namespace UnityEngine
             Resources.Register(resourcePath, asset);
         }
 
+        /// <summary>What Application.platform reports until the next Reset (LinuxPlayer after one).</summary>
+        public static RuntimePlatform Platform
+        {
+            get { return Application.platform; }
+            set { Application.platform = value; }
+        }
+
         /// <summary>Sends OnApplicationPause(paused) (or OnApplicationPause()) to every active behaviour.</summary>
         public static void SetApplicationPause(bool paused)
         {

@@ -22,6 +22,11 @@ namespace UnityEngine
             this.data = data;
         }
 
+        /// <summary>A text asset made at run time (Unity 2017's constructor); a host registers it with RegisterResource.</summary>
+        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text))
+        {
+        }
+
         public string text
         {
             get

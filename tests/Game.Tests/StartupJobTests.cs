@@ -1,0 +1,477 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using CodeStage.AntiCheat.ObscuredTypes;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Start-up jobs: CheckGameState's routes, the patch scene (server status, forced update, maintenance,
+    /// registration, patch download, the opening touch), binding another user, the main map load and its
+    /// entry popups, the daily box.
+    /// </summary>
+    public class StartupJobTests
+    {
+        [Fact]
+        public void BootRoutesToPatchDownloadsTheDataAndATouchOpensTheMainMap()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                // A player past the tutorial, not in a battle, goes to the patch scene; the stale inventory goes.
+                Player.Instance.IsPassTutorial = true;
+                GameStateManager.GameState = GameState.LoadingResult;
+                File.WriteAllText(Keys.PersistenceInventoryFilepath, "stale");
+                new GameObject("CheckGameState").AddComponent<CheckGameState>();
+                EngineHost.Step();
+                Assert.Equal("Scenes/PatchScene", DynamicSingleton<SceneLoader>.Instance.LoadingLevel);
+                Assert.False(File.Exists(Keys.PersistenceInventoryFilepath));
+
+                PatchManager patch = world.Patch();
+                Assert.Equal("1.0.0.1", ObscuredPrefs.GetString(Keys.PatchVersionKey));
+                string file = Path.Combine("Languages", "th", "6an5SXfGNovWMO");
+                Assert.Equal(File.ReadAllText(Path.Combine(GameStart.RepoRoot(), "src", "PatchData", file)),
+                    Player.DecryptFile(Path.Combine(Keys.PatchPath, file)));
+
+                patch.gameObject.AddComponent<AudioSource>();
+                OpeningGems gems = new GameObject("Gems").AddComponent<OpeningGems>();
+                gems.gameObject.AddComponent<AudioSource>();
+                gems.gemParticles = new GemParticle[0];
+                OpeningBackdrop backdrop = TestWorld.Child<UI2DSprite>(gems.gameObject, "Backdrop").gameObject.AddComponent<OpeningBackdrop>();
+                backdrop.fadeDuration = 1f;
+                EngineHost.Step();
+                Tap();
+                Assert.False(patch.touchToStart.activeSelf);
+                Assert.True(EngineHost.RunUntil(() => backdrop.GetComponent<UI2DSprite>().color.a >= 1f, 60));
+                Assert.True(EngineHost.RunUntil(() => DynamicSingleton<SceneLoader>.Instance.LoadingLevel == "Scenes/MainMapScene", 300));
+            }
+        }
+
+        [Fact]
+        public void TheMainMapLoadFetchesTodaysEventsAndSyncsThenTheHubOpensTheDailyBox()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                DataManager data = world.Data();
+                DynamicSingleton<SceneLoader>.Instance.LoadMainMapScene();
+                Assert.True(EngineHost.RunUntil(() => data.HaveAnnouncements, 600));
+                Assert.Equal(GameState.WorldMap, GameStateManager.GameState);
+                Assert.NotNull(data.DailyEvent);
+                Assert.Single(data.SeasonEvents);
+                Assert.Single(data.OneTimeEvents);
+                Assert.True(data.HaveChipsReward);
+                // The scene's prefabs would be instantiated now; there are no scene files here.
+                EngineHost.RunFrames(10);
+
+                // The map scene's hub and the head bar parts it finds, built as their prefabs would be.
+                GameObject map = new GameObject("MainMapUIRoot");
+                map.SetActive(false);
+                GUIHeadBarResult head = TestWorld.Child<GUIHeadBarResult>(map, "HeadBar");
+                head.usernameLabel = TestWorld.Child<UILabel>(map, "Username");
+                head.levelLabel = TestWorld.Child<UILabel>(map, "Level");
+                head.percentLabel = TestWorld.Child<UILabel>(map, "Percent");
+                head.coinLabel = TestWorld.Child<UILabel>(map, "Coins");
+                head.gemLabel = TestWorld.Child<UILabel>(map, "Gems");
+                head.expTubeSprite = TestWorld.Child<UISprite>(map, "Exp");
+                TestWorld.Child<GUIHeadDiscEvent>(map, "HeadDisc");
+                TestWorld.Child<GUIOnBackToMainmap>(map, "Home");
+                TestWorld.Child<ChartboostSDK.Chartboost>(map, "Chartboost");
+                GUIServiceBackgroundManager hub = map.AddComponent<GUIServiceBackgroundManager>();
+                hub.guiMainRoot = map.transform;
+                hub.titlebarParent = map.transform;
+                hub.mainBgMusic = map.AddComponent<AudioSource>();
+                hub.mainmapBackgroundMainPanel = TestWorld.Child<GUIMainmapBackgroundMainPanel>(map, "Map");
+                hub.mainmapBackgroundMainPanel.regionIcons = new GUIMainmapBackgroundRegionIcon[0];
+                hub.mainmapDroperPrefab = EngineHost.NewPrefab("Dropper");
+                GUIMainMapDropper dropper = hub.mainmapDroperPrefab.AddComponent<GUIMainMapDropper>();
+                dropper.alphaValue = new GUIAlphaValue();
+                dropper.myTextureAlpha = TestWorld.Child<TweenAlpha>(hub.mainmapDroperPrefab, "Texture");
+                dropper.myTextureAlpha.gameObject.AddComponent<UIWidget>();
+                hub.pref = new GUIServiceBackgroundManager.InnerGuiPrefab();
+                DailyBoxPrefab(hub.pref.dailyBoxPath);
+                map.SetActive(true);
+
+                // The first entry popup: the daily box, with the day's announcement first.
+                WaitFor<GUIDailyAnnouncePanel>();
+                Assert.Equal(Player.Instance.Coins.ToString("#,0"), head.coinLabel.text);
+                Assert.True(hub.IsInitialized);
+
+                // The exit prompt (the head disc's back key): OK schedules the stamina notice and quits.
+                PopupPrefab();
+                hub.QuitPopup();
+                WaitForPopup().OnOk();
+                Assert.True(EngineHost.RunUntil(() => EngineHost.QuitRequested, 100));
+            }
+        }
+
+        [Fact]
+        public void RegisteringDropsTheOldInventoryAndBindingAnotherUserReEncryptsThePatch()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                File.WriteAllText(Keys.PersistenceInventoryFilepath, "another account");
+                Player.Instance.PlayerSex = Sex.Female;
+                world.Patch();
+                string first = Player.Instance.UserId;
+                Assert.False(string.IsNullOrEmpty(first));
+                Assert.False(File.Exists(Keys.PersistenceInventoryFilepath));
+
+                // The same account's id typed into the tester overlay on a device where another user registered.
+                Directory.Delete(Keys.PatchPath, true);
+                Player.Instance.UserId = "";
+                Player.Instance.PlayerSex = Sex.Male;
+                world.Patch();
+                Assert.NotEqual(first, Player.Instance.UserId);
+                DataManager data = world.Data();
+                Assert.Null(TestWorld.Await(done => data.BindNewUser(first, done)));
+                Assert.Equal(first, Player.Instance.UserId);
+                Assert.Equal(Sex.Female, Player.Instance.PlayerSex);
+                string file = "6an5SXfGNovWMO";
+                Assert.Equal(File.ReadAllText(Path.Combine(GameStart.RepoRoot(), "src", "PatchData", file)),
+                    Player.DecryptFile(Path.Combine(Keys.PatchPath, file)));
+            }
+        }
+
+        [Fact]
+        public void AnUnfinishedBattleIsOfferedWhileItsSessionLastsAndDroppedOtherwise()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                PopupPrefab();
+                new GameObject("UI Root").tag = "UIRoot";
+                Player.Instance.IsPassTutorial = true;
+                Player.Instance.IsFinishInGameTutorial = true;
+                GameStateManager.GameState = GameState.InBattle;
+                string save = Path.Combine(world.DataPath, Keys.GameContextFilename);
+                File.WriteAllText(save, "battle");
+                ObscuredPrefs.SetLong(Keys.GameSessionExpiredKey, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 60000);
+
+                new GameObject("CheckGameState").AddComponent<CheckGameState>();
+                PopupWindow resume = WaitForPopup();
+                Assert.Equal("BATTLE NOT OVER", resume.HeaderLabel);
+                resume.OnCancel();
+                Assert.True(EngineHost.RunUntil(() => DynamicSingleton<SceneLoader>.Instance.LoadingLevel == "Scenes/PatchScene", 100));
+                Assert.False(File.Exists(save));
+
+                // An expired session is dropped without asking.
+                EngineHost.RunFrames(10);
+                File.WriteAllText(save, "battle");
+                ObscuredPrefs.SetLong(Keys.GameSessionExpiredKey, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - 1);
+                new GameObject("CheckGameState").AddComponent<CheckGameState>();
+                EngineHost.RunFrames(2);
+                Assert.Null(UnityEngine.Object.FindObjectOfType<PopupWindow>());
+                Assert.False(File.Exists(save));
+            }
+        }
+
+        [Fact]
+        public void ServerStatusBlocksAnOutdatedAppAndHoldsMaintenanceUntilTheServerLetsThePlayerPass()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                PopupPrefab();
+                GameServerSettings server = ServerSettings(world.Server);
+                // The start touches SceneLoader first, which sets the numeric version comparison.
+                SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
+                server.ClientVersion = "1.0.100";
+                PatchManager patch = NewPatchManager();
+                PopupWindow update = WaitForPopup();
+                Assert.False(update.centerOkButton.gameObject.activeSelf || update.okButton.gameObject.activeSelf);
+                Assert.Equal("NEW VERSION", update.HeaderLabel);
+                Tap();
+                EngineHost.RunFrames(60);
+                Assert.True(string.IsNullOrEmpty(Player.Instance.UserId));
+                Assert.False(patch.touchToStart.activeSelf);
+                UnityEngine.Object.Destroy(patch.gameObject);
+
+                server.ClientVersion = "1.0.25";
+                UnityEngine.Object.Destroy(world.Patch().gameObject);
+                server.Maintenance = true;
+                patch = NewPatchManager();
+                PopupWindow maintenance = WaitForPopup();
+                Assert.Equal("THE SERVER IS UNDER MAINTENANCE.", maintenance.DescriptionLabel);
+                maintenance.OnOk();
+                Assert.True(EngineHost.RunUntil(() => maintenance == null, 100));
+                maintenance = WaitForPopup();
+                Assert.False(patch.touchToStart.activeSelf);
+
+                // The server lets this player pass; seven taps fetch that flag, OK asks again.
+                GameObject testerService = (GameObject)UnityEngine.Object.Instantiate(Resources.Load<GameObject>("RestfulTesterService"));
+                Assert.Null(TestWorld.Await(done => testerService.GetComponent<RestfulTesterService>().Register(Player.Instance.UserId, done)));
+                for (int i = 0; i < 7; i++)
+                {
+                    Tap();
+                }
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.IsPassMaintenanceMode, 300));
+                maintenance.OnOk();
+                Assert.True(EngineHost.RunUntil(() => patch.touchToStart.activeSelf, 300));
+
+                // A newer app on the server sends a map load back to the patch scene, its inventory dropped.
+                world.Data();
+                server.ClientVersion = "1.0.100";
+                loader.LoadMainMapScene();
+                Assert.True(EngineHost.RunUntil(() => loader.LoadingLevel == "Scenes/PatchScene", 300));
+                Assert.False(DynamicSingleton<DataManager>.InstanceExists);
+            }
+        }
+
+        [Fact]
+        public void APatchWritesAndDeletesOnlyInsideItsFolders()
+        {
+            using (TestWorld world = new TestWorld())
+            using (HttpListener patchServer = new HttpListener())
+            {
+                UnityEngine.Object.Destroy(world.Patch().gameObject);
+                string outside = Path.Combine(world.DataPath, "..", Path.GetFileName(world.DataPath) + "-victim");
+                File.WriteAllText(outside, "keep");
+                File.WriteAllText(Path.Combine(Keys.PatchPath, "old"), "old");
+
+                // A server that sends a patch with paths out of the folders.
+                TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                patchServer.Prefixes.Add(url + "/");
+                patchServer.Start();
+                string victim = "../" + Path.GetFileName(outside);
+                string summary = "{\"downloadUrl\":\"" + url + "/download\",\"patchVersion\":\"1.0.0.2\",\"patchLength\":2,\"commands\":["
+                    + "{\"filePath\":\"" + victim + "\",\"command\":\"Download\"},{\"filePath\":\"images/new.png\",\"command\":\"Download\"},"
+                    + "{\"filePath\":\"" + victim + "\",\"command\":\"Delete\"},{\"filePath\":\"patch/old\",\"command\":\"Delete\"}]}";
+                Server.Instance.baseUrl = url;
+                System.Threading.Tasks.Task.Run(() =>
+                {
+                    while (patchServer.IsListening)
+                    {
+                        HttpListenerContext context = patchServer.GetContext();
+                        string path = context.Request.Url.AbsolutePath;
+                        byte[] body = Encoding.UTF8.GetBytes(path == "/getServerStatus" ? "{\"status\":\"NEW_PATCH_AVAILABLE\",\"clientVersion\":\"1.0.25\"}"
+                            : path == "/getSummary" ? summary : "ok");
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                });
+
+                PatchManager patch = NewPatchManager();
+                Assert.True(EngineHost.RunUntil(() => patch.touchToStart.activeSelf, 600));
+                Assert.Equal("1.0.0.2", ObscuredPrefs.GetString(Keys.PatchVersionKey));
+                Assert.Equal("ok", File.ReadAllText(Path.Combine(Keys.PatchPath, "images", "new.png")));
+                Assert.False(File.Exists(Path.Combine(Keys.PatchPath, "old")));
+                Assert.Equal("keep", File.ReadAllText(outside));
+                Assert.False(File.Exists(Path.Combine(world.DataPath, Path.GetFileName(outside))));
+                File.Delete(outside);
+            }
+        }
+
+        [Fact]
+        public void TheDailyBoxShowsAnnouncementsThenRewardsThenTodaysEvents()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                DataManager data = world.Data();
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.DAILY_REWARD | GameDataFlags.ANNOUNCEMENTS, done)));
+                Assert.Null(TestWorld.Await(done => data.LoadDailyEvent(done)));
+                Assert.Null(TestWorld.Await(done => data.LoadSeasonEvents(done)));
+                Assert.Null(TestWorld.Await(done => data.LoadOneTimeEvents(done)));
+                GameObject uiRoot = new GameObject("UI Root");
+                GUIDailyBoxMainPanel box = FunctionBeta.CreatePrefab<GUIDailyBoxMainPanel>(DailyBoxPrefab("DailyBox"), uiRoot.transform);
+                bool toMainmap = false;
+                box.onCloseFinished = back => toMainmap = back;
+                box.FadeIn();
+
+                GUIDailyAnnouncePanel announce = WaitFor<GUIDailyAnnouncePanel>();
+                GUIDailyAnnounceImageContentBlog announcement = announce.GetComponentInChildren<GUIDailyAnnounceImageContentBlog>();
+                Assert.True(EngineHost.RunUntil(() => announcement.LoadImageFinished, 300));
+                Assert.Equal("WELCOME", announcement.titleLabel.text);
+                Assert.NotNull(announcement.profileImageTexture.mainTexture);
+                Press(announce.btnOk);
+
+                GUIDailyRewardPanel reward = WaitFor<GUIDailyRewardPanel>();
+                Assert.Equal(new[] { "Day 1", "Chips 1" }, Array.ConvertAll(reward.GetComponentsInChildren<GUIDailyRewardDescriptionBlog>(), row => row.descriptionLabel.text));
+                Press(reward.btnOk);
+
+                GUIDailyEventPanel events = WaitFor<GUIDailyEventPanel>();
+                Assert.Equal(new[] { "Daily Event", "Events" }, Array.ConvertAll(events.GetComponentsInChildren<GUIDailyEventBlog>(), row => row.titleLabel.text));
+                Press(events.btnOk);
+                Assert.True(EngineHost.RunUntil(() => box == null, 100));
+                Assert.True(toMainmap);
+
+                // Back on the map the same day, there is no reward to show again.
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.DAILY_REWARD, done)));
+                Assert.False(data.HaveChipsReward);
+            }
+        }
+
+        [Fact]
+        public void TodaysEventsComeFromTheCacheUntilMidnight()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                DataManager data = world.Data();
+                Assert.Null(TestWorld.Await(done => data.LoadSeasonEvents(done)));
+                // Kept until local midnight, unless the day's first or last hour leaves nothing worth keeping.
+                TimeSpan toMidnight = DateTime.Today.AddDays(1) - DateTime.Now;
+                bool kept = toMidnight.Hours >= 1 && toMidnight.Hours < 23;
+
+                world.Server.Stop();
+                data.SeasonEvents.Clear();
+                Assert.Equal(kept, TestWorld.Await(done => data.LoadSeasonEvents(done)) == null);
+                Assert.Equal(kept ? 1 : 0, data.SeasonEvents.Count);
+            }
+        }
+
+        private static T WaitFor<T>() where T : Component
+        {
+            T found = null;
+            Assert.True(EngineHost.RunUntil(() => (found = UnityEngine.Object.FindObjectOfType<T>()) != null, 300), "no " + typeof(T).Name);
+            return found;
+        }
+
+        /// <summary>An OK button of the daily panels, pressed once its panel has faded in (no hit tests here).</summary>
+        private static void Press(GUIOnMouse2dArea button)
+        {
+            EngineHost.RunFrames(30);
+            button.onMouseUpInArea();
+        }
+
+        /// <summary>The daily box prefab: its announcement, reward and event panels with their rows, and the
+        /// menu of localisation keys and the UI sounds they use.</summary>
+        private static GameObject DailyBoxPrefab(string path)
+        {
+            new GameObject("Sounds").AddComponent<GUIMainSound>();
+            // The menu's instance outlives an engine reset, so its keys are set on whichever one is loaded.
+            EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>();
+            LocalizeRuntimeMenu keys = LocalizeRuntimeMenu.Instance;
+            keys.announce_login_daily = "Day {day}";
+            keys.announce_chip_daily = "Chips {chip}";
+
+            GameObject announceRow = EngineHost.NewPrefab("AnnounceRow");
+            GUIDailyAnnounceImageContentBlog announce = announceRow.AddComponent<GUIDailyAnnounceImageContentBlog>();
+            announce.titleLabel = TestWorld.Child<UILabel>(announceRow, "Title");
+            announce.descriptionLabel = TestWorld.Child<UILabel>(announceRow, "Description");
+            announce.profileImageTexture = TestWorld.Child<UITexture>(announceRow, "Image");
+            announce.goldBarWidget = TestWorld.Child<UIWidget>(announceRow, "GoldBar");
+            GameObject rewardRow = EngineHost.NewPrefab("RewardRow");
+            GUIDailyRewardDescriptionBlog reward = rewardRow.AddComponent<GUIDailyRewardDescriptionBlog>();
+            reward.descriptionLabel = TestWorld.Child<UILabel>(rewardRow, "Description");
+            reward.goldBarWidget = TestWorld.Child<UIWidget>(rewardRow, "GoldBar");
+            GameObject eventRow = EngineHost.NewPrefab("EventRow");
+            GUIDailyEventBlog events = eventRow.AddComponent<GUIDailyEventBlog>();
+            events.titleLabel = TestWorld.Child<UILabel>(eventRow, "Title");
+            events.dailyContent = new GUIDailyEventBlog.InnerDailyEvent { descriptionLabel = TestWorld.Child<UILabel>(eventRow, "Daily") };
+            events.allEventContent = new GUIDailyEventBlog.InnerAllEvent { weekDescriptionLabel = TestWorld.Child<UILabel>(eventRow, "Week") };
+            events.allEventContent.timeDescriptionLabel = TestWorld.Child<UILabel>(eventRow, "Time");
+            foreach (GUIDailyEventBlog.InnerBaseContent content in new GUIDailyEventBlog.InnerBaseContent[] { events.dailyContent, events.allEventContent })
+            {
+                content.contentPanels = TestWorld.Child<Transform>(eventRow, "Content");
+                content.goldBarWidget = TestWorld.Child<UIWidget>(eventRow, "GoldBar");
+            }
+
+            GameObject box = EngineHost.NewPrefab(path);
+            GUIDailyBoxMainPanel panel = box.AddComponent<GUIDailyBoxMainPanel>();
+            panel.widgetPanels = box.transform;
+            panel.announcePanelPrefab = FadePanel<GUIDailyAnnouncePanel>("imageContentBlogPrefab", announceRow);
+            panel.rewardPanelPrefab = FadePanel<GUIDailyRewardPanel>("rewardDescriptionBlogPrefab", rewardRow);
+            panel.eventPanelPrefab = FadePanel<GUIDailyEventPanel>("dailyEventBlogPrefab", eventRow);
+            return box;
+        }
+
+        /// <summary>A daily panel prefab: scale and alpha tweens, a table in a scroll view, an OK button, the row prefab.</summary>
+        private static GameObject FadePanel<T>(string rowField, GameObject row) where T : Component
+        {
+            GameObject root = EngineHost.NewPrefab(typeof(T).Name);
+            T panel = root.AddComponent<T>();
+            TweenScale scaler = TestWorld.Child<TweenScale>(root, "Main");
+            scaler.gameObject.AddComponent<UIWidget>();
+            UIScrollView view = TestWorld.Child<UIScrollView>(scaler.gameObject, "Scroll");
+            view.verticalScrollBar = TestWorld.Child<UIScrollBar>(view.gameObject, "Bar");
+            GUIOnMouse2dArea ok = TestWorld.Child<GUIOnMouse2dArea>(root, "Ok");
+            ok.gameObject.AddComponent<UIWidget>();
+            ok.gameObject.AddComponent<TweenScale>();
+            foreach (var field in new (string, object)[] { ("mainScaler", scaler), ("mainAlpher", scaler.gameObject.AddComponent<TweenAlpha>()),
+                ("mainScaleVal", new GUIScaleValue()), ("mainAlphaVal", new GUIAlphaValue()), ("mTable", TestWorld.Child<UITable>(view.gameObject, "Table")),
+                ("btnOk", ok), (rowField, row) })
+            {
+                typeof(T).GetField(field.Item1).SetValue(panel, field.Item2);
+            }
+            return root;
+        }
+
+        private static GameServerSettings ServerSettings(GameServer server)
+        {
+            return (GameServerSettings)typeof(GameServer).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+        }
+
+        /// <summary>The patch scene's PatchManager, built as TestWorld.Patch builds it, left to run.</summary>
+        private static PatchManager NewPatchManager()
+        {
+            GameObject root = new GameObject("Patch");
+            root.SetActive(false);
+            PatchManager patch = root.AddComponent<PatchManager>();
+            patch.checking = TestWorld.Child<UIWidget>(root, "Checking");
+            patch.progressBar = TestWorld.Child<UIPanel>(root, "Progress");
+            patch.progressBar.baseClipRegion = new Vector4(0f, 0f, 100f, 10f);
+            patch.progressBarBg = TestWorld.Child<UIWidget>(root, "ProgressBg");
+            patch.percentLabel = TestWorld.Child<UILabel>(root, "Percent");
+            patch.clientPatchVersion = TestWorld.Child<UILabel>(root, "ClientPatch");
+            patch.currentPatchVersion = TestWorld.Child<UILabel>(root, "CurrentPatch");
+            patch.bundleVersion = TestWorld.Child<UILabel>(root, "Bundle");
+            patch.touchToStart = TestWorld.Child<Transform>(root, "TouchToStart").gameObject;
+            patch.touchToStart.SetActive(false);
+            patch.uiRoot = root;
+            root.SetActive(true);
+            return patch;
+        }
+
+        /// <summary>Registers the "PopupWindow" prefab with the parts PopupWindow.Show and its buttons use.</summary>
+        private static void PopupPrefab()
+        {
+            GameObject root = EngineHost.NewPrefab(PopupWindow.prefabResource);
+            root.AddComponent<UIPanel>();
+            root.AddComponent<AudioSource>();
+            PopupWindow popup = root.AddComponent<PopupWindow>();
+            popup.poses = new System.Collections.Generic.List<Vector3> { Vector3.zero, Vector3.zero };
+            popup.window = TestWorld.Child<TweenScale>(root, "Window");
+            popup.mainAlpher = popup.window.gameObject.AddComponent<TweenAlpha>();
+            popup.backdrop = TestWorld.Child<ScreenBackdrop>(root, "Backdrop");
+            popup.backdrop.gameObject.AddComponent<UIWidget>();
+            popup.backdrop.gameObject.AddComponent<TweenAlpha>();
+            popup.shadowObj = new GameObject("Shadow");
+            popup.shadowObj.transform.parent = root.transform;
+            popup.okButton = TestWorld.Child<UIWidget>(root, "Ok");
+            popup.centerOkButton = TestWorld.Child<UIWidget>(root, "CenterOk");
+            popup.cancelButton = TestWorld.Child<UIWidget>(root, "Cancel");
+            foreach (UIWidget button in new[] { popup.okButton, popup.centerOkButton, popup.cancelButton })
+            {
+                button.gameObject.AddComponent<TweenScale>();
+            }
+            popup.okLabel = TestWorld.Child<UILabel>(root, "OkLabel");
+            popup.centerOkLabel = TestWorld.Child<UILabel>(root, "CenterOkLabel");
+            popup.cancelLabel = TestWorld.Child<UILabel>(root, "CancelLabel");
+            popup.descriptionLabel = TestWorld.Child<UILabel>(root, "Description");
+            popup.headerLabel = TestWorld.Child<UILabel>(root, "Header");
+            popup.tweenScaleValue = new PopupWindow.InnerScaleValue();
+            popup.buttonScaleValue = new GUIPingpongScaleValue();
+            popup.mainAlphaVal = new GUIAlphaValue();
+        }
+
+        /// <summary>Steps until a popup window is open and returns it.</summary>
+        private static PopupWindow WaitForPopup()
+        {
+            PopupWindow popup = null;
+            Assert.True(EngineHost.RunUntil(() => (popup = UnityEngine.Object.FindObjectOfType<PopupWindow>()) != null, 300), "no popup");
+            return popup;
+        }
+
+        private static void Tap()
+        {
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
+        }
+    }
+}
