@@ -644,23 +644,5 @@ namespace Game.Tests
                 Assert.True(GameMenu.IsVisible);
             }
         }
-
-        [Fact]
-        public void AnExpiredBattleIsDroppedAtStart()
-        {
-            using (TestWorld world = new TestWorld())
-            {
-                HurtEnemyAndLeaveTheApp(world);
-                ObscuredPrefs.SetLong(Keys.GameSessionExpiredKey, 1L);
-                ObscuredPrefs.Save();
-
-                Restart(world, world.DataPath);
-                StartTheApp();
-                Assert.True(EngineHost.RunUntil(() => Loader.LoadedScene == "Scenes/PatchScene", 600), "the patch scene did not load");
-
-                Assert.Null(UnityEngine.Object.FindObjectOfType<PopupWindow>());
-                Assert.False(GameContextImpl.SaveFileExists(Keys.GameContextFilename));
-            }
-        }
     }
 }

@@ -22,14 +22,17 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                // A player past the tutorial, not in a battle, goes to the patch scene; the stale inventory goes.
+                // A player past the tutorial, not in a battle, goes to the patch scene; the stale inventory and battle go.
                 Player.Instance.IsPassTutorial = true;
                 GameStateManager.GameState = GameState.LoadingResult;
                 File.WriteAllText(Keys.PersistenceInventoryFilepath, "stale");
+                string save = Path.Combine(Application.persistentDataPath, Keys.GameContextFilename);
+                File.WriteAllText(save, "stale");
                 new GameObject("CheckGameState").AddComponent<CheckGameState>();
                 EngineHost.Step();
                 Assert.Equal("Scenes/PatchScene", DynamicSingleton<SceneLoader>.Instance.LoadingLevel);
                 Assert.False(File.Exists(Keys.PersistenceInventoryFilepath));
+                Assert.False(File.Exists(save));
 
                 PatchManager patch = world.Patch();
                 Assert.Equal("1.0.0.1", ObscuredPrefs.GetString(Keys.PatchVersionKey));

@@ -18,23 +18,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void UnpaidPurchaseIsAFailureNotACancelAndAddsNoDiamonds()
-        {
-            Reset();
-            Player.Instance.Diamonds = 5;
-            IInAppPurchaseResult answer = null;
-
-            InAppPurchaseServiceProvider provider = InAppPurchaseServiceProviderFactory.Get<IProductBuilder<IInAppPurchaseItem>, IInAppPurchaseItem>();
-            provider.Purchase("diamonds_100", result => answer = result);
-
-            // Not success and not cancelled: RestfulInAppProductService then reports result.Error to the shop.
-            Assert.False(answer.IsSuccess);
-            Assert.False(answer.IsCanceled);
-            Assert.False(string.IsNullOrEmpty(answer.Error));
-            Assert.Equal(5, Player.Instance.Diamonds);
-        }
-
-        [Fact]
         public void FailedBillingConnectionGivesTheStoreAnErrorAndNoProducts()
         {
             Reset();

@@ -57,22 +57,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APlayerPastTheTutorialStartsAtThePatchSceneWithoutTheStaleBattle()
-        {
-            using (TestWorld world = new TestWorld())
-            {
-                Player.Instance.IsPassTutorial = true;
-                string save = Path.Combine(Application.persistentDataPath, Keys.GameContextFilename);
-                File.WriteAllText(save, "stale");
-                new GameObject("CheckGameState").AddComponent<CheckGameState>();
-                EngineHost.RunFrames(3);
-                SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
-                Assert.Equal(loader.patchScene, loader.LoadingLevel);
-                Assert.False(File.Exists(save));
-            }
-        }
-
-        [Fact]
         public void AConversationTakesItsLinesInThePlayersLanguageOnce()
         {
             StoryConversation conversation = StoryConversation.FromJSON(
