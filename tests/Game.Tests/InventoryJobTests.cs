@@ -224,9 +224,41 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void EachKindOfSyncedItemGetsItsThumbnailFromThePatchImages()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                DataManager data = world.Data();
+                UserState user = ServerUser(world);
+                Give(user, new OwnedBaton { Id = 901, DetailId = 1 });
+                Give(user, new OwnedCharacter { Id = 801, DetailId = 4 });
+                Give(user, new OwnedPhantomKey { Id = 601, DetailId = 1, Level = 1, Durability = 2 });
+                user.Items[3] = new ItemSlot { Id = 701, ItemId = 3, Number = 1 };
+                Sync(data);
+
+                // As the inventory panels ask for them before building their slots.
+                Inventory inventory = data.Inventory;
+                SpriteProviderFactory factory = SpriteProviderFactory.Instance;
+                Assert.NotNull(Thumbnail<Character>(done => factory.GetSpriteProvider(inventory.FindAll(), done), inventory.FindById(801)));
+                Assert.NotNull(Thumbnail<Baton>(done => factory.GetSpriteProvider(inventory.FindAllBatons(), done), inventory.FindBatonById(901)));
+                Assert.NotNull(Thumbnail<PhantomKey>(done => factory.GetSpriteProvider(inventory.FindAllPhantomKeys(), done), inventory.FindPhantomKeyById(601)));
+                ItemDetails scroll = inventory.FindAllBatonLevelUpScrolls()[0].itemDetails;
+                Assert.NotNull(Thumbnail<ItemDetails>(done => factory.GetSpriteProvider(new List<ItemDetails> { scroll }, done), scroll));
+            }
+        }
+
         private static void Sync(DataManager data)
         {
             Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
+        }
+
+        private static Sprite Thumbnail<T>(System.Action<System.Action<SpriteProvider<T>>> load, T shown)
+        {
+            SpriteProvider<T> images = null;
+            load(provider => images = provider);
+            Assert.True(EngineHost.RunUntil(() => images != null, 300), "no sprites");
+            return images.GetSprite(shown);
         }
 
         /// <summary>As SceneLoader does before a battle: DataManager and the inventory object are destroyed;
