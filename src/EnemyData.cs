@@ -314,7 +314,7 @@ public class EnemyData
         EventManager.instance.QueueEvent(new BaseEvent(Events.Enemy_TakeDamage, damage));
         if (IsDeath)
         {
-            EventManager.instance.QueueEvent(new BaseEvent(Events.Enemy_Death, Enemy));
+            EventManager.instance.QueueEvent(new BaseEvent(Events.Enemy_Death, damage));
         }
         return damage;
     }

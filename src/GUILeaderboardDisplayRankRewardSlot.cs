@@ -1,7 +1,5 @@
 using System;
 
-using UnityEngine;
-
 /// <summary>
 /// Reward slot of one rank bracket, with a blinking flag while the player's rank lies inside the
 /// bracket; it can be clicked once allowed.

@@ -31,7 +31,7 @@ public class GUIMiscInventoryPanel : MonoBehaviour
 	private System.Action onInsideCloseFinished;
 	private List<TweenPosition> moveSlots = new List<TweenPosition>();
 
-	private enum Direction { Left = -850, Right = 850 }
+	private enum Direction { Right = 850 }
 	private Direction direction;
 
 	public void FadeIn()

@@ -11,6 +11,5 @@ public class GUIMoveOnceValue
     public float duration = 0.3f;
     public float delay;
     public AnimationCurve curve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-    public Vector3 from = Vector3.zero;
     public Vector3 to = Vector3.zero;
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using System.Collections.Generic;
 
 /// <summary>
 /// Option page listing the help topics; a topic opens the rules panel, which comes back here.

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System;
 
 /// <summary>
 /// Root of the options screen: builds the option menu on fade-in under widgetPanels and registers

@@ -63,7 +63,7 @@ internal class LastWordSilentAction : IDeserialized,DelayedAction, IEventListene
         {
             case Events.Data_Initialized:
                 // Rebuilds the effect after load, because the effect field is not saved.
-                effect = ShockWave.CreateEffect();
+                effect = LastWord.CreateEffect();
                 break;
         }
         return false;

@@ -566,7 +566,7 @@ public class PlayerData : IEnumerable<Character>
         {
             CharacterSkill candidate = character.Skill;
             if ((character.MusicianType != instrument && character.MusicianType != MusicalInstrument.Mystery) ||
-                candidate == null || candidate is CharacterPassiveSkill)
+                candidate == null)
             {
                 continue;
             }

@@ -4,6 +4,4 @@
 public interface StackSkill
 {
     void ResetAllStackEffectPos(string stateKey, int currentStack);
-
-    int GetCurrentStack(string stateKey);
 }

@@ -9,8 +9,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		int value;
 		public static implicit operator ObscuredInt(int v) { return new ObscuredInt { value = v }; }
 		public static implicit operator int(ObscuredInt v) { return v.value; }
-		public static ObscuredInt operator ++(ObscuredInt v) { return v.value + 1; }
-		public static ObscuredInt operator --(ObscuredInt v) { return v.value - 1; }
 		public override string ToString() { return value.ToString(); }
 	}
 

@@ -2,7 +2,6 @@
 // need (characters, enemies, batons, items, stages, events, products), read with the same columns as the
 // client's FlatFile repositories, and the server's own tables (ServerTables.json: starting values, prices,
 // which events run, enemy skills, store packs, announcements, the world boss league).
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -15,7 +14,6 @@ public sealed class CharacterRow
 {
     public int Id;
     public string Instrument;
-    public int Stars;
     public int MaxLevel;
     public int ParentId;
     public int Sell;
@@ -41,7 +39,6 @@ public sealed class BatonRow
 
 public sealed class ItemRow
 {
-    public int Id;
     public int Sell;
 }
 
@@ -105,7 +102,7 @@ public sealed class GameTables
         {
             Characters[Int(row[0])] = new CharacterRow
             {
-                Id = Int(row[0]), Instrument = row[3], Stars = Int(row[4]), MaxLevel = Int(row[5]), ParentId = Int(row[7]),
+                Id = Int(row[0]), Instrument = row[3], MaxLevel = Int(row[5]), ParentId = Int(row[7]),
                 Sell = Int(row[8]), EvolvePrice = Int(row[9]), CardDrop = Int(row[1]) <= 9999
             };
         }
@@ -127,7 +124,7 @@ public sealed class GameTables
         }
         foreach (string[] row in Rows(FlatFileItemDetailsRepository.filename))
         {
-            Items[Int(row[0])] = new ItemRow { Id = Int(row[0]), Sell = Int(row[5]) };
+            Items[Int(row[0])] = new ItemRow { Sell = Int(row[5]) };
         }
         foreach (string[] row in Rows(InMemoryInventory.BATON_LEVEL_UP_SCROLL_DETAILS_FILE))
         {
@@ -267,12 +264,6 @@ public sealed class GameTables
     public int ServerInt(string section, string name)
     {
         return (int)Server[section][name];
-    }
-
-    /// <summary>The stage after the last passed one in play order; null once all are passed.</summary>
-    public StageRow NextStage(int lastPassedGlobalSequence)
-    {
-        return Stages.Values.Where(s => s.GlobalSequence > lastPassedGlobalSequence).OrderBy(s => s.GlobalSequence).FirstOrDefault();
     }
 
     /// <summary>Non-empty lines of a plain data file.</summary>

@@ -7,12 +7,6 @@ public class BetterList<T> : IEnumerable<T>
     public T[] buffer = new T[0];
     public int size;
 
-    public T this[int i]
-    {
-        get { return buffer[i]; }
-        set { buffer[i] = value; }
-    }
-
     public void Add(T item)
     {
         if (size == buffer.Length) System.Array.Resize(ref buffer, size == 0 ? 8 : size * 2);
@@ -27,12 +21,6 @@ public class BetterList<T> : IEnumerable<T>
         System.Array.Copy(buffer, i + 1, buffer, i, size - i);
         buffer[size] = default(T);
         return true;
-    }
-
-    public void Clear()
-    {
-        size = 0;
-        System.Array.Clear(buffer, 0, buffer.Length);
     }
 
     public bool Contains(T item)

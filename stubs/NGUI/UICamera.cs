@@ -44,7 +44,7 @@ public class UIRoot : MonoBehaviour
 
 public class UIAnchor : MonoBehaviour
 {
-    public enum Side { BottomLeft, Left, TopLeft, Top, TopRight, Right, BottomRight, Bottom, Center }
+    public enum Side { BottomLeft, BottomRight, Center }
 
     public Camera uiCamera;
     public Side side = Side.Center;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class UIPanel : UIRect
 {
-    public enum RenderQueue { Automatic, StartAt, Explicit }
+    public enum RenderQueue { Automatic, StartAt }
 
     /// <summary>Every enabled panel.</summary>
     public static BetterList<UIPanel> list = new BetterList<UIPanel>();
@@ -32,8 +32,6 @@ public class UIPanel : UIRect
     public Vector2 clipOffset { get { return mClipOffset; } set { mClipOffset = value; } }
 
     public float width { get { return mClipping != UIDrawCall.Clipping.None ? mClipRange.z : Screen.width; } }
-
-    public float height { get { return mClipping != UIDrawCall.Clipping.None ? mClipRange.w : Screen.height; } }
 
     /// <summary>
     /// True unless the panel clips and the widget's rectangle lies wholly outside the clip region.
@@ -66,5 +64,5 @@ public class UIPanel : UIRect
 
 public class UIDrawCall : MonoBehaviour
 {
-    public enum Clipping { None = 0, AlphaClip = 2, SoftClip = 3, ConstrainButDontClip = 4 }
+    public enum Clipping { None = 0, AlphaClip = 2 }
 }

@@ -174,5 +174,4 @@ public class UIDragScrollView : MonoBehaviour
 
 public class UIDragObject : MonoBehaviour
 {
-    public Transform target;
 }

@@ -8,13 +8,9 @@ public abstract class UIRect : MonoBehaviour
     [System.Serializable]
     public class AnchorPoint
     {
-        public Transform target;
-        public float relative;
         public int absolute;
     }
 
-    public AnchorPoint leftAnchor = new AnchorPoint();
-    public AnchorPoint rightAnchor = new AnchorPoint();
     public AnchorPoint bottomAnchor = new AnchorPoint();
     public AnchorPoint topAnchor = new AnchorPoint();
 
@@ -154,7 +150,7 @@ public class UITexture : UIBasicSprite
 
 public class UILabel : UIWidget
 {
-    public enum Effect { None, Shadow, Outline }
+    public enum Effect { None, Shadow }
 
     [SerializeField] private string mText = "";
     [SerializeField] private Font mTrueTypeFont;

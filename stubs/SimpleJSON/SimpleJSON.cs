@@ -109,11 +109,6 @@ namespace SimpleJSON
 			get { return this as JSONArray; }
 		}
 
-		public virtual JSONClass AsObject
-		{
-			get { return this as JSONClass; }
-		}
-
 		/// <summary>Gives this node a new value; JSONData changes in place, a missing node is created.</summary>
 		internal virtual void Set(JSONData value)
 		{
@@ -465,11 +460,6 @@ namespace SimpleJSON
 		public override JSONArray AsArray
 		{
 			get { return Create(new JSONArray()); }
-		}
-
-		public override JSONClass AsObject
-		{
-			get { return Create(new JSONClass()); }
 		}
 	}
 

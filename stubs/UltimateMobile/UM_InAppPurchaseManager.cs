@@ -3,7 +3,6 @@
 // Purchase a purchase that did not succeed, neither of them cancelled by the user.
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 public class UM_InAppPurchaseManager : SA_Singleton<UM_InAppPurchaseManager>
 {
@@ -96,10 +95,7 @@ public class UM_IOSError
 /// <summary>StoreKit's transaction error codes.</summary>
 public enum IOSTransactionErrorCode
 {
-    SKErrorUnknown = 0,
-    SKErrorClientInvalid = 1,
     SKErrorPaymentCancelled = 2,
-    SKErrorPaymentInvalid = 3,
     SKErrorPaymentNotAllowed = 4
 }
 

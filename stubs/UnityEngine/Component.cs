@@ -61,11 +61,6 @@ namespace UnityEngine
             return owner.GetComponentInChildren<T>();
         }
 
-        public Component GetComponentInChildren(Type type)
-        {
-            return owner.GetComponentInChildren(type);
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return owner.GetComponentsInChildren<T>();

@@ -1,9 +1,7 @@
 // Not Unity API: EngineHost is the stand-in engine's hook for the host program (host/) and tests. It
 // plays the part of the Unity player: it resets the scene, registers prefabs and resources, drives
-// the frame loop (Step), feeds input and application pause, and exposes the log, the quit request,
-// the DontDestroyOnLoad list and the scene roots.
+// the frame loop (Step), feeds input and application pause, and exposes the log and the quit request.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -122,35 +120,10 @@ namespace UnityEngine
             Input.SetButton(button, pressed);
         }
 
-        public static void SetKey(KeyCode key, bool pressed)
-        {
-            Input.SetKey(key, pressed);
-        }
-
         /// <summary>The touches Input reports until the next call.</summary>
         public static void SetTouches(params Touch[] touches)
         {
             Input.SetTouches(touches);
-        }
-
-        /// <summary>Root objects passed to Object.DontDestroyOnLoad, in call order.</summary>
-        public static IList<GameObject> DontDestroyOnLoadObjects
-        {
-            get { return Engine.dontDestroyOnLoad.AsReadOnly(); }
-        }
-
-        /// <summary>The scene's root GameObjects (active or not), in creation order.</summary>
-        public static GameObject[] SceneRoots()
-        {
-            List<GameObject> roots = new List<GameObject>();
-            foreach (GameObject go in Engine.SceneObjects())
-            {
-                if (go.transform.parent == null)
-                {
-                    roots.Add(go);
-                }
-            }
-            return roots.ToArray();
         }
     }
 }

@@ -31,7 +31,7 @@ namespace UnityEngine
     public static class GUI
     {
         public static GUISkin skin { get; set; }
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static Matrix4x4 matrix { get; set; }
 
         public static bool Button(Rect position, string text)
         {

@@ -15,10 +15,6 @@ namespace UnityEngine
         readonly Transform ownTransform;
         string tagName = "Untagged";
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -217,29 +213,9 @@ namespace UnityEngine
             get { return GetComponent<Renderer>(); }
         }
 
-        public Collider collider
-        {
-            get { return GetComponent<Collider>(); }
-        }
-
-        public Collider2D collider2D
-        {
-            get { return GetComponent<Collider2D>(); }
-        }
-
         public ParticleSystem particleSystem
         {
             get { return GetComponent<ParticleSystem>(); }
-        }
-
-        public GUIText guiText
-        {
-            get { return GetComponent<GUIText>(); }
-        }
-
-        public GUITexture guiTexture
-        {
-            get { return GetComponent<GUITexture>(); }
         }
 
         /// <summary>The first active scene object with that name; "a/b" finds child b of an active a, "/a" a root only.</summary>

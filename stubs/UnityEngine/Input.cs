@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.Input, Touch, TouchPhase and KeyCode: nothing is read from a device;
-// the host sets the state through EngineHost (SetMousePosition, SetMouseButton, SetKey, SetTouches).
+// the host sets the state through EngineHost (SetMousePosition, SetMouseButton, SetTouches); no key is pressed.
 // "Down"/"Up" hold for the one frame (EngineHost.Step) after the change.
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -22,7 +21,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27
     }
 
@@ -31,8 +29,6 @@ namespace UnityEngine
         static readonly bool[] buttons = new bool[3];
         static readonly bool[] buttonsDown = new bool[3];
         static readonly bool[] buttonsUp = new bool[3];
-        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         static Touch[] currentTouches = new Touch[0];
 
         internal static void Reset()
@@ -41,8 +37,6 @@ namespace UnityEngine
             {
                 buttons[i] = buttonsDown[i] = buttonsUp[i] = false;
             }
-            keys.Clear();
-            keysDown.Clear();
             currentTouches = new Touch[0];
             mousePosition = Vector3.zero;
         }
@@ -53,7 +47,6 @@ namespace UnityEngine
             {
                 buttonsDown[i] = buttonsUp[i] = false;
             }
-            keysDown.Clear();
         }
 
         internal static void SetButton(int button, bool pressed)
@@ -62,22 +55,6 @@ namespace UnityEngine
             {
                 buttons[button] = pressed;
                 (pressed ? buttonsDown : buttonsUp)[button] = true;
-            }
-        }
-
-        internal static void SetKey(KeyCode key, bool pressed)
-        {
-            if (keys.Contains(key) != pressed)
-            {
-                if (pressed)
-                {
-                    keys.Add(key);
-                    keysDown.Add(key);
-                }
-                else
-                {
-                    keys.Remove(key);
-                }
             }
         }
 
@@ -108,14 +85,9 @@ namespace UnityEngine
             return button >= 0 && button < 3 && buttonsUp[button];
         }
 
-        public static bool GetKey(KeyCode key)
-        {
-            return keys.Contains(key);
-        }
-
         public static bool GetKeyDown(KeyCode key)
         {
-            return keysDown.Contains(key);
+            return false;
         }
 
         public static Touch[] touches

@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.MonoBehaviour (plain stand-in): the engine finds the message methods
 // (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationPause) by reflection
 // and calls them from the EngineHost frame loop; coroutines and Invoke run on the same loop.
-using System;
 using System.Collections;
 using System.Reflection;
 
@@ -20,11 +19,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine, null);
         }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
         public Coroutine StartCoroutine(string methodName, object value)
         {
             MethodInfo m = Messages.Find(GetType(), methodName, value == null ? 0 : 1)
@@ -41,11 +35,6 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine)
         {
             Coroutines.Stop(this, c => c.root == routine);
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            Coroutines.Stop(this, c => c == routine);
         }
 
         public void StopCoroutine(string methodName)

@@ -11,7 +11,6 @@ namespace UnityEngine
         public float time;
         public float duration = 5f;
         public bool loop = true;
-        public bool playOnAwake = true;
         public Color startColor = Color.white;
         public float startLifetime = 5f;
         public float startSize = 1f;

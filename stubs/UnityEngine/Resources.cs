@@ -13,10 +13,6 @@ namespace UnityEngine
     {
         readonly byte[] data;
 
-        public TextAsset() : this(new byte[0])
-        {
-        }
-
         internal TextAsset(byte[] data)
         {
             this.data = data;

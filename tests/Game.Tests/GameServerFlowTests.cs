@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using SimpleJSON;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
