@@ -13,8 +13,7 @@ namespace Game.Tests
     /// </summary>
     public class BattleEffectTests
     {
-        // Row 3 moved one cell right lines up three String stones in column 5 (see BattleTests).
-        private const string Columns = "KPKPKP WRWRWR PKPKPK RWRWRW KPKSKP WRSRSRPK";
+        // The board is BattleTests.ScriptedBoard: row 3 moved one cell right lines up three String stones in column 5.
 
         private static List<ConfigParameter> Parameters(string json)
         {
@@ -93,23 +92,8 @@ namespace Game.Tests
         private static GameContext StartBattle(PlayerDataBuilder band, params Enemy[] enemies)
         {
             EngineHost.Reset();
-            var board = new GameObject("Board").AddComponent<TutorialGameDataBuilder>();
-            board.rows = board.columns = 6;
-            board.defaultCombinationNumber = 3;
-            board.stoneChanges = new[] { new StoneTypeChange { type = StoneType.Wind, change = 1f } };
-            var fixedStones = new List<ColumnFixedStoneMapping>();
-            foreach (string column in Columns.Split(' '))
-            {
-                var types = new List<StoneType>();
-                foreach (char letter in column)
-                {
-                    types.Add(letter == 'K' ? StoneType.Keyboard : letter == 'W' ? StoneType.Wind : letter == 'P' ? StoneType.Percussion : letter == 'R' ? StoneType.Recover : StoneType.String);
-                }
-                fixedStones.Add(new ColumnFixedStoneMapping { stones = types.ToArray() });
-            }
-            board.fixedStones = fixedStones.ToArray();
             var enemyData = new EnemyDataBuilderImpl { Enemies = new List<Enemy>(enemies) };
-            GameContext context = SceneLoader.InitializeGame(GameContextImpl.Create("GameContext"), band, board, enemyData, null, null);
+            GameContext context = SceneLoader.InitializeGame(GameContextImpl.Create("GameContext"), band, BattleTests.ScriptedBoard(), enemyData, null, null);
             Scene(false);
             EngineHost.RunFrames(3);
             Assert.Same(context, DataInitializer.Instance.GameContext);

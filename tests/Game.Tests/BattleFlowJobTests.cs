@@ -54,30 +54,7 @@ namespace Game.Tests
             SceneConfig("Scenes/MainMapScene");
             SceneConfig("Scenes/PatchScene");
 
-            GameObject popup = EngineHost.NewPrefab(PopupWindow.prefabResource);
-            popup.AddComponent<AudioSource>();
-            PopupWindow window = popup.AddComponent<PopupWindow>();
-            window.poses = new List<Vector3> { Vector3.zero, Vector3.zero };
-            window.window = Tween<TweenScale>(popup);
-            window.mainAlpher = Tween<TweenAlpha>(popup);
-            window.tweenScaleValue = new PopupWindow.InnerScaleValue();
-            window.buttonScaleValue = new GUIPingpongScaleValue();
-            window.mainAlphaVal = new GUIAlphaValue();
-            window.backdrop = ScreenBackdrop(Child(popup, "Backdrop"));
-            foreach (string button in new[] { "OK", "CenterOK", "Cancel" })
-            {
-                GameObject go = Child(popup, button);
-                Tween<TweenScale>(go);
-                UIWidget widget = go.AddComponent<UIWidget>();
-                if (button == "OK") window.okButton = widget;
-                else if (button == "Cancel") window.cancelButton = widget;
-                else window.centerOkButton = widget;
-            }
-            window.okLabel = Child(popup, "OKLabel").AddComponent<UILabel>();
-            window.centerOkLabel = Child(popup, "CenterOKLabel").AddComponent<UILabel>();
-            window.cancelLabel = Child(popup, "CancelLabel").AddComponent<UILabel>();
-            window.headerLabel = Child(popup, "Header").AddComponent<UILabel>();
-            window.descriptionLabel = Child(popup, "Description").AddComponent<UILabel>();
+            TestWorld.PopupPrefab();
 
             GameObject loading = EngineHost.NewPrefab("GUI/Loading/Prefab/_Evolution Loading Panel");
             loading.AddComponent<GUIEvolutionLoading>().mainAlpha = Tween<TweenAlpha>(loading);

@@ -56,11 +56,10 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The battle scene's objects, with the context in place before DataInitializer starts.
+        /// The scene's board builder, scripted column by column from Columns (then Wind).
         /// </summary>
-        private static GameContext StartBattle(PlayerDataBuilder players, EnemyDataBuilder enemies)
+        internal static TutorialGameDataBuilder ScriptedBoard()
         {
-            EngineHost.Reset();
             var board = new GameObject("Board").AddComponent<TutorialGameDataBuilder>();
             board.rows = 6;
             board.columns = 6;
@@ -77,7 +76,16 @@ namespace Game.Tests
                 fixedStones.Add(new ColumnFixedStoneMapping { stones = types.ToArray() });
             }
             board.fixedStones = fixedStones.ToArray();
-            GameContext context = SceneLoader.InitializeGame(GameContextImpl.Create("GameContext"), players, board, enemies, null, null);
+            return board;
+        }
+
+        /// <summary>
+        /// The battle scene's objects, with the context in place before DataInitializer starts.
+        /// </summary>
+        private static GameContext StartBattle(PlayerDataBuilder players, EnemyDataBuilder enemies)
+        {
+            EngineHost.Reset();
+            GameContext context = SceneLoader.InitializeGame(GameContextImpl.Create("GameContext"), players, ScriptedBoard(), enemies, null, null);
 
             new GameObject("DataInitializer").AddComponent<DataInitializer>();
             new GameObject("ComboController").AddComponent<ComboController>().feverStepsBonus = new[] { 0f };

@@ -23,7 +23,7 @@ namespace Game.Tests
             var keys = EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>();
             keys.sell_baton_conf_head = "sell_baton_conf_head";
             keys.sell_conf_desc = "sell_conf_desc";
-            NewPopupPrefab();
+            TestWorld.PopupPrefab();
 
             // The main map's start is not part of this flow.
             var manager = new GameObject("GUIServiceBackgroundManager").AddComponent<GUIServiceBackgroundManager>();
@@ -124,40 +124,6 @@ namespace Game.Tests
             var tween = go.AddComponent<T>();
             tween.enabled = false;
             return tween;
-        }
-
-        /// <summary>
-        /// The confirm dialog's prefab: a window, its backdrop and the OK, centre OK and Cancel buttons.
-        /// </summary>
-        private static void NewPopupPrefab()
-        {
-            var go = EngineHost.NewPrefab(PopupWindow.prefabResource);
-            go.AddComponent<AudioSource>();
-            var popup = go.AddComponent<PopupWindow>();
-            popup.poses = new List<Vector3> { Vector3.zero, Vector3.zero };
-            popup.window = NewTween<TweenScale>(go);
-            popup.mainAlpher = NewTween<TweenAlpha>(go);
-            popup.tweenScaleValue = new PopupWindow.InnerScaleValue();
-            popup.buttonScaleValue = new GUIPingpongScaleValue();
-            popup.mainAlphaVal = new GUIAlphaValue();
-            var backdrop = NewChild(go, "Backdrop");
-            backdrop.AddComponent<UIWidget>();
-            NewTween<TweenAlpha>(backdrop);
-            popup.backdrop = backdrop.AddComponent<ScreenBackdrop>();
-            UIWidget NewButton(string name)
-            {
-                var button = NewChild(go, name);
-                NewTween<TweenScale>(button);
-                return button.AddComponent<UIWidget>();
-            }
-            popup.okButton = NewButton("OK");
-            popup.centerOkButton = NewButton("Center OK");
-            popup.cancelButton = NewButton("Cancel");
-            popup.okLabel = NewChild(go, "OK Label").AddComponent<UILabel>();
-            popup.centerOkLabel = NewChild(go, "Center OK Label").AddComponent<UILabel>();
-            popup.cancelLabel = NewChild(go, "Cancel Label").AddComponent<UILabel>();
-            popup.headerLabel = NewChild(go, "Header").AddComponent<UILabel>();
-            popup.descriptionLabel = NewChild(go, "Description").AddComponent<UILabel>();
         }
     }
 }

@@ -47,7 +47,7 @@ namespace Game.Tests
                 OpeningBackdrop backdrop = TestWorld.Child<UI2DSprite>(gems.gameObject, "Backdrop").gameObject.AddComponent<OpeningBackdrop>();
                 backdrop.fadeDuration = 1f;
                 EngineHost.Step();
-                Tap();
+                TestWorld.Tap();
                 Assert.False(patch.touchToStart.activeSelf);
                 Assert.True(EngineHost.RunUntil(() => backdrop.GetComponent<UI2DSprite>().color.a >= 1f, 60));
                 Assert.True(EngineHost.RunUntil(() => DynamicSingleton<SceneLoader>.Instance.LoadingLevel == "Scenes/MainMapScene", 300));
@@ -104,7 +104,7 @@ namespace Game.Tests
                 Assert.True(hub.IsInitialized);
 
                 // The exit prompt (the head disc's back key): OK schedules the stamina notice and quits.
-                PopupPrefab();
+                TestWorld.PopupPrefab();
                 hub.QuitPopup();
                 WaitForPopup().OnOk();
                 Assert.True(EngineHost.RunUntil(() => EngineHost.QuitRequested, 100));
@@ -144,7 +144,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                PopupPrefab();
+                TestWorld.PopupPrefab();
                 new GameObject("UI Root").tag = "UIRoot";
                 Player.Instance.IsPassTutorial = true;
                 Player.Instance.IsFinishInGameTutorial = true;
@@ -176,16 +176,16 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                PopupPrefab();
+                TestWorld.PopupPrefab();
                 GameServerSettings server = ServerSettings(world.Server);
                 // The start touches SceneLoader first, which sets the numeric version comparison.
                 SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
                 server.ClientVersion = "1.0.100";
-                PatchManager patch = NewPatchManager();
+                PatchManager patch = TestWorld.NewPatchManager();
                 PopupWindow update = WaitForPopup();
                 Assert.False(update.centerOkButton.gameObject.activeSelf || update.okButton.gameObject.activeSelf);
                 Assert.Equal("NEW VERSION", update.HeaderLabel);
-                Tap();
+                TestWorld.Tap();
                 EngineHost.RunFrames(60);
                 Assert.True(string.IsNullOrEmpty(Player.Instance.UserId));
                 Assert.False(patch.touchToStart.activeSelf);
@@ -194,7 +194,7 @@ namespace Game.Tests
                 server.ClientVersion = "1.0.25";
                 UnityEngine.Object.Destroy(world.Patch().gameObject);
                 server.Maintenance = true;
-                patch = NewPatchManager();
+                patch = TestWorld.NewPatchManager();
                 PopupWindow maintenance = WaitForPopup();
                 Assert.Equal("THE SERVER IS UNDER MAINTENANCE.", maintenance.DescriptionLabel);
                 maintenance.OnOk();
@@ -207,7 +207,7 @@ namespace Game.Tests
                 Assert.Null(TestWorld.Await(done => testerService.GetComponent<RestfulTesterService>().Register(Player.Instance.UserId, done)));
                 for (int i = 0; i < 7; i++)
                 {
-                    Tap();
+                    TestWorld.Tap();
                 }
                 Assert.True(EngineHost.RunUntil(() => Player.Instance.IsPassMaintenanceMode, 300));
                 maintenance.OnOk();
@@ -258,7 +258,7 @@ namespace Game.Tests
                     }
                 });
 
-                PatchManager patch = NewPatchManager();
+                PatchManager patch = TestWorld.NewPatchManager();
                 Assert.True(EngineHost.RunUntil(() => patch.touchToStart.activeSelf, 600));
                 Assert.Equal("1.0.0.2", ObscuredPrefs.GetString(Keys.PatchVersionKey));
                 Assert.Equal("ok", File.ReadAllText(Path.Combine(Keys.PatchPath, "images", "new.png")));
@@ -408,73 +408,12 @@ namespace Game.Tests
             return (GameServerSettings)typeof(GameServer).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
         }
 
-        /// <summary>The patch scene's PatchManager, built as TestWorld.Patch builds it, left to run.</summary>
-        private static PatchManager NewPatchManager()
-        {
-            GameObject root = new GameObject("Patch");
-            root.SetActive(false);
-            PatchManager patch = root.AddComponent<PatchManager>();
-            patch.checking = TestWorld.Child<UIWidget>(root, "Checking");
-            patch.progressBar = TestWorld.Child<UIPanel>(root, "Progress");
-            patch.progressBar.baseClipRegion = new Vector4(0f, 0f, 100f, 10f);
-            patch.progressBarBg = TestWorld.Child<UIWidget>(root, "ProgressBg");
-            patch.percentLabel = TestWorld.Child<UILabel>(root, "Percent");
-            patch.clientPatchVersion = TestWorld.Child<UILabel>(root, "ClientPatch");
-            patch.currentPatchVersion = TestWorld.Child<UILabel>(root, "CurrentPatch");
-            patch.bundleVersion = TestWorld.Child<UILabel>(root, "Bundle");
-            patch.touchToStart = TestWorld.Child<Transform>(root, "TouchToStart").gameObject;
-            patch.touchToStart.SetActive(false);
-            patch.uiRoot = root;
-            root.SetActive(true);
-            return patch;
-        }
-
-        /// <summary>Registers the "PopupWindow" prefab with the parts PopupWindow.Show and its buttons use.</summary>
-        private static void PopupPrefab()
-        {
-            GameObject root = EngineHost.NewPrefab(PopupWindow.prefabResource);
-            root.AddComponent<UIPanel>();
-            root.AddComponent<AudioSource>();
-            PopupWindow popup = root.AddComponent<PopupWindow>();
-            popup.poses = new System.Collections.Generic.List<Vector3> { Vector3.zero, Vector3.zero };
-            popup.window = TestWorld.Child<TweenScale>(root, "Window");
-            popup.mainAlpher = popup.window.gameObject.AddComponent<TweenAlpha>();
-            popup.backdrop = TestWorld.Child<ScreenBackdrop>(root, "Backdrop");
-            popup.backdrop.gameObject.AddComponent<UIWidget>();
-            popup.backdrop.gameObject.AddComponent<TweenAlpha>();
-            popup.shadowObj = new GameObject("Shadow");
-            popup.shadowObj.transform.parent = root.transform;
-            popup.okButton = TestWorld.Child<UIWidget>(root, "Ok");
-            popup.centerOkButton = TestWorld.Child<UIWidget>(root, "CenterOk");
-            popup.cancelButton = TestWorld.Child<UIWidget>(root, "Cancel");
-            foreach (UIWidget button in new[] { popup.okButton, popup.centerOkButton, popup.cancelButton })
-            {
-                button.gameObject.AddComponent<TweenScale>();
-            }
-            popup.okLabel = TestWorld.Child<UILabel>(root, "OkLabel");
-            popup.centerOkLabel = TestWorld.Child<UILabel>(root, "CenterOkLabel");
-            popup.cancelLabel = TestWorld.Child<UILabel>(root, "CancelLabel");
-            popup.descriptionLabel = TestWorld.Child<UILabel>(root, "Description");
-            popup.headerLabel = TestWorld.Child<UILabel>(root, "Header");
-            popup.tweenScaleValue = new PopupWindow.InnerScaleValue();
-            popup.buttonScaleValue = new GUIPingpongScaleValue();
-            popup.mainAlphaVal = new GUIAlphaValue();
-        }
-
         /// <summary>Steps until a popup window is open and returns it.</summary>
         private static PopupWindow WaitForPopup()
         {
             PopupWindow popup = null;
             Assert.True(EngineHost.RunUntil(() => (popup = UnityEngine.Object.FindObjectOfType<PopupWindow>()) != null, 300), "no popup");
             return popup;
-        }
-
-        private static void Tap()
-        {
-            EngineHost.SetMouseButton(0, true);
-            EngineHost.Step();
-            EngineHost.SetMouseButton(0, false);
-            EngineHost.Step();
         }
     }
 }

@@ -246,7 +246,7 @@ namespace Game.Tests
             GameObject box = EngineHost.NewPrefab(manager.pref.loadingBoxPath);
             box.AddComponent<GUIEvolutionLoading>().mainAlpha = Tween<TweenAlpha>(box);
             EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>().try_again = "try_again";
-            PopupPrefab();
+            TestWorld.PopupPrefab();
             return TestWorld.Child<GUIStoreMainPanel>(root, "Store Main Panel");
         }
 
@@ -255,38 +255,6 @@ namespace Game.Tests
             T tween = go.AddComponent<T>();
             tween.enabled = false;
             return tween;
-        }
-
-        /// <summary>The dialog's prefab: window, backdrop, the three buttons and the labels.</summary>
-        private static void PopupPrefab()
-        {
-            GameObject go = EngineHost.NewPrefab(PopupWindow.prefabResource);
-            go.AddComponent<AudioSource>();
-            PopupWindow popup = go.AddComponent<PopupWindow>();
-            popup.poses = new List<Vector3> { Vector3.zero, Vector3.zero };
-            popup.window = Tween<TweenScale>(go);
-            popup.mainAlpher = Tween<TweenAlpha>(go);
-            popup.tweenScaleValue = new PopupWindow.InnerScaleValue();
-            popup.buttonScaleValue = new GUIPingpongScaleValue();
-            popup.mainAlphaVal = new GUIAlphaValue();
-            ScreenBackdrop backdrop = TestWorld.Child<ScreenBackdrop>(go, "Backdrop");
-            backdrop.gameObject.AddComponent<UIWidget>();
-            Tween<TweenAlpha>(backdrop.gameObject);
-            popup.backdrop = backdrop;
-            UIWidget Button(string name)
-            {
-                UIWidget button = TestWorld.Child<UIWidget>(go, name);
-                Tween<TweenScale>(button.gameObject);
-                return button;
-            }
-            popup.okButton = Button("OK");
-            popup.centerOkButton = Button("Center OK");
-            popup.cancelButton = Button("Cancel");
-            popup.okLabel = TestWorld.Child<UILabel>(go, "OK Label");
-            popup.centerOkLabel = TestWorld.Child<UILabel>(go, "Center OK Label");
-            popup.cancelLabel = TestWorld.Child<UILabel>(go, "Cancel Label");
-            popup.headerLabel = TestWorld.Child<UILabel>(go, "Header");
-            popup.descriptionLabel = TestWorld.Child<UILabel>(go, "Description");
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -37,9 +38,51 @@ namespace Game.Tests
             return go.AddComponent<T>();
         }
 
-        /// <summary>The patch scene's PatchManager, built as its prefab is, run until "touch to start":
-        /// server status, registration of a new user, the patch download.</summary>
-        public PatchManager Patch()
+        /// <summary>Registers the "PopupWindow" prefab with the parts PopupWindow.Show and its buttons use.</summary>
+        public static void PopupPrefab()
+        {
+            GameObject root = EngineHost.NewPrefab(PopupWindow.prefabResource);
+            root.AddComponent<UIPanel>();
+            root.AddComponent<AudioSource>();
+            PopupWindow popup = root.AddComponent<PopupWindow>();
+            popup.poses = new List<Vector3> { Vector3.zero, Vector3.zero };
+            popup.window = Child<TweenScale>(root, "Window");
+            popup.window.enabled = false;
+            popup.mainAlpher = popup.window.gameObject.AddComponent<TweenAlpha>();
+            popup.mainAlpher.enabled = false;
+            popup.backdrop = Child<ScreenBackdrop>(root, "Backdrop");
+            popup.backdrop.gameObject.AddComponent<UIWidget>();
+            popup.backdrop.gameObject.AddComponent<TweenAlpha>().enabled = false;
+            popup.shadowObj = new GameObject("Shadow");
+            popup.shadowObj.transform.parent = root.transform;
+            popup.okButton = Child<UIWidget>(root, "Ok");
+            popup.centerOkButton = Child<UIWidget>(root, "CenterOk");
+            popup.cancelButton = Child<UIWidget>(root, "Cancel");
+            foreach (UIWidget button in new[] { popup.okButton, popup.centerOkButton, popup.cancelButton })
+            {
+                button.gameObject.AddComponent<TweenScale>().enabled = false;
+            }
+            popup.okLabel = Child<UILabel>(root, "OkLabel");
+            popup.centerOkLabel = Child<UILabel>(root, "CenterOkLabel");
+            popup.cancelLabel = Child<UILabel>(root, "CancelLabel");
+            popup.descriptionLabel = Child<UILabel>(root, "Description");
+            popup.headerLabel = Child<UILabel>(root, "Header");
+            popup.tweenScaleValue = new PopupWindow.InnerScaleValue();
+            popup.buttonScaleValue = new GUIPingpongScaleValue();
+            popup.mainAlphaVal = new GUIAlphaValue();
+        }
+
+        /// <summary>A touch: the mouse button pressed for one frame, then released.</summary>
+        public static void Tap()
+        {
+            EngineHost.SetMouseButton(0, true);
+            EngineHost.Step();
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
+        }
+
+        /// <summary>The patch scene's PatchManager, built as its prefab is, left to run.</summary>
+        public static PatchManager NewPatchManager()
         {
             // Built inactive, as a prefab is, so Awake sees the inspector values.
             GameObject patchRoot = new GameObject("Patch");
@@ -53,10 +96,18 @@ namespace Game.Tests
             patch.clientPatchVersion = Child<UILabel>(patchRoot, "ClientPatch");
             patch.currentPatchVersion = Child<UILabel>(patchRoot, "CurrentPatch");
             patch.bundleVersion = Child<UILabel>(patchRoot, "Bundle");
-            patch.touchToStart = new GameObject("TouchToStart");
+            patch.touchToStart = Child<Transform>(patchRoot, "TouchToStart").gameObject;
             patch.touchToStart.SetActive(false);
             patch.uiRoot = patchRoot;
             patchRoot.SetActive(true);
+            return patch;
+        }
+
+        /// <summary>The patch scene run until "touch to start": server status, registration of a new
+        /// user, the patch download.</summary>
+        public PatchManager Patch()
+        {
+            PatchManager patch = NewPatchManager();
             Assert.True(EngineHost.RunUntil(() => patch.touchToStart.activeSelf, 3000), "patch did not finish");
             return patch;
         }

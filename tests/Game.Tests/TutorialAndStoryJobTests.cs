@@ -154,7 +154,7 @@ namespace Game.Tests
                 Assert.NotNull(GameObject.Find("Graven_Smile(Clone)"));
 
                 Assert.False(EngineHost.RunUntil(() => finished, 30));
-                Tap();
+                TestWorld.Tap();
                 Assert.True(EngineHost.RunUntil(() => finished, 300));
                 EngineHost.Step();
                 Assert.True(panel == null);
@@ -208,7 +208,7 @@ namespace Game.Tests
         {
             for (int i = 0; i < 60 && !done(); i++)
             {
-                Tap();
+                TestWorld.Tap();
                 EngineHost.RunFrames(8);
             }
             return done();
@@ -235,14 +235,6 @@ namespace Game.Tests
             Tween<TweenScale>(window);
             Tween<TweenScale>(window);
             Child(window, "CenterOKButton");
-        }
-
-        private static void Tap()
-        {
-            EngineHost.SetMouseButton(0, true);
-            EngineHost.Step();
-            EngineHost.SetMouseButton(0, false);
-            EngineHost.Step();
         }
 
         /// <summary>The top UI root with its camera, as the tutorial and the story panel look them up.</summary>
