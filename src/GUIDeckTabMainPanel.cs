@@ -210,7 +210,7 @@ public class GUIDeckTabMainPanel : GUIBaseFadePanel, GUIIReduceReputation
             else
             { mainRegion.FadeBack(myManager.DeckMainPanel.Region, myManager.DeckMainPanel.Stage.Chapter); }
 
-            myManager.DeckMainPanel.OnCloseFinished(false);
+            myManager.DeckMainPanel.OnCloseFinished(true);
         }
 
         if (myManager.DeckMainPanel.Type == GUIDeckMainPanel.MenuType.WorldBoss)
@@ -219,8 +219,7 @@ public class GUIDeckTabMainPanel : GUIBaseFadePanel, GUIIReduceReputation
 			
 			backWorldBoss.FadeBack();
 
-            // WorldBoss and Deck go back to a panel and close the deck panel with false; Band goes
-            // back to the main map.
+            // WorldBoss closes the deck panel with false, unlike the Deck and Band paths.
             myManager.DeckMainPanel.OnCloseFinished(false);
         }
 

@@ -511,7 +511,7 @@ public class GUIFriendMusicianSharedPanel : GUIBaseFadePanel
         AllowClick(false);
         PopupWindow.Layout _layout = PopupWindow.Layout.OK_CANCEL;
         _layout = isInGameTutorial ? PopupWindow.Layout.OK_CANCEL : PopupWindow.Layout.OK_CANCEL;
-        // The tutorial uses the same OK and Cancel layout; it points at the OK button.
+        // The tutorial uses the same OK and Cancel layout.
         PopupWindow msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), _layout, true, true);
         
         // Lets the caller, for example the tutorial, adjust the popup before its labels are filled

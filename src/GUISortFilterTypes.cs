@@ -4,8 +4,7 @@ using UnityEngine;
 public enum GUISortFilterTypes
 {
     /// <summary>
-    /// Explicit values zero to twenty without gaps; Sort is zero. None is read only from a saved
-    /// value and stands for "use the default".
+    /// Explicit values zero to twenty without gaps; Sort is zero.
     /// </summary>
     Sort = 0,
     Name = 1,

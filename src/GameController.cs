@@ -3275,17 +3275,16 @@ public class GameController : StateMachineBehaviourEx, IEventListener
                         {
                             foreach (var c in critChances)
                             {
-                                // One chance is rolled per entry returned by GetCriticalChances,
-                                // so the flags line up with the hits of this combination.
                                 if (NormalAttackCharacterAction.CalculateCritical(c))
                                 {
                                     collBool.Add(true);
                                     isCritical = true;
+                                    continue;
                                 }
-                                else
-                                {
-                                    collBool.Add(false);
-                                }
+
+                                // One chance is rolled per entry returned by GetCriticalChances,
+                                // and the resulting flags are stored for this combination.
+                                collBool.Add(false);
                             }
                         }
 

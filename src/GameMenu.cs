@@ -83,7 +83,7 @@ public class GameMenu : Singleton<GameMenu>, IEventListener {
 			panel.onCloseFinished = delegate
 				{
 					isAllowClick = true;
-					Singleton<Settings>.Instance.pauseAllowed = true;
+					Singleton<Settings>.instance.pauseAllowed = true;
 					Destroy(panel.gameObject);
 					// The panel is destroyed before unloading so its assets are no longer
 					// referenced and can be freed.
@@ -110,9 +110,9 @@ public class GameMenu : Singleton<GameMenu>, IEventListener {
 				// again.
 				pi.onStartFinished = () => StartCoroutine(DelayBeforeHide());
 			}else{
-				Singleton<Settings>.Instance.pauseAllowed = true;
+				Singleton<Settings>.instance.pauseAllowed = true;
 				isAllowClick = true;
-				Singleton<Settings>.Instance.OnClicked();
+				Singleton<Settings>.instance.OnClicked();
 			}
 		}
 	}

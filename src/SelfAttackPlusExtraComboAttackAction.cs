@@ -150,7 +150,6 @@ public partial class SelfAttackPlusExtraComboAttackAction : CharacterAction, Del
 		return null;
 	}
 
-
 	/// <summary>
 	/// While the hits last, damage of the caster's genre gains 1 % per combo, floored: 100 at
 	/// combo 20 gives 120.
