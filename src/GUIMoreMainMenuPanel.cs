@@ -1,11 +1,10 @@
-using System.Collections;
 using UnityEngine;
 
 /// <summary>
 /// Main menu of the "more" screen: gift box, lucky slot, announcements and the hall of the
 /// orchestra.
 /// </summary>
-public class GUIMoreMainMenuPanel : GUIBaseFadePanel
+public class GUIMoreMainMenuPanel : GUIMoreMenuPanel
 {
     public enum MenuType
     {
@@ -15,176 +14,26 @@ public class GUIMoreMainMenuPanel : GUIBaseFadePanel
         Hall_Of_Orch
     }
 
-    public TweenPosition widgetMoved;
-    public GUIMultiDirectionMoveValue moveVal = new GUIMultiDirectionMoveValue();
-
-    /// <summary>
-    /// One button per MenuType, in its order.
-    /// </summary>
-    public GUIOnMouse2dArea[] menuButtons;
-
     public GameObject giftBoxPanelPrefab;
     public GameObject luckySlotPanelPrefab;
     public GameObject announcePanelPrefab;
 
-    private GUIDirection direction;
-
-    public void FadeIn()
+    protected override GUIHeadTitleBarMainPanel.PanelType TitleType
     {
-        direction = GUIDirection.Right;
-        SetValueOnStart();
-    }
-
-    public void FadeBack()
-    {
-        direction = GUIDirection.Left;
-        SetValueOnStart();
-    }
-
-    public void FadeOut()
-    {
-        AllowClick(false);
-
-        if (headTitle != null)
-            headTitle.FadeOut();
-
-        btnHeadDisc.onClick = null;
-        btnMainmap.onClick = null;
-
-        PlayOnTween(false);
-    }
-
-    protected override void SetValueOnStart()
-    {
-        base.SetValueOnStart();
-
-        for (int i = 0; i < menuButtons.Length; i++)
-        {
-            MenuType type = (MenuType)i;
-            menuButtons[i].onMouseUpInArea = delegate { OnMenuClick(type); };
-        }
-
-        gameObject.SetActive(true);
-        StartCoroutine(WaitForDataStreaming(0.135f));
-    }
-
-    protected override IEnumerator WaitForDataStreaming(float _time)
-    {
-        yield return new WaitForSeconds(_time);
-        FadeIn("more menu");
-    }
-
-    protected override string FadeIn(string _msg)
-    {
-        headTitle.FadeIn(GUIHeadTitleBarMainPanel.PanelType.More, false);
-        PlayOnTween(true);
-        return _msg;
-    }
-
-    /// <summary>
-    /// The menu slides in from the side it is entered from and leaves to the side set before
-    /// FadeOut.
-    /// </summary>
-    protected override void PlayOnTween(bool _isFadeIn)
-    {
-        if (widgetMoved.onFinished.Count > 0)
-            widgetMoved.onFinished.Clear();
-
-        Vector3 side = direction == GUIDirection.Left ? moveVal.left : moveVal.right;
-        EventDelegate.Callback callback = _isFadeIn ? new EventDelegate.Callback(OnStartFinished) : new EventDelegate.Callback(OnCloseFinished);
-
-        widgetMoved.enabled = true;
-        widgetMoved.duration = _isFadeIn ? moveVal.durationIn : moveVal.durationOut;
-        widgetMoved.delay = _isFadeIn ? moveVal.delayIn : moveVal.delayOut;
-        widgetMoved.animationCurve = _isFadeIn ? moveVal.curveIn : moveVal.curveOut;
-        widgetMoved.from = _isFadeIn ? side : moveVal.center;
-        widgetMoved.to = _isFadeIn ? moveVal.center : side;
-        widgetMoved.ResetToBeginning();
-        widgetMoved.AddOnFinished(callback);
-    }
-
-    protected override void OnStartFinished()
-    {
-        StartCoroutine(FFPS_Finished());
-    }
-
-    protected override IEnumerator FFPS_Finished()
-    {
-        yield return new WaitForEndOfFrame();
-
-        btnHeadDisc.onClick = OnHeadDiscButtonClick;
-        btnMainmap.onClick = OnMainmapButtonClick;
-
-        AllowClick(true);
-
-        if (onStartFinished != null)
-            onStartFinished();
-    }
-
-    protected override void OnCloseFinished()
-    {
-        if (onCloseFinished != null)
-            onCloseFinished();
-
-        if (onInsideCloseFinished != null)
-            onInsideCloseFinished();
-
-        Destroy(gameObject);
+        get { return GUIHeadTitleBarMainPanel.PanelType.More; }
     }
 
     /// <summary>
     /// Back from the menu leaves the "more" screen for the main map.
     /// </summary>
-    protected override void OnHeadDiscButtonClick()
+    protected override System.Action BackTarget()
     {
-        btnHeadDisc.onClick = null;
-
-        if (myManager.MoreMainPanel != null)
-        {
-            onInsideCloseFinished = delegate { myManager.MoreMainPanel.OnCloseFinished(true); };
-        }
-
-        direction = GUIDirection.Right;
-        FadeOut();
+        return delegate { myManager.MoreMainPanel.OnCloseFinished(true); };
     }
 
-    protected override void OnMainmapButtonClick()
+    protected override void OpenPage(int _index)
     {
-        btnMainmap.onClick = null;
-
-        if (myManager.MoreMainPanel != null)
-        {
-            onInsideCloseFinished = delegate { myManager.MoreMainPanel.OnCloseFinished(true); };
-        }
-
-        direction = GUIDirection.Right;
-        FadeOut();
-    }
-
-    public override void AllowClick(bool _isAllow)
-    {
-        if (this == null)
-            return;
-
-        foreach (GUIOnMouse2dArea button in menuButtons)
-            button.AllowClick(_isAllow);
-
-        if (btnHeadDisc != null)
-            btnHeadDisc.AllowClick(_isAllow);
-
-        if (btnMainmap != null)
-            btnMainmap.AllowClick(_isAllow);
-    }
-
-    /// <summary>
-    /// The chosen page fades in once this menu has slid out to the left.
-    /// </summary>
-    private void OnMenuClick(MenuType _type)
-    {
-        AllowClick(false);
-        mySound.OkPlaySound(true);
-
-        switch (_type)
+        switch ((MenuType)_index)
         {
             case MenuType.Gift_Box:
                 GUIGiftBoxMorePanel giftBox = FunctionBeta.CreatePrefab<GUIGiftBoxMorePanel>(giftBoxPanelPrefab, transform.parent);
@@ -206,8 +55,5 @@ public class GUIMoreMainMenuPanel : GUIBaseFadePanel
                 onInsideCloseFinished = delegate { hallMenu.FadeIn(); };
                 break;
         }
-
-        direction = GUIDirection.Left;
-        FadeOut();
     }
 }
