@@ -62,13 +62,13 @@ public static class GameStart
         ClientWiring.RegisterServerPrefabs(serverUrl, settings.ServerSecret, settings.ServerSalt, settings.ServerIv);
 
         SceneLoader sceneLoader = EngineHost.NewPrefab("SceneLoader").AddComponent<SceneLoader>();
-        sceneLoader.patchScene = "Scenes/PatchScene";
-        sceneLoader.mainMapScene = "Scenes/MainMapScene";
-        sceneLoader.summaryScene = "Scenes/SummaryScene";
-        sceneLoader.startScene = "Scenes/StartScene";
-        sceneLoader.chooseCharacterScene = "Scenes/ChooseCharacterScene";
-        sceneLoader.selectLanguageScene = "Scenes/SelectLanguageScene";
-        sceneLoader.gameTutorialScene = "Scenes/GameTutorialScene";
+        sceneLoader.patchScene = "SceneConfigs/PatchScene";
+        sceneLoader.mainMapScene = "SceneConfigs/MainMapScene";
+        sceneLoader.summaryScene = "SceneConfigs/SummaryScene";
+        sceneLoader.startScene = "SceneConfigs/StartScene";
+        sceneLoader.chooseCharacterScene = "SceneConfigs/ChooseCharacterScene";
+        sceneLoader.selectLanguageScene = "SceneConfigs/SelectLanguageScene";
+        sceneLoader.gameTutorialScene = "SceneConfigs/GameTutorialScene";
         sceneLoader.enableTutorial = true;
 
         CacheManager cacheManager = EngineHost.NewPrefab("CacheManager").AddComponent<CacheManager>();

@@ -17,7 +17,7 @@ namespace Game.Tests
     /// </summary>
     public class BattleFlowJobTests
     {
-        private const string BattleScene = "Stage_Destra";
+        private const string BattleScene = "SceneConfigs/Destra";
 
         // ---- the scenes and prefabs the game loads by name (no scene files are written) ----
 
@@ -51,8 +51,8 @@ namespace Game.Tests
         {
             SceneConfig(BattleScene, "Battle/Scene");
             SceneConfig("Event_Daily", "Battle/Scene");
-            SceneConfig("Scenes/MainMapScene");
-            SceneConfig("Scenes/PatchScene");
+            SceneConfig("SceneConfigs/MainMapScene");
+            SceneConfig("SceneConfigs/PatchScene");
 
             TestWorld.PopupPrefab();
 
@@ -277,7 +277,7 @@ namespace Game.Tests
         private static void LoadMainMap()
         {
             Loader.LoadMainMapScene();
-            Assert.True(EngineHost.RunUntil(() => Loader.LoadedScene == "Scenes/MainMapScene", 1800), "the map did not load");
+            Assert.True(EngineHost.RunUntil(() => Loader.LoadedScene == "SceneConfigs/MainMapScene", 1800), "the map did not load");
         }
 
         // ---- J7: browse the map, pick a stage ----
@@ -538,7 +538,7 @@ namespace Game.Tests
 
                 Assert.True(EngineHost.RunUntil(() => InState(GameController.State.GameOver), 300), "the battle did not end");
                 Assert.Equal(0, battle.PlayerData.Hp);
-                Assert.True(EngineHost.RunUntil(() => Loader.LoadedScene == "Scenes/MainMapScene", 1800), "not back on the map");
+                Assert.True(EngineHost.RunUntil(() => Loader.LoadedScene == "SceneConfigs/MainMapScene", 1800), "not back on the map");
                 Assert.False(GameContextImpl.SaveFileExists(Keys.GameContextFilename));
             }
         }
@@ -572,7 +572,7 @@ namespace Game.Tests
                 menu.Leave();
                 Popup().OnOk();
 
-                Assert.True(EngineHost.RunUntil(() => Loader.LoadedScene == "Scenes/MainMapScene", 1800), "not back on the map");
+                Assert.True(EngineHost.RunUntil(() => Loader.LoadedScene == "SceneConfigs/MainMapScene", 1800), "not back on the map");
                 Assert.False(GameContextImpl.SaveFileExists(Keys.GameContextFilename));
                 Assert.Equal(GameState.WorldMap, GameStateManager.GameState);
             }

@@ -30,7 +30,7 @@ namespace Game.Tests
                 File.WriteAllText(save, "stale");
                 new GameObject("CheckGameState").AddComponent<CheckGameState>();
                 EngineHost.Step();
-                Assert.Equal("Scenes/PatchScene", DynamicSingleton<SceneLoader>.Instance.LoadingLevel);
+                Assert.Equal("SceneConfigs/PatchScene", DynamicSingleton<SceneLoader>.Instance.LoadingLevel);
                 Assert.False(File.Exists(Keys.PersistenceInventoryFilepath));
                 Assert.False(File.Exists(save));
 
@@ -50,7 +50,7 @@ namespace Game.Tests
                 TestWorld.Tap();
                 Assert.False(patch.touchToStart.activeSelf);
                 Assert.True(EngineHost.RunUntil(() => backdrop.GetComponent<UI2DSprite>().color.a >= 1f, 60));
-                Assert.True(EngineHost.RunUntil(() => DynamicSingleton<SceneLoader>.Instance.LoadingLevel == "Scenes/MainMapScene", 300));
+                Assert.True(EngineHost.RunUntil(() => DynamicSingleton<SceneLoader>.Instance.LoadingLevel == "SceneConfigs/MainMapScene", 300));
             }
         }
 
@@ -157,7 +157,7 @@ namespace Game.Tests
                 PopupWindow resume = WaitForPopup();
                 Assert.Equal("BATTLE NOT OVER", resume.HeaderLabel);
                 resume.OnCancel();
-                Assert.True(EngineHost.RunUntil(() => DynamicSingleton<SceneLoader>.Instance.LoadingLevel == "Scenes/PatchScene", 100));
+                Assert.True(EngineHost.RunUntil(() => DynamicSingleton<SceneLoader>.Instance.LoadingLevel == "SceneConfigs/PatchScene", 100));
                 Assert.False(File.Exists(save));
 
                 // An expired session is dropped without asking.
@@ -217,7 +217,7 @@ namespace Game.Tests
                 world.Data();
                 server.ClientVersion = "1.0.100";
                 loader.LoadMainMapScene();
-                Assert.True(EngineHost.RunUntil(() => loader.LoadingLevel == "Scenes/PatchScene", 300));
+                Assert.True(EngineHost.RunUntil(() => loader.LoadingLevel == "SceneConfigs/PatchScene", 300));
                 Assert.False(DynamicSingleton<DataManager>.InstanceExists);
             }
         }
