@@ -30,33 +30,6 @@ namespace Game.Tests
                 id = skill["id"].AsInt, skillTemplate = EnumHelper.Parse<EnemySkillTemplate>(skill["skillTemplate"]), parameters = DataManager.ParseConfigParameters(skill) });
         }
 
-        private static Enemy Enemy(int id, int hp, EnemySkill skill = null)
-        {
-            var behaviour = new EnemyBehaviour { Atk = 50, Cd = 60f, Skill = skill };
-            return new Enemy(id, new EnemyDetails { id = 3 }, hp, false, new List<EnemyBehaviour> { behaviour }, Genre.None);
-        }
-
-        /// <summary>
-        /// A musician of attack 100 (details id 1 is in the character data, so a saved battle loads).
-        /// </summary>
-        private static Character Musician(int id, MusicalInstrument type, CharacterSkill skill)
-        {
-            var details = new CharacterDetails { id = 1, musicianType = type, maxLevel = 10, minAtk = 100, maxAtk = 200, minHp = 500, maxHp = 900, minRec = 50, maxRec = 90 };
-            var character = new Character(id, details, 1, 0, 0, null, 0, Genre.Rock);
-            character.Skill = skill;
-            return character;
-        }
-
-        private static PlayerDataBuilderImpl Band(params Character[] musicians)
-        {
-            var band = new PlayerDataBuilderImpl { Characters = new Dictionary<MusicalInstrument, Character>() };
-            foreach (Character musician in musicians)
-            {
-                band.Characters[musician.MusicianType] = musician;
-            }
-            return band;
-        }
-
         /// <summary>
         /// The battle scene's effect parts: the server's keys, the HP bar, cameras and UI root the effects place
         /// themselves by, and the effect prefabs these tests use.
@@ -161,9 +134,9 @@ namespace Game.Tests
                 world.Patch();
                 BatonOption drain = BatonOptionFactoryFactory.Get().Get(new BatonOptionConfig { id = 1, detailsId = 1, template = BatonOptionTemplate.HpDrain,
                     parameters = Parameters("[{\"name\":\"chance\",\"type\":\"Float\",\"value\":\"1\"},{\"name\":\"percent\",\"type\":\"Float\",\"value\":\"0.5\"}]") });
-                PlayerDataBuilderImpl band = Band(Musician(7, MusicalInstrument.String, null));
+                PlayerDataBuilderImpl band = TestWorld.Band(TestWorld.Musician());
                 band.Baton = new Baton(5, new BatonDetails { id = 2 }, 0, 0, 0, 1, 0, 0f, null, new[] { drain }, null, 0);
-                GameContext context = StartBattle(band, Enemy(1, 100));
+                GameContext context = StartBattle(band, TestWorld.Enemy(1, 100));
                 context.PlayerData.TakeDamage(new Damage(200, Genre.None, false, 1, true));
 
                 context.EnemyData.TakeDamage(new Damage(150, Genre.None, false, 1, true));
@@ -183,10 +156,10 @@ namespace Game.Tests
                 CharacterSkill copyCat = CharacterSkillFactoryFactory.Get().Get(new CharacterSkillConfig { id = 1, skillTemplate = CharacterSkillTemplate.CopyCat, parameters = new List<ConfigParameter>() });
                 CharacterSkill damage = CharacterSkillFactoryFactory.Get().Get(new CharacterSkillConfig { id = 2, skillTemplate = CharacterSkillTemplate.DamageInPercentToPhantomAndCharacter,
                     parameters = Parameters("[{\"name\":\"percentToPhantom\",\"type\":\"Float\",\"value\":\"0.2\"},{\"name\":\"percentToCharacter\",\"type\":\"Float\",\"value\":\"0\"}]") });
-                PlayerDataBuilderImpl band = Band(Musician(7, MusicalInstrument.String, copyCat), Musician(8, MusicalInstrument.Percussion, damage));
+                PlayerDataBuilderImpl band = TestWorld.Band(TestWorld.Musician(7, MusicalInstrument.String, copyCat), TestWorld.Musician(8, MusicalInstrument.Percussion, damage));
                 // Three stones instead of six activate a first-level skill.
                 band.ExtraStonesForSkill = -3;
-                GameContext context = StartBattle(band, Enemy(1, 1000));
+                GameContext context = StartBattle(band, TestWorld.Enemy(1, 1000));
                 // The cut-scene announces the percussionist's skill when it has run.
                 EventManager.instance.TriggerEvent(new Ixrovel.SymphonicPuzzle.BaseEvent(Events.Skill_Activated_Animation_Finished, damage));
 
@@ -203,7 +176,7 @@ namespace Game.Tests
             using (TestWorld world = new TestWorld())
             {
                 world.Patch();
-                GameContext context = StartBattle(Band(Musician(7, MusicalInstrument.String, null)), Enemy(1, 100, EnemySkill("FeverDrop")), Enemy(2, 100, EnemySkill("FeverDrop")));
+                GameContext context = StartBattle(TestWorld.Band(TestWorld.Musician()), TestWorld.Enemy(1, 100, EnemySkill("FeverDrop")), TestWorld.Enemy(2, 100, EnemySkill("FeverDrop")));
                 EnemyController.Instance.Attack(true);
                 GameObject effect = GameObject.Find("Fever_Down(Clone)");
                 Assert.True(effect.activeSelf);
@@ -224,7 +197,7 @@ namespace Game.Tests
             using (TestWorld world = new TestWorld())
             {
                 world.Patch();
-                GameContext context = StartBattle(Band(Musician(7, MusicalInstrument.String, null)), Enemy(1, 100, EnemySkill("Silent", "[{\"name\":\"duration\",\"type\":\"Float\",\"value\":\"5\"}]")));
+                GameContext context = StartBattle(TestWorld.Band(TestWorld.Musician()), TestWorld.Enemy(1, 100, EnemySkill("Silent", "[{\"name\":\"duration\",\"type\":\"Float\",\"value\":\"5\"}]")));
                 EnemyController.Instance.Attack(true);
                 Assert.True(context.PlayerData.IsSilence);
                 context.SaveToFile(Keys.GameContextFilename);

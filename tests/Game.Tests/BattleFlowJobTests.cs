@@ -21,20 +21,6 @@ namespace Game.Tests
 
         // ---- the scenes and prefabs the game loads by name (no scene files are written) ----
 
-        private static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.parent = parent.transform;
-            return go;
-        }
-
-        private static T Tween<T>(GameObject go) where T : UITweener
-        {
-            T tween = go.AddComponent<T>();
-            tween.enabled = false;
-            return tween;
-        }
-
         private static void SceneConfig(string resource, params string[] prefabs)
         {
             EngineHost.RegisterResource(resource, new TextAsset(
@@ -57,13 +43,13 @@ namespace Game.Tests
             TestWorld.PopupPrefab();
 
             GameObject loading = EngineHost.NewPrefab("GUI/Loading/Prefab/_Evolution Loading Panel");
-            loading.AddComponent<GUIEvolutionLoading>().mainAlpha = Tween<TweenAlpha>(loading);
+            loading.AddComponent<GUIEvolutionLoading>().mainAlpha = TestWorld.Tween<TweenAlpha>(loading);
 
             // The shop's closed notice stands for the whole store: closing it buys nothing.
             GameObject shop = EngineHost.NewPrefab("GUI/Store/Prefab/Melodian Stone Shop Panel");
             shop.AddComponent<UIWidget>();
             MelodianStoneShop store = shop.AddComponent<MelodianStoneShop>();
-            store.mainAlpher = Tween<TweenAlpha>(shop);
+            store.mainAlpher = TestWorld.Tween<TweenAlpha>(shop);
             store.isShopClose = true;
 
             GameObject stone = EngineHost.NewPrefab("Battle/Stone");
@@ -72,65 +58,65 @@ namespace Game.Tests
             RegisterEnemyCard();
 
             GameObject scene = EngineHost.NewPrefab("Battle/Scene");
-            Child(scene, "DataInitializer").AddComponent<DataInitializer>().persistance = true;
-            Child(scene, "GameCamera").AddComponent<Camera>().gameObject.tag = "Game_Camera";
-            Child(scene, "MainCamera").AddComponent<Camera>().gameObject.tag = "MainCamera";
-            GameObject uiRoot = Child(scene, "TopUIRoot");
+            TestWorld.Child(scene, "DataInitializer").AddComponent<DataInitializer>().persistance = true;
+            TestWorld.Child(scene, "GameCamera").AddComponent<Camera>().gameObject.tag = "Game_Camera";
+            TestWorld.Child(scene, "MainCamera").AddComponent<Camera>().gameObject.tag = "MainCamera";
+            GameObject uiRoot = TestWorld.Child(scene, "TopUIRoot");
             uiRoot.tag = "Top_UIRoot";
-            Child(uiRoot, "Camera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();
-            Child(scene, "ComponentCache").AddComponent<ComponentCache>();
-            Child(scene, "TimeManager").AddComponent<TimeManager>();
+            TestWorld.Child(uiRoot, "Camera").AddComponent<Camera>().gameObject.AddComponent<UICamera>();
+            TestWorld.Child(scene, "ComponentCache").AddComponent<ComponentCache>();
+            TestWorld.Child(scene, "TimeManager").AddComponent<TimeManager>();
             GameObject effect = EngineHost.NewPrefab("Battle/Effect");
-            Child(scene, "ObjectPool").AddComponent<ObjectPool>().objectPrefabs = new[] { stone, effect };
-            StoneBehaviourFactory stones = Child(scene, "StoneBehaviourFactory").AddComponent<StoneBehaviourFactory>();
+            TestWorld.Child(scene, "ObjectPool").AddComponent<ObjectPool>().objectPrefabs = new[] { stone, effect };
+            StoneBehaviourFactory stones = TestWorld.Child(scene, "StoneBehaviourFactory").AddComponent<StoneBehaviourFactory>();
             stones.stonePrefab = stone;
             stones.keyboards = stones.strings = stones.percussions = stones.winds = stones.recovers = new Sprite[3];
-            Child(scene, "Settings").AddComponent<Settings>();
-            GameObject menu = Child(uiRoot, "GameMenu");
+            TestWorld.Child(scene, "Settings").AddComponent<Settings>();
+            GameObject menu = TestWorld.Child(uiRoot, "GameMenu");
             menu.AddComponent<AudioSource>();
             GameMenu gameMenu = menu.AddComponent<GameMenu>();
-            gameMenu.root = Child(menu, "Root");
+            gameMenu.root = TestWorld.Child(menu, "Root");
             gameMenu.enemyInfoPrefabPath = "Battle/EnemyInfo";
             gameMenu.uiRoot = uiRoot;
             gameMenu.screenBackdropPrefab = ScreenBackdrop(EngineHost.NewPrefab("Battle/Backdrop")).gameObject;
-            gameMenu.chapterLabel = Child(menu, "Chapter").AddComponent<UILabel>();
-            gameMenu.stageLabel = Child(menu, "Stage").AddComponent<UILabel>();
-            gameMenu.roundLabel = Child(menu, "Round").AddComponent<UILabel>();
-            GameObject bgm = Child(scene, "Bgm");
+            gameMenu.chapterLabel = TestWorld.Child(menu, "Chapter").AddComponent<UILabel>();
+            gameMenu.stageLabel = TestWorld.Child(menu, "Stage").AddComponent<UILabel>();
+            gameMenu.roundLabel = TestWorld.Child(menu, "Round").AddComponent<UILabel>();
+            GameObject bgm = TestWorld.Child(scene, "Bgm");
             bgm.AddComponent<AudioSource>();
             bgm.AddComponent<BgmController>().themeResource = "Battle/Theme";
             EngineHost.NewPrefab("Battle/Theme").AddComponent<ThemeSource>().bgms = new[] { new AudioClip() };
-            GameObject enemy = Child(scene, "EnemyGraphic");
+            GameObject enemy = TestWorld.Child(scene, "EnemyGraphic");
             enemy.AddComponent<SpriteRenderer>();
             EnemyGraphic graphic = enemy.AddComponent<EnemyGraphic>();
             graphic.appearAnimationTime = 0.1f;
             graphic.fxJelly = enemy.AddComponent<_2dxFX_Jelly>();
             graphic.defaultMaterial = new Material(Shader.Find("Sprites/Default"));
-            Child(scene, "ComboController").AddComponent<ComboController>().feverStepsBonus = new[] { 0f };
-            DefaultCharacterActionFactory actions = Child(scene, "CharacterActionFactory").AddComponent<DefaultCharacterActionFactory>();
+            TestWorld.Child(scene, "ComboController").AddComponent<ComboController>().feverStepsBonus = new[] { 0f };
+            DefaultCharacterActionFactory actions = TestWorld.Child(scene, "CharacterActionFactory").AddComponent<DefaultCharacterActionFactory>();
             actions.stonesCountSteps = new[] { 3 };
             actions.stonesCountStepsBouns = new[] { 0f };
             actions.stoneLevelBonusMappings = Enum.GetValues(typeof(StoneLevel)).Cast<StoneLevel>()
                 .Select(level => new StoneLevelBonusMapping { type = level }).ToArray();
-            NormalAttackAnimation attack = Child(scene, "NormalAttackAnimation").AddComponent<NormalAttackAnimation>();
+            NormalAttackAnimation attack = TestWorld.Child(scene, "NormalAttackAnimation").AddComponent<NormalAttackAnimation>();
             attack.stringParticle = attack.windParticle = attack.percussionParticle = attack.keyboardParticle = attack.gameObject.AddComponent<ParticleSystem>();
-            Child(scene, "CriticalAnimation").AddComponent<ParticleSystem>().gameObject.AddComponent<CriticalAnimation>();
-            Child(uiRoot, "AnimationLabelPool").AddComponent<AnimationLabelPool>();
-            GameObject cutscene = Child(uiRoot, "SkillActivatedAnimation");
+            TestWorld.Child(scene, "CriticalAnimation").AddComponent<ParticleSystem>().gameObject.AddComponent<CriticalAnimation>();
+            TestWorld.Child(uiRoot, "AnimationLabelPool").AddComponent<AnimationLabelPool>();
+            GameObject cutscene = TestWorld.Child(uiRoot, "SkillActivatedAnimation");
             cutscene.AddComponent<AudioSource>();
             SkillActivatedAnimation skillCutscene = cutscene.AddComponent<SkillActivatedAnimation>();
-            skillCutscene.character = Child(cutscene, "Character").AddComponent<UITexture>();
-            skillCutscene.skillBackdrop = Child(cutscene, "Backdrop").AddComponent<UITexture>();
-            skillCutscene.skillName = Child(cutscene, "Name").AddComponent<UILabel>();
+            skillCutscene.character = TestWorld.Child(cutscene, "Character").AddComponent<UITexture>();
+            skillCutscene.skillBackdrop = TestWorld.Child(cutscene, "Backdrop").AddComponent<UITexture>();
+            skillCutscene.skillName = TestWorld.Child(cutscene, "Name").AddComponent<UILabel>();
             skillCutscene.skillFlash = cutscene.AddComponent<ParticleSystem>();
             cutscene.AddComponent<Renderer>();
-            skillCutscene.backdropTweenPos = Tween<TweenPosition>(skillCutscene.skillBackdrop.gameObject);
-            skillCutscene.characterTweenPos = Tween<TweenPosition>(skillCutscene.character.gameObject);
-            skillCutscene.skillNameTweenPos = Tween<TweenPosition>(skillCutscene.skillName.gameObject);
-            Child(scene, "EnemyController").AddComponent<EnemyController>();
-            Child(scene, "FeaturePointController").AddComponent<FeaturePointController>();
+            skillCutscene.backdropTweenPos = TestWorld.Tween<TweenPosition>(skillCutscene.skillBackdrop.gameObject);
+            skillCutscene.characterTweenPos = TestWorld.Tween<TweenPosition>(skillCutscene.character.gameObject);
+            skillCutscene.skillNameTweenPos = TestWorld.Tween<TweenPosition>(skillCutscene.skillName.gameObject);
+            TestWorld.Child(scene, "EnemyController").AddComponent<EnemyController>();
+            TestWorld.Child(scene, "FeaturePointController").AddComponent<FeaturePointController>();
 
-            GameObject board = Child(scene, "GameController");
+            GameObject board = TestWorld.Child(scene, "GameController");
             board.AddComponent<AudioSource>();
             GameController controller = board.AddComponent<GameController>();
             controller.enemyInfoPrefabResource = "Battle/EnemyInfo";
@@ -154,7 +140,7 @@ namespace Game.Tests
         private static ScreenBackdrop ScreenBackdrop(GameObject backdrop)
         {
             backdrop.AddComponent<UIWidget>();
-            Tween<TweenAlpha>(backdrop);
+            TestWorld.Tween<TweenAlpha>(backdrop);
             return backdrop.AddComponent<ScreenBackdrop>();
         }
 
@@ -164,45 +150,45 @@ namespace Game.Tests
             GameObject card = EngineHost.NewPrefab("Battle/EnemyInfo");
             card.AddComponent<AudioSource>();
             EnemyInfo info = card.AddComponent<EnemyInfo>();
-            info.roll = Child(card, "Roll");
+            info.roll = TestWorld.Child(card, "Roll");
             info.roll.AddComponent<AudioSource>();
-            info.round = Child(card, "Round");
-            info.roundNumber = Child(card, "RoundNumber").AddComponent<UILabel>();
-            info.finalRound = Child(card, "FinalRound").AddComponent<UILabel>();
-            info.title = Child(card, "Title").AddComponent<UILabel>();
-            info.titleTween = Tween<TweenAlpha>(info.title.gameObject);
-            info.redWarningPanel = Child(card, "Red");
-            info.greenWarningPanel = Child(card, "Green");
-            info.firstStepInfo = Child(card, "FirstStep");
-            info.firstStepInfoHpRow = Child(card, "HpRow");
-            info.firstStepInfoMultiplyAtkRow = Child(card, "AtkRow");
-            info.firstStepInfoHp = Child(card, "Hp").AddComponent<UILabel>();
-            info.firstStepInfoAtk = Child(card, "Atk").AddComponent<UILabel>();
-            info.firstStepInfoCd = Child(card, "Cd").AddComponent<UILabel>();
-            info.firstStepInfoGenre = Child(card, "Genre").AddComponent<UISprite>();
-            info.firstStepInfoSingleRow = Child(card, "SingleRow");
-            info.firstStepInfoSingleHpRow = Child(card, "SingleHpRow");
-            info.firstStepInfoSingleMultiplyAtkRow = Child(card, "SingleAtkRow");
-            info.firstStepInfoSingleRowHp = Child(card, "SingleHp").AddComponent<UILabel>();
-            info.firstStepInfoSingleRowGenre = Child(card, "SingleGenre").AddComponent<UISprite>();
-            info.nameLabel = Child(card, "Name").AddComponent<UILabel>();
+            info.round = TestWorld.Child(card, "Round");
+            info.roundNumber = TestWorld.Child(card, "RoundNumber").AddComponent<UILabel>();
+            info.finalRound = TestWorld.Child(card, "FinalRound").AddComponent<UILabel>();
+            info.title = TestWorld.Child(card, "Title").AddComponent<UILabel>();
+            info.titleTween = TestWorld.Tween<TweenAlpha>(info.title.gameObject);
+            info.redWarningPanel = TestWorld.Child(card, "Red");
+            info.greenWarningPanel = TestWorld.Child(card, "Green");
+            info.firstStepInfo = TestWorld.Child(card, "FirstStep");
+            info.firstStepInfoHpRow = TestWorld.Child(card, "HpRow");
+            info.firstStepInfoMultiplyAtkRow = TestWorld.Child(card, "AtkRow");
+            info.firstStepInfoHp = TestWorld.Child(card, "Hp").AddComponent<UILabel>();
+            info.firstStepInfoAtk = TestWorld.Child(card, "Atk").AddComponent<UILabel>();
+            info.firstStepInfoCd = TestWorld.Child(card, "Cd").AddComponent<UILabel>();
+            info.firstStepInfoGenre = TestWorld.Child(card, "Genre").AddComponent<UISprite>();
+            info.firstStepInfoSingleRow = TestWorld.Child(card, "SingleRow");
+            info.firstStepInfoSingleHpRow = TestWorld.Child(card, "SingleHpRow");
+            info.firstStepInfoSingleMultiplyAtkRow = TestWorld.Child(card, "SingleAtkRow");
+            info.firstStepInfoSingleRowHp = TestWorld.Child(card, "SingleHp").AddComponent<UILabel>();
+            info.firstStepInfoSingleRowGenre = TestWorld.Child(card, "SingleGenre").AddComponent<UISprite>();
+            info.nameLabel = TestWorld.Child(card, "Name").AddComponent<UILabel>();
             info.behaviourInfos = new BehaviourInfo[0];
             info.openEffectPrefab = EngineHost.NewPrefab("Battle/OpenEffect");
             info.warningLightPrefab = "Battle/OpenEffect";
             info.rollSpeed = 1000f;
             info.animationDuration = info.firstStepOpenMoveDuration = 0.1f;
 
-            GameObject bar = Child(card, "SlideBar");
+            GameObject bar = TestWorld.Child(card, "SlideBar");
             bar.SetActive(false);
             bar.AddComponent<UISprite>();
             bar.AddComponent<AudioSource>();
             info.slideBar = bar.AddComponent<EnemyInfoSlideBar>();
             info.slideBar.container = card.AddComponent<UIPanel>();
-            info.slideBar.tweenAlpha = Tween<TweenAlpha>(bar);
-            info.slideBar.buttonTweenScale = Tween<TweenScale>(bar);
-            info.slideBar.labelSprite = Child(bar, "Label").AddComponent<UISprite>();
-            info.slideBar.arrowsLeft = Tween<TweenPosition>(Child(bar, "Left"));
-            info.slideBar.arrowsRight = Tween<TweenPosition>(Child(bar, "Right"));
+            info.slideBar.tweenAlpha = TestWorld.Tween<TweenAlpha>(bar);
+            info.slideBar.buttonTweenScale = TestWorld.Tween<TweenScale>(bar);
+            info.slideBar.labelSprite = TestWorld.Child(bar, "Label").AddComponent<UISprite>();
+            info.slideBar.arrowsLeft = TestWorld.Tween<TweenPosition>(TestWorld.Child(bar, "Left"));
+            info.slideBar.arrowsRight = TestWorld.Tween<TweenPosition>(TestWorld.Child(bar, "Right"));
             info.slideBar.arrowSprites = new UISprite[0];
         }
 
@@ -215,9 +201,7 @@ namespace Game.Tests
         private static DataManager NewPlayer(TestWorld world)
         {
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("StatisticsService"));
-            DataManager data = world.Data();
-            Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, characters) => done(e))));
-            Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
+            DataManager data = world.NewPlayer();
             RegisterScenes();
             return data;
         }
@@ -239,16 +223,6 @@ namespace Game.Tests
         private static bool InState(GameController.State state)
         {
             return GameController.Instance != null && state.Equals(GameController.Instance.currentState);
-        }
-
-        /// <summary>The open dialog (the one with that header, if given), once it has opened.</summary>
-        private static PopupWindow Popup(string header = null)
-        {
-            PopupWindow popup = null;
-            Assert.True(EngineHost.RunUntil(() => (popup = UnityEngine.Object.FindObjectsOfType<PopupWindow>()
-                .FirstOrDefault(p => header == null || p.HeaderLabel == header.ToUpper())) != null, 600), "no dialog");
-            EngineHost.RunFrames(15);
-            return popup;
         }
 
         /// <summary>
@@ -407,7 +381,7 @@ namespace Game.Tests
 
                 Loader.SelectedStage = stage;
                 Loader.LoadGameScene();
-                PopupWindow error = Popup();
+                PopupWindow error = TestWorld.Popup();
 
                 Assert.Equal(Localization.Get("error_header").ToUpper(), error.HeaderLabel);
                 Assert.Null(GameController.Instance);
@@ -446,13 +420,15 @@ namespace Game.Tests
             {
                 DataManager data = NewPlayer(world);
                 Stage stage = data.FindCurrentStage();
+                SimpleJSON.JSONNode sent = null;
+                Assert.Null(TestWorld.Await(done => data.Play(stage, 1, (e, d) => { sent = d; done(e); })));
                 GameContext battle = StartBattle(stage);
 
                 Assert.Equal(GameState.InBattle, GameStateManager.GameState);
                 Assert.True(GameContextImpl.SaveFileExists(Keys.GameContextFilename));
                 Assert.Equal(stage.Rounds, battle.EnemyData.EnemiesCount);
                 Assert.Equal(0, battle.EnemyData.CurrentIndex);
-                Assert.Equal(150 * stage.GlobalSequence, battle.EnemyData.Hp);
+                Assert.Equal(sent["phantomKeys"][0]["hp"].AsInt, battle.EnemyData.Hp);
                 StoneBehaviour stone;
                 for (int row = 0; row < 6; row++)
                 {
@@ -508,7 +484,7 @@ namespace Game.Tests
                 int diamonds = Player.Instance.Diamonds;
 
                 Defeat(battle);
-                Popup().OnOk();
+                TestWorld.Popup().OnOk();
                 Assert.True(EngineHost.RunUntil(() => InState(GameController.State.Idle), 600), "not revived");
 
                 Assert.Equal(battle.PlayerData.MaxHp, battle.PlayerData.Hp);
@@ -532,9 +508,9 @@ namespace Game.Tests
                 GameContext battle = StartBattle(data.FindCurrentStage());
 
                 Defeat(battle);
-                Popup().OnOk();
+                TestWorld.Popup().OnOk();
                 Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectOfType<MelodianStoneShop>() != null, 300), "no shop");
-                Popup("melodian stone shop!!").OnOk();
+                TestWorld.Popup("melodian stone shop!!").OnOk();
 
                 Assert.True(EngineHost.RunUntil(() => InState(GameController.State.GameOver), 300), "the battle did not end");
                 Assert.Equal(0, battle.PlayerData.Hp);
@@ -570,7 +546,7 @@ namespace Game.Tests
 
                 Singleton<Settings>.Instance.OnClicked();
                 menu.Leave();
-                Popup().OnOk();
+                TestWorld.Popup().OnOk();
 
                 Assert.True(EngineHost.RunUntil(() => Loader.LoadedScene == "SceneConfigs/MainMapScene", 1800), "not back on the map");
                 Assert.False(GameContextImpl.SaveFileExists(Keys.GameContextFilename));
@@ -608,7 +584,7 @@ namespace Game.Tests
 
                 Restart(world, world.DataPath);
                 StartTheApp();
-                PopupWindow offer = Popup();
+                PopupWindow offer = TestWorld.Popup();
                 Assert.Equal(Localization.Get("battle_not_over").ToUpper(), offer.HeaderLabel);
                 offer.OnOk();
 

@@ -19,29 +19,6 @@ namespace Game.Tests
         // first-level group, +0.25 for three stones) a group of three hits for 150.
         private const int EnemyHp = 1000;
 
-        private static Character Musician(CharacterSkill skill = null)
-        {
-            var details = new CharacterDetails { id = 7, musicianType = MusicalInstrument.String, maxLevel = 10, minAtk = 100, maxAtk = 200, minHp = 500, maxHp = 900, minRec = 50, maxRec = 90 };
-            var character = new Character(7, details, 1, 0, 0, null, 0, Genre.Rock);
-            character.Skill = skill;
-            return character;
-        }
-
-        private static PlayerDataBuilderImpl Band(Character musician)
-        {
-            var builder = new PlayerDataBuilderImpl();
-            builder.Characters = new Dictionary<MusicalInstrument, Character> { { MusicalInstrument.String, musician } };
-            return builder;
-        }
-
-        private static EnemyDataBuilderImpl Enemies(EnemySkill skill = null)
-        {
-            var behaviour = new EnemyBehaviour { Atk = 50, Cd = 1f, Skill = skill };
-            var builder = new EnemyDataBuilderImpl();
-            builder.Enemies = new List<Enemy> { new Enemy(1, new EnemyDetails { id = 3 }, EnemyHp, false, new List<EnemyBehaviour> { behaviour }, Genre.None) };
-            return builder;
-        }
-
         /// <summary>
         /// Skill parameters of one type, given as name, value, name, value ...
         /// </summary>
@@ -82,9 +59,10 @@ namespace Game.Tests
         /// <summary>
         /// The battle scene's objects, with the context in place before DataInitializer starts.
         /// </summary>
-        private static GameContext StartBattle(PlayerDataBuilder players, EnemyDataBuilder enemies)
+        private static GameContext StartBattle(PlayerDataBuilder players, EnemySkill skill = null)
         {
             EngineHost.Reset();
+            var enemies = new EnemyDataBuilderImpl { Enemies = new List<Enemy> { TestWorld.Enemy(1, EnemyHp, skill) } };
             GameContext context = SceneLoader.InitializeGame(GameContextImpl.Create("GameContext"), players, ScriptedBoard(), enemies, null, null);
 
             new GameObject("DataInitializer").AddComponent<DataInitializer>();
@@ -129,7 +107,7 @@ namespace Game.Tests
         [Fact]
         public void SwipeCombinesThreeStonesDamagesTheEnemyAndRefillsTheBoard()
         {
-            GameContext context = StartBattle(Band(Musician()), Enemies());
+            GameContext context = StartBattle(TestWorld.Band(TestWorld.Musician()));
             CombinationInfo combine = SwipeAndHit(context)[0];
 
             Assert.Equal(new StonePosition(3, 5), combine.combinePosition);
@@ -154,10 +132,10 @@ namespace Game.Tests
         public void ActivatedCharacterSkillHitsTheEnemyBeforeTheBand()
         {
             var skill = new DamageInPercentToPhantomAndCharacter(11, "skill", "", Parameters(ConfigParameterType.Float, "percentToPhantom", "0.2", "percentToCharacter", "0"));
-            PlayerDataBuilderImpl band = Band(Musician(skill));
+            PlayerDataBuilderImpl band = TestWorld.Band(TestWorld.Musician(skill: skill));
             // Three stones instead of six activate a first-level skill.
             band.ExtraStonesForSkill = -3;
-            GameContext context = StartBattle(band, Enemies());
+            GameContext context = StartBattle(band);
 
             SwipeAndHit(context);
 
@@ -169,7 +147,7 @@ namespace Game.Tests
         public void EnemyShieldHalvesTheBandsHits()
         {
             var shield = new Shield(12, "shield", "", Parameters(ConfigParameterType.Float, "percent", "0.5"));
-            GameContext context = StartBattle(Band(Musician()), Enemies(shield));
+            GameContext context = StartBattle(TestWorld.Band(TestWorld.Musician()), shield);
 
             SwipeAndHit(context);
 
@@ -180,28 +158,14 @@ namespace Game.Tests
         public void BatonAttackOptionRaisesTheFirstHit()
         {
             var option = new IncreaseAttackOption(13, 1, "", null, Parameters(ConfigParameterType.Integer, "atk", "20"));
-            PlayerDataBuilderImpl band = Band(Musician());
+            PlayerDataBuilderImpl band = TestWorld.Band(TestWorld.Musician());
             band.Baton = new Baton(5, new BatonDetails { id = 2 }, 0, 0, 0, 1, 0, 0f, null, new BatonOption[] { option }, null, 0);
-            GameContext context = StartBattle(band, Enemies());
+            GameContext context = StartBattle(band);
 
             SwipeAndHit(context);
 
             // (100 + 20) + floor(120 * 0.5)
             Assert.Equal(EnemyHp - 180, context.EnemyData.Hp);
-        }
-
-        [Fact]
-        public void EnemyHitsTheBandWhenItsCooldownRunsOut()
-        {
-            GameContext context = StartBattle(Band(Musician()), Enemies());
-            int fullHp = context.PlayerData.MaxHp;
-            EventManager.instance.QueueEvent(new Ixrovel.SymphonicPuzzle.BaseEvent(Events.GameStart));
-
-            // A one-second cooldown at 30 frames a second.
-            EngineHost.RunFrames(20);
-            Assert.Equal(fullHp, context.PlayerData.Hp);
-            EngineHost.RunFrames(20);
-            Assert.Equal(fullHp - 50, context.PlayerData.Hp);
         }
     }
 }

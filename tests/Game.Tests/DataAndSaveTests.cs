@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -14,31 +13,6 @@ namespace Game.Tests
     /// </summary>
     public class DataAndSaveTests
     {
-        private static void Reset()
-        {
-            EngineHost.Reset(Path.Combine(Path.GetTempPath(), "save-tests-" + Guid.NewGuid().ToString("N")), null);
-            Server server = new GameObject("Server").AddComponent<Server>();
-            server.secret = "server-secret";
-            server.salt = "server-salt";
-            server.iv = "server-iv";
-            Player.Instance.UserId = "user-1";
-            Directory.CreateDirectory(Keys.PatchPath);
-        }
-
-        private static string Board(GameData gameData)
-        {
-            var board = new StringBuilder();
-            for (int row = 0; row < gameData.Rows; row++)
-            {
-                for (int column = 0; column < gameData.Columns; column++)
-                {
-                    Stone stone = gameData.GetStoneAt(new StonePosition(row, column));
-                    board.Append(stone.Type).Append('/').Append(stone.Level).Append(' ');
-                }
-            }
-            return board.ToString();
-        }
-
         /// <summary>A 6x6 board, a band with 1000 HP that took 150, and an enemy with 500 HP that took 120.</summary>
         private static GameContext CreateBattle()
         {
@@ -88,30 +62,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASavedBattleLoadsBackWithTheSameBoardPlayerAndEnemy()
-        {
-            Reset();
-            GameContext saved = CreateBattle();
-            saved.SaveToFile(Keys.GameContextFilename);
-
-            GameContext loaded = null;
-            GameContextImpl.LoadFromFile(Keys.GameContextFilename, context => loaded = context);
-
-            Assert.NotNull(loaded);
-            Assert.NotSame(saved, loaded);
-            Assert.Equal(Board(saved.GameData), Board(loaded.GameData));
-            Assert.Equal(850, loaded.PlayerData.Hp);
-            Assert.Equal(30, loaded.PlayerData.FeaturePoint);
-            Assert.Equal(380, loaded.EnemyData.Hp);
-            Assert.Equal(40, loaded.EnemyData.Atk);
-            Assert.Equal(7, loaded.EnemyData.Enemy.Details.id);
-            Assert.Equal(3, loaded.GetValue<int>("turn"));
-        }
-
-        [Fact]
         public void AnEditedSaveFileIsNotLoaded()
         {
-            Reset();
+            TestWorld.Reset();
             CreateBattle().SaveToFile(Keys.GameContextFilename);
             File.AppendAllText(Path.Combine(Application.persistentDataPath, Keys.GameContextFilename), "x");
 

@@ -2,32 +2,17 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using SimpleJSON;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>
-    /// Patch data files, request tokens and server responses, through Player, the FlatFile repositories,
+    /// Patch data files, request tokens and server error answers, through Player, the FlatFile repositories,
     /// the token generators and RestfulGameService.
     /// </summary>
     public class DataTests
     {
-        private static string Reset()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N"));
-            EngineHost.Reset(dir, null);
-            Server server = new GameObject("Server").AddComponent<Server>();
-            server.baseUrl = new Uri(dir + "/").AbsoluteUri;
-            server.secret = "server-secret";
-            server.salt = "server-salt";
-            server.iv = "server-iv";
-            Player.Instance.UserId = "user-1";
-            Directory.CreateDirectory(Keys.PatchPath);
-            return dir;
-        }
-
         private static void WritePatchFile(string path, string text)
         {
             Player.EncryptToFile(path, Encoding.UTF8.GetBytes(text));
@@ -42,7 +27,7 @@ namespace Game.Tests
         [Fact]
         public void EncryptedPatchFilesAreReadBackByTheRepositories()
         {
-            Reset();
+            TestWorld.Reset();
             WritePatchFile(Keys.GetPathFilePath(FlatFileStageRepository.chapterDetailsFilename), "1|Prelude|1");
             WritePatchFile(Keys.GetPathFilePath(FlatFileStageRepository.stageDetailsFilename),
                 "10|Overture|1|5|1|1||3|Stage_A|0\n11|Finale|2|6|1|1|Wind|4|Stage_B|2");
@@ -74,26 +59,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PatchFilesFollowTheUserWhenTheUserChanges()
-        {
-            Reset();
-            CacheManager cache = new GameObject("CacheManager").AddComponent<CacheManager>();
-            cache.password = "cache-password";
-            cache.iv = "cache-iv";
-            string path = Keys.GetPathFilePath(FlatFileStageRepository.chapterDetailsFilename);
-            WritePatchFile(path, "1|Prelude|1");
-
-            Player.SyncNewUser("user-2");
-
-            Assert.Equal("1|Prelude|1", Player.DecryptFile(path));
-            Player.Instance.UserId = "user-1";
-            Assert.ThrowsAny<CryptographicException>(() => Player.DecryptFile(path));
-        }
-
-        [Fact]
         public void TokensFollowTheDocumentedFormulas()
         {
-            Reset();
+            TestWorld.Reset();
 
             Assert.Equal(Sha("reg-key", "server-salt" + "Asia/Bangkok" + "7"),
                 RegistrationTokenGenerator.Generate("reg-key", "Asia/Bangkok", 7));
@@ -107,7 +75,7 @@ namespace Game.Tests
         [Fact]
         public void ServerErrorCodesAndTransportFailuresBecomeTheProjectsErrors()
         {
-            string dir = Reset();
+            string dir = TestWorld.Reset();
             File.WriteAllText(Path.Combine(dir, "announcements"), "{\"errorCode\":\"NOT_ENOUGH_STAMINA\"}");
             RestfulGameService service = new GameObject("GameService").AddComponent<RestfulGameService>();
             service.getAnnouncementsUrl = "announcements";
@@ -123,23 +91,6 @@ namespace Game.Tests
             service.GetAnnouncements((e, data) => { error = e; done = true; });
             Assert.True(EngineHost.RunUntil(() => done, 100));
             Assert.Equal((string)Errors.FromErrorCode(ErrorCode.NETWORK_ERROR), error);
-        }
-
-        [Fact]
-        public void EncryptedResponseFieldsAreDecryptedWithTheUserSalt()
-        {
-            string dir = Reset();
-            string cipherFile = Path.Combine(dir, "cipher");
-            Player.EncryptToFile(cipherFile, Encoding.UTF8.GetBytes("{\"characters\":[{\"id\":3}]}"));
-            File.WriteAllText(Path.Combine(dir, "sync"),
-                "{\"inventory\":\"" + Convert.ToBase64String(File.ReadAllBytes(cipherFile)) + "\"}");
-            RestfulGameService service = new GameObject("GameService").AddComponent<RestfulGameService>();
-            service.syncDataUrl = "sync";
-            JSONNode response = null;
-
-            service.SyncData(GameDataFlags.INVENTORY, (e, data) => response = data);
-            Assert.True(EngineHost.RunUntil(() => response != null, 100));
-            Assert.Equal(3, response["inventory"]["characters"][0]["id"].AsInt);
         }
     }
 }

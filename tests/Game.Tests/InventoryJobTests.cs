@@ -89,15 +89,18 @@ namespace Game.Tests
                 Assert.Null(TestWorld.Await(done => manager.SellItems(new List<Baton> { data.Inventory.FindBatonById(901) }, (e, c) => { reported = c; done(e); })));
                 Assert.Equal(coins + 100, reported);
                 Assert.Equal(reported, Player.Instance.Coins);
-                Assert.Equal(reported, user.Coins);
                 Assert.Null(data.Inventory.FindBatonById(901));
-                Assert.False(user.Batons.ContainsKey(901));
 
                 // Items sell by the slot, a part of the stack.
-                Assert.Null(TestWorld.Await(done => manager.SellItems(data.Inventory.FindItemSlotById(701), 2, (e, c) => done(e))));
+                ItemGroup slot = data.Inventory.FindItemSlotById(701);
+                Assert.Null(TestWorld.Await(done => manager.SellItems(slot, 2, (e, c) => done(e))));
                 Assert.Equal(1, data.Inventory.FindItemSlotById(701).number);
-                Assert.Equal(1, user.Items[1].Number);
-                Assert.Equal(reported + 20, user.Coins);
+
+                // What the player synced afterwards is what the sales showed.
+                Sync(data);
+                Assert.Null(data.Inventory.FindBatonById(901));
+                Assert.Equal(1, data.Inventory.FindItemSlotById(701).number);
+                Assert.Equal(reported + 2 * slot.itemDetails.sell, Player.Instance.Coins);
 
                 // The last character can't be sold: the sale stays queued and nothing changes.
                 string refused = TestWorld.Await(done => manager.SellItems(data.Inventory.FindAll(), (e, c) => done(e)));
@@ -135,7 +138,8 @@ namespace Game.Tests
                 Assert.Equal(coins - price, Player.Instance.Coins);
                 Assert.Equal(0f, Player.Instance.BatonLevelUpSuccessRateBonus);
                 Assert.Equal(1, data.Inventory.FindAllBatonLevelUpScrolls()[0].number);
-                Assert.Equal(user.Batons[901].Level, upgraded.Level);
+                Sync(data);
+                Assert.Equal(upgraded.Level, data.Inventory.FindBatonById(901).Level);
 
                 // At the max level no scroll has a chance and the client asks nothing.
                 Baton top = data.Inventory.FindBatonById(902);

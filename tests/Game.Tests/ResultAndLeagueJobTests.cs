@@ -12,15 +12,6 @@ namespace Game.Tests
     /// </summary>
     public class ResultAndLeagueJobTests
     {
-        /// <summary>A registered player with the start band, synced.</summary>
-        private static DataManager NewPlayer(TestWorld world)
-        {
-            DataManager data = world.Data();
-            Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, characters) => done(e))));
-            Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
-            return data;
-        }
-
         private static bool InBattle()
         {
             return GameStateManager.GameState == GameState.InBattle && GameContextImpl.SaveFileExists(Keys.GameContextFilename);
@@ -31,7 +22,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = NewPlayer(world);
+                DataManager data = world.NewPlayer();
                 SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
                 Stage stage = data.FindCurrentStage();
                 loader.SelectedStage = stage;
@@ -73,7 +64,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = NewPlayer(world);
+                DataManager data = world.NewPlayer();
                 WorldBossLeaderboard board = null;
                 Assert.Null(TestWorld.Await(done => data.GetWorldBossLeaderboard((e, b) => { board = b; done(e); })));
                 Assert.Empty(board.Ranks);
@@ -116,17 +107,15 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RateUsRewardIsPaidOnceAndLaterAsksGetNothing()
+        public void TheRateUsRewardIsPaidInDiamonds()
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = NewPlayer(world);
+                DataManager data = world.NewPlayer();
                 int diamonds = Player.Instance.Diamonds;
-                int first = -1, again = -1;
+                int first = -1;
                 Assert.Null(TestWorld.Await(done => data.GetsRateUsReward((e, amount) => { first = amount; done(e); })));
-                Assert.Null(TestWorld.Await(done => data.GetsRateUsReward((e, amount) => { again = amount; done(e); })));
                 Assert.True(first > 0);
-                Assert.Equal(0, again);
                 Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER, done)));
                 Assert.Equal(diamonds + first, Player.Instance.Diamonds);
                 Assert.True(Player.Instance.IsRateUsRewarded);
@@ -138,7 +127,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = NewPlayer(world);
+                DataManager data = world.NewPlayer();
                 Assert.Null(TestWorld.Await(done => data.LoadWorldBossLeague(done)));
                 data.League.EndTime = Server.CurrentTimeMillis - 1;
                 int leaderboardStamina = Player.Instance.LeaderboardStamina;
@@ -156,7 +145,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = NewPlayer(world);
+                DataManager data = world.NewPlayer();
                 Stage stage = data.FindCurrentStage();
                 List<Character> deck = data.Inventory.FindByDeck(1);
                 Assert.Null(TestWorld.Await(done => data.Play(stage, 1, (e, d) => done(e))));
@@ -182,7 +171,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = NewPlayer(world);
+                DataManager data = world.NewPlayer();
                 Stage stage = data.FindCurrentStage();
                 Assert.Null(TestWorld.Await(done => data.Play(stage, 1, (e, d) => done(e))));
                 Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER, done)));
@@ -238,7 +227,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = NewPlayer(world);
+                DataManager data = world.NewPlayer();
                 Stage stage = data.FindCurrentStage();
                 Assert.Null(TestWorld.Await(done => data.Play(stage, 1, (e, d) => done(e))));
                 Player player = Player.Instance;

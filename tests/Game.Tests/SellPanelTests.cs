@@ -31,10 +31,10 @@ namespace Game.Tests
 
             var bar = new GameObject("Sell Panel");
             sellPanel = bar.AddComponent<GUISellInventoryMainPanel>();
-            sellPanel.mainMoved = NewTween<TweenPosition>(bar);
-            sellButton = sellPanel.sellButton = NewChild(bar, "Sell Button").AddComponent<GUIButtonSellInventory>();
-            sellButton.barMoved = NewTween<TweenPosition>(NewChild(sellButton.gameObject, "Bar"));
-            sellButton.gearRotated = NewTween<TweenRotation>(NewChild(sellButton.gameObject, "Gear"));
+            sellPanel.mainMoved = TestWorld.Tween<TweenPosition>(bar);
+            sellButton = sellPanel.sellButton = TestWorld.Child(bar, "Sell Button").AddComponent<GUIButtonSellInventory>();
+            sellButton.barMoved = TestWorld.Tween<TweenPosition>(TestWorld.Child(sellButton.gameObject, "Bar"));
+            sellButton.gearRotated = TestWorld.Tween<TweenRotation>(TestWorld.Child(sellButton.gameObject, "Gear"));
             sellButton.value = new GUIButtonSellInventory.InnerMoveValue
             {
                 barWorkPos = new Vector3(0f, -120f, 0f), gearWorkPos = new Vector3(0f, 0f, 180f),
@@ -110,20 +110,6 @@ namespace Game.Tests
         private static AnimationCurve Linear()
         {
             return new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-        }
-
-        private static GameObject NewChild(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.parent = parent.transform;
-            return child;
-        }
-
-        private static T NewTween<T>(GameObject go) where T : UITweener
-        {
-            var tween = go.AddComponent<T>();
-            tween.enabled = false;
-            return tween;
         }
     }
 }

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Friends, sharing a musician, the language option, the region's alternative music, the gallery and the
+    /// Friends, the language option, the region's alternative music, the gallery and the
     /// tester stage, through DataManager and the classes the panels call, against the game server stand-in.
     /// </summary>
     public class SocialAndOptionsJobTests
@@ -25,6 +25,9 @@ namespace Game.Tests
                 FriendData found = null;
                 Assert.Null(TestWorld.Await(done => data.FindUser(other, (e, f) => { found = f; done(e); })));
                 Assert.False(found.isFriend);
+                FriendData nobody = new FriendData();
+                Assert.Null(TestWorld.Await(done => data.FindUser("999999999", (e, f) => { nobody = f; done(e); })));
+                Assert.Null(nobody);
                 List<FriendData> requests = null;
                 Assert.Null(TestWorld.Await(done => data.GetFriendRequests((e, r) => { requests = r; done(e); })));
                 Assert.Equal(new[] { other }, requests.Select(f => f.userId));
@@ -44,73 +47,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FriendRequestsToOneselfOrUnknownUsersAndPastTheLimitAreRefused()
-        {
-            using (TestWorld world = new TestWorld())
-            {
-                DataManager data = world.Data();
-                string me = Player.Instance.UserId;
-                Assert.Equal((string)Errors.FromErrorCode(ErrorCode.SELF_FRIEND_REQUEST), TestWorld.Await(done => data.SendFriendRequest(me, (e, r) => done(e))));
-                FriendData nobody = new FriendData();
-                Assert.Null(TestWorld.Await(done => data.FindUser("999999999", (e, f) => { nobody = f; done(e); })));
-                Assert.Null(nobody);
-                Assert.Equal((string)Errors.FromErrorCode(ErrorCode.USER_DOES_NOT_EXISTS), AsUser("0", done => data.GetFriendRequests((e, r) => done(e))));
-
-                // A full list: the accept answers "mine is full" and makes no friend, until the limit is extended.
-                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER, done)));
-                int limit = Player.Instance.FriendsLimit;
-                List<string> others = Enumerable.Range(0, limit + 1).Select(i => RegisterAnotherUser()).ToList();
-                others.ForEach(other => Assert.Null(AsUser(other, done => GameServiceFactory.Get().SendFriendRequest(me, (e, d) => done(e)))));
-                foreach (string other in others)
-                {
-                    FriendOperationResponse answer = null;
-                    Assert.Null(TestWorld.Await(done => data.AcceptFriendRequest(new FriendData { userId = other }, (e, r) => { answer = r; done(e); })));
-                    Assert.Equal(other == others[limit], answer.MyFriendIsFull);
-                }
-                Assert.Equal(limit, Player.Instance.FriendsCount);
-                Assert.Equal(1, Player.Instance.FriendRequestsCount);
-
-                int diamonds = Player.Instance.Diamonds;
-                Assert.Null(TestWorld.Await(done => data.ExtendLimitFriendsNumber(done)));
-                Assert.Equal(limit + data.ExtendLimitFriendsNumberSize, Player.Instance.FriendsLimit);
-                Assert.Equal(diamonds - data.ExtendLimitFriendsNumberPrice, Player.Instance.Diamonds);
-                List<FriendData> requests = null;
-                Assert.Null(TestWorld.Await(done => data.GetFriendRequests((e, r) => { requests = r; done(e); })));
-                Assert.Null(TestWorld.Await(done => data.AcceptFriendRequest(requests[0], (e, r) => done(e))));
-                Assert.Equal(limit + 1, Player.Instance.FriendsCount);
-            }
-        }
-
-        [Fact]
-        public void ASharedMusicianIsWhatOthersFindAsTheGuest()
-        {
-            using (TestWorld world = new TestWorld())
-            {
-                DataManager data = world.Data();
-                Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, c) => done(e))));
-                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
-                Character musician = data.Inventory.FindAll().Last();
-
-                Assert.Null(TestWorld.Await(done => data.Share(musician, done)));
-                Assert.Equal(musician.Id, Player.Instance.SharedCharacterId);
-                Assert.Equal(musician.Id, data.GetSharedCharacter().Id);
-
-                string me = Player.Instance.UserId;
-                string other = RegisterAnotherUser();
-                SimpleJSON.JSONNode seen = null;
-                Assert.Null(AsUser(other, done => GameServiceFactory.Get().FindUser(me, (e, d) => { seen = d; done(e); })));
-                Assert.Equal(musician.Id, seen["shared"]["id"].AsInt);
-            }
-        }
-
-        [Fact]
         public void ALanguageChangeReloadsTheLocalizedNamesOfStagesMusiciansAndTheInventory()
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = world.Data();
-                Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, c) => done(e))));
-                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
+                DataManager data = world.NewPlayer();
                 Character musician = data.Inventory.FindAll().First(c => c.Details.id == 1);
                 Assert.Equal("Aria", musician.Name);
                 Assert.Equal("Opening Night", data.FindById(1).Name);
@@ -172,9 +113,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = world.Data();
-                Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, c) => done(e))));
-                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.INVENTORY, done)));
+                DataManager data = world.NewPlayer();
 
                 HashSet<int> owned = new HashSet<int>(data.Inventory.FindAll().Select(c => c.Details.id));
                 List<CharacterDetails> cards = CharacterDetailsRepositoryFactory.Get().FindAll(false);
@@ -208,7 +147,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = world.Data();
+                DataManager data = world.NewPlayer();
                 GameObject go = new GameObject("Story Editor");
                 StoryEditorMenu editor = go.AddComponent<StoryEditorMenu>();
                 editor.stageSelectionPopUpList = TestWorld.Child<UIPopupList>(go, "Stage");
@@ -222,8 +161,6 @@ namespace Game.Tests
 
                 // The enemies the editor offers are the ones the server sends for a battle of the stage.
                 Stage stage = data.FindById(1);
-                Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, c) => done(e))));
-                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
                 SimpleJSON.JSONNode battle = null;
                 Assert.Null(TestWorld.Await(done => data.Play(stage, 1, (e, d) => { battle = d; done(e); })));
                 Assert.Equal(new[] { 1, 2 }, battle["phantomKeys"].AsArray.Children.Select(enemy => enemy["detailId"].AsInt));

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
@@ -99,14 +99,14 @@ namespace Game.Tests
                 map.SetActive(true);
 
                 // The first entry popup: the daily box, with the day's announcement first.
-                WaitFor<GUIDailyAnnouncePanel>();
+                TestWorld.WaitFor<GUIDailyAnnouncePanel>();
                 Assert.Equal(Player.Instance.Coins.ToString("#,0"), head.coinLabel.text);
                 Assert.True(hub.IsInitialized);
 
                 // The exit prompt (the head disc's back key): OK schedules the stamina notice and quits.
                 TestWorld.PopupPrefab();
                 hub.QuitPopup();
-                WaitForPopup().OnOk();
+                TestWorld.Popup().OnOk();
                 Assert.True(EngineHost.RunUntil(() => EngineHost.QuitRequested, 100));
             }
         }
@@ -128,7 +128,8 @@ namespace Game.Tests
                 Player.Instance.UserId = "";
                 Player.Instance.PlayerSex = Sex.Male;
                 world.Patch();
-                Assert.NotEqual(first, Player.Instance.UserId);
+                string second = Player.Instance.UserId;
+                Assert.NotEqual(first, second);
                 DataManager data = world.Data();
                 Assert.Null(TestWorld.Await(done => data.BindNewUser(first, done)));
                 Assert.Equal(first, Player.Instance.UserId);
@@ -136,6 +137,8 @@ namespace Game.Tests
                 string file = "6an5SXfGNovWMO";
                 Assert.Equal(File.ReadAllText(Path.Combine(GameStart.RepoRoot(), "src", "PatchData", file)),
                     Player.DecryptFile(Path.Combine(Keys.PatchPath, file)));
+                Player.Instance.UserId = second;
+                Assert.ThrowsAny<CryptographicException>(() => Player.DecryptFile(Path.Combine(Keys.PatchPath, file)));
             }
         }
 
@@ -154,7 +157,7 @@ namespace Game.Tests
                 ObscuredPrefs.SetLong(Keys.GameSessionExpiredKey, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + 60000);
 
                 new GameObject("CheckGameState").AddComponent<CheckGameState>();
-                PopupWindow resume = WaitForPopup();
+                PopupWindow resume = TestWorld.Popup();
                 Assert.Equal("BATTLE NOT OVER", resume.HeaderLabel);
                 resume.OnCancel();
                 Assert.True(EngineHost.RunUntil(() => DynamicSingleton<SceneLoader>.Instance.LoadingLevel == "SceneConfigs/PatchScene", 100));
@@ -177,12 +180,12 @@ namespace Game.Tests
             using (TestWorld world = new TestWorld())
             {
                 TestWorld.PopupPrefab();
-                GameServerSettings server = ServerSettings(world.Server);
+                GameServerSettings server = world.ServerSettings;
                 // The start touches SceneLoader first, which sets the numeric version comparison.
                 SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
                 server.ClientVersion = "1.0.100";
                 PatchManager patch = TestWorld.NewPatchManager();
-                PopupWindow update = WaitForPopup();
+                PopupWindow update = TestWorld.Popup();
                 Assert.False(update.centerOkButton.gameObject.activeSelf || update.okButton.gameObject.activeSelf);
                 Assert.Equal("NEW VERSION", update.HeaderLabel);
                 TestWorld.Tap();
@@ -195,11 +198,11 @@ namespace Game.Tests
                 UnityEngine.Object.Destroy(world.Patch().gameObject);
                 server.Maintenance = true;
                 patch = TestWorld.NewPatchManager();
-                PopupWindow maintenance = WaitForPopup();
+                PopupWindow maintenance = TestWorld.Popup();
                 Assert.Equal("THE SERVER IS UNDER MAINTENANCE.", maintenance.DescriptionLabel);
                 maintenance.OnOk();
                 Assert.True(EngineHost.RunUntil(() => maintenance == null, 100));
-                maintenance = WaitForPopup();
+                maintenance = TestWorld.Popup();
                 Assert.False(patch.touchToStart.activeSelf);
 
                 // The server lets this player pass; seven taps fetch that flag, OK asks again.
@@ -285,18 +288,18 @@ namespace Game.Tests
                 box.onCloseFinished = back => toMainmap = back;
                 box.FadeIn();
 
-                GUIDailyAnnouncePanel announce = WaitFor<GUIDailyAnnouncePanel>();
+                GUIDailyAnnouncePanel announce = TestWorld.WaitFor<GUIDailyAnnouncePanel>();
                 GUIDailyAnnounceImageContentBlog announcement = announce.GetComponentInChildren<GUIDailyAnnounceImageContentBlog>();
                 Assert.True(EngineHost.RunUntil(() => announcement.LoadImageFinished, 300));
                 Assert.Equal("WELCOME", announcement.titleLabel.text);
                 Assert.NotNull(announcement.profileImageTexture.mainTexture);
                 Press(announce.btnOk);
 
-                GUIDailyRewardPanel reward = WaitFor<GUIDailyRewardPanel>();
+                GUIDailyRewardPanel reward = TestWorld.WaitFor<GUIDailyRewardPanel>();
                 Assert.Equal(new[] { "Day 1", "Chips 1" }, Array.ConvertAll(reward.GetComponentsInChildren<GUIDailyRewardDescriptionBlog>(), row => row.descriptionLabel.text));
                 Press(reward.btnOk);
 
-                GUIDailyEventPanel events = WaitFor<GUIDailyEventPanel>();
+                GUIDailyEventPanel events = TestWorld.WaitFor<GUIDailyEventPanel>();
                 Assert.Equal(new[] { "Daily Event", "Events" }, Array.ConvertAll(events.GetComponentsInChildren<GUIDailyEventBlog>(), row => row.titleLabel.text));
                 Press(events.btnOk);
                 Assert.True(EngineHost.RunUntil(() => box == null, 100));
@@ -308,29 +311,36 @@ namespace Game.Tests
             }
         }
 
-        [Fact]
-        public void TodaysEventsComeFromTheCacheUntilMidnight()
+        [Theory]
+        [InlineData(12, true)]
+        [InlineData(0, false)]
+        [InlineData(23, false)]
+        public void TodaysEventsComeFromTheCacheUntilMidnight(int hour, bool kept)
         {
             using (TestWorld world = new TestWorld())
             {
                 DataManager data = world.Data();
-                Assert.Null(TestWorld.Await(done => data.LoadSeasonEvents(done)));
-                // Kept until local midnight, unless the day's first or last hour leaves nothing worth keeping.
-                TimeSpan toMidnight = DateTime.Today.AddDays(1) - DateTime.Now;
-                bool kept = toMidnight.Hours >= 1 && toMidnight.Hours < 23;
+                // Fetched at that hour of the device's day (its time zone moved there): kept until local
+                // midnight, unless the day's first or last hour leaves nothing worth keeping.
+                string zone = Environment.GetEnvironmentVariable("TZ");
+                int offset = (hour - DateTime.UtcNow.Hour + 36) % 24 - 12;
+                Environment.SetEnvironmentVariable("TZ", "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset));
+                TimeZoneInfo.ClearCachedData();
+                try
+                {
+                    Assert.Null(TestWorld.Await(done => data.LoadSeasonEvents(done)));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("TZ", zone);
+                    TimeZoneInfo.ClearCachedData();
+                }
 
                 world.Server.Stop();
                 data.SeasonEvents.Clear();
                 Assert.Equal(kept, TestWorld.Await(done => data.LoadSeasonEvents(done)) == null);
                 Assert.Equal(kept ? 1 : 0, data.SeasonEvents.Count);
             }
-        }
-
-        private static T WaitFor<T>() where T : Component
-        {
-            T found = null;
-            Assert.True(EngineHost.RunUntil(() => (found = UnityEngine.Object.FindObjectOfType<T>()) != null, 300), "no " + typeof(T).Name);
-            return found;
         }
 
         /// <summary>An OK button of the daily panels, pressed once its panel has faded in (no hit tests here).</summary>
@@ -401,19 +411,6 @@ namespace Game.Tests
                 typeof(T).GetField(field.Item1).SetValue(panel, field.Item2);
             }
             return root;
-        }
-
-        private static GameServerSettings ServerSettings(GameServer server)
-        {
-            return (GameServerSettings)typeof(GameServer).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
-        }
-
-        /// <summary>Steps until a popup window is open and returns it.</summary>
-        private static PopupWindow WaitForPopup()
-        {
-            PopupWindow popup = null;
-            Assert.True(EngineHost.RunUntil(() => (popup = UnityEngine.Object.FindObjectOfType<PopupWindow>()) != null, 300), "no popup");
-            return popup;
         }
     }
 }

@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -12,15 +9,10 @@ namespace Game.Tests
     /// </summary>
     public class StoreTests
     {
-        private static void Reset()
-        {
-            EngineHost.Reset(Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N")), null);
-        }
-
         [Fact]
         public void FailedBillingConnectionGivesTheStoreAnErrorAndNoProducts()
         {
-            Reset();
+            TestWorld.Reset();
             string error = null;
             List<IInAppPurchaseItem> products = new List<IInAppPurchaseItem>();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -18,6 +19,8 @@ namespace Game.Tests
             CachePassword = "test-cache-password", CacheIv = "test-cache-iv"
         };
 
+        /// <summary>The game server stand-in's settings, handed to it here so a test can change them.</summary>
+        public readonly GameServerSettings ServerSettings = GameStart.ServerSettings(Settings);
         public readonly GameServer Server;
         public readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
@@ -25,17 +28,90 @@ namespace Game.Tests
         {
             // Player is a process-wide singleton that caches what it read; each test starts afresh.
             typeof(Player).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            Server = new GameServer(0, GameStart.ServerSettings(Settings));
+            Server = new GameServer(0, ServerSettings);
             Server.Start();
             GameStart.Boot(DataPath, Settings, Server.BaseUrl);
+        }
+
+        /// <summary>The engine reset on a fresh data folder (returned) with a Server carrying keys, for user-1.</summary>
+        public static string Reset()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+            EngineHost.Reset(dir, null);
+            Server server = new GameObject("Server").AddComponent<Server>();
+            server.baseUrl = new Uri(dir + "/").AbsoluteUri;
+            server.secret = "server-secret";
+            server.salt = "server-salt";
+            server.iv = "server-iv";
+            Player.Instance.UserId = "user-1";
+            Directory.CreateDirectory(Keys.PatchPath);
+            return dir;
+        }
+
+        /// <summary>A child GameObject of parent.</summary>
+        public static GameObject Child(GameObject parent, string name)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            return go;
         }
 
         /// <summary>A child GameObject of parent with the component.</summary>
         public static T Child<T>(GameObject parent, string name) where T : Component
         {
-            GameObject go = new GameObject(name);
-            go.transform.parent = parent.transform;
-            return go.AddComponent<T>();
+            return Child(parent, name).AddComponent<T>();
+        }
+
+        /// <summary>A tween on go, idle until its owner plays it.</summary>
+        public static T Tween<T>(GameObject go) where T : UITweener
+        {
+            T tween = go.AddComponent<T>();
+            tween.enabled = false;
+            return tween;
+        }
+
+        /// <summary>The first T in the scene, once there is one.</summary>
+        public static T WaitFor<T>() where T : Component
+        {
+            T found = null;
+            Assert.True(EngineHost.RunUntil(() => (found = UnityEngine.Object.FindObjectOfType<T>()) != null, 300), "no " + typeof(T).Name);
+            return found;
+        }
+
+        /// <summary>The open dialog (the one with that header, if given), once it has opened.</summary>
+        public static PopupWindow Popup(string header = null)
+        {
+            PopupWindow popup = null;
+            Assert.True(EngineHost.RunUntil(() => (popup = UnityEngine.Object.FindObjectsOfType<PopupWindow>()
+                .FirstOrDefault(p => header == null || p.HeaderLabel == header.ToUpper())) != null, 600), "no dialog");
+            EngineHost.RunFrames(15);
+            return popup;
+        }
+
+        /// <summary>A musician of attack 100 (details id 1 is in the character data, so a saved battle loads).</summary>
+        public static Character Musician(int id = 7, MusicalInstrument type = MusicalInstrument.String, CharacterSkill skill = null)
+        {
+            var details = new CharacterDetails { id = 1, musicianType = type, maxLevel = 10, minAtk = 100, maxAtk = 200, minHp = 500, maxHp = 900, minRec = 50, maxRec = 90 };
+            var character = new Character(id, details, 1, 0, 0, null, 0, Genre.Rock);
+            character.Skill = skill;
+            return character;
+        }
+
+        public static PlayerDataBuilderImpl Band(params Character[] musicians)
+        {
+            var band = new PlayerDataBuilderImpl { Characters = new Dictionary<MusicalInstrument, Character>() };
+            foreach (Character musician in musicians)
+            {
+                band.Characters[musician.MusicianType] = musician;
+            }
+            return band;
+        }
+
+        /// <summary>An enemy of attack 50 whose minute-long cooldown keeps it from attacking in a test.</summary>
+        public static Enemy Enemy(int id, int hp, EnemySkill skill = null)
+        {
+            var behaviour = new EnemyBehaviour { Atk = 50, Cd = 60f, Skill = skill };
+            return new Enemy(id, new EnemyDetails { id = 3 }, hp, false, new List<EnemyBehaviour> { behaviour }, Genre.None);
         }
 
         /// <summary>Registers the "PopupWindow" prefab with the parts PopupWindow.Show and its buttons use.</summary>
@@ -121,6 +197,15 @@ namespace Game.Tests
             }
             DataManager data = DynamicSingleton<DataManager>.Instance;
             Assert.True(EngineHost.RunUntil(() => data.IsInitialized, 300), "DataManager did not initialize");
+            return data;
+        }
+
+        /// <summary>A registered player with the start band in deck 1, synced.</summary>
+        public DataManager NewPlayer()
+        {
+            DataManager data = Data();
+            Assert.Null(Await(done => data.GetStartCharacters((e, characters) => done(e))));
+            Assert.Null(Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
             return data;
         }
 

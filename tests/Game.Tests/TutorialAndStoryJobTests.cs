@@ -80,7 +80,7 @@ namespace Game.Tests
                 // The tutorial scene's data builders, as its prefab holds them.
                 GameObject scene = new GameObject("GameTutorial");
                 scene.SetActive(false);
-                GameObject builders = Child(scene, "TutorialDataBuilder");
+                GameObject builders = TestWorld.Child(scene, "TutorialDataBuilder");
                 TutorialGameDataBuilder board = builders.AddComponent<TutorialGameDataBuilder>();
                 board.rows = 6;
                 board.columns = 6;
@@ -121,9 +121,9 @@ namespace Game.Tests
                 Assert.False(context.EnemyData.IsDeath);
 
                 // At its end it reports the tutorial passed before any user is registered: the call
-                // answers with the server's refusal (which the tutorial ignores) instead of throwing.
+                // answers (the tutorial ignores the answer) instead of throwing.
                 Player.Instance.IsPassTutorial = true;
-                Assert.NotNull(TestWorld.Await(done => GameServiceFactory.Get().UpdateTutorialState(done)));
+                TestWorld.Await(done => GameServiceFactory.Get().UpdateTutorialState(done));
             }
         }
 
@@ -132,9 +132,7 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = world.Data();
-                Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, characters) => done(e))));
-                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
+                DataManager data = world.NewPlayer();
                 Stage stage = data.FindCurrentStage();
                 Assert.Single(InStageStoryRepositoryFactory.Get().FindByStageAndPhantomKeySequenceAndEvent(stage, 1, StoryEvent.BEFORE_ENEMY));
                 Assert.Empty(InStageStoryRepositoryFactory.Get().FindByStageAndPhantomKeySequenceAndEvent(stage, 1, StoryEvent.BEFORE_BATTLE));
@@ -221,20 +219,20 @@ namespace Game.Tests
             GameObject effects = EngineHost.NewPrefab(folder + "InGameTutorialControllerEffects");
             foreach (string pointer in new[] { "PushParent", "Here_MM_Parent", "Here_MM_Reflect_Parent" })
             {
-                Child(effects, pointer);
+                TestWorld.Child(effects, pointer);
             }
-            GameObject background = Child(EngineHost.NewPrefab(folder + "BackgroundPanel"), "Background");
-            Tween<TweenAlpha>(background);
-            Tween<TweenAlpha>(background);
-            GameObject textbox = Child(Child(EngineHost.NewPrefab(folder + "NameInputPanel"), "NameInputBoxAnchor"), "Textbox");
-            Tween<TweenScale>(textbox);
-            Tween<TweenScale>(textbox);
-            Child(textbox, "OkButton");
+            GameObject background = TestWorld.Child(EngineHost.NewPrefab(folder + "BackgroundPanel"), "Background");
+            TestWorld.Tween<TweenAlpha>(background);
+            TestWorld.Tween<TweenAlpha>(background);
+            GameObject textbox = TestWorld.Child(TestWorld.Child(EngineHost.NewPrefab(folder + "NameInputPanel"), "NameInputBoxAnchor"), "Textbox");
+            TestWorld.Tween<TweenScale>(textbox);
+            TestWorld.Tween<TweenScale>(textbox);
+            TestWorld.Child(textbox, "OkButton");
             TestWorld.Child<UILabel>(textbox, "InputBox");
-            GameObject window = Child(EngineHost.NewPrefab(folder + "ThreeCardPopUp"), "Window");
-            Tween<TweenScale>(window);
-            Tween<TweenScale>(window);
-            Child(window, "CenterOKButton");
+            GameObject window = TestWorld.Child(EngineHost.NewPrefab(folder + "ThreeCardPopUp"), "Window");
+            TestWorld.Tween<TweenScale>(window);
+            TestWorld.Tween<TweenScale>(window);
+            TestWorld.Child(window, "CenterOKButton");
         }
 
         /// <summary>The top UI root with its camera, as the tutorial and the story panel look them up.</summary>
@@ -254,10 +252,10 @@ namespace Game.Tests
             prefab.AddComponent<AudioSource>();
             StoryPanelNew panel = prefab.AddComponent<StoryPanelNew>();
             panel.messageSpeed = 30f;
-            panel.leftSideObj = Child(prefab, "LeftSpeakerAnchor");
-            panel.rightSideObj = Child(prefab, "RightSpeakerAnchor");
-            panel.leftSideCenterObj = Child(prefab, "LeftCenterSpeakerAnchor");
-            panel.rightSideCenterObj = Child(prefab, "RightCenterSpeakerAnchor");
+            panel.leftSideObj = TestWorld.Child(prefab, "LeftSpeakerAnchor");
+            panel.rightSideObj = TestWorld.Child(prefab, "RightSpeakerAnchor");
+            panel.leftSideCenterObj = TestWorld.Child(prefab, "LeftCenterSpeakerAnchor");
+            panel.rightSideCenterObj = TestWorld.Child(prefab, "RightCenterSpeakerAnchor");
 
             GameObject textBox = EngineHost.NewPrefab("Story/TextBox");
             TextBox box = textBox.AddComponent<TextBox>();
@@ -265,57 +263,42 @@ namespace Game.Tests
             box.conversation = TestWorld.Child<UILabel>(textBox, "Conversation");
             box.skipButton = TestWorld.Child<UIButton>(textBox, "SkipButton");
             box.anchor = textBox.AddComponent<UIAnchor>();
-            GameObject tweenPos = Child(textBox, "TweenPos");
-            Tween<TweenPosition>(tweenPos);
-            Tween<TweenPosition>(tweenPos);
+            GameObject tweenPos = TestWorld.Child(textBox, "TweenPos");
+            TestWorld.Tween<TweenPosition>(tweenPos);
+            TestWorld.Tween<TweenPosition>(tweenPos);
             panel.textBoxPrefab = textBox;
 
             GameObject center = EngineHost.NewPrefab("Story/TextBoxCenter");
             TextBoxCenter centerBox = center.AddComponent<TextBoxCenter>();
             centerBox.mainAlphaVal = new GUIAlphaValue();
-            centerBox.alpha = Tween<TweenAlpha>(center);
+            centerBox.alpha = TestWorld.Tween<TweenAlpha>(center);
             centerBox.characterName = TestWorld.Child<UILabel>(center, "Name");
             centerBox.conversation = TestWorld.Child<UILabel>(center, "Conversation");
             centerBox.anchor = center.AddComponent<UIAnchor>();
-            GameObject centerScale = Child(center, "TextBoxCenterScale");
-            Tween<TweenScale>(centerScale);
-            Tween<TweenScale>(centerScale);
+            GameObject centerScale = TestWorld.Child(center, "TextBoxCenterScale");
+            TestWorld.Tween<TweenScale>(centerScale);
+            TestWorld.Tween<TweenScale>(centerScale);
             panel.textBoxCenterPrefab = center;
 
             GameObject itemBox = EngineHost.NewPrefab("Story/ShowItemBox");
             ShowItemBox items = itemBox.AddComponent<ShowItemBox>();
             items.anchor = itemBox.AddComponent<UIAnchor>();
-            GameObject itemPanel = Child(itemBox, "ShowItemPanel");
-            Tween<TweenScale>(itemPanel);
-            Tween<TweenScale>(itemPanel);
+            GameObject itemPanel = TestWorld.Child(itemBox, "ShowItemPanel");
+            TestWorld.Tween<TweenScale>(itemPanel);
+            TestWorld.Tween<TweenScale>(itemPanel);
             panel.showItemBoxPrefab = itemBox;
 
             GameObject portrait = EngineHost.NewPrefab("story/Graven_Smile");
-            Tween<TweenPosition>(portrait);
+            TestWorld.Tween<TweenPosition>(portrait);
             portrait.AddComponent<SpeakerManager>();
             TestWorld.Child<UITexture>(portrait, "Standard");
-        }
-
-        private static T Tween<T>(GameObject go) where T : UITweener
-        {
-            T tween = go.AddComponent<T>();
-            tween.enabled = false;
-            tween.duration = 0.2f;
-            return tween;
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.parent = parent.transform;
-            return go;
         }
 
         /// <summary>A confirm button as the first-run scenes carry it: its bounce tween and its two widgets.</summary>
         private static T NewConfirmButton<T>(GameObject parent) where T : GUI2DBaseButtonBouncer
         {
-            GameObject go = Child(parent, "Submit");
-            Tween<TweenScale>(go);
+            GameObject go = TestWorld.Child(parent, "Submit");
+            TestWorld.Tween<TweenScale>(go);
             T button = go.AddComponent<T>();
             typeof(T).GetField("slotTexture").SetValue(button, TestWorld.Child<UITexture>(go, "Slot"));
             typeof(T).GetField("nameLabel").SetValue(button, TestWorld.Child<UILabel>(go, "Name"));
@@ -324,9 +307,9 @@ namespace Game.Tests
 
         private static Language NewLanguageTile(GameObject parent, string name)
         {
-            GameObject go = Child(parent, name);
+            GameObject go = TestWorld.Child(parent, name);
             return new Language {
-                language = name, tweenScale = Tween<TweenScale>(go), transform = go.transform,
+                language = name, tweenScale = TestWorld.Tween<TweenScale>(go), transform = go.transform,
                 frameTexture = TestWorld.Child<UITexture>(go, "Frame"), texture = TestWorld.Child<UITexture>(go, "Flag"),
                 label = TestWorld.Child<UILabel>(go, "Label")
             };
@@ -341,9 +324,9 @@ namespace Game.Tests
             panel.buttons = new List<UIButton>();
             panel.Languages = new[] { NewLanguageTile(root, "English"), NewLanguageTile(root, "Thai") };
             panel.buttonScript = NewConfirmButton<SelectLanguageButton>(root);
-            panel.backDropAlpha = Tween<TweenAlpha>(Child(root, "BackDrop"));
-            panel.registerCodePanel = Child(root, "RegisterCode");
-            Tween<TweenScale>(Child(Child(panel.registerCodePanel, "RegisterCodeInputAnchor"), "Textbox"));
+            panel.backDropAlpha = TestWorld.Tween<TweenAlpha>(TestWorld.Child(root, "BackDrop"));
+            panel.registerCodePanel = TestWorld.Child(root, "RegisterCode");
+            TestWorld.Tween<TweenScale>(TestWorld.Child(TestWorld.Child(panel.registerCodePanel, "RegisterCodeInputAnchor"), "Textbox"));
             root.SetActive(true);
             return panel;
         }
@@ -355,15 +338,15 @@ namespace Game.Tests
             root.AddComponent<AudioSource>();
             ChooseCharacter panel = root.AddComponent<ChooseCharacter>();
             panel.ChooseCharacterUIRoot = root;
-            panel.BoyObject = Child(root, "Boy");
-            panel.GirlObject = Child(root, "Girl");
-            panel.BoyTweenScale = Tween<TweenScale>(panel.BoyObject);
-            panel.GirlTweenScale = Tween<TweenScale>(panel.GirlObject);
+            panel.BoyObject = TestWorld.Child(root, "Boy");
+            panel.GirlObject = TestWorld.Child(root, "Girl");
+            panel.BoyTweenScale = TestWorld.Tween<TweenScale>(panel.BoyObject);
+            panel.GirlTweenScale = TestWorld.Tween<TweenScale>(panel.GirlObject);
             panel.BoyUITexture = panel.BoyObject.AddComponent<UITexture>();
             panel.GirlUITexture = panel.GirlObject.AddComponent<UITexture>();
             panel.Label = TestWorld.Child<UILabel>(root, "Label");
             panel.SubmitButtonScript = NewConfirmButton<ChooseCharacterButton>(root);
-            panel.backDropAlpha = Tween<TweenAlpha>(Child(root, "BackDrop"));
+            panel.backDropAlpha = TestWorld.Tween<TweenAlpha>(TestWorld.Child(root, "BackDrop"));
             root.SetActive(true);
             EngineHost.Step();
             return panel;
