@@ -13,7 +13,8 @@ public sealed partial class GameServer
     /// <summary>Registration key to the device that asked for it.</summary>
     private readonly Dictionary<string, string> registrationKeys = new Dictionary<string, string>(StringComparer.Ordinal);
     private readonly HashSet<string> testers = new HashSet<string>(StringComparer.Ordinal);
-    private int nextUserId = 100000;
+    /// <summary>User ids have nine digits, as the friend search takes them.</summary>
+    private int nextUserId = 100000000;
     private int nextId = 1;
 
     private void AddAccountRoutes()
@@ -54,7 +55,16 @@ public sealed partial class GameServer
             return Reply.Error("USER_DOES_NOT_EXISTS");
         }
         RegenerateStamina(user);
+        EndSeasonIfDue();
         return action(user);
+    }
+
+    /// <summary>As WithUser, for an action that changes the inventory as the client changes its own copy from
+    /// the answer: the answer carries the new inventoryHash, which the client keeps, so that its next sync
+    /// doesn't replace the inventory (and any deck edit not yet sent).</summary>
+    private Reply WithInventory(Request request, Func<UserState, Reply> action)
+    {
+        return WithUser(request, user => action(user).With("inventoryHash", InventoryHash(user)));
     }
 
     private Reply RequestRegisterKey(Request request)
@@ -139,7 +149,8 @@ public sealed partial class GameServer
     /// <summary>
     /// Answers the parts the flags ask for (GameDataFlags). The inventory is left out when the client's
     /// inventoryHash is the current one. Rewards the client adds on top of the user's balances (rewardChips,
-    /// featuringPoint) are credited after the user block is written.
+    /// featuringPoint) are credited after the user block is written; the special rewards, which the client adds
+    /// before it reads the user block, before it. Every sync carries the season rewards waiting for the user, once.
     /// </summary>
     private Reply SyncData(Request request)
     {
@@ -148,6 +159,15 @@ public sealed partial class GameServer
             int flags = request.Int("flags");
             user.Tester = testers.Contains(user.UserId);
             JsonObject data = new JsonObject { ["serverTime"] = Now() };
+            if (!user.SpecialRewardsPaid)
+            {
+                data["specialRewards"] = SpecialRewards(user);
+            }
+            foreach (KeyValuePair<string, JsonNode> rewarded in user.Rewarded)
+            {
+                data[rewarded.Key] = rewarded.Value.DeepClone();
+            }
+            user.Rewarded.Clear();
             if ((flags & 0x0001) != 0)
             {
                 data["user"] = user.UserJson();
@@ -229,6 +249,40 @@ public sealed partial class GameServer
         data["featuringPoint"] = user.PendingFeaturingPoint;
         user.Chips += user.PendingFeaturingPoint;
         user.PendingFeaturingPoint = 0;
+    }
+
+    /// <summary>The special rewards, paid once: currencies to the balances, which the client raises by the
+    /// same amounts, other boxes to the gift boxes; each is listed as a gift box for the client's popups.</summary>
+    private JsonObject SpecialRewards(UserState user)
+    {
+        user.SpecialRewardsPaid = true;
+        JsonObject rewards = new JsonObject();
+        JsonArray boxes = new JsonArray();
+        foreach (JsonNode reward in tables.Server["specialRewards"].AsArray())
+        {
+            string type = (string)reward["type"];
+            int number = (int)reward["number"];
+            switch (type)
+            {
+                case "COINS":
+                    user.Coins += number;
+                    break;
+                case "CHIPS":
+                    user.Chips += number;
+                    break;
+                case "DIAMONDS":
+                    user.Diamonds += number;
+                    break;
+                default:
+                    boxes.Add(AddGiftBox(user, type, (int)reward["itemId"], number).ToJson());
+                    continue;
+            }
+            string currency = type.ToLowerInvariant();
+            rewards[currency] = number + ((int?)rewards[currency] ?? 0);
+            boxes.Add(new GiftBoxEntry { Id = NextId(), Type = type, Number = number, CreatedDate = Now() }.ToJson());
+        }
+        rewards["giftBoxes"] = boxes;
+        return rewards;
     }
 
     private Reply UpdateUsername(Request request)

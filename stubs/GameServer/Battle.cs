@@ -233,11 +233,11 @@ public sealed partial class GameServer
     /// <summary>
     /// Rewards: coins and exp from the stage's stamina, raised by the extra percents; the exp goes to the user
     /// and to each character of the deck; the session's drops come into the inventory; a first pass moves the
-    /// progress on; the featuring user earns a featuring point.
+    /// progress on and pays the stage's rewards; the featuring user earns a featuring point.
     /// </summary>
     private Reply StagePassed(Request request, string kind)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             Session session = OpenSession(user, kind);
             if (session == null)
@@ -264,6 +264,7 @@ public sealed partial class GameServer
             {
                 characterLevelUps[character.Id.ToString()] = CharacterExp(character, exp);
             }
+            bool firstPass = session.Kind == "Normal" && stage.GlobalSequence > user.LastPassedStageGlobalSequence;
             AdvanceProgress(user, session);
             UserState featuring;
             if (session.FeaturingId != null && users.TryGetValue(session.FeaturingId, out featuring))
@@ -277,8 +278,45 @@ public sealed partial class GameServer
             PutEncrypted(data, "characterLevelUpInfos", user.UserId, characterLevelUps);
             PutEncrypted(data, "userLevelUpInfos", user.UserId, userLevelUps);
             PutEncrypted(data, "itemDrops", user.UserId, DropItems(user, session));
+            if (firstPass)
+            {
+                AddStageRewards(data, user, stage.Id);
+            }
             return Reply.Json(data);
         });
+    }
+
+    /// <summary>The stage's rows of the stage reward table: coins, chips and diamonds go to the balances, items
+    /// into the inventory (sent as itemRewards); all rows are sent as stageRewards for the prize panel.</summary>
+    private void AddStageRewards(JsonObject data, UserState user, int stageId)
+    {
+        JsonNode rows = tables.Server["stageRewards"][stageId.ToString()];
+        if (rows == null)
+        {
+            return;
+        }
+        JsonArray items = new JsonArray();
+        foreach (JsonNode row in rows.AsArray())
+        {
+            int number = (int)row["number"];
+            switch ((string)row["giftBoxType"])
+            {
+                case "COINS":
+                    user.Coins += number;
+                    break;
+                case "CHIPS":
+                    user.Chips += number;
+                    break;
+                case "DIAMONDS":
+                    user.Diamonds += number;
+                    break;
+                case "ITEM":
+                    items.Add(AddItem(user, (int)row["itemId"], number).ToJson());
+                    break;
+            }
+        }
+        data["stageRewards"] = rows.DeepClone();
+        data["itemRewards"] = items;
     }
 
     private void AdvanceProgress(UserState user, Session session)
@@ -412,6 +450,7 @@ public sealed partial class GameServer
             float bonusPercent = (float)tables.Server["league"]["bonus"];
             int bonusScore = (int)(score * bonusPercent);
             user.WorldBossScore += score + bonusScore;
+            user.WorldBossDamage += damage;
             return Reply.Json(new JsonObject { ["stageScore"] = score, ["bonusScore"] = bonusScore, ["bonusPercent"] = bonusPercent, ["totalScore"] = user.WorldBossScore });
         });
     }

@@ -133,10 +133,24 @@ public sealed class Reply
     private int status = 200;
     private string contentType = "application/json";
     private byte[] body = new byte[0];
+    private JsonNode json;
 
     public static Reply Json(JsonNode node)
     {
-        return new Reply { body = Encoding.UTF8.GetBytes(node.ToJsonString()) };
+        return new Reply { json = node, body = Encoding.UTF8.GetBytes(node.ToJsonString()) };
+    }
+
+    /// <summary>The answer with a field added: a JSON object takes it, an empty answer becomes one; other
+    /// answers stay as they are.</summary>
+    public Reply With(string name, string value)
+    {
+        JsonObject target = json as JsonObject ?? (status == 200 && body.Length == 0 ? new JsonObject() : null);
+        if (target != null)
+        {
+            target[name] = value;
+            return Json(target);
+        }
+        return this;
     }
 
     /// <summary>The client reads errorCode from any body; the status stays 200 because the engine's WWW

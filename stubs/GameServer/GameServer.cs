@@ -27,6 +27,9 @@ public class GameServerSettings
     public bool Maintenance;
     /// <summary>Seed of the server's dice (drops, gacha, spin, random shop, baton level-up).</summary>
     public int Seed = 1;
+    /// <summary>How long a season of the world boss league and of the combo and spent leaderboards lasts; the
+    /// first request after its end ends it and starts the next. Shorter in a run that must see a season end.</summary>
+    public TimeSpan SeasonLength = TimeSpan.FromDays(7);
 }
 
 /// <summary>

@@ -1,7 +1,7 @@
 // Plain stand-in for the game's server (not the real service): the rows of the plain data files the rules
 // need (characters, enemies, batons, items, stages, events, products), read with the same columns as the
 // client's FlatFile repositories, and the server's own tables (ServerTables.json: starting values, prices,
-// which events run, enemy skills, store packs, announcements, the world boss league).
+// rewards, which events run, enemy skills, store packs, announcements, the world boss league, the leaderboards).
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;

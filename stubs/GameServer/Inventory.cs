@@ -56,7 +56,7 @@ public sealed partial class GameServer
     /// <summary>Each listed character, baton and key gets exactly the decks the form gives it.</summary>
     private Reply UpdateDecks(Request request)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             for (int i = 0; request.Has("characters[" + i + "].character"); i++)
             {
@@ -98,7 +98,7 @@ public sealed partial class GameServer
     /// sell values (a baton's own sell value).</summary>
     private Reply Sell(Request request)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             List<int> characters = request.Indexed("characters").Select(int.Parse).ToList();
             List<int> batons = request.Indexed("batons").Select(int.Parse).ToList();
@@ -150,7 +150,7 @@ public sealed partial class GameServer
     /// it costs the evolve price and the items of the evolution table.</summary>
     private Reply Evolve(Request request)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             OwnedCharacter character;
             if (!user.Characters.TryGetValue(request.Int("character"), out character))
@@ -198,7 +198,7 @@ public sealed partial class GameServer
     /// </summary>
     private Reply LevelUpBaton(Request request)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             OwnedBaton baton;
             int itemId;
@@ -242,7 +242,7 @@ public sealed partial class GameServer
     /// the max level); any key adds its durability while the consumer's is below the max.</summary>
     private Reply ConsumePhantomKeys(Request request)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             OwnedPhantomKey consumer;
             List<int> consumings = request.All("consumings").Select(int.Parse).ToList();
@@ -274,7 +274,7 @@ public sealed partial class GameServer
     /// <summary>Every box must be owned; each turns into what its type holds (a box or set gives one of its kind).</summary>
     private Reply OpenGiftBox(Request request)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             List<int> ids = request.All("giftBoxIds").Select(int.Parse).Distinct().ToList();
             if (ids.Count == 0 || !ids.All(user.GiftBoxes.ContainsKey))
@@ -378,7 +378,7 @@ public sealed partial class GameServer
 
     private Reply BuyStoreItem(Request request)
     {
-        return WithUser(request, user => Spend(user, tables.ServerInt("prices", "storeItemDiamondsPrice"), () =>
+        return WithInventory(request, user => Spend(user, tables.ServerInt("prices", "storeItemDiamondsPrice"), () =>
         {
             JsonObject data = new JsonObject { ["diamonds"] = user.Diamonds };
             PutEncrypted(data, "character", user.UserId, AddCharacter(user, RandomCharacter()).ToJson());
@@ -388,7 +388,7 @@ public sealed partial class GameServer
 
     private Reply BuyStoreBaton(Request request)
     {
-        return WithUser(request, user => Spend(user, tables.ServerInt("prices", "storeBatonDiamondsPrice"), () =>
+        return WithInventory(request, user => Spend(user, tables.ServerInt("prices", "storeBatonDiamondsPrice"), () =>
         {
             JsonObject data = new JsonObject { ["diamonds"] = user.Diamonds };
             PutEncrypted(data, "baton", user.UserId, AddBaton(user, RandomBaton()).ToJson());
@@ -428,7 +428,7 @@ public sealed partial class GameServer
 
     private Reply BuyRandomShopItem(Request request)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             JsonNode item = RandomShop(user).FirstOrDefault(i => (int)i["id"] == request.Int("itemId"));
             if (item == null || (bool)item["purchased"])
@@ -466,7 +466,7 @@ public sealed partial class GameServer
     /// a phantom key, a baton or a character. The answer holds the prize only; the client takes the price.</summary>
     private Reply Spin(Request request)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             int price = tables.ServerInt("prices", "spinChipsPrice");
             if (user.Chips < price)

@@ -150,11 +150,13 @@ public sealed class UserState
     public int SharedCharacterId;
     public int DiamondsSpent;
     public int WorldBossScore;
+    public int WorldBossDamage;
     public int ComboPerMinute;
     public float BatonLevelUpSuccessRateBonus;
     public bool RateUsRewarded;
     public bool StartCharactersReceived;
     public bool StartDiamondsReceived;
+    public bool SpecialRewardsPaid;
     public bool Tester;
     public HashSet<int> Decks = new HashSet<int>();
 
@@ -169,6 +171,8 @@ public sealed class UserState
     public readonly HashSet<int> PhantomKeyGallery = new HashSet<int>();
     /// <summary>Gift boxes not yet announced by a sync with NEW_GIFT_BOXES.</summary>
     public readonly List<int> NewGiftBoxes = new List<int>();
+    /// <summary>The *Rewarded answers of the seasons that ended since the user's last sync.</summary>
+    public readonly JsonObject Rewarded = new JsonObject();
 
     public readonly HashSet<string> Friends = new HashSet<string>();
     /// <summary>Ids of the users whose friend requests wait for this user.</summary>
@@ -254,15 +258,12 @@ public sealed class UserState
         return json;
     }
 
-    /// <summary>The character the user shared, or else their first one.</summary>
+    /// <summary>The character the user shared; null when none is.</summary>
     public OwnedCharacter SharedCharacter()
     {
         OwnedCharacter shared;
-        if (Characters.TryGetValue(SharedCharacterId, out shared))
-        {
-            return shared;
-        }
-        return Characters.Values.FirstOrDefault();
+        Characters.TryGetValue(SharedCharacterId, out shared);
+        return shared;
     }
 
     private static JsonObject Map(Dictionary<int, int> map)
