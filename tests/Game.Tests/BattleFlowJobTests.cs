@@ -339,6 +339,8 @@ namespace Game.Tests
                     data.Inventory.AddToDeck(2, member.Value, member.Key);
                 }
                 data.Inventory.Flush();
+                // A baton bought from the store while the deck panel is open doesn't undo the unsent edit.
+                Assert.Null(TestWorld.Await(done => data.BuyStoreBaton((e, baton, box) => done(e))));
                 Loader.SelectedDeck = 2;
                 PlayerStatusCalculator preview = new PlayerStatusCalculator();
                 preview.SetDeck(data.Inventory.FindCharactersByDeck(2));
