@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +26,29 @@ namespace Game.Tests
                 FriendData found = null;
                 Assert.Null(TestWorld.Await(done => data.FindUser(other, (e, f) => { found = f; done(e); })));
                 Assert.False(found.isFriend);
+
+                // The search panel: the other player's id typed on its pad unlocks the search at its ninth digit,
+                // and the search shows them.
+                GUIFriendSearchIDPanel search = SearchPanel();
+                bool ready = false;
+                search.onStartFinished = () => ready = true;
+                search.FadeIn();
+                Assert.True(EngineHost.RunUntil(() => ready, 300), "the search panel did not open");
+                UISprite confirm = search.btnConfirm.GetComponent<UISprite>();
+                foreach (char digit in other)
+                {
+                    Assert.Equal(Color.gray, confirm.color);
+                    search.buttonsInput[digit - '0'].gameObject.SendMessage("OnPress", false);
+                }
+                Assert.Equal(other, search.FriendID);
+                Assert.Equal(Color.white, confirm.color);
+                search.btnConfirm.onMouseUpInArea();
+                GUIFriendMsgDisplayPanel shown = null;
+                Assert.True(EngineHost.RunUntil(() => (shown = UnityEngine.Object.FindObjectOfType<GUIFriendMsgDisplayPanel>()) != null, 300), "not found");
+                bool opened = false;
+                shown.onStartFinished = () => opened = true;
+                Assert.True(EngineHost.RunUntil(() => opened, 300), "the player's card did not open");
+                Assert.Equal("ID : " + other.Insert(3, "-").Insert(7, "-"), shown.idLabel.text);
                 List<FriendData> requests = null;
                 Assert.Null(TestWorld.Await(done => data.GetFriendRequests((e, r) => { requests = r; done(e); })));
                 Assert.Equal(new[] { other }, requests.Select(f => f.userId));
@@ -91,13 +115,18 @@ namespace Game.Tests
                 Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
                 Character musician = data.Inventory.FindAll().Last();
 
+                // Before sharing, the player's menu shows none, and others find no guest either.
+                string me = Player.Instance.UserId;
+                string other = RegisterAnotherUser();
+                Assert.Null(data.GetSharedCharacter());
+                SimpleJSON.JSONNode seen = null;
+                Assert.Null(AsUser(other, done => GameServiceFactory.Get().FindUser(me, (e, d) => { seen = d; done(e); })));
+                Assert.True(seen["shared"] == null);
+
                 Assert.Null(TestWorld.Await(done => data.Share(musician, done)));
                 Assert.Equal(musician.Id, Player.Instance.SharedCharacterId);
                 Assert.Equal(musician.Id, data.GetSharedCharacter().Id);
 
-                string me = Player.Instance.UserId;
-                string other = RegisterAnotherUser();
-                SimpleJSON.JSONNode seen = null;
                 Assert.Null(AsUser(other, done => GameServiceFactory.Get().FindUser(me, (e, d) => { seen = d; done(e); })));
                 Assert.Equal(musician.Id, seen["shared"]["id"].AsInt);
             }
@@ -147,7 +176,10 @@ namespace Game.Tests
                 DataManager data = world.Data();
                 Stage stage = data.FindById(1);
                 Assert.Equal(Region.Destra, stage.Region);
-                data.Inventory.AddAlternativeBgm(AlternativeBgmRepositoryFactory.Get().FindById(1));
+                // A new player's gift boxes hold a second theme; opening it makes it the player's.
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.INVENTORY, done)));
+                AlternativeBgmGiftBox themeBox = data.Inventory.FindAllGiftBoxes().OfType<AlternativeBgmGiftBox>().Single();
+                Assert.Null(TestWorld.Await(done => data.OpenGiftBox(themeBox, (e, opened) => done(e))));
 
                 // The region's music button, then the menu's choice.
                 GameObject go = new GameObject("Music Button");
@@ -234,6 +266,43 @@ namespace Game.Tests
                 List<StoryConversation> found = InStageStoryRepositoryFactory.Get().FindByStageAndPhantomKeySequenceAndEvent(stage, 2, StoryEvent.BEFORE_ENEMY);
                 Assert.Equal("Again!", found.Single().Messages[0].message);
             }
+        }
+
+        /// <summary>The friend menu's search panel, created as the menu creates it, with what it uses: the map's
+        /// manager (head bar, loading box, the friend panel that shows a found player), sounds and dialog.</summary>
+        private static GUIFriendSearchIDPanel SearchPanel()
+        {
+            new GameObject("Sounds").AddComponent<GUIMainSound>();
+            TestWorld.PopupPrefab();
+            GameObject root = new GameObject("UI Root");
+            GUIServiceBackgroundManager manager = TestWorld.Child<GUIServiceBackgroundManager>(root, "GUIServiceBackgroundManager");
+            manager.enabled = false;
+            manager.guiMainRoot = manager.titlebarParent = root.transform;
+            manager.pref = new GUIServiceBackgroundManager.InnerGuiPrefab();
+            typeof(GUIServiceBackgroundManager).GetField("btnHeadDisc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, TestWorld.Child<GUIHeadDiscEvent>(root, "HeadDisc"));
+            typeof(GUIServiceBackgroundManager).GetField("btnMainmap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, TestWorld.Child<GUIOnBackToMainmap>(root, "Home"));
+            TestWorld.PanelPrefab<GUIHeadTitleBarMainPanel>(manager.pref.headtitlebarPrefabPath);
+            TestWorld.PanelPrefab<GUIEvolutionLoading>(manager.pref.loadingBoxPath);
+            GameObject friends = new GameObject("Friends");
+            friends.SetActive(false);
+            manager.FriendMainPanel = friends.AddComponent<GUIFriendMainPanel>();
+            manager.FriendMainPanel.widgetPanels = root.transform;
+            GameObject card = TestWorld.PanelPrefab<GUIFriendMsgDisplayPanel>("FriendCard");
+            GameObject menu = TestWorld.PanelPrefab<GUIFriendMsgDisplayMenuButton>("FriendMenu");
+            menu.AddComponent<UISprite>();
+            menu.AddComponent<TweenScale>();
+            card.GetComponent<GUIFriendMsgDisplayPanel>().menusPrefab = menu;
+            manager.FriendMainPanel.msgFriendPanelPrefab = card;
+
+            GameObject prefab = TestWorld.PanelPrefab<GUIFriendSearchIDPanel>("SearchId");
+            GUIFriendSearchIDPanel search = prefab.GetComponent<GUIFriendSearchIDPanel>();
+            search.buttonsInput = new GUIButtonInputIdNumberShare[10];
+            for (int digit = 0; digit < 10; digit++)
+            {
+                search.buttonsInput[digit] = TestWorld.Child<UISprite>(prefab, "Pad" + digit).gameObject.AddComponent<GUIButtonInputIdNumberShare>();
+                search.buttonsInput[digit].number = digit;
+            }
+            return FunctionBeta.CreatePrefab<GUIFriendSearchIDPanel>(prefab, root.transform);
         }
 
         /// <summary>The battle's music controller, as its scene has it, for the stage.</summary>

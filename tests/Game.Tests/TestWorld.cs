@@ -133,6 +133,57 @@ namespace Game.Tests
             return error;
         }
 
+        /// <summary>A panel's prefab with its parts, as the prefab holds them: a child with the part's component
+        /// for each component field (tweens on a widget, buttons on a sprite with their scale tween), and the
+        /// inspector values; the game's own parts and values are filled the same way. Arrays and prefabs are left
+        /// to the caller.</summary>
+        public static GameObject PanelPrefab<T>(string path) where T : Component
+        {
+            GameObject root = EngineHost.NewPrefab(path);
+            Fill(root.AddComponent<T>(), root, 2);
+            return root;
+        }
+
+        private static void Fill(object holder, GameObject root, int depth)
+        {
+            foreach (FieldInfo field in holder.GetType().GetFields())
+            {
+                Type type = field.FieldType;
+                if (field.GetValue(holder) != null || type == typeof(string) || type == typeof(GameObject) || type.IsArray || typeof(Delegate).IsAssignableFrom(type))
+                {
+                    continue;
+                }
+                object part = null;
+                if (typeof(Component).IsAssignableFrom(type))
+                {
+                    GameObject child = new GameObject(field.Name);
+                    child.transform.parent = root.transform;
+                    if (type == typeof(GUIOnMouse2dArea))
+                    {
+                        child.AddComponent<UISprite>();
+                        child.AddComponent<TweenScale>();
+                    }
+                    else if (typeof(UITweener).IsAssignableFrom(type))
+                    {
+                        child.AddComponent<UITexture>();
+                    }
+                    part = child.GetComponent(type) ?? child.AddComponent(type);
+                }
+                else if (type.IsClass && type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    part = Activator.CreateInstance(type);
+                }
+                if (part != null)
+                {
+                    field.SetValue(holder, part);
+                    if (depth > 0 && type.Assembly == typeof(DataManager).Assembly)
+                    {
+                        Fill(part, part is Component ? ((Component)part).gameObject : root, depth - 1);
+                    }
+                }
+            }
+        }
+
         public void Dispose()
         {
             Server.Dispose();
