@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -59,7 +61,17 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
+                // A player past the guided tutorial who has just passed the first stage for the first time.
                 DataManager data = world.Data();
+                Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, c) => done(e))));
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
+                Stage stage = data.FindCurrentStage();
+                DynamicSingleton<SceneLoader>.Instance.SelectedStage = stage;
+                Assert.Null(TestWorld.Await(done => data.Play(stage, 1, (e, d) => done(e))));
+                Assert.Null(TestWorld.Await(done => data.PassStage(stage, data.Inventory.FindByDeck(1), null, null, null, 0, null, done)));
+                Player.Instance.IsFinishInGameTutorial = true;
+                List<IReward> stageRewards = new List<IReward>(data.StageRewards);
+
                 DynamicSingleton<SceneLoader>.Instance.LoadMainMapScene();
                 Assert.True(EngineHost.RunUntil(() => data.HaveAnnouncements, 600));
                 Assert.Equal(GameState.WorldMap, GameStateManager.GameState);
@@ -89,6 +101,13 @@ namespace Game.Tests
                 hub.mainBgMusic = map.AddComponent<AudioSource>();
                 hub.mainmapBackgroundMainPanel = TestWorld.Child<GUIMainmapBackgroundMainPanel>(map, "Map");
                 hub.mainmapBackgroundMainPanel.regionIcons = new GUIMainmapBackgroundRegionIcon[0];
+                hub.pinStamina = TestWorld.Child<GUIStamGuage>(map, "Stamina");
+                hub.pinStamina.cropRotate = TestWorld.Child<TweenRotation>(map, "Crop");
+                hub.pinStamina.rotateValue = new GUIStamGuage.InnerRotate();
+                hub.pinStamina.staminaLabel = TestWorld.Child<UILabel>(map, "StaminaLabel");
+                hub.pinStamina.redLightSprite = TestWorld.Child<UISprite>(map, "Red");
+                hub.pinStamina.greenLightSprite = TestWorld.Child<UISprite>(map, "Green");
+                hub.pinStamina.digitsDisplay = new GUIDigitTimeAnimation[0];
                 hub.mainmapDroperPrefab = EngineHost.NewPrefab("Dropper");
                 GUIMainMapDropper dropper = hub.mainmapDroperPrefab.AddComponent<GUIMainMapDropper>();
                 dropper.alphaValue = new GUIAlphaValue();
@@ -96,12 +115,48 @@ namespace Game.Tests
                 dropper.myTextureAlpha.gameObject.AddComponent<UIWidget>();
                 hub.pref = new GUIServiceBackgroundManager.InnerGuiPrefab();
                 DailyBoxPrefab(hub.pref.dailyBoxPath);
+                // The special reward's popup and the stage rewards' panel with its cards, and the menu's keys they use.
+                LocalizeRuntimeMenu keys = LocalizeRuntimeMenu.Instance;
+                keys.quantity_chip = "{unit} chips";
+                keys.quantity_piece = "{unit} pieces";
+                keys.congrate_stage_pass_title = "{stage} passed";
+                TestWorld.PanelPrefab<GUIDailyGiftBoxRewardPanel>(hub.pref.giftboxRewardPrizePanel);
+                GameObject prizes = EngineHost.NewPrefab(hub.pref.dailyRewardPrize);
+                GUIRewardPrizeMainPanel prizePanel = prizes.AddComponent<GUIRewardPrizeMainPanel>();
+                prizePanel.widgetPanels = prizes.transform;
+                prizePanel.rewardDisplayPrefab = TestWorld.PanelPrefab<GUIRewardPrizeDisplayPanel>("RewardCard");
                 map.SetActive(true);
 
                 // The first entry popup: the daily box, with the day's announcement first.
-                WaitFor<GUIDailyAnnouncePanel>();
+                GUIDailyAnnouncePanel announce = WaitFor<GUIDailyAnnouncePanel>();
                 Assert.Equal(Player.Instance.Coins.ToString("#,0"), head.coinLabel.text);
                 Assert.True(hub.IsInitialized);
+
+                // After the daily box, the special reward of the player's first sync in its popup, kept by the server.
+                Press(announce.btnOk);
+                Press(WaitFor<GUIDailyRewardPanel>().btnOk);
+                Press(WaitFor<GUIDailyEventPanel>().btnOk);
+                ChipGiftBox special = Assert.IsType<ChipGiftBox>(Assert.Single(data.SpecialRewards));
+                GUIDailyGiftBoxRewardPanel popup = WaitFor<GUIDailyGiftBoxRewardPanel>();
+                Assert.Equal(special.Number + " chips", popup.quantityLabel.text);
+                int chips = Player.Instance.Chips;
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER, done)));
+                Assert.Equal(chips, Player.Instance.Chips);
+                Press(popup.btnOk);
+                Assert.True(EngineHost.RunUntil(() => popup == null, 100));
+
+                // Then the first pass's stage rewards, a card each, in the player's inventory.
+                GUIRewardPrizeMainPanel prize = WaitFor<GUIRewardPrizeMainPanel>();
+                Assert.NotEmpty(stageRewards);
+                Assert.True(EngineHost.RunUntil(() => prize.RewardPrizeDisplays != null && prize.RewardPrizeDisplays.All(card => card != null), 300));
+                Assert.Equal(stageRewards.Select(r => r.name), prize.RewardPrizeDisplays.Select(card => card.nameLabel.text));
+                foreach (GUIRewardPrizeDisplayPanel card in prize.RewardPrizeDisplays)
+                {
+                    Assert.True(EngineHost.RunUntil(() => card.gameObject.activeSelf, 100));
+                    Press(card.btnOk);
+                }
+                Assert.True(EngineHost.RunUntil(() => prize == null, 100));
+                Assert.All(stageRewards.OfType<ItemRewardUnit>(), item => Assert.True(data.Inventory.GetByItemDetails(item.item).number >= item.number));
 
                 // The exit prompt (the head disc's back key): OK schedules the stamina notice and quits.
                 TestWorld.PopupPrefab();
