@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
@@ -112,6 +114,67 @@ namespace Game.Tests
                 Assert.Equal(summary.TotalScore, rank.Score);
                 Assert.NotNull(data.League);
                 Assert.Equal(leaderboardStamina - 1, Player.Instance.LeaderboardStamina);
+
+                // The player's best combo and diamonds spent rank in their leaderboards' seasons too.
+                Stage stage = data.FindCurrentStage();
+                Assert.Null(TestWorld.Await(done => data.Play(stage, 1, (e, d) => done(e))));
+                Assert.Null(TestWorld.Await(done => data.PassStage(stage, data.Inventory.FindByDeck(1), null, null, null, 12, null, done)));
+                Assert.Null(TestWorld.Await(done => data.RaiseStamina(done)));
+                Leaderboard combo = null, spent = null;
+                Assert.Null(TestWorld.Await(done => data.GetComboLeaderboard((e, b) => { combo = b; done(e); })));
+                Assert.Null(TestWorld.Await(done => data.GetSpentLeaderboard((e, b) => { spent = b; done(e); })));
+                int damageGoal = data.WorldBossLeaderboard.DamageGoal;
+
+                // The seasons end: the next map load brings their results, the scores start again, the prizes are gift boxes.
+                FieldInfo settings = typeof(GameServer).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance);
+                ((GameServerSettings)settings.GetValue(world.Server)).SeasonLength = TimeSpan.Zero;
+                loader.LoadMainMapScene();
+                Assert.True(EngineHost.RunUntil(() => data.ComboLeaderboardRewarded != null, 1800), "no season results");
+                Assert.Empty(data.WorldBossLeaderboard.Ranks);
+                LeaderboardRewarded[] results = { data.WorldBossRankRewarded, data.WorldBossGlobalRewarded, data.SpentLeaderboardRewarded, data.ComboLeaderboardRewarded };
+                List<IReward> prizes = results.Where(r => r.IsGotReward).SelectMany(r => r.rewards).ToList();
+                Assert.NotEmpty(prizes);
+                Assert.All(prizes.GroupBy(p => p.GiftBoxType), kind => Assert.True(data.Inventory.FindAllGiftBoxes().Count(b => b.Type == kind.Key) >= kind.Count()));
+
+                // The announcement, as the map opens it: a prize panel for each result, closed with OK.
+                new GameObject("Sounds").AddComponent<GUIMainSound>();
+                EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>();
+                foreach (FieldInfo key in typeof(LocalizeRuntimeMenu).GetFields().Where(f => f.Name.EndsWith("reward_head") || f.Name.EndsWith("reward_desc")))
+                {
+                    key.SetValue(LocalizeRuntimeMenu.Instance, key.Name);
+                }
+                GameObject announcedPrefab = EngineHost.NewPrefab("Announced");
+                GUILeaderboardAnnouncedMainPanel announced = announcedPrefab.AddComponent<GUILeaderboardAnnouncedMainPanel>();
+                announced.widgetPanels = announcedPrefab.transform;
+                announced.worldbossPrizePanelPrefab = TestWorld.PanelPrefab<GUIWorldBossPrizePanel>("RankPrize");
+                announced.worldbossDamagePrizePanelPrefab = TestWorld.PanelPrefab<GUIWorldbossDamagePrizePanel>("DamagePrize");
+                announced = FunctionBeta.CreatePrefab<GUILeaderboardAnnouncedMainPanel>(announcedPrefab, new GameObject("UI Root").transform);
+                bool toMainmap = false;
+                announced.onCloseFinished = back => toMainmap = back;
+                announced.FadeIn();
+                Component shown = null;
+                T Shown<T>() where T : Component
+                {
+                    T found = null;
+                    Assert.True(EngineHost.RunUntil(() => (found = UnityEngine.Object.FindObjectOfType<T>()) != null && found != shown, 300), "no " + typeof(T).Name);
+                    shown = found;
+                    EngineHost.RunFrames(30);
+                    return found;
+                }
+                GUIWorldBossPrizePanel prize = Shown<GUIWorldBossPrizePanel>();
+                Assert.Equal("RANK " + rank.Rank, prize.rankNumberLabel.text);
+                prize.btnOk.onMouseUpInArea();
+                GUIWorldbossDamagePrizePanel damage = Shown<GUIWorldbossDamagePrizePanel>();
+                Assert.Equal(damageGoal.ToString("#,0"), damage.damageLabel.text);
+                damage.btnOk.onMouseUpInArea();
+                foreach (Leaderboard season in new[] { spent, combo })
+                {
+                    prize = Shown<GUIWorldBossPrizePanel>();
+                    Assert.Equal("RANK " + Assert.Single(season.Ranks).Rank, prize.rankNumberLabel.text);
+                    Assert.True(prize.rewardContentPanels.gameObject.activeSelf);
+                    prize.btnOk.onMouseUpInArea();
+                }
+                Assert.True(EngineHost.RunUntil(() => toMainmap, 300), "the announcement did not close");
             }
         }
 
