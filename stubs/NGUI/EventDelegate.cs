@@ -1,8 +1,10 @@
 // Stand-in for NGUI's EventDelegate (plain stand-in, nothing is drawn): a callback kept in a list that
-// its owner (a tween, button, popup or input) runs.
+// its owner (a tween, button, popup or input) runs. It is serialized: Instantiate copies it, and a
+// callback on a component of the cloned tree calls the clone's component.
 using System.Collections.Generic;
 using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate
 {
     public delegate void Callback();

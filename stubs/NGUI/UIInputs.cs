@@ -1,5 +1,6 @@
 // Stand-in for NGUI's input controls: UIPopupList, UIInput, UIToggle, UIProgressBar, UISlider and
-// UIScrollBar (plain stand-in, nothing is drawn): each keeps its value and runs onChange when it changes.
+// UIScrollBar (plain stand-in, nothing is drawn): each keeps its value and runs onChange when it changes;
+// a toggle and a progress bar (slider, scroll bar) also run it once in Start.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -47,6 +48,11 @@ public class UIToggle : MonoBehaviour
 
     [SerializeField] private bool mIsActive = true;
 
+    private void Start()
+    {
+        EventDelegate.Execute(onChange);
+    }
+
     public bool value
     {
         get { return mIsActive; }
@@ -65,6 +71,11 @@ public class UIProgressBar : MonoBehaviour
     public List<EventDelegate> onChange = new List<EventDelegate>();
 
     [SerializeField] private float mValue = 1f;
+
+    private void Start()
+    {
+        EventDelegate.Execute(onChange);
+    }
 
     public float value
     {

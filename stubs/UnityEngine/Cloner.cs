@@ -40,6 +40,10 @@ namespace UnityEngine
                 if (kv.Key is Component && !(kv.Key is Transform))
                 {
                     CopyFields(kv.Key, kv.Value, typeof(Component), map);
+                    if (kv.Value is ParticleSystem)
+                    {
+                        ((ParticleSystem)kv.Value).Instantiated();
+                    }
                 }
             }
             clone.name = sourceGo.name + "(Clone)";
@@ -107,8 +111,9 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Engine objects are remapped into the clone; arrays, lists, dictionaries and
-        /// [Serializable] classes are copied deeply; other references are shared.</summary>
+        /// <summary>Engine objects are remapped into the clone, and so is a delegate's target (as a
+        /// serialized callback names its target); arrays, lists, dictionaries and [Serializable]
+        /// classes are copied deeply; other references are shared.</summary>
         static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
         {
             if (value == null)
@@ -120,6 +125,13 @@ namespace UnityEngine
             {
                 Object mapped;
                 return map.TryGetValue(engineObject, out mapped) ? mapped : value;
+            }
+            Delegate call = value as Delegate;
+            if (call != null)
+            {
+                Object target = call.Target as Object;
+                Object mapped;
+                return (object)target != null && map.TryGetValue(target, out mapped) ? Delegate.CreateDelegate(call.GetType(), mapped, call.Method) : value;
             }
             Type type = value.GetType();
             if (type.IsValueType || value is string || depth > 16)
@@ -185,7 +197,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(InstanceFields))
                 {
                     object v = f.GetValue(source);
-                    f.SetValue(target, f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType) ? v : CopyValue(v, map, depth));
+                    f.SetValue(target, f.IsNotSerialized ? v : CopyValue(v, map, depth));
                 }
             }
         }

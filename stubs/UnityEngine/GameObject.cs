@@ -162,11 +162,18 @@ namespace UnityEngine
         /// <summary>Adds the component (and first whatever its [RequireComponent] names), then runs Awake and OnEnable when active.</summary>
         public Component AddComponent(Type componentType)
         {
+            return AddComponent(componentType, new List<Type>());
+        }
+
+        /// <summary>Types being added are not added again for a component that requires them back.</summary>
+        Component AddComponent(Type componentType, List<Type> adding)
+        {
+            adding.Add(componentType);
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                if (req.m_Type0 != null && req.m_Type0 != componentType && GetComponent(req.m_Type0) == null)
+                if (req.m_Type0 != null && !adding.Contains(req.m_Type0) && GetComponent(req.m_Type0) == null)
                 {
-                    AddComponent(req.m_Type0);
+                    AddComponent(req.m_Type0, adding);
                 }
             }
             if (componentType == typeof(Transform))
