@@ -6,7 +6,8 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// The start: runs the stand-in game server on this machine, plays the engine's part (GameStart.Boot),
 /// creates the first scene's objects, StatisticsService and CheckGameState, and runs frames, printing the game's log and
-/// how far its start-up got. Optional argument: the data folder (default host/run under the repo).
+/// how far its start-up got; it stops at the first scene whose config is not written. Optional argument: the data
+/// folder (default host/run under the repo).
 /// </summary>
 public static class Program
 {
@@ -36,6 +37,12 @@ public static class Program
                 {
                     Console.WriteLine("[host] frame " + Time.frameCount + ": loading scene " + scene);
                     lastScene = scene;
+                }
+                if (scene != null && Resources.Load<TextAsset>(scene) == null)
+                {
+                    Console.WriteLine("[host] reached scene " + scene + ": it has no scene config in src/Resources; the engine's scenes"
+                        + " are not part of the project, so the start stops here");
+                    break;
                 }
             }
             Console.WriteLine("[host] stopped after " + Time.frameCount + " frames; loaded scene: "
