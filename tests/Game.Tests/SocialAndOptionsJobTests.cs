@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Friends, sharing a musician, the language option, the region's alternative music, the gallery and the
+    /// Friends, sharing a musician, the language and sound options, the region's alternative music, the gallery and the
     /// tester stage, through DataManager and the classes the panels call, against the game server stand-in.
     /// </summary>
     public class SocialAndOptionsJobTests
@@ -131,6 +131,32 @@ namespace Game.Tests
                 {
                     Localization.language = "English";
                 }
+
+                // The sound page's box, built as its prefab is (the toggle's and sliders' onChange call its manager):
+                // the player's first change of the music volume and of the shader toggle is stored.
+                GameObject prefab = EngineHost.NewPrefab(SoundSettingManager.SETTINGMANAGER_PATH);
+                prefab.AddComponent<AudioSource>();
+                SoundSettingManager box = prefab.AddComponent<SoundSettingManager>();
+                box.toggleButton = TestWorld.Child<UIToggle>(prefab, "Shader");
+                box.toggleButton.onChange.Add(new EventDelegate(box.OnToggleValueChange));
+                box.musicSlider = TestWorld.Child<UISlider>(prefab, "Music");
+                box.musicSlider.onChange.Add(new EventDelegate(box.OnMusicValueChange));
+                box.sfxSlider = TestWorld.Child<UISlider>(prefab, "SFX");
+                box.sfxSlider.onChange.Add(new EventDelegate(box.OnSFXValueChange));
+                box.musicSlider.thumb = box.sfxSlider.thumb = TestWorld.Child<Transform>(prefab, "Thumb");
+                box.purpleLightMusic = box.purpleLightSFX = box.thumbMusic = box.thumbSFX = box.musicSlider.thumb.gameObject;
+                box.thumbMusic.SetActive(false);
+                box.scaleVal = new GUIScaleValue();
+                box.tweenScale = prefab.AddComponent<TweenScale>();
+                box.btnOk = TestWorld.Child<GUIOnMouse2dArea>(prefab, "Ok");
+                box.btnOk.gameObject.AddComponent<UISprite>();
+                SoundSettingManager sound = SoundSettingManager.CreateSoundSettingManager(new GameObject("Sound Page"), "UI", false, false)
+                    .GetComponent<SoundSettingManager>();
+                Assert.True(EngineHost.RunUntil(() => sound.thumbMusic.activeSelf, 60), "the sound box did not open");
+                sound.musicSlider.value = 0.4f;
+                sound.toggleButton.value = false;
+                Assert.Equal(0.4f, SoundSettingManager.MusicVolume);
+                Assert.Equal(0, SoundSettingManager.ShaderStatus);
             }
         }
 
