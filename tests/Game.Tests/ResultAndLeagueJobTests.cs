@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
@@ -26,23 +27,120 @@ namespace Game.Tests
             return GameStateManager.GameState == GameState.InBattle && GameContextImpl.SaveFileExists(Keys.GameContextFilename);
         }
 
+        /// <summary>As a prefab holds them: each empty widget, tween, sound, grid or panel field on a child of its own
+        /// (a tween beside its widget, not playing), and each empty serialized value with its defaults and parts.</summary>
+        private static T Parts<T>(T holder, GameObject at)
+        {
+            foreach (FieldInfo field in holder.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                Type type = field.FieldType;
+                if (field.GetValue(holder) != null)
+                {
+                    continue;
+                }
+                if (typeof(UIWidget).IsAssignableFrom(type) || typeof(UITweener).IsAssignableFrom(type) || type == typeof(AudioSource)
+                    || type == typeof(UIGrid) || type == typeof(UIPanel))
+                {
+                    GameObject go = TestWorld.Child<Transform>(at, field.Name).gameObject;
+                    if (typeof(UITweener).IsAssignableFrom(type))
+                    {
+                        go.AddComponent<UIWidget>();
+                    }
+                    Component part = go.AddComponent(type);
+                    if (part is UITweener)
+                    {
+                        ((UITweener)part).enabled = false;
+                    }
+                    field.SetValue(holder, part);
+                }
+                else if (type.IsClass && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null && !typeof(UnityEngine.Object).IsAssignableFrom(type))
+                {
+                    field.SetValue(holder, Parts(Activator.CreateInstance(type), at));
+                }
+            }
+            return holder;
+        }
+
+        /// <summary>
+        /// The summary scene's prefab: the result manager with its music, stamina gauge and head bar, the UI sounds
+        /// and camera; the result panel it opens (the band panel and its slot, the player panel, its drop slot and
+        /// the level-up box with a one-shot effect) and the menu of localisation keys.
+        /// </summary>
+        private static void RegisterSummaryScene()
+        {
+            EngineHost.RegisterResource("SceneConfigs/SummaryScene", new TextAsset("<Scene xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'"
+                + " xmlns:xsd='http://www.w3.org/2001/XMLSchema'><Prefabs><Prefab xsi:type='xsd:string'>Result/Scene</Prefab></Prefabs></Scene>"));
+            EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>();
+            GameObject scene = EngineHost.NewPrefab("Result/Scene");
+            GUIResultBackgroundManager manager = Parts(scene.AddComponent<GUIResultBackgroundManager>(), scene);
+            manager.introBgSound.clip = new AudioClip();
+            manager.guageStamina = Parts(TestWorld.Child<GUIStamGuage>(scene, "Gauge"), scene);
+            manager.guageStamina.cropRotate.onFinished.Add(new EventDelegate(manager.guageStamina.OnPlayFinished));
+            manager.guageStamina.digitsDisplay = new GUIDigitTimeAnimation[0];
+            Parts(TestWorld.Child<GUIHeadBarResult>(scene, "HeadBar"), scene);
+            TestWorld.Child<GUIMainSound>(scene, "Sounds");
+            TestWorld.Child<Camera>(scene, "Camera").gameObject.AddComponent<UICamera>();
+
+            GameObject panel = EngineHost.NewPrefab(manager.prefPath.resultPanelPath);
+            GUIResultMainPanel main = panel.AddComponent<GUIResultMainPanel>();
+            main.btnUnder = Parts(TestWorld.Child<GUIResultUnderButton>(panel, "Next"), panel);
+            main.btnUnder.mySprite.gameObject.AddComponent<TweenScale>().enabled = false;
+            main.btnUnder.mySprite.gameObject.AddComponent<TweenAlpha>().enabled = false;
+            main.btnSkip = TestWorld.Child<GUIResultSkipButton>(panel, "Skip");
+            main.eventResultPanel = TestWorld.Child<GUIResultEvent>(panel, "Event");
+            main.bandPanel = Parts(TestWorld.Child<GUIResultBandPanel>(panel, "Band"), panel);
+            main.bandPanel.slotPrefab = EngineHost.NewPrefab("Result/BandSlot");
+            main.bandPanel.slotPrefab.AddComponent<TweenPosition>().enabled = false;
+            GUIResultMusicianBandNoteSlot slot = main.bandPanel.slotPrefab.AddComponent<GUIResultMusicianBandNoteSlot>();
+            slot.levelupTextPlus = LevelupText(main.bandPanel.slotPrefab);
+            Parts(slot, main.bandPanel.slotPrefab);
+            GUIResultPlayerPanel player = main.playerPanel = Parts(TestWorld.Child<GUIResultPlayerPanel>(panel, "Player"), panel);
+            player.itemsPosVal = new[] { new GUIResultPlayerPanel.InnerItemMovementValue { mover = player.stageExpLabel.gameObject.AddComponent<TweenPosition>() } };
+            player.resultAnimations = new GUIResultPlayerPanel.InnerItemScaleValue[0];
+            player.levelupTextPlus = LevelupText(panel);
+            player.itemSlotPrefab = EngineHost.NewPrefab("Result/DropSlot");
+            Parts(player.itemSlotPrefab.AddComponent<GUIResultItemDroppedSlot>(), player.itemSlotPrefab);
+            GUIResultMsgLevelup box = player.msgLevelupPanel = Parts(TestWorld.Child<GUIResultMsgLevelup>(panel, "Levelup"), panel);
+            box.btnOk = Parts(TestWorld.Child<GUIButtonMsgResultLevelup>(panel, "Ok"), panel);
+            box.effectPrefab = EngineHost.NewPrefab("Result/LevelupEffect");
+            ParticleSystem effect = box.effectPrefab.AddComponent<ParticleSystem>();
+            effect.loop = false;
+            effect.duration = 1f;
+            Parts(main, panel);
+        }
+
+        /// <summary>The rising "level up" text: its widget with a fade and a move.</summary>
+        private static GUILevelupTextPlus LevelupText(GameObject parent)
+        {
+            GameObject text = TestWorld.Child<UIWidget>(parent, "LevelupText").gameObject;
+            text.AddComponent<TweenAlpha>().enabled = false;
+            text.AddComponent<TweenPosition>().enabled = false;
+            return Parts(text.AddComponent<GUILevelupTextPlus>(), text);
+        }
+
         [Fact]
         public void SummaryScenePassesTheWonStageAndADropSoldOnTheResultIsSentAtTheMapLoad()
         {
             using (TestWorld world = new TestWorld())
             {
                 DataManager data = NewPlayer(world);
+                RegisterSummaryScene();
                 SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
                 Stage stage = data.FindCurrentStage();
-                loader.SelectedStage = stage;
-                loader.LoadGameScene();
-                Assert.True(EngineHost.RunUntil(InBattle, 1800), "battle did not load");
-
-                // The battle is won: GameController hands over to the summary scene.
-                loader.LoadSummaryScene();
-                Assert.True(EngineHost.RunUntil(() => !GameContextImpl.SaveFileExists(Keys.GameContextFilename), 1800), "stage not passed");
+                StagePassedSummary summary;
+                int passes = 0;
+                do
+                {
+                    // The stage is played until the player levels up; each win: GameController hands over to the summary scene.
+                    loader.SelectedStage = stage;
+                    loader.LoadGameScene();
+                    Assert.True(EngineHost.RunUntil(InBattle, 1800), "battle did not load");
+                    loader.LoadSummaryScene();
+                    Assert.True(EngineHost.RunUntil(() => loader.LoadedScene == loader.summaryScene && !SceneLoader.IsLoading, 1800), "stage not passed");
+                    summary = DynamicSingleton<DataManager>.Instance.StagePassedSummary;
+                }
+                while (summary.userLevelUpInfos.Count < 2 && ++passes < 6);
                 data = DynamicSingleton<DataManager>.Instance;
-                StagePassedSummary summary = data.StagePassedSummary;
                 Assert.True(summary.coins > 0);
                 Assert.Equal(stage.Id, Player.Instance.UserProgress.LastPassedStageId);
                 // The player panel counts up to the last level entry.
@@ -50,11 +148,19 @@ namespace Game.Tests
                 PhantomKey key = Assert.Single(summary.itemDrops.phantomKeys);
                 Assert.NotNull(data.Inventory.FindPhantomKeyById(key.Id));
 
-                // The player panel sells the dropped key through the result scene's manager (only its sale is used here).
-                GameObject result = new GameObject("Result");
-                result.SetActive(false);
+                // The band's count-up, then the next button: the player's count-up opens the level-up box, whose OK
+                // button is wired once its effect has played past its share.
+                GUIResultMainPanel main = null;
+                Assert.True(EngineHost.RunUntil(() => (main = UnityEngine.Object.FindObjectOfType<GUIResultMainPanel>()) != null && main.btnUnder.onClicked != null, 900), "the band did not count up");
+                EngineHost.RunFrames(30);
+                TestWorld.Tap();
+                GUIResultMsgLevelup box = main.playerPanel.msgLevelupPanel;
+                Assert.True(EngineHost.RunUntil(() => box.btnOk.onClick != null, 900), "the level-up box did not open");
+                Assert.Equal(summary.userLevelUpInfos[1].reputation.ToString("#,0"), box.newRepLabel.text);
+
+                // The player panel sells the dropped key through the result scene's manager.
                 int sold = 0;
-                result.AddComponent<GUIResultBackgroundManager>().SellItems(key, coins => sold = coins);
+                Singleton<GUIResultBackgroundManager>.Instance.SellItems(key, coins => sold = coins);
                 Assert.Equal(key.Sell, sold);
 
                 int coinsBefore = Player.Instance.Coins;
