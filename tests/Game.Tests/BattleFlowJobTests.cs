@@ -47,7 +47,7 @@ namespace Game.Tests
         /// the cameras and UI root, and the HUD singletons the controller reads; blank stones from the
         /// pool, and the enemy card and dialogs it opens. Also an empty main map and patch scene.
         /// </summary>
-        private static void RegisterScenes()
+        internal static void RegisterScenes()
         {
             SceneConfig(BattleScene, "Battle/Scene");
             SceneConfig("Event_Daily", "Battle/Scene");

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -73,40 +74,13 @@ namespace Game.Tests
             using (TestWorld world = new TestWorld())
             {
                 SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
+                StoneType[] scripted = { StoneType.Keyboard, StoneType.Keyboard, StoneType.Percussion };
+                RegisterTutorialScene(scripted);
                 loader.LoadGameTutorialScene();
-                EngineHost.RunFrames(5);
+                Assert.True(EngineHost.RunUntil(() => Singleton<DataInitializer>.InstanceExists && DataInitializer.Instance.IsInit, 600), "the tutorial scene did not load");
                 Assert.Equal(StageType.GameTutorial, loader.SelectedStage.StageType);
 
-                // The tutorial scene's data builders, as its prefab holds them.
-                GameObject scene = new GameObject("GameTutorial");
-                scene.SetActive(false);
-                GameObject builders = Child(scene, "TutorialDataBuilder");
-                TutorialGameDataBuilder board = builders.AddComponent<TutorialGameDataBuilder>();
-                board.rows = 6;
-                board.columns = 6;
-                board.defaultCombinationNumber = 3;
-                board.stoneChanges = new[] {
-                    new StoneTypeChange { type = StoneType.String, change = 0.5f }, new StoneTypeChange { type = StoneType.Wind, change = 0.5f }
-                };
-                StoneType[] scripted = { StoneType.Keyboard, StoneType.Keyboard, StoneType.Percussion };
-                board.fixedStones = new[] { new ColumnFixedStoneMapping { stones = scripted } };
-                TutorialPlayerBuilder band = builders.AddComponent<TutorialPlayerBuilder>();
-                band.characterDetails = new[] { MusicalInstrument.String, MusicalInstrument.Keyboard, MusicalInstrument.Wind }
-                    .Select(instrument => new TutorialCharacterDetail {
-                        musicalInstrument = instrument, characterLevel = 1,
-                        detail = new CharacterDetails { id = (int)instrument, musicianType = instrument, maxLevel = 10 }
-                    }).ToArray();
-                TutorialEnemyBuilder enemies = builders.AddComponent<TutorialEnemyBuilder>();
-                enemies.timeScale = 1f;
-                enemies.phantomKeyDetails = new[] {
-                    new TutorialEnemyDetail { hp = 100, detail = new EnemyDetails(),
-                        phantomKeyBehavior = new[] { new TutorialEnemyBehavior { atk = 10, coolDown = 3 } } }
-                };
-                DataInitializer initializer = scene.AddComponent<DataInitializer>();
-                scene.SetActive(true);
-                Assert.True(EngineHost.RunUntil(() => initializer.IsInit, 30));
-
-                GameContext context = initializer.GameContext;
+                GameContext context = DataInitializer.Instance.GameContext;
                 for (int row = 0; row < scripted.Length; row++)
                 {
                     Assert.Equal(scripted[row], context.GameData.GetStoneAt(new StonePosition(row, 0)).Type);
@@ -114,17 +88,218 @@ namespace Game.Tests
                 // Past its script a column falls back to the weighted random.
                 Assert.Contains(context.GameData.GetStoneAt(new StonePosition(scripted.Length, 0)).Type, new[] { StoneType.String, StoneType.Wind });
                 Assert.Equal(3, context.PlayerData.Characters.Count);
-                // The tutorial's phantom key never dies, whatever it takes.
-                context.EnemyData.Next();
-                context.EnemyData.TakeDamage(new Damage(1000, Genre.None, false, 1, true));
+
+                // The intro, then the four slides the tutorial asks for: row 3 two cells right, column 3 two up, one
+                // down and one down again.
+                foreach (int[] slide in new[] { new[] { 1, 3, 2 }, new[] { 0, 3, 2 }, new[] { 0, 3, -1 }, new[] { 0, 3, -1 } })
+                {
+                    Assert.True(Talk(() => TimeManager.timeScale == 0f), "no slide asked for");
+                    Drag(slide[0] == 1, slide[1], slide[2]);
+                    Assert.Equal(1f, TimeManager.timeScale);
+                }
+
+                // The first enemy falls, the boss comes, attacks, and the player combines stones when asked.
+                GameController board = GameController.Instance;
+                Assert.True(Talk(() => board.canControl), "no combining asked for");
+                int[] move = CombiningMove(context.GameData);
+                Drag(true, move[0], move[1]);
+                Assert.True(EngineHost.RunUntil(() => !board.canControl, 600), "the stones did not combine");
+
+                // Then the free fight: the boss is beaten down, but a tutorial phantom key never dies.
+                Assert.True(Talk(() => board.canControl), "no fight");
+                for (int i = 0; i < 20 && context.EnemyData.Hp > 0; i++)
+                {
+                    move = CombiningMove(context.GameData);
+                    Drag(true, move[0], move[1]);
+                    EngineHost.RunUntil(() => context.EnemyData.Hp <= 0 || board.currentState.Equals(GameController.State.Idle), 600);
+                }
                 Assert.Equal(0, context.EnemyData.Hp);
                 Assert.False(context.EnemyData.IsDeath);
 
-                // At its end it reports the tutorial passed before any user is registered: the call
-                // answers with the server's refusal (which the tutorial ignores) instead of throwing.
-                Player.Instance.IsPassTutorial = true;
+                // Its last words, then the tutorial is passed and the patch scene loads.
+                Assert.True(Talk(() => loader.LoadingLevel == loader.patchScene), "the patch scene did not load");
+                Assert.True(Player.Instance.IsPassTutorial);
+
+                // It reported the tutorial passed before any user is registered: the call answers with the server's
+                // refusal (which the tutorial ignores) instead of throwing.
                 Assert.NotNull(TestWorld.Await(done => GameServiceFactory.Get().UpdateTutorialState(done)));
             }
+        }
+
+        /// <summary>
+        /// The tutorial scene's prefabs: the battle's (BattleFlowJobTests), whose board controller the tutorial creates
+        /// itself from its own prefab, and the tutorial's: the scripted builders, the heroes, the text boxes with their
+        /// tweens and anchors, the speakers' roots and portraits, the walk animation, the boss theme, the hints and
+        /// effects (the boss's are one-shot particle systems) and the boss's aura.
+        /// </summary>
+        private static void RegisterTutorialScene(StoneType[] scripted)
+        {
+            BattleFlowJobTests.RegisterScenes();
+            GameObject battle = Resources.Load<GameObject>("Battle/Scene");
+            battle.GetComponentInChildren<EnemyGraphic>().yeahPrefab = EngineHost.NewPrefab("Tutorial/Yeah");
+            Transform controller = battle.transform.FindChild("GameController");
+            controller.parent = EngineHost.NewPrefab("Tutorial/Assets").transform;
+            EngineHost.RegisterResource("Tutorial/GameController", controller.gameObject);
+            // The scripted stones reach the third level and the combos the fever steps: their effects.
+            GameController fxs = controller.GetComponent<GameController>();
+            fxs.stringConnectFxs = fxs.windConnectFxs = fxs.percussionConnectFxs = fxs.keyboardConnectFxs = fxs.heartConnectFxs
+                = Enumerable.Repeat(fxs.stringConnectFxs[0], GameData.MAX_FEVER_STEP + 1).ToArray();
+            ObjectPool pool = battle.GetComponentInChildren<ObjectPool>();
+            pool.objectPrefabs = pool.objectPrefabs.Concat(new[] { "Blue", "Green", "Red", "Violet" }.SelectMany(color => new[] { "ToneLv3_Fx_" + color, color[0] + "3_Center" })
+                .Select(name => EngineHost.NewPrefab("Tutorial/" + name).AddComponent<ToneLv3FollowStone>().gameObject)).ToArray();
+            GameMenu menu = battle.GetComponentInChildren<GameMenu>();
+            menu.leaveCollider = menu.bandCollider = menu.phantomKeyCollider = menu.gameObject.AddComponent<BoxCollider>();
+            EngineHost.RegisterResource("SceneConfigs/GameTutorialScene", new TextAsset("<Scene xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'"
+                + " xmlns:xsd='http://www.w3.org/2001/XMLSchema'><Prefabs><Prefab xsi:type='xsd:string'>Battle/Scene</Prefab>"
+                + "<Prefab xsi:type='xsd:string'>Tutorial/Scene</Prefab></Prefabs></Scene>"));
+
+            GameObject scene = EngineHost.NewPrefab("Tutorial/Scene");
+            scene.AddComponent<AudioSource>();
+            TutorialController tutorial = scene.AddComponent<TutorialController>();
+            tutorial.GameControllerPath = "Tutorial/GameController";
+            tutorial.messageSpeed = 100f;
+            GameObject builders = Child(scene, "TutorialDataBuilder");
+            TutorialGameDataBuilder board = builders.AddComponent<TutorialGameDataBuilder>();
+            board.rows = 6;
+            board.columns = 6;
+            board.defaultCombinationNumber = 3;
+            board.stoneChanges = new[] {
+                new StoneTypeChange { type = StoneType.String, change = 0.5f }, new StoneTypeChange { type = StoneType.Wind, change = 0.5f }
+            };
+            board.fixedStones = new[] { new ColumnFixedStoneMapping { stones = scripted } };
+            TutorialPlayerBuilder band = builders.AddComponent<TutorialPlayerBuilder>();
+            band.characterDetails = new[] { MusicalInstrument.String, MusicalInstrument.Keyboard, MusicalInstrument.Wind }
+                .Select(instrument => new TutorialCharacterDetail {
+                    musicalInstrument = instrument, characterLevel = 1,
+                    detail = new CharacterDetails { id = (int)instrument, musicianType = instrument, maxLevel = 10, minHp = 100, maxHp = 100, minAtk = 20, maxAtk = 20 }
+                }).ToArray();
+            TutorialEnemyBuilder enemies = builders.AddComponent<TutorialEnemyBuilder>();
+            enemies.timeScale = 1f;
+            enemies.phantomKeyDetails = new[] {
+                new TutorialEnemyDetail { hp = 100, detail = new EnemyDetails(), phantomKeyBehavior = new[] { new TutorialEnemyBehavior { atk = 1, coolDown = 3 } } },
+                new TutorialEnemyDetail { hp = 400, boss = true, detail = new EnemyDetails { auraEffectName = "Sordini" },
+                    phantomKeyBehavior = new[] { new TutorialEnemyBehavior { atk = 1, coolDown = 3 } } }
+            };
+            GameObject heroes = Child(scene, "Heros");
+            foreach (string hero in new[] { "Red", "Green", "Featuring", "Blue", "Violet" })
+            {
+                TestWorld.Child<UI2DSprite>(Child(heroes, hero), "Sprite");
+            }
+            tutorial.textBox = Child(scene, "TextBox");
+            GameObject textBoxTweens = Child(tutorial.textBox, "TweenPos");
+            Tween<TweenPosition>(textBoxTweens);
+            Tween<TweenPosition>(textBoxTweens);
+            tutorial.textBoxCenter = Child(scene, "TextBoxCenter");
+            tutorial.textBoxCenter.AddComponent<UIAnchor>();
+            GameObject centerTweens = Child(tutorial.textBoxCenter, "TextBoxCenterScale");
+            centerTweens.AddComponent<UIWidget>();
+            Tween<TweenScale>(centerTweens);
+            Tween<TweenScale>(centerTweens);
+            Tween<TweenAlpha>(centerTweens);
+            Tween<TweenAlpha>(centerTweens);
+            tutorial.textMessage = TestWorld.Child<UILabel>(tutorial.textBox, "Message");
+            tutorial.characterName = TestWorld.Child<UILabel>(tutorial.textBox, "Name");
+            tutorial.textMessageCenter = TestWorld.Child<UILabel>(tutorial.textBoxCenter, "Message");
+            tutorial.characterNameCenter = TestWorld.Child<UILabel>(tutorial.textBoxCenter, "Name");
+            tutorial.leftSpeakerRoot = Child(scene, "LeftSpeaker");
+            tutorial.rightSpeakerRoot = Child(scene, "RightSpeaker");
+            tutorial.leftCenterRoot = TestWorld.Child<UIAnchor>(scene, "LeftCenterSpeaker").gameObject;
+            tutorial.rightCenterRoot = TestWorld.Child<UIAnchor>(scene, "RightCenterSpeaker").gameObject;
+            tutorial.backDrop = Child(scene, "BackDrop");
+            tutorial.backDropAlpha = Tween<TweenAlpha>(tutorial.backDrop);
+            tutorial.tutorialCombineObj = Child(scene, "Combine");
+            tutorial.fingerObj = Child(scene, "Finger");
+            tutorial.combo_BackDrop = tutorial.comboLightleft = tutorial.comboLightRight = Child(scene, "Combo");
+            tutorial.runningLightPrefab = tutorial.floorMarkPrefab = tutorial.slideRightPrefab = tutorial.slideDownPrefab = tutorial.slideUpPrefab
+                = tutorial.herePrefab = tutorial.characterLightPrefab = tutorial.allCharacterLightPrefab = tutorial.arrowPrefab
+                = tutorial.sordini_Aura = tutorial.letGO = EngineHost.NewPrefab("Tutorial/Hint");
+            ParticleSystem effect = EngineHost.NewPrefab("Tutorial/BossEffect").AddComponent<ParticleSystem>();
+            effect.loop = false;
+            effect.duration = 2f;
+            tutorial.bossAttackPrefab = tutorial.bossBornPrefab = tutorial.bossDiePrefab = effect.gameObject;
+            EngineHost.NewPrefab(Keys.GetPhantomKeyEffectPrefabPath("Sordini"));
+            Child(scene, "Walk").AddComponent<Animator>().gameObject.AddComponent<FieldWalkAnimation>().speed = new AnimationCurve(new Keyframe(0f, 1f));
+            Child(scene, "BossTheme").AddComponent<BossThemeProvider>().themeResource = "Battle/Theme";
+
+            foreach (Speaker speaker in Enum.GetValues(typeof(Speaker)))
+            {
+                foreach (Emotion emotion in Enum.GetValues(typeof(Emotion)))
+                {
+                    foreach (Sex sex in Enum.GetValues(typeof(Sex)))
+                    {
+                        GameObject portrait = EngineHost.NewPrefab("story/" + speaker + (speaker.ToString().StartsWith("Graven") ? "" : "_" + sex) + "_" + emotion);
+                        Tween<TweenPosition>(portrait);
+                        portrait.AddComponent<SpeakerManager>();
+                    }
+                }
+            }
+        }
+
+        /// <summary>A finger pressing the cell in row 2 (a column's move) or column 2 (a row's move) and dragging it
+        /// the given cells along the row (right) or up the column, then lifted.</summary>
+        private static void Drag(bool alongRow, int index, float cells)
+        {
+            GameController board = GameController.Instance;
+            Vector3 start = Keys.FindGameCamera().WorldToScreenPoint(alongRow ? board.GetPosition(index, 2) : board.GetPosition(2, index));
+            Vector3 unit = alongRow ? new Vector3(board.ScreenHorizontalMoveUnitSize, 0f, 0f) : new Vector3(0f, board.ScreenVerticalMoveUnitSize, 0f);
+            Vector3 position = start;
+            EngineHost.SetMouseButton(0, true);
+            for (int step = 0; step <= 10; step++)
+            {
+                position = start + unit * cells * step / 10f;
+                EngineHost.SetMousePosition(position);
+                EngineHost.SetTouches(new Touch { position = position, phase = step == 0 ? TouchPhase.Began : TouchPhase.Moved });
+                EngineHost.Step();
+            }
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.SetTouches(new Touch { position = position, phase = TouchPhase.Ended });
+            EngineHost.Step();
+            EngineHost.SetTouches();
+        }
+
+        /// <summary>Taps through the tutorial's lines until done, each once the board has settled (or is held), as a
+        /// player reads.</summary>
+        private static bool Talk(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+            {
+                EngineHost.RunUntil(() => GameController.Instance == null || TimeManager.timeScale == 0f
+                    || GameController.Instance.currentState.Equals(GameController.State.Idle), 300);
+                TestWorld.Tap();
+                EngineHost.RunFrames(8);
+            }
+            return done();
+        }
+
+        /// <summary>A row and the cells to move it right that line three stones of a kind and level up, as the player looks for one.</summary>
+        private static int[] CombiningMove(GameData board)
+        {
+            for (int row = 0; row < 6; row++)
+            {
+                for (int cells = 1; cells < 6; cells++)
+                {
+                    var types = new (StoneType, StoneLevel)[6, 6];
+                    for (int r = 0; r < 6; r++)
+                    {
+                        for (int c = 0; c < 6; c++)
+                        {
+                            Stone stone = board.GetStoneAt(new StonePosition(r, r == row ? (c - cells + 6) % 6 : c));
+                            types[r, c] = (stone.Type, stone.Level);
+                        }
+                    }
+                    for (int a = 0; a < 6; a++)
+                    {
+                        for (int b = 0; b < 4; b++)
+                        {
+                            if ((types[a, b] == types[a, b + 1] && types[a, b] == types[a, b + 2]) || (types[b, a] == types[b + 1, a] && types[b, a] == types[b + 2, a]))
+                            {
+                                return new[] { row, cells };
+                            }
+                        }
+                    }
+                }
+            }
+            return null;
         }
 
         [Fact]
