@@ -225,8 +225,15 @@ namespace Game.Tests
         public static GameObject PanelPrefab<T>(string path) where T : Component
         {
             GameObject root = EngineHost.NewPrefab(path);
-            Fill(root.AddComponent<T>(), root, 2);
+            Parts(root.AddComponent<T>(), root);
             return root;
+        }
+
+        /// <summary>The holder's parts and values filled as PanelPrefab fills them, on children of root.</summary>
+        public static T Parts<T>(T holder, GameObject root)
+        {
+            Fill(holder, root, 2);
+            return holder;
         }
 
         private static void Fill(object holder, GameObject root, int depth)
