@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
@@ -174,6 +175,35 @@ namespace Game.Tests
                 Leaderboard spent = null;
                 Assert.Null(TestWorld.Await(done => data.GetSpentLeaderboard((e, b) => { spent = b; done(e); })));
                 Assert.Equal(data.StaminaPrice, Assert.Single(spent.Ranks).Score);
+
+                // The leaderboard screen, as its prefab is: its tabs switch to the spending board, then the combo board.
+                GUIServiceBackgroundManager hub = TestWorld.Hub();
+                TestWorld.Prefab<GUILeaderboardStaminaMainPanel>(EngineHost.NewPrefab(hub.pref.leaderboardStaminaPath));
+                GameObject go = new GameObject("Leaderboard Display Panel");
+                go.SetActive(false);
+                go.transform.parent = hub.guiMainRoot;
+                GUILeaderboardMainDisplayPanel screen = TestWorld.Prefab<GUILeaderboardMainDisplayPanel>(go);
+                screen.rankItemSlotPrefab = TestWorld.Prefab<GUILeaderboardDisplayUserRankInfoSlot>(EngineHost.NewPrefab("Rank Slot").AddComponent<TweenPosition>().gameObject).gameObject;
+                screen.leaderboardButtons = new GUILeaderboardDisplayButton[3];
+                foreach (GUILeaderboardMainDisplayPanel.PanelType type in Enum.GetValues(typeof(GUILeaderboardMainDisplayPanel.PanelType)))
+                {
+                    GUILeaderboardDisplayButton tab = TestWorld.Prefab<GUILeaderboardDisplayTabButton>(TestWorld.Child<TweenScale>(go, type + " Tab").gameObject);
+                    tab.buttonType = type;
+                    screen.leaderboardButtons[(int)type] = tab;
+                }
+                bool shown = false;
+                screen.onStartFinished = () => shown = true;
+                screen.FadeIn(data.WorldBossLeaderboard, data.League);
+                Assert.True(EngineHost.RunUntil(() => shown, 600), "leaderboard not shown");
+                int[] scores = { data.StaminaPrice, 0, 12 };
+                foreach (GUILeaderboardDisplayButton tab in new[] { screen.leaderboardButtons[0], screen.leaderboardButtons[2] })
+                {
+                    tab.gameObject.SendMessage("OnClick");
+                    Assert.True(EngineHost.RunUntil(() => tab.IsOnSelecting, 600), tab.buttonType + " board not shown");
+                    Assert.Equal(new[] { tab }, screen.leaderboardButtons.Where(b => b.IsOnSelecting));
+                    Assert.Equal(scores[(int)tab.buttonType].ToString("#,0"), screen.mGrid.GetComponentsInChildren<GUILeaderboardDisplayUserRankInfoSlot>()[0].scoreLabel.text);
+                    EngineHost.RunFrames(60);
+                }
             }
         }
 

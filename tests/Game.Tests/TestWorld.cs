@@ -72,6 +72,71 @@ namespace Game.Tests
             popup.mainAlphaVal = new GUIAlphaValue();
         }
 
+        /// <summary>The component of a prefab with the inspector values the panels read: each unset public
+        /// component field gets a child holding one (a tween stopped, beside a label to tween; a grid inside a
+        /// scroll view's panel), each serializable class its defaults, each array none; filled so two levels deep.</summary>
+        public static T Prefab<T>(GameObject go, int depth = 2) where T : Component
+        {
+            T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+            Fill(component, go, depth);
+            return component;
+        }
+
+        private static void Fill(object target, GameObject owner, int depth)
+        {
+            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                Type type = field.FieldType;
+                if (field.GetValue(target) != null || type.IsAbstract) continue;
+                object value = null;
+                if (type == typeof(Transform)) value = Child<Transform>(owner, field.Name);
+                else if (typeof(Component).IsAssignableFrom(type))
+                {
+                    GameObject child = Child<Transform>(type == typeof(UIGrid) ? Child<UIPanel>(owner, "Scroll View").gameObject.AddComponent<UIScrollView>().gameObject : owner, field.Name).gameObject;
+                    if (typeof(UITweener).IsAssignableFrom(type)) child.AddComponent<UILabel>();
+                    Component part = child.GetComponent(type) ?? child.AddComponent(type);
+                    if (part is UITweener) ((UITweener)part).enabled = false;
+                    if (depth > 0) Fill(part, child, depth - 1);
+                    value = part;
+                }
+                else if (type.IsArray) value = Array.CreateInstance(type.GetElementType(), 0);
+                else if (type.IsClass && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    value = Activator.CreateInstance(type);
+                    if (depth > 0) Fill(value, owner, depth - 1);
+                }
+                if (value != null) field.SetValue(target, value);
+            }
+        }
+
+        /// <summary>A list slot's prefab, with the collider, tween and press area its code finds beside it.</summary>
+        public static T SlotPrefab<T>(string name) where T : Component
+        {
+            GameObject slot = EngineHost.NewPrefab(name);
+            slot.AddComponent<BoxCollider>();
+            slot.AddComponent<TweenScale>();
+            slot.AddComponent<GUIPressImageOnScrollView>();
+            return Prefab<T>(slot);
+        }
+
+        /// <summary>The main map's hub as its scene holds it, not started: the UI root, the sound, the head disc
+        /// and home buttons it found, and the head title bar, loading box and menu keys prefabs the panels load.</summary>
+        public static GUIServiceBackgroundManager Hub()
+        {
+            GameObject root = new GameObject("UI Root");
+            GUIServiceBackgroundManager hub = Child<GUIServiceBackgroundManager>(root, "GUIServiceBackgroundManager");
+            hub.enabled = false;
+            hub.guiMainRoot = hub.titlebarParent = root.transform;
+            hub.pref = new GUIServiceBackgroundManager.InnerGuiPrefab();
+            Child<GUIMainSound>(root, "GUI Sound");
+            typeof(GUIServiceBackgroundManager).GetField("btnHeadDisc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hub, Prefab<GUIHeadDiscEvent>(new GameObject("HeadDisc")));
+            typeof(GUIServiceBackgroundManager).GetField("btnMainmap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hub, Prefab<GUIOnBackToMainmap>(new GameObject("Home")));
+            Prefab<GUIHeadTitleBarMainPanel>(EngineHost.NewPrefab(hub.pref.headtitlebarPrefabPath));
+            Prefab<GUIEvolutionLoading>(EngineHost.NewPrefab(hub.pref.loadingBoxPath));
+            EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>();
+            return hub;
+        }
+
         /// <summary>A touch: the mouse button pressed for one frame, then released.</summary>
         public static void Tap()
         {
