@@ -492,7 +492,7 @@ public class GUIInventoryMusicianItemsPanel : GUIBaseFadePanel {
         AllowClick(false);
 
         GUIMsgMainTextBox msg = myManager.CreateMessageTextBoxMainPanel();
-        msg.FadeIn(_slot.Value, _slot.Image);
+        msg.FadeIn(_slot.Value, _slot.Image, null);
         msg.onSelect = delegate(bool conf, GUIDialogButtonType types) {
             if (conf) {
                 if (types == GUIDialogButtonType.Bookmark) {

@@ -23,6 +23,7 @@ namespace Game.Tests
                 OwnedBaton oak = Give(user, new OwnedBaton { Id = 901, DetailId = 1, Sell = 100, CreatedDate = 2 });
                 Give(user, new OwnedBaton { Id = 902, DetailId = 2, Sell = 200, CreatedDate = 1 });
                 Give(user, new OwnedCharacter { Id = 801, DetailId = 4 });
+                Give(user, new OwnedPhantomKey { Id = 601, DetailId = 1, Durability = 2 });
                 Sync(data);
 
                 // The collection bonus panel shows what the owned musicians' inventory buffs give.
@@ -35,9 +36,33 @@ namespace Game.Tests
                 data.Inventory.Flush();
                 Assert.Equal(902, GUISortFunction.GetInitSort(data.Inventory.FindAllBatons(), GUISortFilterTypes.Bookmark, 0)[0].Id);
 
+                // The musician and key lists, as their prefabs are: an item's box offers the inventory's buttons; a bookmark.
+                GUIServiceBackgroundManager hub = TestWorld.Hub();
+                GUIMsgMainTextBox box = TestWorld.Prefab<GUIMsgMainTextBox>(EngineHost.NewPrefab(hub.pref.messageTextBoxPath).AddComponent<BoxCollider>().gameObject);
+                box.msgButtonPrefab = TestWorld.Prefab<GUIButtonMsgTextbox>(EngineHost.NewPrefab("Msg Button")).gameObject;
+                box.musicianInfo.slot.profileImage2dSprite.gameObject.AddComponent<GUIPressImageOnStable2D>();
+                box.phantomkeyInfo.slot.profileImage2dSprite.gameObject.AddComponent<GUIPressImageOnStable2D>();
+                GameObject sellPanel = TestWorld.Prefab<GUISellInventoryMainPanel>(EngineHost.NewPrefab("Sell Panel")).gameObject;
+                GUIInventoryMusicianItemsPanel musicians = TestWorld.Prefab<GUIInventoryMusicianItemsPanel>(ListObject(hub));
+                musicians.slotPrefab = TestWorld.SlotPrefab<GUIInventoryMusicianSlot>("Musician Slot").gameObject;
+                musicians.sellPanelPrefab = sellPanel;
+                GUIButtonMsgTextbox[] buttons = OpenBox<GUIInventoryMusicianSlot>(musicians, musicians.FadeIn, slot => slot.Value.Id == 801);
+                Assert.Equal(new[] { "Bookmark", "Sell", "Profile", "Evolution", "Cancel" }, buttons.Select(b => b.myNameLabel.text));
+                box = NGUITools.FindInParents<GUIMsgMainTextBox>(buttons[0].gameObject);
+                box.NotifyOnBookmarkButton();
+                Assert.Equal("Remove Bookmark", buttons[0].myNameLabel.text);
+                box.NotifyOnCancelButton();
+                Assert.True(EngineHost.RunUntil(() => data.Inventory.IsBookmark(data.Inventory.FindById(801)), 300), "not bookmarked");
+                GUIInventoryPhantomkeyItemsPanel keys = TestWorld.Prefab<GUIInventoryPhantomkeyItemsPanel>(ListObject(hub));
+                keys.slotPrefab = TestWorld.SlotPrefab<GUIInventoryPhantomkeySlot>("Key Slot").gameObject;
+                keys.sellPanelPrefab = sellPanel;
+                buttons = OpenBox<GUIInventoryPhantomkeySlot>(keys, keys.FadeIn, slot => slot.Value.Id == 601);
+                Assert.Equal(new[] { "Bookmark", "Sell", "Profile", "Consume", "Cancel" }, buttons.Select(b => b.myNameLabel.text));
+
                 // As before a battle: DataManager and the inventory go, and come back from the file.
                 data = Reload();
                 Assert.True(data.Inventory.IsBookmark(older));
+                Assert.True(data.Inventory.IsBookmark(data.Inventory.FindById(801)));
                 Assert.Equal(oak.Atk, data.Inventory.FindBatonById(901).StartAtk);
 
                 int maxWeight = Player.Instance.MaxWeight;
@@ -251,6 +276,29 @@ namespace Game.Tests
         private static void Sync(DataManager data)
         {
             Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
+        }
+
+        /// <summary>An item list's object, built inactive under the map's root as its prefab is.</summary>
+        private static GameObject ListObject(GUIServiceBackgroundManager hub)
+        {
+            GameObject go = new GameObject("Items Panel");
+            go.SetActive(false);
+            go.transform.parent = hub.guiMainRoot;
+            return go;
+        }
+
+        /// <summary>Shows the list, taps the slot holding the item and returns the buttons of the box it opens.</summary>
+        private static GUIButtonMsgTextbox[] OpenBox<T>(GUIBaseFadePanel list, System.Action fadeIn, System.Func<T, bool> holds) where T : Component
+        {
+            bool shown = false;
+            list.onStartFinished = () => shown = true;
+            fadeIn();
+            Assert.True(EngineHost.RunUntil(() => shown, 300), "list not shown");
+            list.GetComponentsInChildren<T>().Single(holds).gameObject.SendMessage("OnClick");
+            GUIButtonMsgTextbox[] buttons = null;
+            Assert.True(EngineHost.RunUntil(() => (buttons = Object.FindObjectsOfType<GUIButtonMsgTextbox>()).Length > 0, 300), "no box");
+            EngineHost.RunFrames(30);
+            return buttons;
         }
 
         private static Sprite Thumbnail<T>(System.Action<System.Action<SpriteProvider<T>>> load, T shown)
