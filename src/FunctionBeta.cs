@@ -90,8 +90,9 @@ public class FunctionBeta : MonoBehaviour
     /// </param>
     public static GUISortFilterTypes GetSortFilterType (string _key, GUISortFilterTypes defaultType)
     {
-        // None can only come from a saved value, since the single-argument overload falls back to
-        // Sort.
+        // A missing key is stored with defaultType first, so the single-argument overload reads it
+        // back instead of falling back to Sort; None can only come from a saved value.
+        if (!PlayerPrefs.HasKey(_key)) PlayerPrefs.SetString(_key, defaultType.ToString());
         GUISortFilterTypes getType = GetSortFilterType(_key);
         
         if (getType == GUISortFilterTypes.None)

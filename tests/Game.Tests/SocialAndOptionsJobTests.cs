@@ -180,6 +180,20 @@ namespace Game.Tests
                 List<CharacterDetails> cards = CharacterDetailsRepositoryFactory.Get().FindAll(false);
                 Assert.Contains(cards, c => !owned.Contains(c.id));
                 Assert.All(cards, c => Assert.Equal(owned.Contains(c.id), data.Inventory.GalleryExists(c)));
+
+                // The hall's first visit, with no order saved: it sorts First and shows every card, the uncollected locked.
+                TestWorld.Hub();
+                GameObject go = new GameObject("Hall Musician Panel");
+                go.SetActive(false);
+                GUIMoreShowViewHallMusicianPanel hall = TestWorld.Prefab<GUIMoreShowViewHallMusicianPanel>(go);
+                hall.slotPrefab = TestWorld.SlotPrefab<GUIMoreShowViewHallMusicianSlot>("Hall Musician Slot").gameObject;
+                hall.FadeIn();
+                Assert.True(EngineHost.RunUntil(() => hall.mGrid.transform.childCount > 0 && hall.mGrid.gameObject.activeSelf, 300), "hall not shown");
+                GUIMoreShowViewHallMusicianSlot[] slots = hall.mGrid.GetComponentsInChildren<GUIMoreShowViewHallMusicianSlot>();
+                Assert.Equal(cards.Select(c => c.id).OrderBy(id => id), slots.Select(s => s.Value.Details.id).OrderBy(id => id));
+                Assert.All(slots, s => Assert.Equal(!owned.Contains(s.Value.Details.id), s.IsLocked));
+                GUIHeadTitleBarMainPanel title = UnityEngine.Object.FindObjectOfType<GUIHeadTitleBarMainPanel>();
+                Assert.Equal(new[] { "Musicians' Hall", "First" }, new[] { title.headNameLabel.text.Trim(), title.sortMainButton.myNameLabel.text });
             }
         }
 
