@@ -1077,11 +1077,6 @@ public class DataManager : DynamicSingleton<DataManager>, SideStoryStageReposito
                     delegate(string error)
                     {
                         callback(error);
-                        // The caller has applied the language; the holders reload their localized text.
-                        if (error == null)
-                        {
-                            EventManager.instance.TriggerEvent(new Ixrovel.SymphonicPuzzle.BaseEvent(Events.ChangeLanguage));
-                        }
                     });
             });
     }

@@ -56,6 +56,7 @@ public class GUIOptionLanguageSettingPanel : GUIOptionPagePanel {
 			}
 			else{
 				Localization.language = _language;
+				EventManager.instance.TriggerEvent(new Ixrovel.SymphonicPuzzle.BaseEvent(Events.ChangeLanguage));
 				OnHeadDiscButtonClick();
 			}
 		});

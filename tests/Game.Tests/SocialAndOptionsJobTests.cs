@@ -117,15 +117,23 @@ namespace Game.Tests
 
                 try
                 {
-                    // As the language page does: the language is applied once the server took it.
-                    Assert.Null(TestWorld.Await(done => data.UpdateLanguage(SelectLanguage.GetLanguageCode("Thai"), e =>
-                    {
-                        Localization.language = "Thai";
-                        done(e);
-                    })));
+                    // The option menu's language page: Thai is applied once the server took it.
+                    GameObject go = new GameObject("Language Page");
+                    go.SetActive(false);
+                    go.transform.parent = TestWorld.Hub().guiMainRoot;
+                    GUIOptionLanguageSettingPanel page = TestWorld.Prefab<GUIOptionLanguageSettingPanel>(go);
+                    page.languageButtons = new[] { TestWorld.Child<GUIOnMouse2dArea>(go, "English"), TestWorld.Child<GUIOnMouse2dArea>(go, "Thai") };
+                    GUIOptionMenuPanel menu = TestWorld.Prefab<GUIOptionMenuPanel>(EngineHost.NewPrefab("Option Menu"));
+                    menu.facebookButtonPrefab = menu.buttonPrefab = TestWorld.Prefab<GUIOptionMenuButton>(EngineHost.NewPrefab("Option Button").AddComponent<TweenPosition>().gameObject).gameObject;
+                    page.mainmenuPrefab = menu.gameObject;
+                    page.FadeIn();
+                    EngineHost.RunFrames(30);
+                    page.languageButtons[1].onMouseUpInArea();
+                    Assert.True(EngineHost.RunUntil(() => Localization.language == "Thai", 600), "language not applied");
                     Assert.Equal("คืนเปิดการแสดง", data.FindById(1).Name);
                     Assert.Equal("อาเรีย", CharacterDetailsRepositoryFactory.Get().FindById(1).name);
                     Assert.True(EngineHost.RunUntil(() => data.Inventory.FindById(musician.Id).Name == "อาเรีย", 150));
+                    Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<GUIOptionMenuButton>().Any(b => b.nameLabel.text == "ภาษา"), 300), "no menu in Thai");
                 }
                 finally
                 {
