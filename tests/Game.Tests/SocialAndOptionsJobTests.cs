@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -86,15 +85,23 @@ namespace Game.Tests
 
                 try
                 {
-                    // As the language page does: the language is applied once the server took it.
-                    Assert.Null(TestWorld.Await(done => data.UpdateLanguage(SelectLanguage.GetLanguageCode("Thai"), e =>
-                    {
-                        Localization.language = "Thai";
-                        done(e);
-                    })));
+                    // The option menu's language page: Thai is applied once the server took it.
+                    GameObject go = new GameObject("Language Page");
+                    go.SetActive(false);
+                    go.transform.parent = TestWorld.Hub().guiMainRoot;
+                    GUIOptionLanguageSettingPanel page = TestWorld.Prefab<GUIOptionLanguageSettingPanel>(go);
+                    page.languageButtons = new[] { TestWorld.Child<GUIOnMouse2dArea>(go, "English"), TestWorld.Child<GUIOnMouse2dArea>(go, "Thai") };
+                    GUIOptionMenuPanel menu = TestWorld.Prefab<GUIOptionMenuPanel>(EngineHost.NewPrefab("Option Menu"));
+                    menu.facebookButtonPrefab = menu.buttonPrefab = TestWorld.Prefab<GUIOptionMenuButton>(EngineHost.NewPrefab("Option Button").AddComponent<TweenPosition>().gameObject).gameObject;
+                    page.mainmenuPrefab = menu.gameObject;
+                    page.FadeIn();
+                    EngineHost.RunFrames(30);
+                    page.languageButtons[1].onMouseUpInArea();
+                    Assert.True(EngineHost.RunUntil(() => Localization.language == "Thai", 600), "language not applied");
                     Assert.Equal("คืนเปิดการแสดง", data.FindById(1).Name);
                     Assert.Equal("อาเรีย", CharacterDetailsRepositoryFactory.Get().FindById(1).name);
                     Assert.True(EngineHost.RunUntil(() => data.Inventory.FindById(musician.Id).Name == "อาเรีย", 150));
+                    Assert.True(EngineHost.RunUntil(() => UnityEngine.Object.FindObjectsOfType<GUIOptionMenuButton>().Any(b => b.nameLabel.text == "ภาษา"), 300), "no menu in Thai");
                 }
                 finally
                 {
@@ -176,6 +183,20 @@ namespace Game.Tests
                 List<CharacterDetails> cards = CharacterDetailsRepositoryFactory.Get().FindAll(false);
                 Assert.Contains(cards, c => !owned.Contains(c.id));
                 Assert.All(cards, c => Assert.Equal(owned.Contains(c.id), data.Inventory.GalleryExists(c)));
+
+                // The hall's first visit, with no order saved: it sorts First and shows every card, the uncollected locked.
+                TestWorld.Hub();
+                GameObject go = new GameObject("Hall Musician Panel");
+                go.SetActive(false);
+                GUIMoreShowViewHallMusicianPanel hall = TestWorld.Prefab<GUIMoreShowViewHallMusicianPanel>(go);
+                hall.slotPrefab = TestWorld.SlotPrefab<GUIMoreShowViewHallMusicianSlot>("Hall Musician Slot").gameObject;
+                hall.FadeIn();
+                Assert.True(EngineHost.RunUntil(() => hall.mGrid.transform.childCount > 0 && hall.mGrid.gameObject.activeSelf, 300), "hall not shown");
+                GUIMoreShowViewHallMusicianSlot[] slots = hall.mGrid.GetComponentsInChildren<GUIMoreShowViewHallMusicianSlot>();
+                Assert.Equal(cards.Select(c => c.id).OrderBy(id => id), slots.Select(s => s.Value.Details.id).OrderBy(id => id));
+                Assert.All(slots, s => Assert.Equal(!owned.Contains(s.Value.Details.id), s.IsLocked));
+                GUIHeadTitleBarMainPanel title = UnityEngine.Object.FindObjectOfType<GUIHeadTitleBarMainPanel>();
+                Assert.Equal(new[] { "Musicians' Hall", "First" }, new[] { title.headNameLabel.text.Trim(), title.sortMainButton.myNameLabel.text });
             }
         }
 
@@ -234,21 +255,13 @@ namespace Game.Tests
         /// manager (head bar, loading box, the friend panel that shows a found player), sounds and dialog.</summary>
         private static GUIFriendSearchIDPanel SearchPanel()
         {
-            new GameObject("Sounds").AddComponent<GUIMainSound>();
             TestWorld.PopupPrefab();
-            GameObject root = new GameObject("UI Root");
-            GUIServiceBackgroundManager manager = TestWorld.Child<GUIServiceBackgroundManager>(root, "GUIServiceBackgroundManager");
-            manager.enabled = false;
-            manager.guiMainRoot = manager.titlebarParent = root.transform;
-            manager.pref = new GUIServiceBackgroundManager.InnerGuiPrefab();
-            typeof(GUIServiceBackgroundManager).GetField("btnHeadDisc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, TestWorld.Child<GUIHeadDiscEvent>(root, "HeadDisc"));
-            typeof(GUIServiceBackgroundManager).GetField("btnMainmap", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, TestWorld.Child<GUIOnBackToMainmap>(root, "Home"));
-            TestWorld.PanelPrefab<GUIHeadTitleBarMainPanel>(manager.pref.headtitlebarPrefabPath);
-            TestWorld.PanelPrefab<GUIEvolutionLoading>(manager.pref.loadingBoxPath);
+            GUIServiceBackgroundManager manager = TestWorld.Hub();
+            Transform root = manager.guiMainRoot;
             GameObject friends = new GameObject("Friends");
             friends.SetActive(false);
             manager.FriendMainPanel = friends.AddComponent<GUIFriendMainPanel>();
-            manager.FriendMainPanel.widgetPanels = root.transform;
+            manager.FriendMainPanel.widgetPanels = root;
             GameObject card = TestWorld.PanelPrefab<GUIFriendMsgDisplayPanel>("FriendCard");
             GameObject menu = TestWorld.PanelPrefab<GUIFriendMsgDisplayMenuButton>("FriendMenu");
             menu.AddComponent<UISprite>();
@@ -264,7 +277,7 @@ namespace Game.Tests
                 search.buttonsInput[digit] = TestWorld.Child<UISprite>(prefab, "Pad" + digit).gameObject.AddComponent<GUIButtonInputIdNumberShare>();
                 search.buttonsInput[digit].number = digit;
             }
-            return FunctionBeta.CreatePrefab<GUIFriendSearchIDPanel>(prefab, root.transform);
+            return FunctionBeta.CreatePrefab<GUIFriendSearchIDPanel>(prefab, root);
         }
 
         /// <summary>The battle's music controller, as its scene has it, for the stage.</summary>
