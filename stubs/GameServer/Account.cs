@@ -262,20 +262,10 @@ public sealed partial class GameServer
         {
             string type = (string)reward["type"];
             int number = (int)reward["number"];
-            switch (type)
+            if (!user.AddCurrency(type, number))
             {
-                case "COINS":
-                    user.Coins += number;
-                    break;
-                case "CHIPS":
-                    user.Chips += number;
-                    break;
-                case "DIAMONDS":
-                    user.Diamonds += number;
-                    break;
-                default:
-                    boxes.Add(AddGiftBox(user, type, (int)reward["itemId"], number).ToJson());
-                    continue;
+                boxes.Add(AddGiftBox(user, type, (int)reward["itemId"], number).ToJson());
+                continue;
             }
             string currency = type.ToLowerInvariant();
             rewards[currency] = number + ((int?)rewards[currency] ?? 0);

@@ -299,20 +299,9 @@ public sealed partial class GameServer
         foreach (JsonNode row in rows.AsArray())
         {
             int number = (int)row["number"];
-            switch ((string)row["giftBoxType"])
+            if (!user.AddCurrency((string)row["giftBoxType"], number))
             {
-                case "COINS":
-                    user.Coins += number;
-                    break;
-                case "CHIPS":
-                    user.Chips += number;
-                    break;
-                case "DIAMONDS":
-                    user.Diamonds += number;
-                    break;
-                case "ITEM":
-                    items.Add(AddItem(user, (int)row["itemId"], number).ToJson());
-                    break;
+                items.Add(AddItem(user, (int)row["itemId"], number).ToJson());
             }
         }
         data["stageRewards"] = rows.DeepClone();

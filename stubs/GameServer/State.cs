@@ -258,6 +258,24 @@ public sealed class UserState
         return json;
     }
 
+    /// <summary>Credits coins, chips or diamonds by their gift box type; false for any other type.</summary>
+    public bool AddCurrency(string type, int number)
+    {
+        switch (type)
+        {
+            case "COINS":
+                Coins += number;
+                return true;
+            case "CHIPS":
+                Chips += number;
+                return true;
+            case "DIAMONDS":
+                Diamonds += number;
+                return true;
+        }
+        return false;
+    }
+
     /// <summary>The character the user shared; null when none is.</summary>
     public OwnedCharacter SharedCharacter()
     {
