@@ -278,7 +278,8 @@ public sealed partial class GameServer
         });
     }
 
-    /// <summary>Once per user: the first card-drop base form of each of three instruments, seated in deck 1.</summary>
+    /// <summary>Once per user: the first card-drop base form of each instrument the tutorial's band takes
+    /// (String, Percussion, Wind), seated in no deck: the player seats them.</summary>
     private Reply GetStartCharacters(Request request)
     {
         return WithUser(request, user =>
@@ -289,12 +290,10 @@ public sealed partial class GameServer
             }
             user.StartCharactersReceived = true;
             JsonArray given = new JsonArray();
-            foreach (CharacterRow row in tables.Characters.Values.Where(c => c.ParentId == 0 && c.CardDrop).OrderBy(c => c.Id)
-                .GroupBy(c => c.Instrument).Select(g => g.First()).Take(3))
+            foreach (string instrument in new[] { "String", "Percussion", "Wind" })
             {
-                OwnedCharacter character = AddCharacter(user, row.Id);
-                character.DeckPositions.Add(new[] { 1, (int)Enum.Parse(typeof(MusicalInstrument), row.Instrument) });
-                given.Add(character.ToJson());
+                CharacterRow row = tables.Characters.Values.Where(c => c.ParentId == 0 && c.CardDrop && c.Instrument == instrument).OrderBy(c => c.Id).First();
+                given.Add(AddCharacter(user, row.Id).ToJson());
             }
             return Reply.Json(new JsonObject { ["characters"] = given, ["diamonds"] = 0 });
         });

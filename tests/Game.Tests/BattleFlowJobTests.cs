@@ -216,7 +216,9 @@ namespace Game.Tests
         {
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("StatisticsService"));
             DataManager data = world.Data();
-            Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, characters) => done(e))));
+            Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, band) => { band?.ForEach(c => data.Inventory.AddToDeck(1, c, c.MusicianType)); done(e); })));
+            // The player seats them, as the guided tutorial's band step does.
+            Assert.Null(TestWorld.Await(done => data.UpdateDecks(DecksUpdate.GetFromInventory(data.Inventory), done)));
             Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
             RegisterScenes();
             return data;
@@ -306,10 +308,10 @@ namespace Game.Tests
                 Assert.Equal(StageType.DailyEvent, eventStage.StageType);
                 Assert.Equal(daily.ConfigResource, eventStage.ConfigResource);
 
-                // Past the second stage, the first is passed and the next region opens.
-                Player.Instance.UserProgress = UserProgress.FromJSON(SimpleJSON.JSON.Parse("{\"lastPassedStageId\":2,\"lastPassedStageGlobalSequence\":2}"));
+                // Past the region's fourth stage, the first is passed and the next region opens.
+                Player.Instance.UserProgress = UserProgress.FromJSON(SimpleJSON.JSON.Parse("{\"lastPassedStageId\":6,\"lastPassedStageGlobalSequence\":4}"));
                 Assert.True(data.IsPassed(current));
-                Assert.Equal(2, data.FindStagesByRegionAndChapter(current.Region, chapter).Count);
+                Assert.Equal(4, data.FindStagesByRegionAndChapter(current.Region, chapter).Count);
                 Stage next = data.FindCurrentStage();
                 Assert.NotEqual(current.Region, next.Region);
                 Assert.True(data.HasRegion(next.Region));

@@ -20,7 +20,9 @@ namespace Game.Tests
                 Assert.False(string.IsNullOrEmpty(Player.Instance.UserId));
 
                 DataManager data = world.Data();
-                Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, characters) => done(e))));
+                Assert.Null(TestWorld.Await(done => data.GetStartCharacters((e, band) => { band?.ForEach(c => data.Inventory.AddToDeck(1, c, c.MusicianType)); done(e); })));
+                // The player seats them, as the guided tutorial's band step does.
+                Assert.Null(TestWorld.Await(done => data.UpdateDecks(DecksUpdate.GetFromInventory(data.Inventory), done)));
                 Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
                 List<Character> deck = data.Inventory.FindByDeck(1);
                 Assert.Equal(3, deck.Count);

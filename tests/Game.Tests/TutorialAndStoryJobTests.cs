@@ -199,7 +199,10 @@ namespace Game.Tests
                 Assert.Equal(Sex.Female, Player.Instance.PlayerSex);
                 Assert.Equal("Mira", Player.Instance.Username);
                 Assert.Equal(InGameTutorialController.State.ThreeCardsRecieved, Player.Instance.TutorialState);
-                Assert.Equal(3, data.Inventory.FindByDeck(1).Count);
+                // String, Percussion and Wind, for the band's red, green and blue slots; the player seats them.
+                Assert.Equal(new[] { MusicalInstrument.String, MusicalInstrument.Percussion, MusicalInstrument.Wind },
+                    data.Inventory.FindAll().Select(c => c.MusicianType));
+                Assert.Empty(data.Inventory.FindByDeck(1));
             }
         }
 
