@@ -35,7 +35,7 @@ namespace Game.Tests
             return tween;
         }
 
-        private static void SceneConfig(string resource, params string[] prefabs)
+        internal static void SceneConfig(string resource, params string[] prefabs)
         {
             EngineHost.RegisterResource(resource, new TextAsset(
                 "<Scene xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema'><Prefabs>"
@@ -47,7 +47,7 @@ namespace Game.Tests
         /// the cameras and UI root, and the HUD singletons the controller reads; blank stones from the
         /// pool, and the enemy card and dialogs it opens. Also an empty main map and patch scene.
         /// </summary>
-        private static void RegisterScenes()
+        internal static void RegisterScenes()
         {
             SceneConfig(BattleScene, "Battle/Scene");
             SceneConfig("Event_Daily", "Battle/Scene");

@@ -162,25 +162,32 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GuidedTutorialSendsSexAndNameThenGivesTheStartCharacters()
+        public void GuidedTutorialLeadsANewPlayerThroughChapterOneToTheWorldBoss()
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = world.Data();
                 Player.Instance.PlayerSex = Sex.Female;
-                NewUIRoot();
-                GameObject map = new GameObject("GUIServiceBackgroundManager");
-                GUIServiceBackgroundManager manager = map.AddComponent<GUIServiceBackgroundManager>();
-                manager.enabled = false;
-                GUIHeadBarResult headBar = TestWorld.Child<GUIHeadBarResult>(map, "HeadBar");
-                headBar.usernameLabel = TestWorld.Child<UILabel>(headBar.gameObject, "Username");
-                // What the map's Start would have found.
-                typeof(GUIServiceBackgroundManager).GetField("playerStatusBar", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, headBar);
+                DataManager data = world.Data();
+                // Today's login chips were collected: the map opens without the daily box.
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.DAILY_REWARD, done)));
+                RegisterMainMap();
+                BattleFlowJobTests.RegisterScenes();
+                RegisterBattleScene();
                 RegisterStoryPanel();
                 RegisterInGameTutorialPrefabs();
+                // The portraits of the tutorial's speakers.
+                foreach (string portrait in new[] { "Graven_Challange", "Graven_Think", "Graven_Head_Challange", "Graven_Head_Smile", "Graven_Head_Think",
+                    "Phantom_Key_Angry", "Phantom_Key_Hurt", "Player_Female_Fine", "Player_Female_Think", "Player_Head_Female_Fine", "Player_Head_Female_Hurt", "Player_Head_Female_Think" })
+                {
+                    GameObject speaker = EngineHost.NewPrefab("story/" + portrait);
+                    Tween<TweenPosition>(speaker);
+                    speaker.AddComponent<SpeakerManager>();
+                    TestWorld.Child<UITexture>(speaker, "Standard");
+                }
+                SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
+                loader.LoadMainMapScene();
 
                 // The map hooks the tutorial in; its first dialog ends in the name box.
-                Assert.NotNull(InGameTutorialController.Instance);
                 GameObject nameBox = null;
                 Assert.True(TapUntil(() => (nameBox = GameObject.Find("Textbox")) != null));
                 nameBox.transform.FindChild("InputBox").GetComponent<UILabel>().text = "Mira";
@@ -189,7 +196,18 @@ namespace Game.Tests
                 // Named, then a guest (no Facebook), then the second dialog and the three start cards.
                 Assert.True(TapUntil(() => GameObject.Find("ThreeCardPopUp(Clone)") != null));
                 EngineHost.RunFrames(3);
-                Assert.Equal("Mira", headBar.usernameLabel.text);
+                GUIServiceBackgroundManager map = Singleton<GUIServiceBackgroundManager>.Instance;
+                Assert.Equal("Mira", map.PlayerStatusBar.usernameLabel.text);
+
+                // The three cards shown in the gacha hall, one after another.
+                GameObject.Find("CenterOKButton").SendMessage("OnClick");
+                GUIFullcardFlashMainPanel card = null;
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.True(EngineHost.RunUntil(() => (card = Object.FindObjectOfType<GUIFullcardFlashMainPanel>()) != null && IsAllowed(card), 900));
+                    card.gameObject.SendMessage("OnClick");
+                }
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.ThreeCardsRecieved, 900));
 
                 // All of it is on the server now.
                 Player.Instance.PlayerSex = Sex.Male;
@@ -203,7 +221,64 @@ namespace Game.Tests
                 Assert.Equal(new[] { MusicalInstrument.String, MusicalInstrument.Percussion, MusicalInstrument.Wind },
                     data.Inventory.FindAll().Select(c => c.MusicianType));
                 Assert.Empty(data.Inventory.FindByDeck(1));
+
+                // The band: its red, green and blue slots filled in turn with the musician the list offers.
+                GUIMainShortcutIcons band = map.GetBandButton();
+                Assert.True(TapUntil(() => IsAllowed(band.GetComponent<GUIOnMouse2dArea>())));
+                Touch(band.GetComponent<GUIOnMouse2dArea>());
+                for (int slot = 0; slot < 3; slot++)
+                {
+                    GUIDeckTabMusicianSlot musicianSlot = null;
+                    Assert.True(EngineHost.RunUntil(() => map.DeckMainPanel != null && map.DeckMainPanel.DeckTabMainPanel != null
+                        && IsAllowed(musicianSlot = map.DeckMainPanel.DeckTabMainPanel.musiciansSlot[slot]), 900));
+                    musicianSlot.gameObject.SendMessage("OnClick");
+                    Component item = null;
+                    Assert.True(EngineHost.RunUntil(() => map.DeckMainPanel.SelectMusicianPanel != null
+                        && (item = map.DeckMainPanel.SelectMusicianPanel.GetComponentsInChildren<GUIDeckSelectMusicianSlot>().ElementAtOrDefault(1)) != null && IsAllowed(item), 900));
+                    item.gameObject.SendMessage("OnClick");
+                    PressDialogButton(GUIDialogButtonType.Select);
+                }
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.BandSetted, 900));
+
+                // Back on the map through the disc, the next dialog leads to Destra, its chapter and first stage, and "let's go".
+                Click(() => map.HeadDiscButton);
+                GUIMainmapBackgroundRegionIcon destra = map.GetDestraButton();
+                Assert.True(TapUntil(() => IsAllowed(destra)));
+                destra.gameObject.SendMessage("OnItemClick");
+                Click(() => Object.FindObjectOfType<GUIRegionChapterButton>());
+                Click(() => Object.FindObjectOfType<GUIRegionStageButton>());
+                GUIDeckLetsButton letsGo = null;
+                Assert.True(EngineHost.RunUntil(() => map.DeckMainPanel != null && IsAllowed(letsGo = map.DeckMainPanel.LetsButtonDeck), 900));
+                Release(letsGo);
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.EnterFirstStage, 900));
+
+                // The first stage: the enemy card, the dialogs over the frozen battle, the enemy's attack timer; then it is played out.
+                Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingFirstStageClear));
+
             }
+        }
+
+        /// <summary>A battle with the tutorial over it: taps through its dialogs and meets each enemy's card,
+        /// until done.</summary>
+        private static bool Play(System.Func<bool> done)
+        {
+            HashSet<EnemyInfo> met = new HashSet<EnemyInfo>();
+            for (int i = 0; i < 600 && !done(); i++)
+            {
+                // The card's name animation ends (its animation event), then its slide bar is pressed.
+                EnemyInfo card = Object.FindObjectOfType<EnemyInfo>();
+                if (card != null && card.nameLabel.gameObject.activeSelf && met.Add(card))
+                {
+                    card.gameObject.SendMessage("OnNameAnimationFinished");
+                }
+                if (card != null && card.slideBar.IsAllowClick)
+                {
+                    card.slideBar.gameObject.SendMessage("OnClick");
+                }
+                TestWorld.Tap();
+                EngineHost.RunFrames(8);
+            }
+            return done();
         }
 
         /// <summary>Taps (reveal, then next line) until done.</summary>
@@ -220,7 +295,17 @@ namespace Game.Tests
         private static void RegisterInGameTutorialPrefabs()
         {
             const string folder = "Tutorial/Prefabs/InGameTutorial/";
-            EngineHost.NewPrefab(folder + "InGameTutorialController").AddComponent<InGameTutorialController>();
+            InGameTutorialController controller = EngineHost.NewPrefab(folder + "InGameTutorialController").AddComponent<InGameTutorialController>();
+            controller.floorMarkPrefab = EngineHost.NewPrefab("FloorMark");
+            controller.runningLightPrefab = EngineHost.NewPrefab("RunningLight");
+            // The pointers, hints and cut-scene effects the battle steps show, and the two faces of the stage 12 to 16 boss.
+            foreach (string effect in new[] { "Let's Go", "Feat_Here", "slide_tutorial_32", "Push_gameplay", "slide_tutorial_39", "slide_tutorial_40",
+                "GenreBonusPanelTutorial", "Spore", "Shvi_Born", "Shvi_Gone" })
+            {
+                EngineHost.NewPrefab(folder + effect);
+            }
+            EngineHost.RegisterResource(folder + "Bondonee", Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero));
+            EngineHost.RegisterResource(folder + "Shvi", Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero));
             GameObject effects = EngineHost.NewPrefab(folder + "InGameTutorialControllerEffects");
             foreach (string pointer in new[] { "PushParent", "Here_MM_Parent", "Here_MM_Reflect_Parent" })
             {
@@ -370,6 +455,291 @@ namespace Game.Tests
             root.SetActive(true);
             EngineHost.Step();
             return panel;
+        }
+
+        // ---- the main map and the panels the guided tutorial opens, built as their prefabs are ----
+
+        /// <summary>
+        /// A prefab as the editor saves it: the component with each inspector field it leaves empty
+        /// wired to a child of that type (tweens stopped, the game's own parts wired the same way, a
+        /// part of an owner pointing back at it), value blocks and curves at their defaults, lists empty.
+        /// </summary>
+        private static T Prefab<T>(string path) where T : Component
+        {
+            GameObject root = EngineHost.NewPrefab(path);
+            root.AddComponent<UIPanel>();
+            root.AddComponent<AudioSource>();
+            return Wire(Kit(root).AddComponent<T>());
+        }
+
+        private static T Part<T>(GameObject parent, string name) where T : Component
+        {
+            return Wire(Kit(Child(parent, name)).AddComponent<T>());
+        }
+
+        /// <summary>What a part of the game's own carries beside its script: its sprite, its press bounce
+        /// and its touch collider.</summary>
+        private static GameObject Kit(GameObject go)
+        {
+            Tween<TweenScale>(Widget(go));
+            Tween<TweenPosition>(go);
+            Tween<TweenAlpha>(go);
+            go.AddComponent<BoxCollider>();
+            return go;
+        }
+
+        /// <summary>A list's grid or table inside its scroll view, with the scroll bar.</summary>
+        private static void InScroll(Component list)
+        {
+            UIScrollView view = TestWorld.Child<UIPanel>(list.transform.parent.gameObject, "Scroll").gameObject.AddComponent<UIScrollView>();
+            view.verticalScrollBar = TestWorld.Child<UIScrollBar>(view.gameObject, "Bar");
+            list.transform.parent = view.transform;
+        }
+
+        private static T Wire<T>(T target, GameObject owner = null, int depth = 0)
+        {
+            owner = owner ?? (target as Component).gameObject;
+            for (System.Type type = target.GetType(); type.Assembly == typeof(Player).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    object value = field.GetValue(target);
+                    if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && !field.IsInitOnly && !field.IsNotSerialized
+                        && (value == null || (value is Object && (Object)value == null)))
+                    {
+                        field.SetValue(target, New(field.FieldType, owner, field.Name, depth));
+                    }
+                }
+            }
+            return target;
+        }
+
+        private static object New(System.Type type, GameObject owner, string name, int depth)
+        {
+            if (type == typeof(GameObject) || type == typeof(Transform))
+            {
+                GameObject child = Kit(Child(owner, name));
+                return type == typeof(GameObject) ? (object)child : child.transform;
+            }
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                bool own = type.Assembly == typeof(Player).Assembly;
+                for (Transform up = owner.transform; own && up != null; up = up.parent)
+                {
+                    if (up.GetComponent(type) != null)
+                    {
+                        return up.GetComponent(type);
+                    }
+                }
+                if (type.IsAbstract)
+                {
+                    return null;
+                }
+                Component part = (own ? Kit(Child(owner, name)) : Widget(Child(owner, name))).AddComponent(type);
+                if (part is UI2DSprite)
+                {
+                    // A card's picture takes presses, on a still panel or in a scrolled list.
+                    part.gameObject.AddComponent<GUIPressImageOnStable2D>();
+                    part.gameObject.AddComponent<GUIPressImageOnScrollView>();
+                }
+                if (part is UITweener)
+                {
+                    ((UITweener)part).enabled = false;
+                    ((UITweener)part).duration = 0.1f;
+                }
+                return own && depth < 3 ? Wire(part, null, depth + 1) : part;
+            }
+            if (type == typeof(AnimationCurve))
+            {
+                return new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+            }
+            if (type.IsArray)
+            {
+                return System.Array.CreateInstance(type.GetElementType(), 0);
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return System.Activator.CreateInstance(type);
+            }
+            if (type.IsClass && type.IsSerializable && type != typeof(string) && !typeof(System.Delegate).IsAssignableFrom(type)
+                && type.GetConstructor(System.Type.EmptyTypes) != null)
+            {
+                return Wire(System.Activator.CreateInstance(type), owner, depth + 1);
+            }
+            return null;
+        }
+
+        /// <summary>The sprite a prefab's part is drawn with, unless it is a widget or panel itself.</summary>
+        private static GameObject Widget(GameObject go)
+        {
+            if (go.GetComponent<UIRect>() == null)
+            {
+                go.AddComponent<UISprite>();
+            }
+            return go;
+        }
+
+        /// <summary>What the battle scene holds for the guided tutorial: its UI root with the enemy's timer.</summary>
+        private static void RegisterBattleScene()
+        {
+            GameObject root = Child(Resources.Load<GameObject>("Battle/Scene"), "UIRoot");
+            root.tag = "UIRoot";
+            Child(root, "EnemyTime");
+        }
+
+        /// <summary>The main map scene: the UI root with the service manager, the head bar, the map and its
+        /// region icons, the sounds and the camera; the dropper and the shortcut icons it creates.</summary>
+        private static void RegisterMainMap()
+        {
+            BattleFlowJobTests.SceneConfig("SceneConfigs/MainMapScene", "MainMapUIRoot");
+            EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>();
+            GUIServiceBackgroundManager map = Prefab<GUIServiceBackgroundManager>("MainMapUIRoot");
+            GameObject root = map.gameObject;
+            root.tag = "Top_UIRoot";
+            TestWorld.Child<Camera>(root, "Camera").gameObject.AddComponent<UICamera>();
+            root.AddComponent<GUIMainSound>();
+            map.mainBgMusic.gameObject.AddComponent<TweenVolume>().enabled = false;
+            Part<GUIHeadBarResult>(root, "HeadBar");
+            Part<GUIHeadDiscEvent>(root, "HeadDisc");
+            Part<GUIOnBackToMainmap>(root, "Home");
+            TestWorld.Child<ChartboostSDK.Chartboost>(root, "Chartboost");
+            map.mainmapBackgroundMainPanel.regionIcons = new[] { Region.Destra, Region.Festa, Region.Glanzend, Region.Heimlich, Region.Maestos_Hall }
+                .Select(region => { GUIMainmapBackgroundRegionIcon icon = Part<GUIMainmapBackgroundRegionIcon>(map.mainmapBackgroundMainPanel.gameObject, region.ToString()); icon.region = region; return icon; }).ToArray();
+            map.mainmapDroperPrefab = Prefab<GUIMainMapDropper>("Dropper").gameObject;
+            map.pref = new GUIServiceBackgroundManager.InnerGuiPrefab();
+
+            Prefab<GUILeaderboardStaminaMainPanel>(map.pref.leaderboardStaminaPath);
+            Prefab<GUIEvolutionLoading>(map.pref.loadingBoxPath);
+            GUIGachaHallMainPanel hall = Prefab<GUIGachaHallMainPanel>(map.pref.gachaHallPrefPath);
+            hall.walkHallPrefabs = Enumerable.Range(2, 4).Select(doors => Hall(doors)).ToList();
+            GUIFullcardFlashMainPanel card = Prefab<GUIFullcardFlashMainPanel>("Card");
+            card.gameObject.AddComponent<TweenVolume>().enabled = false;
+            card.musicianInfoPanels.parent = TestWorld.Child<UIScrollView>(card.gameObject, "Paper").transform;
+            card.otherPaperDraggable.gameObject.SetActive(false);
+            Tween<TweenScale>(card.genreValue.btnGenre.gameObject);
+            Tween<TweenScale>(card.genreValue.trueGenreSprite.gameObject);
+            Tween<TweenAlpha>(card.genreValue.trueGenreSprite.gameObject);
+            hall.fullcardFlashPrefab = card.gameObject;
+
+            Prefab<GUIHeadTitleBarMainPanel>(map.pref.headtitlebarPrefabPath);
+            RegisterDeck(map.pref.deckMainPrefabPath);
+            GUIRegionMainPanel region = Prefab<GUIRegionMainPanel>(map.pref.regionPanelPath);
+            region.btnMusic.gameObject.AddComponent<AudioSource>();
+            Tween<TweenVolume>(region.btnMusic.gameObject);
+            GUIRegionChapterMenuPanel chapters = Prefab<GUIRegionChapterMenuPanel>("Chapters");
+            InScroll(chapters.mTable);
+            chapters.chapterButtonPrefab = Prefab<GUIRegionChapterButton>("ChapterButton").gameObject;
+            region.chapterMenuPanelPrefab = chapters.gameObject;
+            GUIRegionStageMenuPanel stages = Prefab<GUIRegionStageMenuPanel>("Stages");
+            InScroll(stages.mTable);
+            stages.stageButtonPrefab = chapters.stageButtonPrefab = Prefab<GUIRegionStageButton>("StageButton").gameObject;
+            region.stageMenuPanelPrefab = stages.gameObject;
+            GUIMsgMainTextBox box = Prefab<GUIMsgMainTextBox>(map.pref.messageTextBoxPath);
+            box.msgButtonPrefab = Prefab<GUIButtonMsgTextbox>("MsgButton").gameObject;
+
+            GUIMainmapShortcutPanel icons = Prefab<GUIMainmapShortcutPanel>(map.pref.mainmapShortcutIconPath);
+            Button(icons.storeIcon.gameObject);
+            icons.shortcutIcons = System.Enum.GetValues(typeof(GUIMainShortcutIcons.IconType)).Cast<GUIMainShortcutIcons.IconType>().Take(5)
+                .Select(type => { GUIMainShortcutIcons icon = Part<GUIMainShortcutIcons>(icons.gameObject, type.ToString()); icon.iconType = type; Button(icon.gameObject); return icon; }).ToArray();
+        }
+
+        /// <summary>The band screen: the deck tab with its four musician slots (red, green, blue, purple), the
+        /// baton and phantom key slots, the "let's go" button, and the panels that pick what goes in them.</summary>
+        private static void RegisterDeck(string path)
+        {
+            GUIDeckMainPanel deck = Prefab<GUIDeckMainPanel>(path);
+            Wire(deck.btnLetsMoved.gameObject.AddComponent<GUIDeckLetsButton>());
+            Wire(deck.detailDataMoved.gameObject.AddComponent<GUIDetailDeckData>());
+            GUIDeckTabMainPanel tab = Prefab<GUIDeckTabMainPanel>("DeckTab");
+            tab.musiciansSlot = new[] { MusicalInstrument.String, MusicalInstrument.Percussion, MusicalInstrument.Wind, MusicalInstrument.Keyboard }
+                .Select(type => { GUIDeckTabMusicianSlot slot = Part<GUIDeckTabMusicianSlot>(tab.gameObject, type.ToString()); slot.musicianType = type; return slot; }).ToArray();
+            tab.tabIconPanel.iconPrefab = Prefab<GUIDeckTabIconTabIcon>("DeckTabIcon").gameObject;
+            deck.deckTabPrefab = tab.gameObject;
+            GUIDeckSelectMusicianPanel musicians = Prefab<GUIDeckSelectMusicianPanel>("SelectMusician");
+            InScroll(musicians.mGrid);
+            musicians.slotPrefab = Slot<GUIDeckSelectMusicianSlot>("MusicianSlot");
+            deck.selectMusicianPanelPreab = musicians.gameObject;
+        }
+
+        /// <summary>A slot of a list in a scroll view: its press on the image and its status tag.</summary>
+        private static GameObject Slot<T>(string path) where T : Component
+        {
+            GameObject slot = Prefab<T>(path).gameObject;
+            slot.AddComponent<GUIPressImageOnScrollView>();
+            Wire(slot.AddComponent<GUITagStatusAnimation>());
+            return slot;
+        }
+
+        /// <summary>A gacha hall walk through its doors, the last one the card's.</summary>
+        private static GameObject Hall(int doors)
+        {
+            GUIGachaHallWalkPanel hall = Prefab<GUIGachaHallWalkPanel>("Hall" + doors);
+            hall.doorCount = doors;
+            hall.dataValues = Enumerable.Range(0, doors).Select(i => new GUIGachaHallWalkPanel.InnerDataValue {
+                door = Part<GUIGachaHallDoorPanel>(hall.gameObject, "Door" + i), duration = 0.3f }).ToList();
+            return hall.gameObject;
+        }
+
+        /// <summary>A touch on the dialog's button of that type, once it takes touches (the physics stand-in
+        /// finds no collider, so the touch is delivered as the button's Update would).</summary>
+        private static void PressDialogButton(GUIDialogButtonType type)
+        {
+            GUIButtonMsgTextbox button = null;
+            Assert.True(EngineHost.RunUntil(() => (button = Object.FindObjectsOfType<GUIButtonMsgTextbox>().FirstOrDefault(b => b.myNameLabel.text == Localization.Get(type.ToString()))) != null
+                && IsAllowed(button) && !(bool)typeof(GUIButtonMsgTextbox).GetField("isLocked", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(button), 900));
+            button.gameObject.SendMessage("PlayScaleMotion");
+        }
+
+        /// <summary>A finger held on a map button, then lifted (its touch area reports what the physics
+        /// stand-in can't find: the touch is inside it).</summary>
+        private static void Touch(GUIOnMouse2dArea area)
+        {
+            Assert.True(IsAllowed(area));
+            area.onMouseDownInArea();
+            EngineHost.RunFrames(15);
+            area.onMouseUpInArea();
+        }
+
+        /// <summary>A click on the button (what NGUI sends a touched collider) once it takes clicks.</summary>
+        private static void Click(System.Func<Component> button)
+        {
+            Component found = null;
+            Assert.True(EngineHost.RunUntil(() => (found = button()) != null && IsAllowed(found), 900), "no button to click");
+            found.gameObject.SendMessage("OnClick");
+        }
+
+        /// <summary>A finger lifted from a button that polls the touch: the hit the physics stand-in can't
+        /// find is set as the button's Update sets it, then the release.</summary>
+        private static void Release(Component button)
+        {
+            Set(button, "isMouseOver", false);
+            Set(button, "isOnSelecting", true);
+            button.gameObject.SendMessage("OnMouseReleased");
+        }
+
+        private static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        private static bool IsAllowed(Component button)
+        {
+            System.Type type = button.GetType();
+            while (type.GetField("isAllowClick", BindingFlags.NonPublic | BindingFlags.Instance) == null)
+            {
+                type = type.BaseType;
+            }
+            return (bool)type.GetField("isAllowClick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(button);
+        }
+
+        /// <summary>A map button: its touch area and its press scale.</summary>
+        private static void Button(GameObject go)
+        {
+            if (go.GetComponent<GUIOnMouse2dArea>() == null)
+            {
+                go.AddComponent<GUIOnMouse2dArea>();
+            }
+            Wire(go.AddComponent<GUITransformScaleOnMouseActive>());
         }
     }
 }
