@@ -264,6 +264,7 @@ public sealed partial class GameServer
             {
                 characterLevelUps[character.Id.ToString()] = CharacterExp(character, exp);
             }
+            bool firstPass = kind == "Normal" && stage.GlobalSequence > user.LastPassedStageGlobalSequence;
             AdvanceProgress(user, session);
             UserState featuring;
             if (session.FeaturingId != null && users.TryGetValue(session.FeaturingId, out featuring))
@@ -277,8 +278,36 @@ public sealed partial class GameServer
             PutEncrypted(data, "characterLevelUpInfos", user.UserId, characterLevelUps);
             PutEncrypted(data, "userLevelUpInfos", user.UserId, userLevelUps);
             PutEncrypted(data, "itemDrops", user.UserId, DropItems(user, session));
+            if (firstPass)
+            {
+                StoryRewards(data, user, stage.Id);
+            }
             return Reply.Json(data);
         });
+    }
+
+    /// <summary>What the stage's after-stage story hands the player on its first pass (the story shows it).</summary>
+    private void StoryRewards(JsonObject data, UserState user, int stageId)
+    {
+        JsonArray characters = new JsonArray(), keys = new JsonArray(), batons = new JsonArray(), items = new JsonArray();
+        foreach (JsonNode message in tables.AfterStageStories.Where(s => (int)s["stageId"] == stageId).SelectMany(s => s["messages"].AsArray()))
+        {
+            foreach (JsonNode reward in Rewards(message, "characterRewards")) characters.Add(AddCharacter(user, (int)reward["itemId"]).ToJson());
+            foreach (JsonNode reward in Rewards(message, "phantomKeyRewards")) keys.Add(AddPhantomKey(user, (int)reward["itemId"]).ToJson());
+            foreach (JsonNode reward in Rewards(message, "batonRewards")) batons.Add(AddBaton(user, (int)reward["itemId"]).ToJson());
+            foreach (JsonNode reward in message["itemRewards"]?.AsArray() ?? new JsonArray()) items.Add(AddItem(user, (int)reward["itemId"], (int)reward["number"]).ToJson());
+            user.Diamonds += (int?)message["diamondReward"] ?? 0;
+        }
+        PutEncrypted(data, "characterRewards", user.UserId, characters);
+        PutEncrypted(data, "phantomKeyRewards", user.UserId, keys);
+        PutEncrypted(data, "batonRewards", user.UserId, batons);
+        data["itemRewards"] = items;
+    }
+
+    /// <summary>Each reward of the kind, once per its number.</summary>
+    private static IEnumerable<JsonNode> Rewards(JsonNode message, string kind)
+    {
+        return (message[kind]?.AsArray() ?? new JsonArray()).SelectMany(reward => Enumerable.Repeat(reward, (int)reward["number"]));
     }
 
     private void AdvanceProgress(UserState user, Session session)

@@ -87,6 +87,8 @@ public sealed class GameTables
     public readonly Dictionary<int, EventRow> Events = new Dictionary<int, EventRow>();
     public readonly HashSet<int> ProductDetails = new HashSet<int>();
     public readonly HashSet<int> AlternativeBgms = new HashSet<int>();
+    /// <summary>The after-stage stories, one a line; their messages name what a stage's first pass gives.</summary>
+    public readonly List<JsonNode> AfterStageStories = new List<JsonNode>();
     /// <summary>ServerTables.json.</summary>
     public readonly JsonObject Server;
 
@@ -152,6 +154,7 @@ public sealed class GameTables
         {
             AlternativeBgms.Add(Int(row[0]));
         }
+        AfterStageStories.AddRange(Lines(AfterStageStoryRepositoryFactory.afterStageStoryFilename).Select(line => JsonNode.Parse(line)));
         ReadStages();
         ReadSideStoryStages();
         ReadEvents();

@@ -162,11 +162,17 @@ namespace UnityEngine
         /// <summary>Adds the component (and first whatever its [RequireComponent] names), then runs Awake and OnEnable when active.</summary>
         public Component AddComponent(Type componentType)
         {
+            return AddComponent(componentType, null);
+        }
+
+        /// <summary>Two components that require each other are both added once.</summary>
+        Component AddComponent(Type componentType, Type requiredBy)
+        {
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                if (req.m_Type0 != null && req.m_Type0 != componentType && GetComponent(req.m_Type0) == null)
+                if (req.m_Type0 != null && req.m_Type0 != componentType && req.m_Type0 != requiredBy && GetComponent(req.m_Type0) == null)
                 {
-                    AddComponent(req.m_Type0);
+                    AddComponent(req.m_Type0, componentType);
                 }
             }
             if (componentType == typeof(Transform))

@@ -154,8 +154,9 @@ namespace Game.Tests
                 Assert.NotNull(GameObject.Find("Graven_Smile(Clone)"));
 
                 Assert.False(EngineHost.RunUntil(() => finished, 30));
-                TestWorld.Tap();
-                Assert.True(EngineHost.RunUntil(() => finished, 300));
+                // Then the baton the story hands over, which the first pass brought into the inventory.
+                Assert.True(TapUntil(() => finished));
+                Assert.Equal(1, Assert.Single(data.Inventory.FindAllBatons()).Details.id);
                 EngineHost.Step();
                 Assert.True(panel == null);
             }
@@ -171,6 +172,7 @@ namespace Game.Tests
                 // Today's login chips were collected: the map opens without the daily box.
                 Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.DAILY_REWARD, done)));
                 RegisterMainMap();
+                RegisterResult();
                 BattleFlowJobTests.RegisterScenes();
                 RegisterBattleScene();
                 RegisterStoryPanel();
@@ -196,8 +198,7 @@ namespace Game.Tests
                 // Named, then a guest (no Facebook), then the second dialog and the three start cards.
                 Assert.True(TapUntil(() => GameObject.Find("ThreeCardPopUp(Clone)") != null));
                 EngineHost.RunFrames(3);
-                GUIServiceBackgroundManager map = Singleton<GUIServiceBackgroundManager>.Instance;
-                Assert.Equal("Mira", map.PlayerStatusBar.usernameLabel.text);
+                Assert.Equal("Mira", Map.PlayerStatusBar.usernameLabel.text);
 
                 // The three cards shown in the gacha hall, one after another.
                 GameObject.Find("CenterOKButton").SendMessage("OnClick");
@@ -223,44 +224,46 @@ namespace Game.Tests
                 Assert.Empty(data.Inventory.FindByDeck(1));
 
                 // The band: its red, green and blue slots filled in turn with the musician the list offers.
-                GUIMainShortcutIcons band = map.GetBandButton();
-                Assert.True(TapUntil(() => IsAllowed(band.GetComponent<GUIOnMouse2dArea>())));
-                Touch(band.GetComponent<GUIOnMouse2dArea>());
+                TouchIcon(GUIMainShortcutIcons.IconType.Band);
                 for (int slot = 0; slot < 3; slot++)
                 {
                     GUIDeckTabMusicianSlot musicianSlot = null;
-                    Assert.True(EngineHost.RunUntil(() => map.DeckMainPanel != null && map.DeckMainPanel.DeckTabMainPanel != null
-                        && IsAllowed(musicianSlot = map.DeckMainPanel.DeckTabMainPanel.musiciansSlot[slot]), 900));
+                    Assert.True(EngineHost.RunUntil(() => Map.DeckMainPanel != null && Map.DeckMainPanel.DeckTabMainPanel != null
+                        && IsAllowed(musicianSlot = Map.DeckMainPanel.DeckTabMainPanel.musiciansSlot[slot]), 900));
                     musicianSlot.gameObject.SendMessage("OnClick");
-                    Component item = null;
-                    Assert.True(EngineHost.RunUntil(() => map.DeckMainPanel.SelectMusicianPanel != null
-                        && (item = map.DeckMainPanel.SelectMusicianPanel.GetComponentsInChildren<GUIDeckSelectMusicianSlot>().ElementAtOrDefault(1)) != null && IsAllowed(item), 900));
-                    item.gameObject.SendMessage("OnClick");
-                    PressDialogButton(GUIDialogButtonType.Select);
+                    Choose<GUIDeckSelectMusicianSlot>(1);
                 }
                 Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.BandSetted, 900));
 
                 // Back on the map through the disc, the next dialog leads to Destra, its chapter and first stage, and "let's go".
-                Click(() => map.HeadDiscButton);
-                GUIMainmapBackgroundRegionIcon destra = map.GetDestraButton();
+                Click(() => Map.HeadDiscButton);
+                GUIMainmapBackgroundRegionIcon destra = Map.GetDestraButton();
                 Assert.True(TapUntil(() => IsAllowed(destra)));
                 destra.gameObject.SendMessage("OnItemClick");
                 Click(() => Object.FindObjectOfType<GUIRegionChapterButton>());
                 Click(() => Object.FindObjectOfType<GUIRegionStageButton>());
                 GUIDeckLetsButton letsGo = null;
-                Assert.True(EngineHost.RunUntil(() => map.DeckMainPanel != null && IsAllowed(letsGo = map.DeckMainPanel.LetsButtonDeck), 900));
+                Assert.True(EngineHost.RunUntil(() => Map.DeckMainPanel != null && IsAllowed(letsGo = Map.DeckMainPanel.LetsButtonDeck), 900));
                 Release(letsGo);
                 Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.EnterFirstStage, 900));
 
                 // The first stage: the enemy card, the dialogs over the frozen battle, the enemy's attack timer; then it is played out.
                 Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingFirstStageClear));
+                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, true));
+
+                // Back on the map: the band, its baton slot shown, and the baton the first stage gave.
+                TouchIcon(GUIMainShortcutIcons.IconType.Band);
+                Click(() => Map.DeckMainPanel != null && Map.DeckMainPanel.DeckTabMainPanel != null ? Map.DeckMainPanel.DeckTabMainPanel.batonSlot : null);
+                Click(() => Map.DeckMainPanel.DeckTabMainPanel.batonSlot.CurrentStatus == GUIDeckTabBatonPanel.Status.Show ? Map.DeckMainPanel.DeckTabMainPanel.batonSlot : null, "OnImageClick");
+                Choose<GUIDeckSelectBatonSlot>(1);
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.BatonSetted, 900));
 
             }
         }
 
         /// <summary>A battle with the tutorial over it: taps through its dialogs and meets each enemy's card,
         /// until done.</summary>
-        private static bool Play(System.Func<bool> done)
+        private static bool Play(System.Func<bool> done, bool strike = false)
         {
             HashSet<EnemyInfo> met = new HashSet<EnemyInfo>();
             for (int i = 0; i < 600 && !done(); i++)
@@ -274,6 +277,18 @@ namespace Game.Tests
                 if (card != null && card.slideBar.IsAllowClick)
                 {
                     card.slideBar.gameObject.SendMessage("OnClick");
+                }
+                // The result's "next" and "complete".
+                GUIResultMainPanel result = Singleton<GUIResultBackgroundManager>.InstanceExists ? Singleton<GUIResultBackgroundManager>.Instance.ResultMainPanel : null;
+                if (result != null && IsAllowed(result.btnUnder))
+                {
+                    result.btnUnder.gameObject.SendMessage("CallTargetFunction");
+                }
+                // The band's attacks, each enough for the enemy facing it.
+                if (strike && GameController.Instance != null && GameController.State.Idle.Equals(GameController.Instance.currentState))
+                {
+                    EnemyData enemy = DataInitializer.Instance.GameContext.EnemyData;
+                    enemy.TakeDamage(new Damage(enemy.Hp, Genre.None, false, 1, true));
                 }
                 TestWorld.Tap();
                 EngineHost.RunFrames(8);
@@ -370,9 +385,16 @@ namespace Game.Tests
             Tween<TweenScale>(centerScale);
             panel.textBoxCenterPrefab = center;
 
+            // The menus' localisation keys (the reward box reads one), each the prefab's key of that name.
+            LocalizeRuntimeMenu keys = EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>();
+            foreach (FieldInfo key in typeof(LocalizeRuntimeMenu).GetFields().Where(f => f.FieldType == typeof(string) && f.GetValue(keys) == null))
+            {
+                key.SetValue(keys, key.Name);
+            }
             GameObject itemBox = EngineHost.NewPrefab("Story/ShowItemBox");
             ShowItemBox items = itemBox.AddComponent<ShowItemBox>();
             items.anchor = itemBox.AddComponent<UIAnchor>();
+            Wire(items);
             GameObject itemPanel = Child(itemBox, "ShowItemPanel");
             Tween<TweenScale>(itemPanel);
             Tween<TweenScale>(itemPanel);
@@ -477,14 +499,23 @@ namespace Game.Tests
             return Wire(Kit(Child(parent, name)).AddComponent<T>());
         }
 
-        /// <summary>What a part of the game's own carries beside its script: its sprite, its press bounce
-        /// and its touch collider.</summary>
+        /// <summary>What a part of a panel carries beside its script: its sprite, its bounce, move and fade
+        /// tweens and its touch collider.</summary>
         private static GameObject Kit(GameObject go)
         {
-            Tween<TweenScale>(Widget(go));
-            Tween<TweenPosition>(go);
-            Tween<TweenAlpha>(go);
-            go.AddComponent<BoxCollider>();
+            Widget(go);
+            foreach (System.Type type in new[] { typeof(TweenScale), typeof(TweenPosition), typeof(TweenAlpha), typeof(BoxCollider) })
+            {
+                if (go.GetComponent(type) == null)
+                {
+                    go.AddComponent(type);
+                }
+            }
+            foreach (UITweener tween in go.GetComponents<UITweener>())
+            {
+                tween.enabled = false;
+                tween.duration = 0.1f;
+            }
             return go;
         }
 
@@ -535,17 +566,13 @@ namespace Game.Tests
                 {
                     return null;
                 }
-                Component part = (own ? Kit(Child(owner, name)) : Widget(Child(owner, name))).AddComponent(type);
+                Component part = Child(owner, name).AddComponent(type);
+                Kit(part.gameObject);
                 if (part is UI2DSprite)
                 {
                     // A card's picture takes presses, on a still panel or in a scrolled list.
                     part.gameObject.AddComponent<GUIPressImageOnStable2D>();
                     part.gameObject.AddComponent<GUIPressImageOnScrollView>();
-                }
-                if (part is UITweener)
-                {
-                    ((UITweener)part).enabled = false;
-                    ((UITweener)part).duration = 0.1f;
                 }
                 return own && depth < 3 ? Wire(part, null, depth + 1) : part;
             }
@@ -587,12 +614,34 @@ namespace Game.Tests
             Child(root, "EnemyTime");
         }
 
+        /// <summary>Serialised value blocks of a prefab's list, each wired like the prefab's own fields.</summary>
+        private static T[] Blocks<T>(GameObject owner, int count) where T : new()
+        {
+            return Enumerable.Range(0, count).Select(i => Wire(new T(), Child(owner, typeof(T).Name + i))).ToArray();
+        }
+
+        /// <summary>The result scene: its manager with the head bar, stamina gauge and music, and the result
+        /// panel it opens (the band's exp, then the player's rewards and drops).</summary>
+        private static void RegisterResult()
+        {
+            BattleFlowJobTests.SceneConfig("SceneConfigs/SummaryScene", "ResultUIRoot");
+            GUIResultBackgroundManager result = Prefab<GUIResultBackgroundManager>("ResultUIRoot");
+            result.gameObject.AddComponent<GUIMainSound>();
+            TestWorld.Child<Camera>(result.gameObject, "Camera").gameObject.AddComponent<UICamera>();
+            result.introBgSound.clip = result.loopingBgSound.clip = new AudioClip();
+            Part<GUIHeadBarResult>(result.gameObject, "HeadBar");
+            GUIResultMainPanel panel = Prefab<GUIResultMainPanel>(result.prefPath.resultPanelPath);
+            panel.bandPanel.slotPrefab = Prefab<GUIResultMusicianBandNoteSlot>("BandResultSlot").gameObject;
+            panel.playerPanel.itemsPosVal = Blocks<GUIResultPlayerPanel.InnerItemMovementValue>(panel.playerPanel.gameObject, 4);
+            panel.playerPanel.resultAnimations = Blocks<GUIResultPlayerPanel.InnerItemScaleValue>(panel.playerPanel.gameObject, 4);
+            panel.playerPanel.itemSlotPrefab = Prefab<GUIResultItemDroppedSlot>("DroppedSlot").gameObject;
+        }
+
         /// <summary>The main map scene: the UI root with the service manager, the head bar, the map and its
         /// region icons, the sounds and the camera; the dropper and the shortcut icons it creates.</summary>
         private static void RegisterMainMap()
         {
             BattleFlowJobTests.SceneConfig("SceneConfigs/MainMapScene", "MainMapUIRoot");
-            EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>();
             GUIServiceBackgroundManager map = Prefab<GUIServiceBackgroundManager>("MainMapUIRoot");
             GameObject root = map.gameObject;
             root.tag = "Top_UIRoot";
@@ -655,10 +704,17 @@ namespace Game.Tests
                 .Select(type => { GUIDeckTabMusicianSlot slot = Part<GUIDeckTabMusicianSlot>(tab.gameObject, type.ToString()); slot.musicianType = type; return slot; }).ToArray();
             tab.tabIconPanel.iconPrefab = Prefab<GUIDeckTabIconTabIcon>("DeckTabIcon").gameObject;
             deck.deckTabPrefab = tab.gameObject;
-            GUIDeckSelectMusicianPanel musicians = Prefab<GUIDeckSelectMusicianPanel>("SelectMusician");
-            InScroll(musicians.mGrid);
-            musicians.slotPrefab = Slot<GUIDeckSelectMusicianSlot>("MusicianSlot");
-            deck.selectMusicianPanelPreab = musicians.gameObject;
+            deck.selectMusicianPanelPreab = List<GUIDeckSelectMusicianPanel, GUIDeckSelectMusicianSlot>("SelectMusician");
+            deck.selectBatonPanelPrefab = List<GUIDeckSelectBatonPanel, GUIDeckSelectBatonSlot>("SelectBaton");
+        }
+
+        /// <summary>A panel that lists items to pick from: its grid in a scroll view, and the slot it fills the grid with.</summary>
+        private static GameObject List<TPanel, TSlot>(string path) where TPanel : Component where TSlot : Component
+        {
+            TPanel panel = Prefab<TPanel>(path);
+            InScroll((Component)typeof(TPanel).GetField("mGrid").GetValue(panel));
+            typeof(TPanel).GetField("slotPrefab").SetValue(panel, Slot<TSlot>(path + "Slot"));
+            return panel.gameObject;
         }
 
         /// <summary>A slot of a list in a scroll view: its press on the image and its status tag.</summary>
@@ -680,6 +736,13 @@ namespace Game.Tests
             return hall.gameObject;
         }
 
+        /// <summary>The list's slot at the index clicked once it takes clicks, then the dialog's button it opens.</summary>
+        private static void Choose<TSlot>(int index, GUIDialogButtonType button = GUIDialogButtonType.Select) where TSlot : Component
+        {
+            Click(() => Object.FindObjectsOfType<TSlot>().ElementAtOrDefault(index));
+            PressDialogButton(button);
+        }
+
         /// <summary>A touch on the dialog's button of that type, once it takes touches (the physics stand-in
         /// finds no collider, so the touch is delivered as the button's Update would).</summary>
         private static void PressDialogButton(GUIDialogButtonType type)
@@ -688,6 +751,20 @@ namespace Game.Tests
             Assert.True(EngineHost.RunUntil(() => (button = Object.FindObjectsOfType<GUIButtonMsgTextbox>().FirstOrDefault(b => b.myNameLabel.text == Localization.Get(type.ToString()))) != null
                 && IsAllowed(button) && !(bool)typeof(GUIButtonMsgTextbox).GetField("isLocked", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(button), 900));
             button.gameObject.SendMessage("PlayScaleMotion");
+        }
+
+        /// <summary>The map's service manager, once the map scene has one.</summary>
+        private static GUIServiceBackgroundManager Map
+        {
+            get { return Singleton<GUIServiceBackgroundManager>.InstanceExists ? Singleton<GUIServiceBackgroundManager>.Instance : null; }
+        }
+
+        /// <summary>A touch on the map's shortcut icon, once it takes touches (through the tutorial's dialogs).</summary>
+        private static void TouchIcon(GUIMainShortcutIcons.IconType type)
+        {
+            GUIOnMouse2dArea area = null;
+            Assert.True(TapUntil(() => Map != null && Map.MainIconMenus != null && IsAllowed(area = Map.MainIconMenus.shortcutIcons[(int)type].GetComponent<GUIOnMouse2dArea>())));
+            Touch(area);
         }
 
         /// <summary>A finger held on a map button, then lifted (its touch area reports what the physics
@@ -701,11 +778,11 @@ namespace Game.Tests
         }
 
         /// <summary>A click on the button (what NGUI sends a touched collider) once it takes clicks.</summary>
-        private static void Click(System.Func<Component> button)
+        private static void Click(System.Func<Component> button, string message = "OnClick")
         {
             Component found = null;
             Assert.True(EngineHost.RunUntil(() => (found = button()) != null && IsAllowed(found), 900), "no button to click");
-            found.gameObject.SendMessage("OnClick");
+            found.gameObject.SendMessage(message);
         }
 
         /// <summary>A finger lifted from a button that polls the touch: the hit the physics stand-in can't
