@@ -167,6 +167,15 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
+                // Another player shares a musician, the guest featured on the way.
+                DataManager other = world.Data();
+                Character lent = null;
+                Assert.Null(TestWorld.Await(done => other.GetStartCharacters((e, band) => { lent = band[0]; done(e); })));
+                Assert.Null(TestWorld.Await(done => other.Share(lent, done)));
+
+                // A new player on another device, who chose to be female.
+                typeof(Player).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                GameStart.Boot(world.DataPath + "-new", TestWorld.Settings, world.Server.BaseUrl);
                 Player.Instance.PlayerSex = Sex.Female;
                 DataManager data = world.Data();
                 // Today's login chips were collected: the map opens without the daily box.
@@ -237,14 +246,7 @@ namespace Game.Tests
 
                 // Back on the map through the disc, the next dialog leads to Destra, its chapter and first stage, and "let's go".
                 Click(() => Map.HeadDiscButton);
-                GUIMainmapBackgroundRegionIcon destra = Map.GetDestraButton();
-                Assert.True(TapUntil(() => IsAllowed(destra)));
-                destra.gameObject.SendMessage("OnItemClick");
-                Click(() => Object.FindObjectOfType<GUIRegionChapterButton>());
-                Click(() => Object.FindObjectOfType<GUIRegionStageButton>());
-                GUIDeckLetsButton letsGo = null;
-                Assert.True(EngineHost.RunUntil(() => Map.DeckMainPanel != null && IsAllowed(letsGo = Map.DeckMainPanel.LetsButtonDeck), 900));
-                Release(letsGo);
+                ToStage(() => Map.GetDestraButton());
                 Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.EnterFirstStage, 900));
 
                 // The first stage: the enemy card, the dialogs over the frozen battle, the enemy's attack timer; then it is played out.
@@ -257,6 +259,13 @@ namespace Game.Tests
                 Click(() => Map.DeckMainPanel.DeckTabMainPanel.batonSlot.CurrentStatus == GUIDeckTabBatonPanel.Status.Show ? Map.DeckMainPanel.DeckTabMainPanel.batonSlot : null, "OnImageClick");
                 Choose<GUIDeckSelectBatonSlot>(1);
                 Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.BatonSetted, 900));
+
+                // Back through the disc: Destra's second stage, with the other player's musician as the guest.
+                Click(() => Map.HeadDiscButton);
+                ToStage(() => Map.GetDestraButton());
+                Click(() => Object.FindObjectOfType<GUIDeckSelectFeaturingSlot>());
+                Release(Map.DeckMainPanel.LetsButtonDeck);
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.EnterSecondStage, 900));
 
             }
         }
@@ -706,6 +715,7 @@ namespace Game.Tests
             deck.deckTabPrefab = tab.gameObject;
             deck.selectMusicianPanelPreab = List<GUIDeckSelectMusicianPanel, GUIDeckSelectMusicianSlot>("SelectMusician");
             deck.selectBatonPanelPrefab = List<GUIDeckSelectBatonPanel, GUIDeckSelectBatonSlot>("SelectBaton");
+            deck.selectFeaturingPanelPrefab = List<GUIDeckSelectFeaturingPanel, GUIDeckSelectFeaturingSlot>("SelectFeaturing");
         }
 
         /// <summary>A panel that lists items to pick from: its grid in a scroll view, and the slot it fills the grid with.</summary>
@@ -736,6 +746,19 @@ namespace Game.Tests
             return hall.gameObject;
         }
 
+        /// <summary>The region's icon on the map once the tutorial points at it (through its dialogs), its
+        /// chapter, its first stage listed and "let's go" on the band screen.</summary>
+        private static void ToStage(System.Func<GUIMainmapBackgroundRegionIcon> icon)
+        {
+            Assert.True(TapUntil(() => GameObject.Find("PushParent") != null && IsAllowed(icon())));
+            icon().gameObject.SendMessage("OnItemClick");
+            Click(() => Object.FindObjectOfType<GUIRegionChapterButton>());
+            Click(() => Object.FindObjectOfType<GUIRegionStageButton>());
+            GUIDeckLetsButton letsGo = null;
+            Assert.True(TapUntil(() => Map.DeckMainPanel != null && IsAllowed(letsGo = Map.DeckMainPanel.LetsButtonDeck)));
+            Release(letsGo);
+        }
+
         /// <summary>The list's slot at the index clicked once it takes clicks, then the dialog's button it opens.</summary>
         private static void Choose<TSlot>(int index, GUIDialogButtonType button = GUIDialogButtonType.Select) where TSlot : Component
         {
@@ -759,11 +782,12 @@ namespace Game.Tests
             get { return Singleton<GUIServiceBackgroundManager>.InstanceExists ? Singleton<GUIServiceBackgroundManager>.Instance : null; }
         }
 
-        /// <summary>A touch on the map's shortcut icon, once it takes touches (through the tutorial's dialogs).</summary>
+        /// <summary>A touch on the map's shortcut icon once the tutorial points at it (through its dialogs).</summary>
         private static void TouchIcon(GUIMainShortcutIcons.IconType type)
         {
             GUIOnMouse2dArea area = null;
-            Assert.True(TapUntil(() => Map != null && Map.MainIconMenus != null && IsAllowed(area = Map.MainIconMenus.shortcutIcons[(int)type].GetComponent<GUIOnMouse2dArea>())));
+            Assert.True(TapUntil(() => GameObject.Find("PushParent") != null && Map.MainIconMenus != null
+                && IsAllowed(area = Map.MainIconMenus.shortcutIcons[(int)type].GetComponent<GUIOnMouse2dArea>())));
             Touch(area);
         }
 
@@ -775,13 +799,15 @@ namespace Game.Tests
             area.onMouseDownInArea();
             EngineHost.RunFrames(15);
             area.onMouseUpInArea();
+            EngineHost.RunFrames(15);
         }
 
-        /// <summary>A click on the button (what NGUI sends a touched collider) once it takes clicks.</summary>
+        /// <summary>A click on the button (what NGUI sends a touched collider) once it takes clicks (through
+        /// the tutorial's dialogs).</summary>
         private static void Click(System.Func<Component> button, string message = "OnClick")
         {
             Component found = null;
-            Assert.True(EngineHost.RunUntil(() => (found = button()) != null && IsAllowed(found), 900), "no button to click");
+            Assert.True(TapUntil(() => (found = button()) != null && IsAllowed(found)), "no button to click " + found + " " + Player.Instance.TutorialState + " " + InGameTutorialController.Instance.currentState);
             found.gameObject.SendMessage(message);
         }
 
