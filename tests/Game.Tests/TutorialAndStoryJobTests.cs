@@ -267,6 +267,13 @@ namespace Game.Tests
                 Release(Map.DeckMainPanel.LetsButtonDeck);
                 Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.EnterSecondStage, 900));
 
+                // The second stage: the swipe its hint shows (the running stone up one cell), the guest's skill, then it is played out.
+                Swipe("slide_tutorial_32", 2, 2, 1, false);
+                Assert.True(Play(() => Singleton<FeaturePointController>.Instance.button.activeSelf && GameObject.Find("Push_gameplay(Clone)") != null));
+                Singleton<FeaturePointController>.Instance.gameObject.SendMessage("OnClick");
+                Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingSecondStageClear));
+                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, true));
+
             }
         }
 
@@ -287,11 +294,21 @@ namespace Game.Tests
                 {
                     card.slideBar.gameObject.SendMessage("OnClick");
                 }
-                // The result's "next" and "complete".
+                // The result's "next" and "complete", and no friend request to the guest.
                 GUIResultMainPanel result = Singleton<GUIResultBackgroundManager>.InstanceExists ? Singleton<GUIResultBackgroundManager>.Instance.ResultMainPanel : null;
                 if (result != null && IsAllowed(result.btnUnder))
                 {
                     result.btnUnder.gameObject.SendMessage("CallTargetFunction");
+                }
+                GUIButtonMsgTextbox cancel = result == null ? null : Object.FindObjectsOfType<GUIButtonMsgTextbox>().FirstOrDefault(b => b.myNameLabel.text == Localization.Get("Cancel"));
+                if (cancel != null && IsAllowed(cancel))
+                {
+                    cancel.gameObject.SendMessage("PlayScaleMotion");
+                }
+                PopupWindow popup = Object.FindObjectOfType<PopupWindow>();
+                if (popup != null)
+                {
+                    popup.OnOk();
                 }
                 // The band's attacks, each enough for the enemy facing it.
                 if (strike && GameController.Instance != null && GameController.State.Idle.Equals(GameController.Instance.currentState))
@@ -303,6 +320,25 @@ namespace Game.Tests
                 EngineHost.RunFrames(8);
             }
             return done();
+        }
+
+        /// <summary>Once the tutorial's swipe hint shows (the battle frozen for it), a finger on the board's
+        /// cell dragged the cells up its column or right along its row, then lifted.</summary>
+        private static void Swipe(string hint, int row, int column, int cells, bool alongRow)
+        {
+            Assert.True(Play(() => GameObject.Find(hint + "(Clone)") != null && TimeManager.timeScale == 0f));
+            GameController board = GameController.Instance;
+            Vector3 start = Keys.FindGameCamera().WorldToScreenPoint(board.GetPosition(row, column));
+            Vector3 unit = alongRow ? new Vector3(board.ScreenHorizontalMoveUnitSize, 0f, 0f) : new Vector3(0f, board.ScreenVerticalMoveUnitSize, 0f);
+            EngineHost.SetMousePosition(start);
+            EngineHost.SetMouseButton(0, true);
+            for (int step = 0; step <= 10; step++)
+            {
+                EngineHost.SetMousePosition(start + unit * cells * step / 10f);
+                EngineHost.Step();
+            }
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
         }
 
         /// <summary>Taps (reveal, then next line) until done.</summary>
@@ -368,8 +404,8 @@ namespace Game.Tests
             panel.messageSpeed = 30f;
             panel.leftSideObj = Child(prefab, "LeftSpeakerAnchor");
             panel.rightSideObj = Child(prefab, "RightSpeakerAnchor");
-            panel.leftSideCenterObj = Child(prefab, "LeftCenterSpeakerAnchor");
-            panel.rightSideCenterObj = Child(prefab, "RightCenterSpeakerAnchor");
+            panel.leftSideCenterObj = TestWorld.Child<UIAnchor>(prefab, "LeftCenterSpeakerAnchor").gameObject;
+            panel.rightSideCenterObj = TestWorld.Child<UIAnchor>(prefab, "RightCenterSpeakerAnchor").gameObject;
 
             GameObject textBox = EngineHost.NewPrefab("Story/TextBox");
             TextBox box = textBox.AddComponent<TextBox>();
@@ -605,22 +641,30 @@ namespace Game.Tests
             return null;
         }
 
-        /// <summary>The sprite a prefab's part is drawn with, unless it is a widget or panel itself.</summary>
+        /// <summary>The sprite a prefab's part is drawn with, unless it is a widget itself.</summary>
         private static GameObject Widget(GameObject go)
         {
-            if (go.GetComponent<UIRect>() == null)
+            if (go.GetComponent<UIWidget>() == null)
             {
                 go.AddComponent<UISprite>();
             }
             return go;
         }
 
-        /// <summary>What the battle scene holds for the guided tutorial: its UI root with the enemy's timer.</summary>
+        /// <summary>What the battle scene holds for the guided tutorial: its UI root with the enemy's timer, the
+        /// guest's skill button, the skill cut-in's backdrop and the skills' delayed actions.</summary>
         private static void RegisterBattleScene()
         {
-            GameObject root = Child(Resources.Load<GameObject>("Battle/Scene"), "UIRoot");
+            GameObject scene = Resources.Load<GameObject>("Battle/Scene");
+            GameObject root = Child(scene, "UIRoot");
             root.tag = "UIRoot";
             Child(root, "EnemyTime");
+            FeaturePointController featuring = scene.GetComponentsInChildren<FeaturePointController>(true)[0];
+            featuring.button = Child(featuring.gameObject, "Button");
+            featuring.button.SetActive(false);
+            SkillActivatedAnimation cutscene = Wire(scene.GetComponentsInChildren<SkillActivatedAnimation>(true)[0]);
+            cutscene.screenBackdropPrefab = Resources.Load<GameObject>("Battle/Backdrop");
+            Child(scene, "DelayedActionController").AddComponent<DelayedActionController>();
         }
 
         /// <summary>Serialised value blocks of a prefab's list, each wired like the prefab's own fields.</summary>
