@@ -274,6 +274,21 @@ namespace Game.Tests
                 Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingSecondStageClear));
                 Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, true));
 
+                // Back on the map: the inventory's batons, "level up" on the baton, the score the second stage gave and
+                // "level up" until the baton rises; then back to the map through the disc.
+                TouchIcon(GUIMainShortcutIcons.IconType.Inventory);
+                ClickOffered<GUIInventoryMainmenuNoteSlot>();
+                ClickOffered<GUIInventoryBatonSlot>();
+                PressDialogButton(GUIDialogButtonType.Levelup);
+                while (Player.Instance.TutorialState != InGameTutorialController.State.BatonUpgraded)
+                {
+                    ClickOffered<GUIInventoryBatonLevelupItemMiniSlot>();
+                    Click(() => Map.InventoryMainPanel.InventoryBatonLevelUpPanel.btnConfirm);
+                    Assert.True(TapUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.BatonUpgraded
+                        || Map.InventoryMainPanel.InventoryBatonLevelUpPanel.scrollHeadSlot.Value == null));
+                }
+                Back(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.BatonUpgraded));
+
             }
         }
 
@@ -294,7 +309,7 @@ namespace Game.Tests
                 {
                     card.slideBar.gameObject.SendMessage("OnClick");
                 }
-                // The result's "next" and "complete", and no friend request to the guest.
+                // The result's "next" and "complete", no friend request to the guest, "OK" to a message.
                 GUIResultMainPanel result = Singleton<GUIResultBackgroundManager>.InstanceExists ? Singleton<GUIResultBackgroundManager>.Instance.ResultMainPanel : null;
                 if (result != null && IsAllowed(result.btnUnder))
                 {
@@ -305,8 +320,7 @@ namespace Game.Tests
                 {
                     cancel.gameObject.SendMessage("PlayScaleMotion");
                 }
-                PopupWindow popup = Object.FindObjectOfType<PopupWindow>();
-                if (popup != null)
+                foreach (PopupWindow popup in Object.FindObjectsOfType<PopupWindow>())
                 {
                     popup.OnOk();
                 }
@@ -341,11 +355,15 @@ namespace Game.Tests
             EngineHost.Step();
         }
 
-        /// <summary>Taps (reveal, then next line) until done.</summary>
+        /// <summary>Taps (reveal, then next line) until done; a message box that opens is answered "OK".</summary>
         private static bool TapUntil(System.Func<bool> done)
         {
             for (int i = 0; i < 60 && !done(); i++)
             {
+                foreach (PopupWindow popup in Object.FindObjectsOfType<PopupWindow>())
+                {
+                    popup.OnOk();
+                }
                 TestWorld.Tap();
                 EngineHost.RunFrames(8);
             }
@@ -725,6 +743,23 @@ namespace Game.Tests
 
             Prefab<GUIHeadTitleBarMainPanel>(map.pref.headtitlebarPrefabPath);
             RegisterDeck(map.pref.deckMainPrefabPath);
+            GUIInventoryMainPanel inventory = Prefab<GUIInventoryMainPanel>(map.pref.inventoryMainPrefPath);
+            GUIInventoryMainmenuPanel menu = Prefab<GUIInventoryMainmenuPanel>("InventoryMenu");
+            InScroll(menu.mGrid);
+            menu.menuNoteSlotPrefab = Prefab<GUIInventoryMainmenuNoteSlot>("InventoryMenuSlot").gameObject;
+            inventory.mainMenuInventPrefab = menu.gameObject;
+            inventory.batonItemsPanelPrefab = List<GUIInventoryBatonItemsPanel, GUIInventoryBatonSlot>("InventoryBatons");
+            inventory.levelupPanelPrefab = List<GUIInventoryBatonLevelupPanel, GUIInventoryBatonLevelupItemMiniSlot>("BatonLevelUp");
+            GUIInventoryBatonLevelupPanel levelUp = inventory.levelupPanelPrefab.GetComponent<GUIInventoryBatonLevelupPanel>();
+            foreach (object slot in new object[] { levelUp.batonHeadSlot, levelUp.scrollHeadSlot })
+            {
+                // The slots' effects are particle systems; the stand-in plays none, so each shows as played through.
+                foreach (FieldInfo effect in slot.GetType().BaseType.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.Name.EndsWith("EffectPrefab")))
+                {
+                    ParticleSystem particles = ((GameObject)effect.GetValue(slot)).AddComponent<ParticleSystem>();
+                    particles.time = particles.duration;
+                }
+            }
             GUIRegionMainPanel region = Prefab<GUIRegionMainPanel>(map.pref.regionPanelPath);
             region.btnMusic.gameObject.AddComponent<AudioSource>();
             Tween<TweenVolume>(region.btnMusic.gameObject);
@@ -768,6 +803,12 @@ namespace Game.Tests
             TPanel panel = Prefab<TPanel>(path);
             InScroll((Component)typeof(TPanel).GetField("mGrid").GetValue(panel));
             typeof(TPanel).GetField("slotPrefab").SetValue(panel, Slot<TSlot>(path + "Slot"));
+            // An inventory list's sell bar.
+            FieldInfo sell = typeof(TPanel).GetField("sellPanelPrefab");
+            if (sell != null)
+            {
+                sell.SetValue(panel, Resources.Load<GameObject>("SellPanel") ?? Prefab<GUISellInventoryMainPanel>("SellPanel").gameObject);
+            }
             return panel.gameObject;
         }
 
@@ -801,6 +842,25 @@ namespace Game.Tests
             GUIDeckLetsButton letsGo = null;
             Assert.True(TapUntil(() => Map.DeckMainPanel != null && IsAllowed(letsGo = Map.DeckMainPanel.LetsButtonDeck)));
             Release(letsGo);
+        }
+
+        /// <summary>The disc pressed whenever it takes a press (each press goes one screen back), until done.</summary>
+        private static void Back(System.Func<bool> done)
+        {
+            Assert.True(TapUntil(() =>
+            {
+                if (!done() && IsAllowed(Map.HeadDiscButton))
+                {
+                    Map.HeadDiscButton.gameObject.SendMessage("OnClick");
+                }
+                return done();
+            }));
+        }
+
+        /// <summary>A click on the one of its kind the tutorial leaves clickable.</summary>
+        private static void ClickOffered<T>() where T : Component
+        {
+            Click(() => Object.FindObjectsOfType<T>().FirstOrDefault(IsAllowed));
         }
 
         /// <summary>The list's slot at the index clicked once it takes clicks, then the dialog's button it opens.</summary>
