@@ -289,6 +289,15 @@ namespace Game.Tests
                 }
                 Back(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.BatonUpgraded));
 
+                // Destra's third stage with the guest: two swipes (a column up two cells, a row right two), each ending in a skill.
+                ToStage(() => Map.GetDestraButton());
+                Click(() => Object.FindObjectOfType<GUIDeckSelectFeaturingSlot>());
+                Release(Map.DeckMainPanel.LetsButtonDeck);
+                Swipe("slide_tutorial_39", 2, 4, 2, false);
+                Swipe("slide_tutorial_40", 1, 1, 2, true);
+                Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingThirdStageCleared));
+                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, true));
+
             }
         }
 
@@ -670,7 +679,7 @@ namespace Game.Tests
         }
 
         /// <summary>What the battle scene holds for the guided tutorial: its UI root with the enemy's timer, the
-        /// guest's skill button, the skill cut-in's backdrop and the skills' delayed actions.</summary>
+        /// guest's skill button, the skill cut-in's backdrop, the skills' delayed actions and the board's effects.</summary>
         private static void RegisterBattleScene()
         {
             GameObject scene = Resources.Load<GameObject>("Battle/Scene");
@@ -683,6 +692,13 @@ namespace Game.Tests
             SkillActivatedAnimation cutscene = Wire(scene.GetComponentsInChildren<SkillActivatedAnimation>(true)[0]);
             cutscene.screenBackdropPrefab = Resources.Load<GameObject>("Battle/Backdrop");
             Child(scene, "DelayedActionController").AddComponent<DelayedActionController>();
+            // A connect effect for each fever step, and the pooled effects of the third level's stones.
+            GameController board = scene.GetComponentsInChildren<GameController>(true)[0];
+            board.stringConnectFxs = board.windConnectFxs = board.percussionConnectFxs = board.keyboardConnectFxs = board.heartConnectFxs
+                = Enumerable.Repeat(board.stringConnectFxs[0], GameData.MAX_FEVER_STEP + 1).ToArray();
+            ObjectPool pool = scene.GetComponentsInChildren<ObjectPool>(true)[0];
+            pool.objectPrefabs = pool.objectPrefabs.Concat(new[] { "ToneLv3_Fx_Blue", "ToneLv3_Fx_Green", "ToneLv3_Fx_Red", "ToneLv3_Fx_Violet", "B3_Center", "G3_Center", "R3_Center", "V3_Center" }
+                .Select(name => EngineHost.NewPrefab("Battle/" + name).AddComponent<ToneLv3FollowStone>().gameObject)).ToArray();
         }
 
         /// <summary>Serialised value blocks of a prefab's list, each wired like the prefab's own fields.</summary>
