@@ -251,7 +251,7 @@ namespace Game.Tests
 
                 // The first stage: the enemy card, the dialogs over the frozen battle, the enemy's attack timer; then it is played out.
                 Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingFirstStageClear));
-                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, true));
+                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, () => true));
 
                 // Back on the map: the band, its baton slot shown, and the baton the first stage gave.
                 TouchIcon(GUIMainShortcutIcons.IconType.Band);
@@ -272,7 +272,7 @@ namespace Game.Tests
                 Assert.True(Play(() => Singleton<FeaturePointController>.Instance.button.activeSelf && GameObject.Find("Push_gameplay(Clone)") != null));
                 Singleton<FeaturePointController>.Instance.gameObject.SendMessage("OnClick");
                 Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingSecondStageClear));
-                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, true));
+                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, () => true));
 
                 // Back on the map: the inventory's batons, "level up" on the baton, the score the second stage gave and
                 // "level up" until the baton rises; then back to the map through the disc.
@@ -296,14 +296,35 @@ namespace Game.Tests
                 Swipe("slide_tutorial_39", 2, 4, 2, false);
                 Swipe("slide_tutorial_40", 1, 1, 2, true);
                 Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingThirdStageCleared));
-                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, true));
+                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, () => true));
+
+                // The map is free; Destra's fourth stage, whose boss the tutorial presents before it is beaten.
+                ToStage(() => Map.GetDestraButton(), false);
+                Click(() => Object.FindObjectOfType<GUIDeckSelectFeaturingSlot>());
+                Release(Map.DeckMainPanel.LetsButtonDeck);
+                Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.ForthStageCleared, () =>
+                    DataInitializer.Instance.GameContext.EnemyData.HasNext() || Player.Instance.TutorialState == InGameTutorialController.State.WaitingForthStageCleared));
+
+                // The store (past the day's offers): the musician card for the melodian stones the fourth stage gave,
+                // shown in the gacha hall.
+                Touch(Pointed(() => Map.GetStoreButton().btnOnMouse));
+                GUIRandomSellPopupPanel offers = null;
+                Assert.True(TapUntil(() => (offers = Object.FindObjectOfType<GUIRandomSellPopupPanel>()) != null && IsAllowed(offers.btnOk)));
+                Touch(offers.btnOk);
+                ClickOffered<GUIStoreMainmenuIcon>();
+                for (int i = 0; i < 1; i++)
+                {
+                    Assert.True(TapUntil(() => (card = Object.FindObjectOfType<GUIFullcardFlashMainPanel>()) != null && IsAllowed(card)));
+                    card.gameObject.SendMessage("OnClick");
+                }
+                Back(() => Player.Instance.TutorialState == InGameTutorialController.State.MusicianCardBought);
 
             }
         }
 
         /// <summary>A battle with the tutorial over it: taps through its dialogs and meets each enemy's card,
-        /// until done.</summary>
-        private static bool Play(System.Func<bool> done, bool strike = false)
+        /// and when strike says so beats the enemy the band faces; the result's screens; until done.</summary>
+        private static bool Play(System.Func<bool> done, System.Func<bool> strike = null)
         {
             HashSet<EnemyInfo> met = new HashSet<EnemyInfo>();
             for (int i = 0; i < 600 && !done(); i++)
@@ -334,7 +355,7 @@ namespace Game.Tests
                     popup.OnOk();
                 }
                 // The band's attacks, each enough for the enemy facing it.
-                if (strike && GameController.Instance != null && GameController.State.Idle.Equals(GameController.Instance.currentState))
+                if (strike != null && GameController.Instance != null && GameController.State.Idle.Equals(GameController.Instance.currentState) && strike())
                 {
                     EnemyData enemy = DataInitializer.Instance.GameContext.EnemyData;
                     enemy.TakeDamage(new Damage(enemy.Hp, Genre.None, false, 1, true));
@@ -571,12 +592,12 @@ namespace Game.Tests
             return Wire(Kit(Child(parent, name)).AddComponent<T>());
         }
 
-        /// <summary>What a part of a panel carries beside its script: its sprite, its bounce, move and fade
-        /// tweens and its touch collider.</summary>
+        /// <summary>What a part of a panel carries beside its script: its sprite, its bounce, move, fade and
+        /// colour tweens and its touch collider.</summary>
         private static GameObject Kit(GameObject go)
         {
             Widget(go);
-            foreach (System.Type type in new[] { typeof(TweenScale), typeof(TweenPosition), typeof(TweenAlpha), typeof(BoxCollider) })
+            foreach (System.Type type in new[] { typeof(TweenScale), typeof(TweenPosition), typeof(TweenAlpha), typeof(TweenColor), typeof(BoxCollider) })
             {
                 if (go.GetComponent(type) == null)
                 {
@@ -722,6 +743,7 @@ namespace Game.Tests
             panel.playerPanel.itemsPosVal = Blocks<GUIResultPlayerPanel.InnerItemMovementValue>(panel.playerPanel.gameObject, 4);
             panel.playerPanel.resultAnimations = Blocks<GUIResultPlayerPanel.InnerItemScaleValue>(panel.playerPanel.gameObject, 4);
             panel.playerPanel.itemSlotPrefab = Prefab<GUIResultItemDroppedSlot>("DroppedSlot").gameObject;
+            PlayedThrough(panel.playerPanel.msgLevelupPanel.effectPrefab);
         }
 
         /// <summary>The main map scene: the UI root with the service manager, the head bar, the map and its
@@ -769,13 +791,21 @@ namespace Game.Tests
             GUIInventoryBatonLevelupPanel levelUp = inventory.levelupPanelPrefab.GetComponent<GUIInventoryBatonLevelupPanel>();
             foreach (object slot in new object[] { levelUp.batonHeadSlot, levelUp.scrollHeadSlot })
             {
-                // The slots' effects are particle systems; the stand-in plays none, so each shows as played through.
                 foreach (FieldInfo effect in slot.GetType().BaseType.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.Name.EndsWith("EffectPrefab")))
                 {
-                    ParticleSystem particles = ((GameObject)effect.GetValue(slot)).AddComponent<ParticleSystem>();
-                    particles.time = particles.duration;
+                    PlayedThrough((GameObject)effect.GetValue(slot));
                 }
             }
+            GUIStoreMainPanel store = Prefab<GUIStoreMainPanel>(map.pref.storemainPrefabPath);
+            GUIStoreMainmenuPanel storeMenu = Prefab<GUIStoreMainmenuPanel>("StoreMenu");
+            storeMenu.menuIcons = new[] { GUIStoreMainmenuPanel.MenuType.MusicianGacha, GUIStoreMainmenuPanel.MenuType.BatonGacha }
+                .Select(type => { GUIStoreMainmenuIcon icon = Part<GUIStoreMainmenuIcon>(storeMenu.gameObject, type.ToString()); icon.menu = type; return icon; }).ToArray();
+            storeMenu.moveVal.movers = Blocks<GUIStoreMainmenuPanel.InnerMoveValue>(storeMenu.gameObject, 2);
+            store.menuPrefab = storeMenu.gameObject;
+            GUIRandomSellPopupPanel offers = Prefab<GUIRandomSellPopupPanel>("RandomSellPopup");
+            InScroll(offers.mGrid);
+            offers.itemPrefab = Prefab<GUIStoreRandomSellSlot>("RandomSellSlot").gameObject;
+            store.randomSellPopupPanelPrefab = offers.gameObject;
             GUIRegionMainPanel region = Prefab<GUIRegionMainPanel>(map.pref.regionPanelPath);
             region.btnMusic.gameObject.AddComponent<AudioSource>();
             Tween<TweenVolume>(region.btnMusic.gameObject);
@@ -837,6 +867,13 @@ namespace Game.Tests
             return slot;
         }
 
+        /// <summary>An effect's particle system; the stand-in plays none, so it shows as played through.</summary>
+        private static void PlayedThrough(GameObject effect)
+        {
+            ParticleSystem particles = effect.AddComponent<ParticleSystem>();
+            particles.time = particles.duration;
+        }
+
         /// <summary>A gacha hall walk through its doors, the last one the card's.</summary>
         private static GameObject Hall(int doors)
         {
@@ -849,9 +886,9 @@ namespace Game.Tests
 
         /// <summary>The region's icon on the map once the tutorial points at it (through its dialogs), its
         /// chapter, its first stage listed and "let's go" on the band screen.</summary>
-        private static void ToStage(System.Func<GUIMainmapBackgroundRegionIcon> icon)
+        private static void ToStage(System.Func<GUIMainmapBackgroundRegionIcon> icon, bool pointed = true)
         {
-            Assert.True(TapUntil(() => GameObject.Find("PushParent") != null && IsAllowed(icon())));
+            Assert.True(TapUntil(() => (!pointed || GameObject.Find("PushParent") != null) && IsAllowed(icon())));
             icon().gameObject.SendMessage("OnItemClick");
             Click(() => Object.FindObjectOfType<GUIRegionChapterButton>());
             Click(() => Object.FindObjectOfType<GUIRegionStageButton>());
@@ -900,6 +937,13 @@ namespace Game.Tests
         private static GUIServiceBackgroundManager Map
         {
             get { return Singleton<GUIServiceBackgroundManager>.InstanceExists ? Singleton<GUIServiceBackgroundManager>.Instance : null; }
+        }
+
+        /// <summary>The button once the tutorial points at it with its reflected pointer and it takes touches.</summary>
+        private static GUIOnMouse2dArea Pointed(System.Func<GUIOnMouse2dArea> button)
+        {
+            Assert.True(TapUntil(() => GameObject.Find("Here_MM_Reflect_Parent") != null && Map.MainIconMenus != null && IsAllowed(button())));
+            return button();
         }
 
         /// <summary>A touch on the map's shortcut icon once the tutorial points at it (through its dialogs).</summary>
