@@ -317,7 +317,12 @@ namespace Game.Tests
                     Assert.True(TapUntil(() => (card = Object.FindObjectOfType<GUIFullcardFlashMainPanel>()) != null && IsAllowed(card)));
                     card.gameObject.SendMessage("OnClick");
                 }
-                Back(() => Player.Instance.TutorialState == InGameTutorialController.State.MusicianCardBought);
+                // Back on the map: the friends screen, the shared musician slot, and the musician the list offers shared.
+                Back(() => GameObject.Find("PushParent") != null);
+                TouchIcon(GUIMainShortcutIcons.IconType.Friends);
+                ClickOffered<GUIFriendMainmenuMusicianNoteSlot>();
+                ClickOffered<GUIFriendMusicianShareSlot>();
+                Back(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.FeaturingChose));
 
             }
         }
@@ -417,7 +422,8 @@ namespace Game.Tests
             GameObject effects = EngineHost.NewPrefab(folder + "InGameTutorialControllerEffects");
             foreach (string pointer in new[] { "PushParent", "Here_MM_Parent", "Here_MM_Reflect_Parent" })
             {
-                Child(effects, pointer);
+                // Hidden until the tutorial points with it.
+                Child(effects, pointer).SetActive(false);
             }
             GameObject background = Child(EngineHost.NewPrefab(folder + "BackgroundPanel"), "Background");
             Tween<TweenAlpha>(background);
@@ -796,6 +802,11 @@ namespace Game.Tests
                     PlayedThrough((GameObject)effect.GetValue(slot));
                 }
             }
+            GUIFriendMainPanel friends = Prefab<GUIFriendMainPanel>(map.pref.friendPanelPrefPath);
+            GUIFriendMainmenuPanel friendsMenu = Prefab<GUIFriendMainmenuPanel>("FriendsMenu");
+            friendsMenu.buttonPrefab = Prefab<GUIFriendMainmenuButton>("FriendsMenuButton").gameObject;
+            friends.mainmenuPanelPrefab = friendsMenu.gameObject;
+            friends.musicianSharePanelPrefab = List<GUIFriendMusicianSharedPanel, GUIFriendMusicianShareSlot>("FriendsShare");
             GUIStoreMainPanel store = Prefab<GUIStoreMainPanel>(map.pref.storemainPrefabPath);
             GUIStoreMainmenuPanel storeMenu = Prefab<GUIStoreMainmenuPanel>("StoreMenu");
             storeMenu.menuIcons = new[] { GUIStoreMainmenuPanel.MenuType.MusicianGacha, GUIStoreMainmenuPanel.MenuType.BatonGacha }
@@ -897,12 +908,14 @@ namespace Game.Tests
             Release(letsGo);
         }
 
-        /// <summary>The disc pressed whenever it takes a press (each press goes one screen back), until done.</summary>
+        /// <summary>The disc pressed whenever it shows its back arrow and takes a press (each press goes one
+        /// screen back), until done.</summary>
         private static void Back(System.Func<bool> done)
         {
             Assert.True(TapUntil(() =>
             {
-                if (!done() && IsAllowed(Map.HeadDiscButton))
+                if (!done() && IsAllowed(Map.HeadDiscButton) && GUIHeadDiscEvent.DiscType.Back.Equals(typeof(GUIHeadDiscEvent)
+                    .GetField("discType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Map.HeadDiscButton)))
                 {
                     Map.HeadDiscButton.gameObject.SendMessage("OnClick");
                 }
