@@ -322,7 +322,15 @@ namespace Game.Tests
                 TouchIcon(GUIMainShortcutIcons.IconType.Friends);
                 ClickOffered<GUIFriendMainmenuMusicianNoteSlot>();
                 ClickOffered<GUIFriendMusicianShareSlot>();
-                Back(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.FeaturingChose));
+                Back(() => Map.MainIconMenus != null && InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.FeaturingChose));
+
+                // Festa's stages; at the fourth the tutorial presents its boss and the genre bonus.
+                for (int stage = 1; stage <= 4; stage++)
+                {
+                    PlayStage(() => Map.GetFestraButton(), () => DataInitializer.Instance.GameContext.EnemyData.HasNext()
+                        || !InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.EnterEighthStage));
+                }
+                Assert.Equal(InGameTutorialController.State.EighthStageCleared, InGameTutorialController.Instance.currentState);
 
             }
         }
@@ -705,10 +713,14 @@ namespace Game.Tests
             return go;
         }
 
-        /// <summary>What the battle scene holds for the guided tutorial: its UI root with the enemy's timer, the
+        /// <summary>The battle scene of the other regions, and what the battle scene holds for the guided tutorial: its UI root with the enemy's timer, the
         /// guest's skill button, the skill cut-in's backdrop, the skills' delayed actions and the board's effects.</summary>
         private static void RegisterBattleScene()
         {
+            foreach (string region in new[] { "Festa", "Heimlich", "Glanzend" })
+            {
+                BattleFlowJobTests.SceneConfig("SceneConfigs/" + region, "Battle/Scene");
+            }
             GameObject scene = Resources.Load<GameObject>("Battle/Scene");
             GameObject root = Child(scene, "UIRoot");
             root.tag = "UIRoot";
@@ -927,6 +939,18 @@ namespace Game.Tests
         private static void ClickOffered<T>() where T : Component
         {
             Click(() => Object.FindObjectsOfType<T>().FirstOrDefault(IsAllowed));
+        }
+
+        /// <summary>The region's current stage from the map, with the guest, played out (the band beats each
+        /// enemy whenever strike allows) and its result, back to the map.</summary>
+        private static void PlayStage(System.Func<GUIMainmapBackgroundRegionIcon> icon, System.Func<bool> strike)
+        {
+            SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
+            ToStage(icon, false);
+            Click(() => Object.FindObjectOfType<GUIDeckSelectFeaturingSlot>());
+            Release(Map.DeckMainPanel.LetsButtonDeck);
+            Assert.True(Play(() => loader.LoadingLevel != loader.mainMapScene));
+            Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, strike));
         }
 
         /// <summary>The list's slot at the index clicked once it takes clicks, then the dialog's button it opens.</summary>
