@@ -332,6 +332,16 @@ namespace Game.Tests
                 }
                 Assert.Equal(InGameTutorialController.State.EighthStageCleared, InGameTutorialController.Instance.currentState);
 
+                // Heimlich's stages; the fourth's boss falls in a cut-scene. Then Glanzend's first, whose last phantom key
+                // becomes Shvi in another.
+                for (int stage = 1; stage <= 4; stage++)
+                {
+                    PlayStage(() => Map.GetHeimlichButton(), () => true);
+                }
+                Assert.Equal(InGameTutorialController.State.TwelveStageCleared, InGameTutorialController.Instance.currentState);
+                PlayStage(() => Map.GetGlanzandButton(), () => true);
+                Assert.Equal(InGameTutorialController.State.ThirteenStageCleared, InGameTutorialController.Instance.currentState);
+
             }
         }
 
@@ -735,9 +745,14 @@ namespace Game.Tests
             GameController board = scene.GetComponentsInChildren<GameController>(true)[0];
             board.stringConnectFxs = board.windConnectFxs = board.percussionConnectFxs = board.keyboardConnectFxs = board.heartConnectFxs
                 = Enumerable.Repeat(board.stringConnectFxs[0], GameData.MAX_FEVER_STEP + 1).ToArray();
+            // A tap skips the end of the battle only after a while of game time, which a cut-scene holds still.
+            board.delayBeforeUseCanSkillEndGameAnimation = 1f;
             ObjectPool pool = scene.GetComponentsInChildren<ObjectPool>(true)[0];
             pool.objectPrefabs = pool.objectPrefabs.Concat(new[] { "ToneLv3_Fx_Blue", "ToneLv3_Fx_Green", "ToneLv3_Fx_Red", "ToneLv3_Fx_Violet", "B3_Center", "G3_Center", "R3_Center", "V3_Center" }
                 .Select(name => EngineHost.NewPrefab("Battle/" + name).AddComponent<ToneLv3FollowStone>().gameObject)).ToArray();
+            // The effects of Heimlich's enemies' skills.
+            EngineHost.NewPrefab(Keys.GetPhantomKeyEffectPrefabPath(RushHour.EFFECT_PREFAB_TOP));
+            EngineHost.NewPrefab(Keys.GetPhantomKeyEffectPrefabPath(RushHour.EFFECT_PREFAB_BOTTOM));
         }
 
         /// <summary>Serialised value blocks of a prefab's list, each wired like the prefab's own fields.</summary>
