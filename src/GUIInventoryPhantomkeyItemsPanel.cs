@@ -508,7 +508,7 @@ public class GUIInventoryPhantomkeyItemsPanel : GUIBaseFadePanel {
 				onSelected(msg);
 			}
 		};
-		msg.FadeIn(_slot.Value, _slot.Image);
+		msg.FadeIn(_slot.Value, _slot.Image, null);
 		
 		msg.onSelect = (conf, types) => {
 			if (conf) {

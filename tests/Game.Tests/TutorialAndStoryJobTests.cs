@@ -342,6 +342,22 @@ namespace Game.Tests
                 PlayStage(() => Map.GetGlanzandButton(), () => true);
                 Assert.Equal(InGameTutorialController.State.ThirteenStageCleared, InGameTutorialController.Instance.currentState);
 
+                // Glanzend's second stage with a phantom key: the band's phantom key slot, the second key listed.
+                PlayStage(() => Map.GetGlanzandButton(), () => true, () =>
+                {
+                    ClickOffered<GUIDeckTabPhantomkeySlot>();
+                    Choose<GUIDeckSelectPhantomkeySlot>(1);
+                });
+                Assert.Equal(InGameTutorialController.State.ForteenStageCleared, InGameTutorialController.Instance.currentState);
+
+                // The inventory's phantom keys: the first consumed, fed the first key the sacrifice panel lists.
+                TouchIcon(GUIMainShortcutIcons.IconType.Inventory);
+                ClickOffered<GUIInventoryMainmenuNoteSlot>();
+                Choose<GUIInventoryPhantomkeySlot>(0, GUIDialogButtonType.Consume);
+                ClickOffered<GUISacrificePhantomkeyItemSlot>();
+                Click(() => Map.InventoryMainPanel.InventorySacrificePhantomPanel.btnConfirm);
+                Assert.True(TapUntil(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.PhantomKeyCardConsumed)));
+
             }
         }
 
@@ -821,6 +837,12 @@ namespace Game.Tests
             inventory.mainMenuInventPrefab = menu.gameObject;
             inventory.batonItemsPanelPrefab = List<GUIInventoryBatonItemsPanel, GUIInventoryBatonSlot>("InventoryBatons");
             inventory.levelupPanelPrefab = List<GUIInventoryBatonLevelupPanel, GUIInventoryBatonLevelupItemMiniSlot>("BatonLevelUp");
+            inventory.phantomkeyItemsPanelPrefab = List<GUIInventoryPhantomkeyItemsPanel, GUIInventoryPhantomkeySlot>("InventoryPhantomkeys");
+            inventory.consumePanelPrefab = List<GUISacrificePhantomkeyMainPanel, GUISacrificePhantomkeyItemSlot>("Sacrifice");
+            // Its arrows, lit one after another from the fed key to the consuming one, and its effect.
+            GUISacrificePhantomkeyMainPanel sacrifice = inventory.consumePanelPrefab.GetComponent<GUISacrificePhantomkeyMainPanel>();
+            sacrifice.arrowsAlpher = Enumerable.Range(0, 3).Select(i => Tween<TweenAlpha>(Widget(Child(sacrifice.gameObject, "Arrow" + i)))).ToArray();
+            PlayedThrough(sacrifice.consumeEffectPrefab);
             GUIInventoryBatonLevelupPanel levelUp = inventory.levelupPanelPrefab.GetComponent<GUIInventoryBatonLevelupPanel>();
             foreach (object slot in new object[] { levelUp.batonHeadSlot, levelUp.scrollHeadSlot })
             {
@@ -879,6 +901,7 @@ namespace Game.Tests
             deck.selectMusicianPanelPreab = List<GUIDeckSelectMusicianPanel, GUIDeckSelectMusicianSlot>("SelectMusician");
             deck.selectBatonPanelPrefab = List<GUIDeckSelectBatonPanel, GUIDeckSelectBatonSlot>("SelectBaton");
             deck.selectFeaturingPanelPrefab = List<GUIDeckSelectFeaturingPanel, GUIDeckSelectFeaturingSlot>("SelectFeaturing");
+            deck.selectPhantomkeyPanelPrefab = List<GUIDeckSelectPhantomkeyPanel, GUIDeckSelectPhantomkeySlot>("SelectPhantomkey");
         }
 
         /// <summary>A panel that lists items to pick from: its grid in a scroll view, and the slot it fills the grid with.</summary>
@@ -924,12 +947,25 @@ namespace Game.Tests
 
         /// <summary>The region's icon on the map once the tutorial points at it (through its dialogs), its
         /// chapter, its first stage listed and "let's go" on the band screen.</summary>
-        private static void ToStage(System.Func<GUIMainmapBackgroundRegionIcon> icon, bool pointed = true)
+        private static void ToStage(System.Func<GUIMainmapBackgroundRegionIcon> icon, bool pointed = true, System.Action band = null)
         {
             Assert.True(TapUntil(() => (!pointed || GameObject.Find("PushParent") != null) && IsAllowed(icon())));
             icon().gameObject.SendMessage("OnItemClick");
             Click(() => Object.FindObjectOfType<GUIRegionChapterButton>());
-            Click(() => Object.FindObjectOfType<GUIRegionStageButton>());
+            // Tapped again after a stamina refill (the "OK" to the message offering it).
+            Assert.True(TapUntil(() =>
+            {
+                GUIRegionStageButton stage = Object.FindObjectOfType<GUIRegionStageButton>();
+                if (Map.DeckMainPanel == null && stage != null && IsAllowed(stage))
+                {
+                    stage.gameObject.SendMessage("OnClick");
+                }
+                return Map.DeckMainPanel != null;
+            }));
+            if (band != null)
+            {
+                band();
+            }
             GUIDeckLetsButton letsGo = null;
             Assert.True(TapUntil(() => Map.DeckMainPanel != null && IsAllowed(letsGo = Map.DeckMainPanel.LetsButtonDeck)));
             Release(letsGo);
@@ -958,10 +994,10 @@ namespace Game.Tests
 
         /// <summary>The region's current stage from the map, with the guest, played out (the band beats each
         /// enemy whenever strike allows) and its result, back to the map.</summary>
-        private static void PlayStage(System.Func<GUIMainmapBackgroundRegionIcon> icon, System.Func<bool> strike)
+        private static void PlayStage(System.Func<GUIMainmapBackgroundRegionIcon> icon, System.Func<bool> strike, System.Action band = null)
         {
             SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
-            ToStage(icon, false);
+            ToStage(icon, false, band);
             Click(() => Object.FindObjectOfType<GUIDeckSelectFeaturingSlot>());
             Release(Map.DeckMainPanel.LetsButtonDeck);
             Assert.True(Play(() => loader.LoadingLevel != loader.mainMapScene));
