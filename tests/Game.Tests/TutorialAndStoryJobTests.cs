@@ -358,6 +358,28 @@ namespace Game.Tests
                 Click(() => Map.InventoryMainPanel.InventorySacrificePhantomPanel.btnConfirm);
                 Assert.True(TapUntil(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.PhantomKeyCardConsumed)));
 
+                // Back on the map, Glanzend's last two stages; the fourth's boss turns into Shvi in a cut-scene, and its story gives a Keyboard musician.
+                Back(() => Map.InventoryMainPanel == null && Disc(GUIHeadDiscEvent.DiscType.Option));
+                PlayStage(() => Map.GetGlanzandButton(), () => true);
+                PlayStage(() => Map.GetGlanzandButton(), () => true);
+                Assert.Equal(InGameTutorialController.State.PurpleCardRecieved, InGameTutorialController.Instance.currentState);
+
+                // The band's purple slot, filled with the Keyboard musician the last stage gave.
+                TouchIcon(GUIMainShortcutIcons.IconType.Band);
+                Click(() => Map.DeckMainPanel != null && Map.DeckMainPanel.DeckTabMainPanel != null ? Map.DeckMainPanel.DeckTabMainPanel.musiciansSlot[3] : null);
+                Choose<GUIDeckSelectMusicianSlot>(1);
+                Assert.True(EngineHost.RunUntil(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.PurpleCardSetted), 900));
+                Back(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.IntroductionToWorldBoss));
+
+                // The league is on: the leaderboard, and its world boss battle, which ends the tutorial.
+                TouchIcon(GUIMainShortcutIcons.IconType.LeaderBoard);
+                // (A first press shows the battle board if another is up.)
+                ClickUntil(() => Map.LeaderBoardDisplayMainPanel != null ? Map.LeaderBoardDisplayMainPanel.GetWorldBossBattleButton() : null,
+                    () => Player.Instance.IsFinishInGameTutorial && Map.DeckMainPanel != null);
+                Player.Instance.IsFinishInGameTutorial = false;
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.TUTORIAL_STATE, done)));
+                Assert.True(Player.Instance.IsFinishInGameTutorial);
+                Assert.False(Player.Instance.IsWaitingWorldBossTutorial);
             }
         }
 
@@ -444,6 +466,8 @@ namespace Game.Tests
             const string folder = "Tutorial/Prefabs/InGameTutorial/";
             InGameTutorialController controller = EngineHost.NewPrefab(folder + "InGameTutorialController").AddComponent<InGameTutorialController>();
             controller.floorMarkPrefab = EngineHost.NewPrefab("FloorMark");
+            // The map's pointer when chapter 2 opens.
+            EngineHost.NewPrefab("Tutorial/Prefabs/Here_MM_Reflect_Parent");
             controller.runningLightPrefab = EngineHost.NewPrefab("RunningLight");
             // The pointers, hints and cut-scene effects the battle steps show, and the two faces of the stage 12 to 16 boss.
             foreach (string effect in new[] { "Let's Go", "Feat_Here", "slide_tutorial_32", "Push_gameplay", "slide_tutorial_39", "slide_tutorial_40",
@@ -816,6 +840,13 @@ namespace Game.Tests
             map.pref = new GUIServiceBackgroundManager.InnerGuiPrefab();
 
             Prefab<GUILeaderboardStaminaMainPanel>(map.pref.leaderboardStaminaPath);
+            // The leaderboard: its board with the rank slots and its tabs (Spending, Battle, MaxCombo).
+            GUILeaderboardMainDisplayPanel board = Prefab<GUILeaderboardMainDisplayPanel>("LeaderboardDisplay");
+            InScroll(board.mGrid);
+            board.rankItemSlotPrefab = Slot<GUILeaderboardDisplayUserRankInfoSlot>("RankSlot");
+            board.leaderboardButtons = System.Enum.GetValues(typeof(GUILeaderboardMainDisplayPanel.PanelType)).Cast<GUILeaderboardMainDisplayPanel.PanelType>()
+                .Select(type => { GUILeaderboardDisplayButton tab = Part<GUILeaderboardDisplayTabButton>(board.gameObject, type + " Tab"); tab.buttonType = type; return tab; }).ToArray();
+            Prefab<GUILeaderboardMainPanel>(map.pref.leaderBoardPath).leaderboardMainDisplayPanel = board.gameObject;
             Prefab<GUIEvolutionLoading>(map.pref.loadingBoxPath);
             GUIGachaHallMainPanel hall = Prefab<GUIGachaHallMainPanel>(map.pref.gachaHallPrefPath);
             hall.walkHallPrefabs = Enumerable.Range(2, 4).Select(doors => Hall(doors)).ToList();
@@ -953,15 +984,7 @@ namespace Game.Tests
             icon().gameObject.SendMessage("OnItemClick");
             Click(() => Object.FindObjectOfType<GUIRegionChapterButton>());
             // Tapped again after a stamina refill (the "OK" to the message offering it).
-            Assert.True(TapUntil(() =>
-            {
-                GUIRegionStageButton stage = Object.FindObjectOfType<GUIRegionStageButton>();
-                if (Map.DeckMainPanel == null && stage != null && IsAllowed(stage))
-                {
-                    stage.gameObject.SendMessage("OnClick");
-                }
-                return Map.DeckMainPanel != null;
-            }));
+            ClickUntil(() => Object.FindObjectOfType<GUIRegionStageButton>(), () => Map.DeckMainPanel != null);
             if (band != null)
             {
                 band();
@@ -977,13 +1000,17 @@ namespace Game.Tests
         {
             Assert.True(TapUntil(() =>
             {
-                if (!done() && IsAllowed(Map.HeadDiscButton) && GUIHeadDiscEvent.DiscType.Back.Equals(typeof(GUIHeadDiscEvent)
-                    .GetField("discType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Map.HeadDiscButton)))
+                if (!done() && IsAllowed(Map.HeadDiscButton) && Disc(GUIHeadDiscEvent.DiscType.Back))
                 {
                     Map.HeadDiscButton.gameObject.SendMessage("OnClick");
                 }
                 return done();
             }));
+        }
+
+        private static bool Disc(GUIHeadDiscEvent.DiscType type)
+        {
+            return type.Equals(typeof(GUIHeadDiscEvent).GetField("discType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Map.HeadDiscButton));
         }
 
         /// <summary>A click on the one of its kind the tutorial leaves clickable.</summary>
@@ -1061,6 +1088,20 @@ namespace Game.Tests
             Component found = null;
             Assert.True(TapUntil(() => (found = button()) != null && IsAllowed(found)), "no button to click " + found + " " + Player.Instance.TutorialState + " " + InGameTutorialController.Instance.currentState);
             found.gameObject.SendMessage(message);
+        }
+
+        /// <summary>The button clicked whenever it takes clicks (through the tutorial's dialogs and messages), until done.</summary>
+        private static void ClickUntil(System.Func<Component> button, System.Func<bool> done)
+        {
+            Assert.True(TapUntil(() =>
+            {
+                Component found = done() ? null : button();
+                if (found != null && IsAllowed(found))
+                {
+                    found.gameObject.SendMessage("OnClick");
+                }
+                return done();
+            }));
         }
 
         /// <summary>A finger lifted from a button that polls the touch: the hit the physics stand-in can't
