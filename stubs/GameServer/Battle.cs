@@ -280,22 +280,24 @@ public sealed partial class GameServer
             PutEncrypted(data, "itemDrops", user.UserId, DropItems(user, session));
             if (firstPass)
             {
-                AddStageRewards(data, user, stage.Id);
+                JsonArray items = new JsonArray();
+                AddStageRewards(data, user, stage.Id, items);
+                StoryRewards(data, user, stage.Id, items);
+                data["itemRewards"] = items;
             }
             return Reply.Json(data);
         });
     }
 
     /// <summary>The stage's rows of the stage reward table: coins, chips and diamonds go to the balances, items
-    /// into the inventory (sent as itemRewards); all rows are sent as stageRewards for the prize panel.</summary>
-    private void AddStageRewards(JsonObject data, UserState user, int stageId)
+    /// into the inventory (listed in items); all rows are sent as stageRewards for the prize panel.</summary>
+    private void AddStageRewards(JsonObject data, UserState user, int stageId, JsonArray items)
     {
         JsonNode rows = tables.Server["stageRewards"][stageId.ToString()];
         if (rows == null)
         {
             return;
         }
-        JsonArray items = new JsonArray();
         foreach (JsonNode row in rows.AsArray())
         {
             int number = (int)row["number"];
@@ -305,7 +307,30 @@ public sealed partial class GameServer
             }
         }
         data["stageRewards"] = rows.DeepClone();
-        data["itemRewards"] = items;
+    }
+
+    /// <summary>What the stage's after-stage story hands the player on its first pass (the story shows it); its
+    /// items are listed in items.</summary>
+    private void StoryRewards(JsonObject data, UserState user, int stageId, JsonArray items)
+    {
+        JsonArray characters = new JsonArray(), keys = new JsonArray(), batons = new JsonArray();
+        foreach (JsonNode message in tables.AfterStageStories.Where(s => (int)s["stageId"] == stageId).SelectMany(s => s["messages"].AsArray()))
+        {
+            foreach (JsonNode reward in Rewards(message, "characterRewards")) characters.Add(AddCharacter(user, (int)reward["itemId"]).ToJson());
+            foreach (JsonNode reward in Rewards(message, "phantomKeyRewards")) keys.Add(AddPhantomKey(user, (int)reward["itemId"]).ToJson());
+            foreach (JsonNode reward in Rewards(message, "batonRewards")) batons.Add(AddBaton(user, (int)reward["itemId"]).ToJson());
+            foreach (JsonNode reward in message["itemRewards"]?.AsArray() ?? new JsonArray()) items.Add(AddItem(user, (int)reward["itemId"], (int)reward["number"]).ToJson());
+            user.Diamonds += (int?)message["diamondReward"] ?? 0;
+        }
+        PutEncrypted(data, "characterRewards", user.UserId, characters);
+        PutEncrypted(data, "phantomKeyRewards", user.UserId, keys);
+        PutEncrypted(data, "batonRewards", user.UserId, batons);
+    }
+
+    /// <summary>Each reward of the kind, once per its number.</summary>
+    private static IEnumerable<JsonNode> Rewards(JsonNode message, string kind)
+    {
+        return (message[kind]?.AsArray() ?? new JsonArray()).SelectMany(reward => Enumerable.Repeat(reward, (int)reward["number"]));
     }
 
     private void AdvanceProgress(UserState user, Session session)

@@ -21,7 +21,7 @@ namespace Game.Tests
 
         // ---- the scenes and prefabs the game loads by name (no scene files are written) ----
 
-        private static void SceneConfig(string resource, params string[] prefabs)
+        internal static void SceneConfig(string resource, params string[] prefabs)
         {
             EngineHost.RegisterResource(resource, new TextAsset(
                 "<Scene xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema'><Prefabs>"
@@ -280,10 +280,10 @@ namespace Game.Tests
                 Assert.Equal(StageType.DailyEvent, eventStage.StageType);
                 Assert.Equal(daily.ConfigResource, eventStage.ConfigResource);
 
-                // Past the second stage, the first is passed and the next region opens.
-                Player.Instance.UserProgress = UserProgress.FromJSON(SimpleJSON.JSON.Parse("{\"lastPassedStageId\":2,\"lastPassedStageGlobalSequence\":2}"));
+                // Past the region's fourth stage, the first is passed and the next region opens.
+                Player.Instance.UserProgress = UserProgress.FromJSON(SimpleJSON.JSON.Parse("{\"lastPassedStageId\":6,\"lastPassedStageGlobalSequence\":4}"));
                 Assert.True(data.IsPassed(current));
-                Assert.Equal(2, data.FindStagesByRegionAndChapter(current.Region, chapter).Count);
+                Assert.Equal(4, data.FindStagesByRegionAndChapter(current.Region, chapter).Count);
                 Stage next = data.FindCurrentStage();
                 Assert.NotEqual(current.Region, next.Region);
                 Assert.True(data.HasRegion(next.Region));

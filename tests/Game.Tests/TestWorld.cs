@@ -270,7 +270,9 @@ namespace Game.Tests
         public DataManager NewPlayer()
         {
             DataManager data = Data();
-            Assert.Null(Await(done => data.GetStartCharacters((e, characters) => done(e))));
+            Assert.Null(Await(done => data.GetStartCharacters((e, band) => { band?.ForEach(c => data.Inventory.AddToDeck(1, c, c.MusicianType)); done(e); })));
+            // The player seats them, as the guided tutorial's band step does.
+            Assert.Null(Await(done => data.UpdateDecks(DecksUpdate.GetFromInventory(data.Inventory), done)));
             Assert.Null(Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
             return data;
         }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -327,33 +328,56 @@ namespace Game.Tests
                 Assert.NotNull(GameObject.Find("Graven_Smile(Clone)"));
 
                 Assert.False(EngineHost.RunUntil(() => finished, 30));
-                TestWorld.Tap();
-                Assert.True(EngineHost.RunUntil(() => finished, 300));
+                // Then the baton the story hands over, which the first pass brought into the inventory.
+                Assert.True(TapUntil(() => finished));
+                Assert.Equal(1, Assert.Single(data.Inventory.FindAllBatons()).Details.id);
                 EngineHost.Step();
                 Assert.True(panel == null);
             }
         }
 
         [Fact]
-        public void GuidedTutorialSendsSexAndNameThenGivesTheStartCharacters()
+        public void GuidedTutorialLeadsANewPlayerThroughChapterOneToTheWorldBoss()
         {
             using (TestWorld world = new TestWorld())
             {
-                DataManager data = world.Data();
+                // Another player shares a musician, the guest featured on the way.
+                DataManager other = world.Data();
+                Character lent = null;
+                Assert.Null(TestWorld.Await(done => other.GetStartCharacters((e, band) => { lent = band[0]; done(e); })));
+                Assert.Null(TestWorld.Await(done => other.Share(lent, done)));
+
+                // A new player on another device, who chose to be female.
+                typeof(Player).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                GameStart.Boot(world.DataPath + "-new", TestWorld.Settings, world.Server.BaseUrl);
                 Player.Instance.PlayerSex = Sex.Female;
-                NewUIRoot();
-                GameObject map = new GameObject("GUIServiceBackgroundManager");
-                GUIServiceBackgroundManager manager = map.AddComponent<GUIServiceBackgroundManager>();
-                manager.enabled = false;
-                GUIHeadBarResult headBar = TestWorld.Child<GUIHeadBarResult>(map, "HeadBar");
-                headBar.usernameLabel = TestWorld.Child<UILabel>(headBar.gameObject, "Username");
-                // What the map's Start would have found.
-                typeof(GUIServiceBackgroundManager).GetField("playerStatusBar", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, headBar);
+                DataManager data = world.Data();
+                // Today's login chips were collected: the map opens without the daily box.
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.DAILY_REWARD, done)));
+                RegisterMainMap();
+                RegisterResult();
+                BattleFlowJobTests.RegisterScenes();
+                RegisterBattleScene();
                 RegisterStoryPanel();
                 RegisterInGameTutorialPrefabs();
+                // The portraits of the tutorial's speakers.
+                foreach (string portrait in new[] { "Graven_Challange", "Graven_Think", "Graven_Head_Challange", "Graven_Head_Smile", "Graven_Head_Think",
+                    "Phantom_Key_Angry", "Phantom_Key_Hurt", "Player_Female_Fine", "Player_Female_Think", "Player_Head_Female_Fine", "Player_Head_Female_Hurt", "Player_Head_Female_Think" })
+                {
+                    GameObject speaker = EngineHost.NewPrefab("story/" + portrait);
+                    TestWorld.Tween<TweenPosition>(speaker);
+                    speaker.AddComponent<SpeakerManager>();
+                    TestWorld.Child<UITexture>(speaker, "Standard");
+                }
+                SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
+                loader.LoadMainMapScene();
+
+                // The special reward of the player's first sync comes first.
+                GUIOnMouse2dArea ok = TestWorld.WaitFor<GUIDailyGiftBoxRewardPanel>().btnOk;
+                Assert.True(EngineHost.RunUntil(() => IsAllowed(ok), 300));
+                Touch(ok);
 
                 // The map hooks the tutorial in; its first dialog ends in the name box.
-                Assert.NotNull(InGameTutorialController.Instance);
                 GameObject nameBox = null;
                 Assert.True(TapUntil(() => (nameBox = GameObject.Find("Textbox")) != null));
                 nameBox.transform.FindChild("InputBox").GetComponent<UILabel>().text = "Mira";
@@ -362,7 +386,17 @@ namespace Game.Tests
                 // Named, then a guest (no Facebook), then the second dialog and the three start cards.
                 Assert.True(TapUntil(() => GameObject.Find("ThreeCardPopUp(Clone)") != null));
                 EngineHost.RunFrames(3);
-                Assert.Equal("Mira", headBar.usernameLabel.text);
+                Assert.Equal("Mira", Map.PlayerStatusBar.usernameLabel.text);
+
+                // The three cards shown in the gacha hall, one after another.
+                GameObject.Find("CenterOKButton").SendMessage("OnClick");
+                GUIFullcardFlashMainPanel card = null;
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.True(EngineHost.RunUntil(() => (card = Object.FindObjectOfType<GUIFullcardFlashMainPanel>()) != null && IsAllowed(card), 900));
+                    card.gameObject.SendMessage("OnClick");
+                }
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.ThreeCardsRecieved, 900));
 
                 // All of it is on the server now.
                 Player.Instance.PlayerSex = Sex.Male;
@@ -372,15 +406,235 @@ namespace Game.Tests
                 Assert.Equal(Sex.Female, Player.Instance.PlayerSex);
                 Assert.Equal("Mira", Player.Instance.Username);
                 Assert.Equal(InGameTutorialController.State.ThreeCardsRecieved, Player.Instance.TutorialState);
-                Assert.Equal(3, data.Inventory.FindByDeck(1).Count);
+                // String, Percussion and Wind, for the band's red, green and blue slots; the player seats them.
+                Assert.Equal(new[] { MusicalInstrument.String, MusicalInstrument.Percussion, MusicalInstrument.Wind },
+                    data.Inventory.FindAll().Select(c => c.MusicianType));
+                Assert.Empty(data.Inventory.FindByDeck(1));
+
+                // The band: its red, green and blue slots filled in turn with the musician the list offers.
+                TouchIcon(GUIMainShortcutIcons.IconType.Band);
+                for (int slot = 0; slot < 3; slot++)
+                {
+                    GUIDeckTabMusicianSlot musicianSlot = null;
+                    Assert.True(EngineHost.RunUntil(() => Map.DeckMainPanel != null && Map.DeckMainPanel.DeckTabMainPanel != null
+                        && IsAllowed(musicianSlot = Map.DeckMainPanel.DeckTabMainPanel.musiciansSlot[slot]), 900));
+                    musicianSlot.gameObject.SendMessage("OnClick");
+                    Choose<GUIDeckSelectMusicianSlot>(1);
+                }
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.BandSetted, 900));
+
+                // Back on the map through the disc, the next dialog leads to Destra, its chapter and first stage, and "let's go".
+                Click(() => Map.HeadDiscButton);
+                ToStage(() => Map.GetDestraButton());
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.EnterFirstStage, 900));
+
+                // The first stage: the enemy card, the dialogs over the frozen battle, the enemy's attack timer; then it is played out.
+                Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingFirstStageClear));
+                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, () => true));
+
+                // Back on the map: the band, its baton slot shown, and the baton the first stage gave.
+                TouchIcon(GUIMainShortcutIcons.IconType.Band);
+                Click(() => Map.DeckMainPanel != null && Map.DeckMainPanel.DeckTabMainPanel != null ? Map.DeckMainPanel.DeckTabMainPanel.batonSlot : null);
+                Click(() => Map.DeckMainPanel.DeckTabMainPanel.batonSlot.CurrentStatus == GUIDeckTabBatonPanel.Status.Show ? Map.DeckMainPanel.DeckTabMainPanel.batonSlot : null, "OnImageClick");
+                Choose<GUIDeckSelectBatonSlot>(1);
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.BatonSetted, 900));
+
+                // Back through the disc: Destra's second stage, with the other player's musician as the guest.
+                Click(() => Map.HeadDiscButton);
+                ToStage(() => Map.GetDestraButton());
+                Click(() => Object.FindObjectOfType<GUIDeckSelectFeaturingSlot>());
+                Release(Map.DeckMainPanel.LetsButtonDeck);
+                Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.EnterSecondStage, 900));
+
+                // The second stage: the swipe its hint shows (the running stone up one cell), the guest's skill, then it is played out.
+                Swipe("slide_tutorial_32", 2, 2, 1, false);
+                Assert.True(Play(() => Singleton<FeaturePointController>.Instance.button.activeSelf && GameObject.Find("Push_gameplay(Clone)") != null));
+                Singleton<FeaturePointController>.Instance.gameObject.SendMessage("OnClick");
+                Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingSecondStageClear));
+                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, () => true));
+
+                // Back on the map: the inventory's batons, "level up" on the baton, the score the second stage gave and
+                // "level up" until the baton rises; then back to the map through the disc.
+                TouchIcon(GUIMainShortcutIcons.IconType.Inventory);
+                ClickOffered<GUIInventoryMainmenuNoteSlot>();
+                ClickOffered<GUIInventoryBatonSlot>();
+                PressDialogButton(GUIDialogButtonType.Levelup);
+                while (Player.Instance.TutorialState != InGameTutorialController.State.BatonUpgraded)
+                {
+                    ClickOffered<GUIInventoryBatonLevelupItemMiniSlot>();
+                    Click(() => Map.InventoryMainPanel.InventoryBatonLevelUpPanel.btnConfirm);
+                    // Until the baton rises, or the failed try is over and a score can be taken again.
+                    Assert.True(TapUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.BatonUpgraded
+                        || Map.InventoryMainPanel.InventoryBatonLevelUpPanel.scrollHeadSlot.Value == null && Object.FindObjectsOfType<GUIInventoryBatonLevelupItemMiniSlot>().Any(IsAllowed)));
+                }
+                Back(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.BatonUpgraded));
+
+                // Destra's third stage with the guest: two swipes (a column up two cells, a row right two), each ending in a skill.
+                ToStage(() => Map.GetDestraButton());
+                Click(() => Object.FindObjectOfType<GUIDeckSelectFeaturingSlot>());
+                Release(Map.DeckMainPanel.LetsButtonDeck);
+                Swipe("slide_tutorial_39", 2, 4, 2, false);
+                Swipe("slide_tutorial_40", 1, 1, 2, true);
+                Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingThirdStageCleared));
+                Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, () => true));
+
+                // The map is free; Destra's fourth stage, whose boss the tutorial presents before it is beaten.
+                ToStage(() => Map.GetDestraButton(), false);
+                Click(() => Object.FindObjectOfType<GUIDeckSelectFeaturingSlot>());
+                Release(Map.DeckMainPanel.LetsButtonDeck);
+                Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.ForthStageCleared, () =>
+                    DataInitializer.Instance.GameContext.EnemyData.HasNext() || Player.Instance.TutorialState == InGameTutorialController.State.WaitingForthStageCleared));
+
+                // The store (past the day's offers): the musician card for the melodian stones the fourth stage gave,
+                // shown in the gacha hall.
+                Touch(Pointed(() => Map.GetStoreButton().btnOnMouse));
+                GUIRandomSellPopupPanel offers = null;
+                Assert.True(TapUntil(() => (offers = Object.FindObjectOfType<GUIRandomSellPopupPanel>()) != null && IsAllowed(offers.btnOk)));
+                Touch(offers.btnOk);
+                ClickOffered<GUIStoreMainmenuIcon>();
+                for (int i = 0; i < 1; i++)
+                {
+                    Assert.True(TapUntil(() => (card = Object.FindObjectOfType<GUIFullcardFlashMainPanel>()) != null && IsAllowed(card)));
+                    card.gameObject.SendMessage("OnClick");
+                }
+                // Back on the map: the friends screen, the shared musician slot, and the musician the list offers shared.
+                Back(() => GameObject.Find("PushParent") != null);
+                TouchIcon(GUIMainShortcutIcons.IconType.Friends);
+                ClickOffered<GUIFriendMainmenuMusicianNoteSlot>();
+                ClickOffered<GUIFriendMusicianShareSlot>();
+                Back(() => Map.MainIconMenus != null && InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.FeaturingChose));
+
+                // Festa's stages; at the fourth the tutorial presents its boss and the genre bonus.
+                for (int stage = 1; stage <= 4; stage++)
+                {
+                    PlayStage(() => Map.GetFestraButton(), () => DataInitializer.Instance.GameContext.EnemyData.HasNext()
+                        || !InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.EnterEighthStage));
+                }
+                Assert.Equal(InGameTutorialController.State.EighthStageCleared, InGameTutorialController.Instance.currentState);
+
+                // Heimlich's stages; the fourth's boss falls in a cut-scene. Then Glanzend's first, whose last phantom key
+                // becomes Shvi in another.
+                for (int stage = 1; stage <= 4; stage++)
+                {
+                    PlayStage(() => Map.GetHeimlichButton(), () => true);
+                }
+                Assert.Equal(InGameTutorialController.State.TwelveStageCleared, InGameTutorialController.Instance.currentState);
+                PlayStage(() => Map.GetGlanzandButton(), () => true);
+                Assert.Equal(InGameTutorialController.State.ThirteenStageCleared, InGameTutorialController.Instance.currentState);
+
+                // Glanzend's second stage with a phantom key: the band's phantom key slot, the second key listed.
+                PlayStage(() => Map.GetGlanzandButton(), () => true, () =>
+                {
+                    ClickOffered<GUIDeckTabPhantomkeySlot>();
+                    Choose<GUIDeckSelectPhantomkeySlot>(1);
+                });
+                Assert.Equal(InGameTutorialController.State.ForteenStageCleared, InGameTutorialController.Instance.currentState);
+
+                // The inventory's phantom keys: the first consumed, fed the first key the sacrifice panel lists.
+                TouchIcon(GUIMainShortcutIcons.IconType.Inventory);
+                ClickOffered<GUIInventoryMainmenuNoteSlot>();
+                Choose<GUIInventoryPhantomkeySlot>(0, GUIDialogButtonType.Consume);
+                ClickOffered<GUISacrificePhantomkeyItemSlot>();
+                Click(() => Map.InventoryMainPanel.InventorySacrificePhantomPanel.btnConfirm);
+                Assert.True(TapUntil(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.PhantomKeyCardConsumed)));
+
+                // Back on the map, Glanzend's last two stages; the fourth's boss turns into Shvi in a cut-scene, and its story gives a Keyboard musician.
+                Back(() => Map.InventoryMainPanel == null && Disc(GUIHeadDiscEvent.DiscType.Option));
+                PlayStage(() => Map.GetGlanzandButton(), () => true);
+                PlayStage(() => Map.GetGlanzandButton(), () => true);
+                Assert.Equal(InGameTutorialController.State.PurpleCardRecieved, InGameTutorialController.Instance.currentState);
+
+                // The band's purple slot, filled with the Keyboard musician the last stage gave.
+                TouchIcon(GUIMainShortcutIcons.IconType.Band);
+                Click(() => Map.DeckMainPanel != null && Map.DeckMainPanel.DeckTabMainPanel != null ? Map.DeckMainPanel.DeckTabMainPanel.musiciansSlot[3] : null);
+                Choose<GUIDeckSelectMusicianSlot>(1);
+                Assert.True(EngineHost.RunUntil(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.PurpleCardSetted), 900));
+                Back(() => InGameTutorialController.Instance.currentState.Equals(InGameTutorialController.State.IntroductionToWorldBoss));
+
+                // The league is on: the leaderboard, and its world boss battle, which ends the tutorial.
+                TouchIcon(GUIMainShortcutIcons.IconType.LeaderBoard);
+                // (A first press shows the battle board if another is up.)
+                ClickUntil(() => Map.LeaderBoardDisplayMainPanel != null ? Map.LeaderBoardDisplayMainPanel.GetWorldBossBattleButton() : null,
+                    () => Player.Instance.IsFinishInGameTutorial && Map.DeckMainPanel != null);
+                Player.Instance.IsFinishInGameTutorial = false;
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.TUTORIAL_STATE, done)));
+                Assert.True(Player.Instance.IsFinishInGameTutorial);
+                Assert.False(Player.Instance.IsWaitingWorldBossTutorial);
             }
         }
 
-        /// <summary>Taps (reveal, then next line) until done.</summary>
+        /// <summary>A battle with the tutorial over it: taps through its dialogs and meets each enemy's card,
+        /// and when strike says so beats the enemy the band faces; the result's screens; until done.</summary>
+        private static bool Play(System.Func<bool> done, System.Func<bool> strike = null)
+        {
+            HashSet<EnemyInfo> met = new HashSet<EnemyInfo>();
+            for (int i = 0; i < 600 && !done(); i++)
+            {
+                // The card's name animation ends (its animation event), then its slide bar is pressed.
+                EnemyInfo card = Object.FindObjectOfType<EnemyInfo>();
+                if (card != null && card.nameLabel.gameObject.activeSelf && met.Add(card))
+                {
+                    card.gameObject.SendMessage("OnNameAnimationFinished");
+                }
+                if (card != null && card.slideBar.IsAllowClick)
+                {
+                    card.slideBar.gameObject.SendMessage("OnClick");
+                }
+                // The result's "next" and "complete", no friend request to the guest, "OK" to a message.
+                GUIResultMainPanel result = Singleton<GUIResultBackgroundManager>.InstanceExists ? Singleton<GUIResultBackgroundManager>.Instance.ResultMainPanel : null;
+                if (result != null && IsAllowed(result.btnUnder))
+                {
+                    result.btnUnder.gameObject.SendMessage("CallTargetFunction");
+                }
+                GUIButtonMsgTextbox cancel = result == null ? null : Object.FindObjectsOfType<GUIButtonMsgTextbox>().FirstOrDefault(b => b.myNameLabel.text == Localization.Get("Cancel"));
+                if (cancel != null && IsAllowed(cancel))
+                {
+                    cancel.gameObject.SendMessage("PlayScaleMotion");
+                }
+                foreach (PopupWindow popup in Object.FindObjectsOfType<PopupWindow>())
+                {
+                    popup.OnOk();
+                }
+                // The band's attacks, each enough for the enemy facing it.
+                if (strike != null && GameController.Instance != null && GameController.State.Idle.Equals(GameController.Instance.currentState) && strike())
+                {
+                    EnemyData enemy = DataInitializer.Instance.GameContext.EnemyData;
+                    enemy.TakeDamage(new Damage(enemy.Hp, Genre.None, false, 1, true));
+                }
+                TestWorld.Tap();
+                EngineHost.RunFrames(8);
+            }
+            return done();
+        }
+
+        /// <summary>Once the tutorial's swipe hint shows (the battle frozen for it), a finger on the board's
+        /// cell dragged the cells up its column or right along its row, then lifted.</summary>
+        private static void Swipe(string hint, int row, int column, int cells, bool alongRow)
+        {
+            Assert.True(Play(() => GameObject.Find(hint + "(Clone)") != null && TimeManager.timeScale == 0f));
+            GameController board = GameController.Instance;
+            Vector3 start = Keys.FindGameCamera().WorldToScreenPoint(board.GetPosition(row, column));
+            Vector3 unit = alongRow ? new Vector3(board.ScreenHorizontalMoveUnitSize, 0f, 0f) : new Vector3(0f, board.ScreenVerticalMoveUnitSize, 0f);
+            EngineHost.SetMousePosition(start);
+            EngineHost.SetMouseButton(0, true);
+            for (int step = 0; step <= 10; step++)
+            {
+                EngineHost.SetMousePosition(start + unit * cells * step / 10f);
+                EngineHost.Step();
+            }
+            EngineHost.SetMouseButton(0, false);
+            EngineHost.Step();
+        }
+
+        /// <summary>Taps (reveal, then next line) until done; a message box that opens is answered "OK".</summary>
         private static bool TapUntil(System.Func<bool> done)
         {
             for (int i = 0; i < 60 && !done(); i++)
             {
+                foreach (PopupWindow popup in Object.FindObjectsOfType<PopupWindow>())
+                {
+                    popup.OnOk();
+                }
                 TestWorld.Tap();
                 EngineHost.RunFrames(8);
             }
@@ -390,11 +644,24 @@ namespace Game.Tests
         private static void RegisterInGameTutorialPrefabs()
         {
             const string folder = "Tutorial/Prefabs/InGameTutorial/";
-            EngineHost.NewPrefab(folder + "InGameTutorialController").AddComponent<InGameTutorialController>();
+            InGameTutorialController controller = EngineHost.NewPrefab(folder + "InGameTutorialController").AddComponent<InGameTutorialController>();
+            controller.floorMarkPrefab = EngineHost.NewPrefab("FloorMark");
+            // The map's pointer when chapter 2 opens.
+            EngineHost.NewPrefab("Tutorial/Prefabs/Here_MM_Reflect_Parent");
+            controller.runningLightPrefab = EngineHost.NewPrefab("RunningLight");
+            // The pointers, hints and cut-scene effects the battle steps show, and the two faces of the stage 12 to 16 boss.
+            foreach (string effect in new[] { "Let's Go", "Feat_Here", "slide_tutorial_32", "Push_gameplay", "slide_tutorial_39", "slide_tutorial_40",
+                "GenreBonusPanelTutorial", "Spore", "Shvi_Born", "Shvi_Gone" })
+            {
+                EngineHost.NewPrefab(folder + effect);
+            }
+            EngineHost.RegisterResource(folder + "Bondonee", Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero));
+            EngineHost.RegisterResource(folder + "Shvi", Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero));
             GameObject effects = EngineHost.NewPrefab(folder + "InGameTutorialControllerEffects");
             foreach (string pointer in new[] { "PushParent", "Here_MM_Parent", "Here_MM_Reflect_Parent" })
             {
-                TestWorld.Child(effects, pointer);
+                // Hidden until the tutorial points with it.
+                TestWorld.Child(effects, pointer).SetActive(false);
             }
             GameObject background = TestWorld.Child(EngineHost.NewPrefab(folder + "BackgroundPanel"), "Background");
             TestWorld.Tween<TweenAlpha>(background);
@@ -429,8 +696,8 @@ namespace Game.Tests
             panel.messageSpeed = 30f;
             panel.leftSideObj = TestWorld.Child(prefab, "LeftSpeakerAnchor");
             panel.rightSideObj = TestWorld.Child(prefab, "RightSpeakerAnchor");
-            panel.leftSideCenterObj = TestWorld.Child(prefab, "LeftCenterSpeakerAnchor");
-            panel.rightSideCenterObj = TestWorld.Child(prefab, "RightCenterSpeakerAnchor");
+            panel.leftSideCenterObj = TestWorld.Child<UIAnchor>(prefab, "LeftCenterSpeakerAnchor").gameObject;
+            panel.rightSideCenterObj = TestWorld.Child<UIAnchor>(prefab, "RightCenterSpeakerAnchor").gameObject;
 
             GameObject textBox = EngineHost.NewPrefab("Story/TextBox");
             TextBox box = textBox.AddComponent<TextBox>();
@@ -455,9 +722,16 @@ namespace Game.Tests
             TestWorld.Tween<TweenScale>(centerScale);
             panel.textBoxCenterPrefab = center;
 
+            // The menus' localisation keys (the reward box reads one), each the prefab's key of that name.
+            LocalizeRuntimeMenu keys = EngineHost.NewPrefab("GUI/Localize Runtime Menu").AddComponent<LocalizeRuntimeMenu>();
+            foreach (FieldInfo key in typeof(LocalizeRuntimeMenu).GetFields().Where(f => f.FieldType == typeof(string) && f.GetValue(keys) == null))
+            {
+                key.SetValue(keys, key.Name);
+            }
             GameObject itemBox = EngineHost.NewPrefab("Story/ShowItemBox");
             ShowItemBox items = itemBox.AddComponent<ShowItemBox>();
             items.anchor = itemBox.AddComponent<UIAnchor>();
+            Wire(items);
             GameObject itemPanel = TestWorld.Child(itemBox, "ShowItemPanel");
             TestWorld.Tween<TweenScale>(itemPanel);
             TestWorld.Tween<TweenScale>(itemPanel);
@@ -525,6 +799,508 @@ namespace Game.Tests
             root.SetActive(true);
             EngineHost.Step();
             return panel;
+        }
+
+        // ---- the main map and the panels the guided tutorial opens, built as their prefabs are ----
+
+        /// <summary>
+        /// A prefab as the editor saves it: the component with each inspector field it leaves empty
+        /// wired to a child of that type (tweens stopped, the game's own parts wired the same way, a
+        /// part of an owner pointing back at it), value blocks and curves at their defaults, lists empty.
+        /// </summary>
+        private static T Prefab<T>(string path) where T : Component
+        {
+            GameObject root = EngineHost.NewPrefab(path);
+            root.AddComponent<UIPanel>();
+            root.AddComponent<AudioSource>();
+            return Wire(Kit(root).AddComponent<T>());
+        }
+
+        private static T Part<T>(GameObject parent, string name) where T : Component
+        {
+            return Wire(Kit(TestWorld.Child(parent, name)).AddComponent<T>());
+        }
+
+        /// <summary>What a part of a panel carries beside its script: its sprite, its bounce, move, fade and
+        /// colour tweens and its touch collider.</summary>
+        private static GameObject Kit(GameObject go)
+        {
+            Widget(go);
+            foreach (System.Type type in new[] { typeof(TweenScale), typeof(TweenPosition), typeof(TweenAlpha), typeof(TweenColor), typeof(BoxCollider) })
+            {
+                if (go.GetComponent(type) == null)
+                {
+                    go.AddComponent(type);
+                }
+            }
+            foreach (UITweener tween in go.GetComponents<UITweener>())
+            {
+                tween.enabled = false;
+                tween.duration = 0.1f;
+            }
+            return go;
+        }
+
+        /// <summary>A list's grid or table inside its scroll view, with the scroll bar.</summary>
+        private static void InScroll(Component list)
+        {
+            UIScrollView view = TestWorld.Child<UIPanel>(list.transform.parent.gameObject, "Scroll").gameObject.AddComponent<UIScrollView>();
+            view.verticalScrollBar = TestWorld.Child<UIScrollBar>(view.gameObject, "Bar");
+            list.transform.parent = view.transform;
+        }
+
+        private static T Wire<T>(T target, GameObject owner = null, int depth = 0)
+        {
+            owner = owner ?? (target as Component).gameObject;
+            for (System.Type type = target.GetType(); type.Assembly == typeof(Player).Assembly; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    object value = field.GetValue(target);
+                    if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false)) && !field.IsInitOnly && !field.IsNotSerialized
+                        && (value == null || (value is Object && (Object)value == null)))
+                    {
+                        field.SetValue(target, New(field.FieldType, owner, field.Name, depth));
+                    }
+                }
+            }
+            return target;
+        }
+
+        private static object New(System.Type type, GameObject owner, string name, int depth)
+        {
+            if (type == typeof(GameObject) || type == typeof(Transform))
+            {
+                GameObject child = Kit(TestWorld.Child(owner, name));
+                return type == typeof(GameObject) ? (object)child : child.transform;
+            }
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                bool own = type.Assembly == typeof(Player).Assembly;
+                for (Transform up = owner.transform; own && up != null; up = up.parent)
+                {
+                    if (up.GetComponent(type) != null)
+                    {
+                        return up.GetComponent(type);
+                    }
+                }
+                if (type.IsAbstract)
+                {
+                    return null;
+                }
+                Component part = TestWorld.Child(owner, name).AddComponent(type);
+                Kit(part.gameObject);
+                if (part is UI2DSprite)
+                {
+                    // A card's picture takes presses, on a still panel or in a scrolled list.
+                    part.gameObject.AddComponent<GUIPressImageOnStable2D>();
+                    part.gameObject.AddComponent<GUIPressImageOnScrollView>();
+                }
+                return own && depth < 3 ? Wire(part, null, depth + 1) : part;
+            }
+            if (type == typeof(AnimationCurve))
+            {
+                return new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+            }
+            if (type.IsArray)
+            {
+                return System.Array.CreateInstance(type.GetElementType(), 0);
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return System.Activator.CreateInstance(type);
+            }
+            if (type.IsClass && type.IsSerializable && type != typeof(string) && !typeof(System.Delegate).IsAssignableFrom(type)
+                && type.GetConstructor(System.Type.EmptyTypes) != null)
+            {
+                return Wire(System.Activator.CreateInstance(type), owner, depth + 1);
+            }
+            return null;
+        }
+
+        /// <summary>The sprite a prefab's part is drawn with, unless it is a widget itself.</summary>
+        private static GameObject Widget(GameObject go)
+        {
+            if (go.GetComponent<UIWidget>() == null)
+            {
+                go.AddComponent<UISprite>();
+            }
+            return go;
+        }
+
+        /// <summary>The battle scene of the other regions, and what the battle scene holds for the guided tutorial: its UI root with the enemy's timer, the
+        /// guest's skill button, the skill cut-in's backdrop, the skills' delayed actions and the board's effects.</summary>
+        private static void RegisterBattleScene()
+        {
+            foreach (string region in new[] { "Festa", "Heimlich", "Glanzend" })
+            {
+                BattleFlowJobTests.SceneConfig("SceneConfigs/" + region, "Battle/Scene");
+            }
+            GameObject scene = Resources.Load<GameObject>("Battle/Scene");
+            GameObject root = TestWorld.Child(scene, "UIRoot");
+            root.tag = "UIRoot";
+            TestWorld.Child(root, "EnemyTime");
+            FeaturePointController featuring = scene.GetComponentsInChildren<FeaturePointController>(true)[0];
+            featuring.button = TestWorld.Child(featuring.gameObject, "Button");
+            featuring.button.SetActive(false);
+            SkillActivatedAnimation cutscene = Wire(scene.GetComponentsInChildren<SkillActivatedAnimation>(true)[0]);
+            cutscene.screenBackdropPrefab = Resources.Load<GameObject>("Battle/Backdrop");
+            TestWorld.Child(scene, "DelayedActionController").AddComponent<DelayedActionController>();
+            // A connect effect for each fever step, and the pooled effects of the third level's stones.
+            GameController board = scene.GetComponentsInChildren<GameController>(true)[0];
+            board.stringConnectFxs = board.windConnectFxs = board.percussionConnectFxs = board.keyboardConnectFxs = board.heartConnectFxs
+                = Enumerable.Repeat(board.stringConnectFxs[0], GameData.MAX_FEVER_STEP + 1).ToArray();
+            // A tap skips the end of the battle only after a while of game time, which a cut-scene holds still.
+            board.delayBeforeUseCanSkillEndGameAnimation = 1f;
+            ObjectPool pool = scene.GetComponentsInChildren<ObjectPool>(true)[0];
+            pool.objectPrefabs = pool.objectPrefabs.Concat(new[] { "ToneLv3_Fx_Blue", "ToneLv3_Fx_Green", "ToneLv3_Fx_Red", "ToneLv3_Fx_Violet", "B3_Center", "G3_Center", "R3_Center", "V3_Center" }
+                .Select(name => EngineHost.NewPrefab("Battle/" + name).AddComponent<ToneLv3FollowStone>().gameObject)).ToArray();
+            // The effects of Heimlich's enemies' skills.
+            EngineHost.NewPrefab(Keys.GetPhantomKeyEffectPrefabPath(RushHour.EFFECT_PREFAB_TOP));
+            EngineHost.NewPrefab(Keys.GetPhantomKeyEffectPrefabPath(RushHour.EFFECT_PREFAB_BOTTOM));
+        }
+
+        /// <summary>Serialised value blocks of a prefab's list, each wired like the prefab's own fields.</summary>
+        private static T[] Blocks<T>(GameObject owner, int count) where T : new()
+        {
+            return Enumerable.Range(0, count).Select(i => Wire(new T(), TestWorld.Child(owner, typeof(T).Name + i))).ToArray();
+        }
+
+        /// <summary>The result scene: its manager with the head bar, stamina gauge and music, and the result
+        /// panel it opens (the band's exp, then the player's rewards and drops).</summary>
+        private static void RegisterResult()
+        {
+            BattleFlowJobTests.SceneConfig("SceneConfigs/SummaryScene", "ResultUIRoot");
+            GUIResultBackgroundManager result = Prefab<GUIResultBackgroundManager>("ResultUIRoot");
+            result.gameObject.AddComponent<GUIMainSound>();
+            TestWorld.Child<Camera>(result.gameObject, "Camera").gameObject.AddComponent<UICamera>();
+            result.introBgSound.clip = result.loopingBgSound.clip = new AudioClip();
+            Part<GUIHeadBarResult>(result.gameObject, "HeadBar");
+            GUIResultMainPanel panel = Prefab<GUIResultMainPanel>(result.prefPath.resultPanelPath);
+            panel.bandPanel.slotPrefab = Prefab<GUIResultMusicianBandNoteSlot>("BandResultSlot").gameObject;
+            panel.playerPanel.itemsPosVal = Blocks<GUIResultPlayerPanel.InnerItemMovementValue>(panel.playerPanel.gameObject, 4);
+            panel.playerPanel.resultAnimations = Blocks<GUIResultPlayerPanel.InnerItemScaleValue>(panel.playerPanel.gameObject, 4);
+            panel.playerPanel.itemSlotPrefab = Prefab<GUIResultItemDroppedSlot>("DroppedSlot").gameObject;
+            PlayedThrough(panel.playerPanel.msgLevelupPanel.effectPrefab);
+        }
+
+        /// <summary>The main map scene: the UI root with the service manager, the head bar, the map and its
+        /// region icons, the sounds and the camera; the dropper and the shortcut icons it creates.</summary>
+        private static void RegisterMainMap()
+        {
+            BattleFlowJobTests.SceneConfig("SceneConfigs/MainMapScene", "MainMapUIRoot");
+            GUIServiceBackgroundManager map = Prefab<GUIServiceBackgroundManager>("MainMapUIRoot");
+            GameObject root = map.gameObject;
+            root.tag = "Top_UIRoot";
+            TestWorld.Child<Camera>(root, "Camera").gameObject.AddComponent<UICamera>();
+            root.AddComponent<GUIMainSound>();
+            map.mainBgMusic.gameObject.AddComponent<TweenVolume>().enabled = false;
+            Part<GUIHeadBarResult>(root, "HeadBar");
+            Part<GUIHeadDiscEvent>(root, "HeadDisc");
+            Part<GUIOnBackToMainmap>(root, "Home");
+            TestWorld.Child<ChartboostSDK.Chartboost>(root, "Chartboost");
+            map.mainmapBackgroundMainPanel.regionIcons = new[] { Region.Destra, Region.Festa, Region.Glanzend, Region.Heimlich, Region.Maestos_Hall }
+                .Select(region => { GUIMainmapBackgroundRegionIcon icon = Part<GUIMainmapBackgroundRegionIcon>(map.mainmapBackgroundMainPanel.gameObject, region.ToString()); icon.region = region; return icon; }).ToArray();
+            map.mainmapDroperPrefab = Prefab<GUIMainMapDropper>("Dropper").gameObject;
+            map.pref = new GUIServiceBackgroundManager.InnerGuiPrefab();
+
+            Prefab<GUILeaderboardStaminaMainPanel>(map.pref.leaderboardStaminaPath);
+            Prefab<GUIDailyGiftBoxRewardPanel>(map.pref.giftboxRewardPrizePanel);
+            // The leaderboard: its board with the rank slots and its tabs (Spending, Battle, MaxCombo).
+            GUILeaderboardMainDisplayPanel board = Prefab<GUILeaderboardMainDisplayPanel>("LeaderboardDisplay");
+            InScroll(board.mGrid);
+            board.rankItemSlotPrefab = Slot<GUILeaderboardDisplayUserRankInfoSlot>("RankSlot");
+            board.leaderboardButtons = System.Enum.GetValues(typeof(GUILeaderboardMainDisplayPanel.PanelType)).Cast<GUILeaderboardMainDisplayPanel.PanelType>()
+                .Select(type => { GUILeaderboardDisplayButton tab = Part<GUILeaderboardDisplayTabButton>(board.gameObject, type + " Tab"); tab.buttonType = type; return tab; }).ToArray();
+            Prefab<GUILeaderboardMainPanel>(map.pref.leaderBoardPath).leaderboardMainDisplayPanel = board.gameObject;
+            Prefab<GUIEvolutionLoading>(map.pref.loadingBoxPath);
+            GUIGachaHallMainPanel hall = Prefab<GUIGachaHallMainPanel>(map.pref.gachaHallPrefPath);
+            hall.walkHallPrefabs = Enumerable.Range(2, 4).Select(doors => Hall(doors)).ToList();
+            GUIFullcardFlashMainPanel card = Prefab<GUIFullcardFlashMainPanel>("Card");
+            card.gameObject.AddComponent<TweenVolume>().enabled = false;
+            card.musicianInfoPanels.parent = TestWorld.Child<UIScrollView>(card.gameObject, "Paper").transform;
+            card.otherPaperDraggable.gameObject.SetActive(false);
+            TestWorld.Tween<TweenScale>(card.genreValue.btnGenre.gameObject);
+            TestWorld.Tween<TweenScale>(card.genreValue.trueGenreSprite.gameObject);
+            TestWorld.Tween<TweenAlpha>(card.genreValue.trueGenreSprite.gameObject);
+            hall.fullcardFlashPrefab = card.gameObject;
+
+            Prefab<GUIHeadTitleBarMainPanel>(map.pref.headtitlebarPrefabPath);
+            RegisterDeck(map.pref.deckMainPrefabPath);
+            GUIInventoryMainPanel inventory = Prefab<GUIInventoryMainPanel>(map.pref.inventoryMainPrefPath);
+            GUIInventoryMainmenuPanel menu = Prefab<GUIInventoryMainmenuPanel>("InventoryMenu");
+            InScroll(menu.mGrid);
+            menu.menuNoteSlotPrefab = Prefab<GUIInventoryMainmenuNoteSlot>("InventoryMenuSlot").gameObject;
+            inventory.mainMenuInventPrefab = menu.gameObject;
+            inventory.batonItemsPanelPrefab = List<GUIInventoryBatonItemsPanel, GUIInventoryBatonSlot>("InventoryBatons");
+            inventory.levelupPanelPrefab = List<GUIInventoryBatonLevelupPanel, GUIInventoryBatonLevelupItemMiniSlot>("BatonLevelUp");
+            inventory.phantomkeyItemsPanelPrefab = List<GUIInventoryPhantomkeyItemsPanel, GUIInventoryPhantomkeySlot>("InventoryPhantomkeys");
+            inventory.consumePanelPrefab = List<GUISacrificePhantomkeyMainPanel, GUISacrificePhantomkeyItemSlot>("Sacrifice");
+            // Its arrows, lit one after another from the fed key to the consuming one, and its effect.
+            GUISacrificePhantomkeyMainPanel sacrifice = inventory.consumePanelPrefab.GetComponent<GUISacrificePhantomkeyMainPanel>();
+            sacrifice.arrowsAlpher = Enumerable.Range(0, 3).Select(i => TestWorld.Tween<TweenAlpha>(Widget(TestWorld.Child(sacrifice.gameObject, "Arrow" + i)))).ToArray();
+            PlayedThrough(sacrifice.consumeEffectPrefab);
+            GUIInventoryBatonLevelupPanel levelUp = inventory.levelupPanelPrefab.GetComponent<GUIInventoryBatonLevelupPanel>();
+            foreach (object slot in new object[] { levelUp.batonHeadSlot, levelUp.scrollHeadSlot })
+            {
+                foreach (FieldInfo effect in slot.GetType().BaseType.GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Where(f => f.Name.EndsWith("EffectPrefab")))
+                {
+                    PlayedThrough((GameObject)effect.GetValue(slot));
+                }
+            }
+            GUIFriendMainPanel friends = Prefab<GUIFriendMainPanel>(map.pref.friendPanelPrefPath);
+            GUIFriendMainmenuPanel friendsMenu = Prefab<GUIFriendMainmenuPanel>("FriendsMenu");
+            friendsMenu.buttonPrefab = Prefab<GUIFriendMainmenuButton>("FriendsMenuButton").gameObject;
+            friends.mainmenuPanelPrefab = friendsMenu.gameObject;
+            friends.musicianSharePanelPrefab = List<GUIFriendMusicianSharedPanel, GUIFriendMusicianShareSlot>("FriendsShare");
+            GUIStoreMainPanel store = Prefab<GUIStoreMainPanel>(map.pref.storemainPrefabPath);
+            GUIStoreMainmenuPanel storeMenu = Prefab<GUIStoreMainmenuPanel>("StoreMenu");
+            storeMenu.menuIcons = new[] { GUIStoreMainmenuPanel.MenuType.MusicianGacha, GUIStoreMainmenuPanel.MenuType.BatonGacha }
+                .Select(type => { GUIStoreMainmenuIcon icon = Part<GUIStoreMainmenuIcon>(storeMenu.gameObject, type.ToString()); icon.menu = type; return icon; }).ToArray();
+            storeMenu.moveVal.movers = Blocks<GUIStoreMainmenuPanel.InnerMoveValue>(storeMenu.gameObject, 2);
+            store.menuPrefab = storeMenu.gameObject;
+            GUIRandomSellPopupPanel offers = Prefab<GUIRandomSellPopupPanel>("RandomSellPopup");
+            InScroll(offers.mGrid);
+            offers.itemPrefab = Prefab<GUIStoreRandomSellSlot>("RandomSellSlot").gameObject;
+            store.randomSellPopupPanelPrefab = offers.gameObject;
+            GUIRegionMainPanel region = Prefab<GUIRegionMainPanel>(map.pref.regionPanelPath);
+            region.btnMusic.gameObject.AddComponent<AudioSource>();
+            TestWorld.Tween<TweenVolume>(region.btnMusic.gameObject);
+            GUIRegionChapterMenuPanel chapters = Prefab<GUIRegionChapterMenuPanel>("Chapters");
+            InScroll(chapters.mTable);
+            chapters.chapterButtonPrefab = Prefab<GUIRegionChapterButton>("ChapterButton").gameObject;
+            region.chapterMenuPanelPrefab = chapters.gameObject;
+            GUIRegionStageMenuPanel stages = Prefab<GUIRegionStageMenuPanel>("Stages");
+            InScroll(stages.mTable);
+            stages.stageButtonPrefab = chapters.stageButtonPrefab = Prefab<GUIRegionStageButton>("StageButton").gameObject;
+            region.stageMenuPanelPrefab = stages.gameObject;
+            GUIMsgMainTextBox box = Prefab<GUIMsgMainTextBox>(map.pref.messageTextBoxPath);
+            box.msgButtonPrefab = Prefab<GUIButtonMsgTextbox>("MsgButton").gameObject;
+
+            GUIMainmapShortcutPanel icons = Prefab<GUIMainmapShortcutPanel>(map.pref.mainmapShortcutIconPath);
+            Button(icons.storeIcon.gameObject);
+            icons.shortcutIcons = System.Enum.GetValues(typeof(GUIMainShortcutIcons.IconType)).Cast<GUIMainShortcutIcons.IconType>().Take(5)
+                .Select(type => { GUIMainShortcutIcons icon = Part<GUIMainShortcutIcons>(icons.gameObject, type.ToString()); icon.iconType = type; Button(icon.gameObject); return icon; }).ToArray();
+        }
+
+        /// <summary>The band screen: the deck tab with its four musician slots (red, green, blue, purple), the
+        /// baton and phantom key slots, the "let's go" button, and the panels that pick what goes in them.</summary>
+        private static void RegisterDeck(string path)
+        {
+            GUIDeckMainPanel deck = Prefab<GUIDeckMainPanel>(path);
+            Wire(deck.btnLetsMoved.gameObject.AddComponent<GUIDeckLetsButton>());
+            Wire(deck.detailDataMoved.gameObject.AddComponent<GUIDetailDeckData>());
+            GUIDeckTabMainPanel tab = Prefab<GUIDeckTabMainPanel>("DeckTab");
+            tab.musiciansSlot = new[] { MusicalInstrument.String, MusicalInstrument.Percussion, MusicalInstrument.Wind, MusicalInstrument.Keyboard }
+                .Select(type => { GUIDeckTabMusicianSlot slot = Part<GUIDeckTabMusicianSlot>(tab.gameObject, type.ToString()); slot.musicianType = type; return slot; }).ToArray();
+            tab.tabIconPanel.iconPrefab = Prefab<GUIDeckTabIconTabIcon>("DeckTabIcon").gameObject;
+            deck.deckTabPrefab = tab.gameObject;
+            deck.selectMusicianPanelPreab = List<GUIDeckSelectMusicianPanel, GUIDeckSelectMusicianSlot>("SelectMusician");
+            deck.selectBatonPanelPrefab = List<GUIDeckSelectBatonPanel, GUIDeckSelectBatonSlot>("SelectBaton");
+            deck.selectFeaturingPanelPrefab = List<GUIDeckSelectFeaturingPanel, GUIDeckSelectFeaturingSlot>("SelectFeaturing");
+            deck.selectPhantomkeyPanelPrefab = List<GUIDeckSelectPhantomkeyPanel, GUIDeckSelectPhantomkeySlot>("SelectPhantomkey");
+        }
+
+        /// <summary>A panel that lists items to pick from: its grid in a scroll view, and the slot it fills the grid with.</summary>
+        private static GameObject List<TPanel, TSlot>(string path) where TPanel : Component where TSlot : Component
+        {
+            TPanel panel = Prefab<TPanel>(path);
+            InScroll((Component)typeof(TPanel).GetField("mGrid").GetValue(panel));
+            typeof(TPanel).GetField("slotPrefab").SetValue(panel, Slot<TSlot>(path + "Slot"));
+            // An inventory list's sell bar.
+            FieldInfo sell = typeof(TPanel).GetField("sellPanelPrefab");
+            if (sell != null)
+            {
+                sell.SetValue(panel, Resources.Load<GameObject>("SellPanel") ?? Prefab<GUISellInventoryMainPanel>("SellPanel").gameObject);
+            }
+            return panel.gameObject;
+        }
+
+        /// <summary>A slot of a list in a scroll view: its press on the image and its status tag.</summary>
+        private static GameObject Slot<T>(string path) where T : Component
+        {
+            GameObject slot = Prefab<T>(path).gameObject;
+            slot.AddComponent<GUIPressImageOnScrollView>();
+            Wire(slot.AddComponent<GUITagStatusAnimation>());
+            return slot;
+        }
+
+        /// <summary>A one-shot effect: its particle system plays through once, as the prefab's does.</summary>
+        private static void PlayedThrough(GameObject effect)
+        {
+            effect.AddComponent<ParticleSystem>().loop = false;
+        }
+
+        /// <summary>A gacha hall walk through its doors, the last one the card's.</summary>
+        private static GameObject Hall(int doors)
+        {
+            GUIGachaHallWalkPanel hall = Prefab<GUIGachaHallWalkPanel>("Hall" + doors);
+            hall.doorCount = doors;
+            hall.dataValues = Enumerable.Range(0, doors).Select(i => new GUIGachaHallWalkPanel.InnerDataValue {
+                door = Part<GUIGachaHallDoorPanel>(hall.gameObject, "Door" + i), duration = 0.3f }).ToList();
+            return hall.gameObject;
+        }
+
+        /// <summary>The region's icon on the map once the tutorial points at it (through its dialogs), its
+        /// chapter, its first stage listed and "let's go" on the band screen.</summary>
+        private static void ToStage(System.Func<GUIMainmapBackgroundRegionIcon> icon, bool pointed = true, System.Action band = null)
+        {
+            Assert.True(TapUntil(() => (!pointed || GameObject.Find("PushParent") != null) && IsAllowed(icon())));
+            icon().gameObject.SendMessage("OnItemClick");
+            Click(() => Object.FindObjectOfType<GUIRegionChapterButton>());
+            // Tapped again after a stamina refill (the "OK" to the message offering it).
+            ClickUntil(() => Object.FindObjectOfType<GUIRegionStageButton>(), () => Map.DeckMainPanel != null);
+            if (band != null)
+            {
+                band();
+            }
+            GUIDeckLetsButton letsGo = null;
+            Assert.True(TapUntil(() => Map.DeckMainPanel != null && IsAllowed(letsGo = Map.DeckMainPanel.LetsButtonDeck)));
+            Release(letsGo);
+        }
+
+        /// <summary>The disc pressed whenever it shows its back arrow and takes a press (each press goes one
+        /// screen back), until done.</summary>
+        private static void Back(System.Func<bool> done)
+        {
+            Assert.True(TapUntil(() =>
+            {
+                if (!done() && IsAllowed(Map.HeadDiscButton) && Disc(GUIHeadDiscEvent.DiscType.Back))
+                {
+                    Map.HeadDiscButton.gameObject.SendMessage("OnClick");
+                }
+                return done();
+            }));
+        }
+
+        private static bool Disc(GUIHeadDiscEvent.DiscType type)
+        {
+            return type.Equals(typeof(GUIHeadDiscEvent).GetField("discType", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Map.HeadDiscButton));
+        }
+
+        /// <summary>A click on the one of its kind the tutorial leaves clickable.</summary>
+        private static void ClickOffered<T>() where T : Component
+        {
+            Click(() => Object.FindObjectsOfType<T>().FirstOrDefault(IsAllowed));
+        }
+
+        /// <summary>The region's current stage from the map, with the guest, played out (the band beats each
+        /// enemy whenever strike allows) and its result, back to the map.</summary>
+        private static void PlayStage(System.Func<GUIMainmapBackgroundRegionIcon> icon, System.Func<bool> strike, System.Action band = null)
+        {
+            SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
+            ToStage(icon, false, band);
+            Click(() => Object.FindObjectOfType<GUIDeckSelectFeaturingSlot>());
+            Release(Map.DeckMainPanel.LetsButtonDeck);
+            Assert.True(Play(() => loader.LoadingLevel != loader.mainMapScene));
+            Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, strike));
+        }
+
+        /// <summary>The list's slot at the index clicked once it takes clicks, then the dialog's button it opens.</summary>
+        private static void Choose<TSlot>(int index, GUIDialogButtonType button = GUIDialogButtonType.Select) where TSlot : Component
+        {
+            Click(() => Object.FindObjectsOfType<TSlot>().ElementAtOrDefault(index));
+            PressDialogButton(button);
+        }
+
+        /// <summary>A touch on the dialog's button of that type, once it takes touches (the physics stand-in
+        /// finds no collider, so the touch is delivered as the button's Update would).</summary>
+        private static void PressDialogButton(GUIDialogButtonType type)
+        {
+            GUIButtonMsgTextbox button = null;
+            Assert.True(EngineHost.RunUntil(() => (button = Object.FindObjectsOfType<GUIButtonMsgTextbox>().FirstOrDefault(b => b.myNameLabel.text == Localization.Get(type.ToString()))) != null
+                && IsAllowed(button) && !(bool)typeof(GUIButtonMsgTextbox).GetField("isLocked", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(button), 900));
+            button.gameObject.SendMessage("PlayScaleMotion");
+        }
+
+        /// <summary>The map's service manager, once the map scene has one.</summary>
+        private static GUIServiceBackgroundManager Map
+        {
+            get { return Singleton<GUIServiceBackgroundManager>.InstanceExists ? Singleton<GUIServiceBackgroundManager>.Instance : null; }
+        }
+
+        /// <summary>The button once the tutorial points at it with its reflected pointer and it takes touches.</summary>
+        private static GUIOnMouse2dArea Pointed(System.Func<GUIOnMouse2dArea> button)
+        {
+            Assert.True(TapUntil(() => GameObject.Find("Here_MM_Reflect_Parent") != null && Map.MainIconMenus != null && IsAllowed(button())));
+            return button();
+        }
+
+        /// <summary>A touch on the map's shortcut icon once the tutorial points at it (through its dialogs).</summary>
+        private static void TouchIcon(GUIMainShortcutIcons.IconType type)
+        {
+            GUIOnMouse2dArea area = null;
+            Assert.True(TapUntil(() => GameObject.Find("PushParent") != null && Map.MainIconMenus != null
+                && IsAllowed(area = Map.MainIconMenus.shortcutIcons[(int)type].GetComponent<GUIOnMouse2dArea>())));
+            Touch(area);
+        }
+
+        /// <summary>A finger held on a map button, then lifted (its touch area reports what the physics
+        /// stand-in can't find: the touch is inside it).</summary>
+        private static void Touch(GUIOnMouse2dArea area)
+        {
+            Assert.True(IsAllowed(area));
+            area.onMouseDownInArea();
+            EngineHost.RunFrames(15);
+            area.onMouseUpInArea();
+            EngineHost.RunFrames(15);
+        }
+
+        /// <summary>A click on the button (what NGUI sends a touched collider) once it takes clicks (through
+        /// the tutorial's dialogs).</summary>
+        private static void Click(System.Func<Component> button, string message = "OnClick")
+        {
+            Component found = null;
+            Assert.True(TapUntil(() => (found = button()) != null && IsAllowed(found)), "no button to click " + found + " " + Player.Instance.TutorialState + " " + InGameTutorialController.Instance.currentState);
+            found.gameObject.SendMessage(message);
+        }
+
+        /// <summary>The button clicked whenever it takes clicks (through the tutorial's dialogs and messages), until done.</summary>
+        private static void ClickUntil(System.Func<Component> button, System.Func<bool> done)
+        {
+            Assert.True(TapUntil(() =>
+            {
+                Component found = done() ? null : button();
+                if (found != null && IsAllowed(found))
+                {
+                    found.gameObject.SendMessage("OnClick");
+                }
+                return done();
+            }));
+        }
+
+        /// <summary>A finger lifted from a button that polls the touch: the hit the physics stand-in can't
+        /// find is set as the button's Update sets it, then the release.</summary>
+        private static void Release(Component button)
+        {
+            Set(button, "isMouseOver", false);
+            Set(button, "isOnSelecting", true);
+            button.gameObject.SendMessage("OnMouseReleased");
+        }
+
+        private static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        private static bool IsAllowed(Component button)
+        {
+            System.Type type = button.GetType();
+            while (type.GetField("isAllowClick", BindingFlags.NonPublic | BindingFlags.Instance) == null)
+            {
+                type = type.BaseType;
+            }
+            return (bool)type.GetField("isAllowClick", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(button);
+        }
+
+        /// <summary>A map button: its touch area and its press scale.</summary>
+        private static void Button(GameObject go)
+        {
+            if (go.GetComponent<GUIOnMouse2dArea>() == null)
+            {
+                go.AddComponent<GUIOnMouse2dArea>();
+            }
+            Wire(go.AddComponent<GUITransformScaleOnMouseActive>());
         }
     }
 }
