@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
@@ -209,8 +208,7 @@ namespace Game.Tests
         /// <summary>The app started again on a data folder: the engine reset, the prefabs registered, Player read afresh.</summary>
         private static void Restart(TestWorld world, string dataPath)
         {
-            typeof(Player).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            GameStart.Boot(dataPath, TestWorld.Settings, world.Server.BaseUrl);
+            world.Boot(dataPath);
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("StatisticsService"));
             RegisterScenes();
         }

@@ -26,11 +26,17 @@ namespace Game.Tests
 
         public TestWorld()
         {
-            // Player is a process-wide singleton that caches what it read; each test starts afresh.
-            typeof(Player).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Server = new GameServer(0, ServerSettings);
             Server.Start();
-            GameStart.Boot(DataPath, Settings, Server.BaseUrl);
+            Boot(DataPath);
+        }
+
+        /// <summary>The app started on a data folder, as on a device of its own: Player read afresh.</summary>
+        public void Boot(string dataPath)
+        {
+            // Player is a process-wide singleton that caches what it read.
+            typeof(Player).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            GameStart.Boot(dataPath, Settings, Server.BaseUrl);
         }
 
         /// <summary>The engine reset on a fresh data folder (returned) with a Server carrying keys, for user-1.</summary>

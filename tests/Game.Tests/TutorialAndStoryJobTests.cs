@@ -348,8 +348,7 @@ namespace Game.Tests
                 Assert.Null(TestWorld.Await(done => other.Share(lent, done)));
 
                 // A new player on another device, who chose to be female.
-                typeof(Player).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                GameStart.Boot(world.DataPath + "-new", TestWorld.Settings, world.Server.BaseUrl);
+                world.Boot(world.DataPath + "-new");
                 Player.Instance.PlayerSex = Sex.Female;
                 DataManager data = world.Data();
                 // Today's login chips were collected: the map opens without the daily box.
