@@ -111,7 +111,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Engine objects are remapped into the clone, and so is a delegate's target (as a
+        /// <summary>Engine objects are remapped into the clone, and so is each target of a delegate (as a
         /// serialized callback names its target); arrays, lists, dictionaries and [Serializable]
         /// classes are copied deeply; other references are shared.</summary>
         static object CopyValue(object value, Dictionary<Object, Object> map, int depth)
@@ -129,9 +129,17 @@ namespace UnityEngine
             Delegate call = value as Delegate;
             if (call != null)
             {
-                Object target = call.Target as Object;
-                Object mapped;
-                return (object)target != null && map.TryGetValue(target, out mapped) ? Delegate.CreateDelegate(call.GetType(), mapped, call.Method) : value;
+                Delegate[] calls = call.GetInvocationList();
+                for (int i = 0; i < calls.Length; i++)
+                {
+                    Object target = calls[i].Target as Object;
+                    Object mapped;
+                    if ((object)target != null && map.TryGetValue(target, out mapped))
+                    {
+                        calls[i] = Delegate.CreateDelegate(call.GetType(), mapped, calls[i].Method);
+                    }
+                }
+                return Delegate.Combine(calls);
             }
             Type type = value.GetType();
             if (type.IsValueType || value is string || depth > 16)
