@@ -326,7 +326,7 @@ public sealed partial class GameServer
     /// (String, Percussion, Wind), seated in no deck: the player seats them.</summary>
     private Reply GetStartCharacters(Request request)
     {
-        return WithUser(request, user =>
+        return WithInventory(request, user =>
         {
             if (user.StartCharactersReceived)
             {

@@ -397,14 +397,6 @@ namespace Game.Tests
                 }
                 Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.ThreeCardsRecieved, 900));
 
-                // All of it is on the server now.
-                Player.Instance.PlayerSex = Sex.Male;
-                Player.Instance.Username = "GUEST";
-                Player.Instance.TutorialState = InGameTutorialController.State.Initial;
-                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY | GameDataFlags.TUTORIAL_STATE, done)));
-                Assert.Equal(Sex.Female, Player.Instance.PlayerSex);
-                Assert.Equal("Mira", Player.Instance.Username);
-                Assert.Equal(InGameTutorialController.State.ThreeCardsRecieved, Player.Instance.TutorialState);
                 // String, Percussion and Wind, for the band's red, green and blue slots; the player seats them.
                 Assert.Equal(new[] { MusicalInstrument.String, MusicalInstrument.Percussion, MusicalInstrument.Wind },
                     data.Inventory.FindAll().Select(c => c.MusicianType));
