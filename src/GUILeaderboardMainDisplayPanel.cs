@@ -1670,11 +1670,12 @@ public class GUILeaderboardMainDisplayPanel : GUIBaseFadePanel
     private void PlayRanksSlotOnTween(bool _isFadeIn, System.Action _callback = null)
     {
         // The rank chain's finish callback goes only on the last mover in the list. Each mover
-        // starts later than the one before, so the last one finishes last. The list must hold at
-        // least one mover, or this index throws; callers keep chartHeadMover in it for that
-        // reason.
-        if (rankSlotMovers[rankSlotMovers.Count - 1].onFinished.Count > 0)
-            rankSlotMovers[rankSlotMovers.Count - 1].onFinished.Clear();
+        // starts later than the one before, so the last one finishes last. Every mover's list is
+        // cleared first: the slots are reused, so one that was last in an earlier, shorter chain
+        // would fire that chain's callback again. The list must hold at least one mover, or the
+        // index below throws; callers keep chartHeadMover in it for that reason.
+        foreach (TweenPosition trans in rankSlotMovers)
+            trans.onFinished.Clear();
         // add callback method
         EventDelegate.Callback _evDelFinish = new EventDelegate.Callback(() =>
         {

@@ -3,6 +3,7 @@
 // RestfulTesterService and StatisticsService call, from the request and a small in-memory state per user
 // seeded from the data files. Each client URL field named <name>Url is the path "/<name>" on BaseUrl.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -69,6 +70,9 @@ public sealed partial class GameServer : IDisposable
     /// <summary>"http://127.0.0.1:port", without a trailing slash.</summary>
     public string BaseUrl { get; private set; }
 
+    /// <summary>How many requests each route has had, for a test to see what the client asked.</summary>
+    public readonly ConcurrentDictionary<string, int> Requests = new ConcurrentDictionary<string, int>(StringComparer.Ordinal);
+
     public void Start()
     {
         listener.Start();
@@ -126,6 +130,7 @@ public sealed partial class GameServer : IDisposable
         try
         {
             Request request = Request.Read(context.Request);
+            Requests.AddOrUpdate(request.Route, 1, (route, count) => count + 1);
             Func<Request, Reply> handler;
             if (!routes.TryGetValue(request.Route, out handler))
             {

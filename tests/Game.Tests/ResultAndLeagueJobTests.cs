@@ -278,6 +278,10 @@ namespace Game.Tests
         {
             using (TestWorld world = new TestWorld())
             {
+                // Another player spent diamonds on stamina too.
+                DataManager other = world.Data();
+                Assert.Null(TestWorld.Await(done => other.RaiseStamina(done)));
+                world.Boot(world.DataPath + "-new");
                 DataManager data = world.NewPlayer();
                 Stage stage = data.FindCurrentStage();
                 List<Character> deck = data.Inventory.FindByDeck(1);
@@ -295,9 +299,10 @@ namespace Game.Tests
 
                 Leaderboard spent = null;
                 Assert.Null(TestWorld.Await(done => data.GetSpentLeaderboard((e, b) => { spent = b; done(e); })));
-                Assert.Equal(data.StaminaPrice, Assert.Single(spent.Ranks).Score);
+                Assert.Equal(new[] { data.StaminaPrice, data.StaminaPrice }, spent.Ranks.Select(r => r.Score));
 
-                // The leaderboard screen, as its prefab is: its tabs switch to the spending board, then the combo board.
+                // The leaderboard screen, as its prefab is: its tabs switch to the spending board (two ranks), the
+                // combo board (one) and back, each tap with one request of its board and the tabs answering after it.
                 GUIServiceBackgroundManager hub = TestWorld.Hub();
                 TestWorld.Prefab<GUILeaderboardStaminaMainPanel>(EngineHost.NewPrefab(hub.pref.leaderboardStaminaPath));
                 GameObject go = new GameObject("Leaderboard Display Panel");
@@ -317,13 +322,17 @@ namespace Game.Tests
                 screen.FadeIn(data.WorldBossLeaderboard, data.League);
                 Assert.True(EngineHost.RunUntil(() => shown, 600), "leaderboard not shown");
                 int[] scores = { data.StaminaPrice, 0, 12 };
-                foreach (GUILeaderboardDisplayButton tab in new[] { screen.leaderboardButtons[0], screen.leaderboardButtons[2] })
+                string[] routes = { "spentLeaderboard", "worldBossLeaderboard", "comboLeaderboard" };
+                int[] requests = routes.Select(r => world.Server.Requests.GetValueOrDefault(r)).ToArray();
+                foreach (GUILeaderboardDisplayButton tab in new[] { 0, 2, 0, 2 }.Select(i => screen.leaderboardButtons[i]))
                 {
                     tab.gameObject.SendMessage("OnClick");
+                    requests[(int)tab.buttonType]++;
                     Assert.True(EngineHost.RunUntil(() => tab.IsOnSelecting, 600), tab.buttonType + " board not shown");
                     Assert.Equal(new[] { tab }, screen.leaderboardButtons.Where(b => b.IsOnSelecting));
                     Assert.Equal(scores[(int)tab.buttonType].ToString("#,0"), screen.mGrid.GetComponentsInChildren<GUILeaderboardDisplayUserRankInfoSlot>()[0].scoreLabel.text);
                     EngineHost.RunFrames(60);
+                    Assert.Equal(requests, routes.Select(r => world.Server.Requests.GetValueOrDefault(r)));
                 }
             }
         }
