@@ -437,6 +437,8 @@ namespace Game.Tests
                 Release(Map.DeckMainPanel.LetsButtonDeck);
                 Assert.True(EngineHost.RunUntil(() => Player.Instance.TutorialState == InGameTutorialController.State.EnterSecondStage, 900));
 
+                string log = "";
+                EngineHost.LogHook = (type, text) => log += text + "\n";
                 // The second stage: the swipe its hint shows (the running stone up one cell), the guest's skill, then it is played out.
                 Swipe("slide_tutorial_32", 2, 2, 1, false);
                 Assert.True(Play(() => Singleton<FeaturePointController>.Instance.button.activeSelf && GameObject.Find("Push_gameplay(Clone)") != null));
@@ -467,6 +469,9 @@ namespace Game.Tests
                 Swipe("slide_tutorial_39", 2, 4, 2, false);
                 Swipe("slide_tutorial_40", 1, 1, 2, true);
                 Assert.True(Play(() => Player.Instance.TutorialState == InGameTutorialController.State.WaitingThirdStageCleared));
+                // Each skill's cut-scene played its musician's voice.
+                EngineHost.LogHook = null;
+                Assert.DoesNotContain("Audio Missing", log);
                 Assert.True(Play(() => loader.LoadingLevel == loader.mainMapScene, () => true));
 
                 // The map is free; Destra's fourth stage, whose boss the tutorial presents before it is beaten.
