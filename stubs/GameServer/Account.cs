@@ -150,7 +150,8 @@ public sealed partial class GameServer
     /// Answers the parts the flags ask for (GameDataFlags). The inventory is left out when the client's
     /// inventoryHash is the current one. Rewards the client adds on top of the user's balances (rewardChips,
     /// featuringPoint) are credited after the user block is written; the special rewards, which the client adds
-    /// before it reads the user block, before it. Every sync carries the season rewards waiting for the user, once.
+    /// before it reads the user block, before it (they come with the new gift boxes: paid once, then sent empty).
+    /// Every sync carries the season rewards waiting for the user, once.
     /// </summary>
     private Reply SyncData(Request request)
     {
@@ -159,9 +160,9 @@ public sealed partial class GameServer
             int flags = request.Int("flags");
             user.Tester = testers.Contains(user.UserId);
             JsonObject data = new JsonObject { ["serverTime"] = Now() };
-            if (!user.SpecialRewardsPaid)
+            if ((flags & 0x1000) != 0)
             {
-                data["specialRewards"] = SpecialRewards(user);
+                data["specialRewards"] = user.SpecialRewardsPaid ? new JsonObject { ["giftBoxes"] = new JsonArray() } : SpecialRewards(user);
             }
             foreach (KeyValuePair<string, JsonNode> rewarded in user.Rewarded)
             {

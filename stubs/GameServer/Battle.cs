@@ -273,7 +273,7 @@ public sealed partial class GameServer
             }
             JsonObject data = new JsonObject
             {
-                ["coins"] = coins, ["exp"] = exp, ["userProgressHash"] = (string)user.ProgressJson()["hash"]
+                ["coins"] = coins, ["exp"] = exp, ["userProgressHash"] = (string)user.ProgressJson()["hash"], ["stageRewards"] = new JsonArray()
             };
             PutEncrypted(data, "characterLevelUpInfos", user.UserId, characterLevelUps);
             PutEncrypted(data, "userLevelUpInfos", user.UserId, userLevelUps);

@@ -72,19 +72,9 @@ namespace Game.Tests
                 Player.Instance.IsFinishInGameTutorial = true;
                 List<IReward> stageRewards = new List<IReward>(data.StageRewards);
 
-                DynamicSingleton<SceneLoader>.Instance.LoadMainMapScene();
-                Assert.True(EngineHost.RunUntil(() => data.HaveAnnouncements, 600));
-                Assert.Equal(GameState.WorldMap, GameStateManager.GameState);
-                Assert.NotNull(data.DailyEvent);
-                Assert.Single(data.SeasonEvents);
-                Assert.Single(data.OneTimeEvents);
-                Assert.True(data.HaveChipsReward);
-                // The scene's prefabs would be instantiated now; there are no scene files here.
-                EngineHost.RunFrames(10);
-
                 // The map scene's hub and the head bar parts it finds, built as their prefabs would be.
-                GameObject map = new GameObject("MainMapUIRoot");
-                map.SetActive(false);
+                BattleFlowJobTests.SceneConfig("SceneConfigs/MainMapScene", "MainMapUIRoot");
+                GameObject map = EngineHost.NewPrefab("MainMapUIRoot");
                 GUIHeadBarResult head = TestWorld.Child<GUIHeadBarResult>(map, "HeadBar");
                 head.usernameLabel = TestWorld.Child<UILabel>(map, "Username");
                 head.levelLabel = TestWorld.Child<UILabel>(map, "Level");
@@ -99,6 +89,7 @@ namespace Game.Tests
                 hub.guiMainRoot = map.transform;
                 hub.titlebarParent = map.transform;
                 hub.mainBgMusic = map.AddComponent<AudioSource>();
+                map.AddComponent<GUIMainSound>();
                 hub.mainmapBackgroundMainPanel = TestWorld.Child<GUIMainmapBackgroundMainPanel>(map, "Map");
                 hub.mainmapBackgroundMainPanel.regionIcons = new GUIMainmapBackgroundRegionIcon[0];
                 hub.pinStamina = TestWorld.Child<GUIStamGuage>(map, "Stamina");
@@ -125,14 +116,24 @@ namespace Game.Tests
                 GUIRewardPrizeMainPanel prizePanel = prizes.AddComponent<GUIRewardPrizeMainPanel>();
                 prizePanel.widgetPanels = prizes.transform;
                 prizePanel.rewardDisplayPrefab = TestWorld.PanelPrefab<GUIRewardPrizeDisplayPanel>("RewardCard");
-                map.SetActive(true);
+                // The shortcut icons, which the hub brings up once its entry popups are done.
+                TestWorld.PanelPrefab<GUIMainmapShortcutPanel>(hub.pref.mainmapShortcutIconPath);
+
+                DynamicSingleton<SceneLoader>.Instance.LoadMainMapScene();
+                Assert.True(EngineHost.RunUntil(() => data.HaveAnnouncements, 600));
+                Assert.Equal(GameState.WorldMap, GameStateManager.GameState);
+                Assert.NotNull(data.DailyEvent);
+                Assert.Single(data.SeasonEvents);
+                Assert.Single(data.OneTimeEvents);
+                Assert.True(data.HaveChipsReward);
 
                 // The first entry popup: the daily box, with the day's announcement first.
                 GUIDailyAnnouncePanel announce = TestWorld.WaitFor<GUIDailyAnnouncePanel>();
-                Assert.Equal(Player.Instance.Coins.ToString("#,0"), head.coinLabel.text);
+                hub = TestWorld.WaitFor<GUIServiceBackgroundManager>();
+                Assert.Equal(Player.Instance.Coins.ToString("#,0"), hub.PlayerStatusBar.coinLabel.text);
                 Assert.True(hub.IsInitialized);
 
-                // After the daily box, the special reward of the player's first sync in its popup, kept by the server.
+                // After the daily box, the special reward of the player's first map load in its popup, kept by the server.
                 Press(announce.btnOk);
                 Press(TestWorld.WaitFor<GUIDailyRewardPanel>().btnOk);
                 Press(TestWorld.WaitFor<GUIDailyEventPanel>().btnOk);
@@ -157,6 +158,15 @@ namespace Game.Tests
                 }
                 Assert.True(EngineHost.RunUntil(() => prize == null, 100));
                 Assert.All(stageRewards.OfType<ItemRewardUnit>(), item => Assert.True(data.Inventory.GetByItemDetails(item.item).number >= item.number));
+
+                // The stage played again pays no stage rewards: the next map load shows neither the special reward nor a prize,
+                // the hub goes on to its shortcut icons.
+                Assert.Null(TestWorld.Await(done => data.Play(stage, 1, (e, d) => done(e))));
+                Assert.Null(TestWorld.Await(done => data.PassStage(stage, data.Inventory.FindByDeck(1), null, null, null, 0, null, done)));
+                GUIServiceBackgroundManager first = hub;
+                DynamicSingleton<SceneLoader>.Instance.LoadMainMapScene();
+                Assert.True(EngineHost.RunUntil(() => first == null && (hub = UnityEngine.Object.FindObjectOfType<GUIServiceBackgroundManager>()) != null && hub.MainIconMenus != null, 1800),
+                    "the hub stopped at " + UnityEngine.Object.FindObjectOfType<GUIDailyGiftBoxRewardPanel>() + UnityEngine.Object.FindObjectOfType<GUIRewardPrizeMainPanel>());
 
                 // The exit prompt (the head disc's back key): OK schedules the stamina notice and quits.
                 TestWorld.PopupPrefab();
