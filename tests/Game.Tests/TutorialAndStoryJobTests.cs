@@ -371,7 +371,7 @@ namespace Game.Tests
                 SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
                 loader.LoadMainMapScene();
 
-                // The special reward of the player's first sync comes first.
+                // The special reward of the player's first map load comes first.
                 GUIOnMouse2dArea ok = TestWorld.WaitFor<GUIDailyGiftBoxRewardPanel>().btnOk;
                 Assert.True(EngineHost.RunUntil(() => IsAllowed(ok), 300));
                 Touch(ok);
