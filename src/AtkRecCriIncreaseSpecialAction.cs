@@ -88,6 +88,9 @@ public class AtkRecCriIncreaseSpecialAction : IDeserialized, CharacterAction, De
     {
         Debug.Log("DelayedAction Activated");
 
+        if (!ReferenceEquals(gameContext.GetValue<AtkRecCriIncreaseSpecialAction>(stateKey, null), this))
+            return;
+
         gameContext.Remove(stateKey);
 
         PlayerData playerData = gameContext.PlayerData;
