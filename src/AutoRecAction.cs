@@ -53,6 +53,7 @@ internal class AutoRecAction : IDeserialized, CharacterAction, IEventListener
 				if (this.isDeserialized)
 				{
 					this.Execute(Vector3.zero);
+					this.isDeserialized = false;
 				}
 				break;
 
@@ -111,6 +112,7 @@ internal class AutoRecAction : IDeserialized, CharacterAction, IEventListener
 
 	internal void Stop () {
 		this.stop = true;
+		this.duration = 0;
 	}
 
 	#endregion
