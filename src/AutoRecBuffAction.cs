@@ -12,6 +12,8 @@ internal class AutoRecBuffAction : IDeserialized, IEventListener
 	private float perSeconds;
 	private float percent;
 	private bool stop;
+	[DoNotSerialize]
+	private IEnumerator autoRec;
 
 	internal AutoRecBuffAction (float percent, float perSeconds)
 	{
@@ -31,7 +33,10 @@ internal class AutoRecBuffAction : IDeserialized, IEventListener
 		switch (gameEvt) {
 		case Events.GameStart:
 			this.stop = false;
-			Singleton<DataInitializer>.Instance.StartCoroutine(this.AutoRec());
+			if (this.autoRec != null)
+				Singleton<DataInitializer>.Instance.StopCoroutine(this.autoRec);
+			this.autoRec = this.AutoRec();
+			Singleton<DataInitializer>.Instance.StartCoroutine(this.autoRec);
 			break;
 			
 		case Events.Enemy_Death:
