@@ -20,10 +20,8 @@ public abstract class BaseCharacterSkill: CharacterSkill {
 
     public override int GetHashCode ()
 	{
-        // Hash covers id, name, description and characterId, while Equals compares only id. Two
-        // skills with the same id but different names or characters compare equal and still hash
-        // differently.
-        return Hash.HashObject(Hash.HashObject(Hash.HashObject(Hash.HashValue(17, id), name), description), characterId);
+        // Hash covers id only, matching Equals, so skills that compare equal hash the same.
+        return Hash.HashValue(17, id);
 	}
 	
 	public override bool Equals (object obj)
