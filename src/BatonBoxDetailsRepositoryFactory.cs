@@ -44,6 +44,11 @@ internal class BatonBoxDetailsRepositoryHolder : Singleton<BatonBoxDetailsReposi
     /// </summary>
     protected override void OnDestroy() {
 		base.OnDestroy();
+		if(EventManager.InstanceExists){
+			EventManager.instance.DetachListener(this, Events.Data_Initialized);
+			EventManager.instance.DetachListener(this, Events.Inventory_Flushed);
+			EventManager.instance.DetachListener(this, Events.Empty_MainMap);
+		}
 		if(repo != null) repo.Close();
     }
 	
