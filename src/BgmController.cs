@@ -127,8 +127,9 @@ public class BgmController : Singleton<BgmController>, IEventListener {
 	}
 	
 	private IEnumerator FadeBgmTo(float volume) {
+		volume *= realVolume;
 		if (mainAudio.volume != volume) {
-			float dir = (volume > mainAudio.volume) ? 1.0f * realVolume : -1.0f * realVolume;
+			float dir = (volume > mainAudio.volume) ? 1.0f : -1.0f;
 			// The loop runs for the time needed at fadeSpeed, and the final assignment sets the
 			// end value exactly.
 			float fadeTime = Mathf.Abs(volume-mainAudio.volume) / fadeSpeed;
@@ -137,7 +138,7 @@ public class BgmController : Singleton<BgmController>, IEventListener {
 				mainAudio.volume += (Time.deltaTime * fadeSpeed * dir);
 				yield return null;
 			}
-			mainAudio.volume = volume * realVolume;
+			mainAudio.volume = volume;
 		}
 	}
 
@@ -245,7 +246,7 @@ public class BgmController : Singleton<BgmController>, IEventListener {
 			break;
 		case Events.Music_Volume_Change:
 			realVolume = (float)evt.GetData();
-			SetBgmVolume(realVolume);
+			SetBgmVolume(1.0f);
 			break;
 		}
 		
