@@ -18,7 +18,8 @@ public class BossThemeProvider : Singleton<BossThemeProvider>, IEventListener
     {
         GameContext gameContext = evt.GetData() as GameContext;
         EnemyData enemyData = gameContext.EnemyData;
-        // With no boss or no resource set, themeSource keeps any earlier value.
+        // With no boss or no resource set, themeSource stays empty.
+        themeSource = null;
         if (enemyData.HasBoss && !string.IsNullOrEmpty(themeResource))
         {
             GameObject r = Resources.Load<GameObject>(themeResource);
