@@ -382,7 +382,7 @@ public class Character : IDeserialized, IEquatable<Character>{
 	{
 		// Passing Skill gives the clone the wrapped skill if a wrapper is set, and the setter
 		// rebinds that skill to the clone.
-		Character clone = new Character(id, details, level, exp, nextLevelExp, deckPositions, createdDate, genre, isBookmark, IsNew, Skill, this.InventoryBuff);
+		Character clone = new Character(id, details, level, exp, nextLevelExp, new List<DeckPosition>(deckPositions), createdDate, genre, isBookmark, IsNew, Skill, this.InventoryBuff);
 		return clone;
 	}
 
