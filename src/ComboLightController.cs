@@ -138,6 +138,7 @@ public class ComboLightController : BaseMonoBehaviour, IEventListener {
 				} else {
 					if (gameData.ComboTimePercent > 0f) {
 						lightIndex = 0;
+						comboTimePercentTimer = initialComboTimePercentTimer;
 						// Once the warning ends, lights are restored up to the current combo
 						// percent.
 						while (comboTimePercentTimer <= gameData.ComboTimePercent && lightIndex < totalLights) {
@@ -145,7 +146,7 @@ public class ComboLightController : BaseMonoBehaviour, IEventListener {
 							lightUISprites[lightIndex].alpha = maxAlpha;
 							++lightIndex;
 						}
-						comboTimePercentTimer = initialComboTimePercentTimer;
+						comboTimePercentTimer = fullComboTimePercentLocal - comboTimePercentTimer;
 					}
 				}
 				break;
@@ -200,7 +201,7 @@ public class ComboLightController : BaseMonoBehaviour, IEventListener {
 	private void Update () {
 		if (isDuringCombo && !TimeManager.Pause) {
 			if (lightIndex == totalLights) {
-				lightIndex = 15;
+				lightIndex = totalLights - 1;
 			} else if (lightIndex < 0) {
 				lightIndex = 0;
 			}
