@@ -51,8 +51,8 @@ public class CustomFeverComboStep : BaseBuff, IDeserialized, BatonOption
     {
         if (gameDataBuilder == null || enemyDataBuilder == null) return;
         Debug.Log("CustomConboFeverBroken :" + gameDataBuilder.ExtraFeverComboStep + " + " + feverComboStep);
-        // This assigns rather than adds, so a later instance overwrites an earlier one.
-        gameDataBuilder.ExtraFeverComboStep = feverComboStep;
+        // This adds rather than assigns, so each instance's step accumulates.
+        gameDataBuilder.ExtraFeverComboStep += feverComboStep;
         Debug.Log("CustomConboFeverBroken Result :" + gameDataBuilder.FeverBrokenStep);
     }
 
