@@ -90,15 +90,14 @@ public class DamageIncreaseEachAttackState : IDeserialized, IEventListener
 				{
 					didSkillActive = true;
 					EnemyData enemyData = Singleton<DataInitializer>.Instance.GameContext.EnemyData;
-					// Takes attack plus its extra percent rounded up, e.g. Atk 100 with 0.15 extra
-					// gives 100 + 15 = 115.
-					currentAttack = (int)enemyData.Atk + Mathf.Abs(Mathf.CeilToInt(((int)enemyData.Atk) * enemyData.ExtraAtkPercent));
-					// Applies the growth to that total and truncates, e.g. 115 at rate 0.1 gives
+					// Takes the base attack only; the extra percent is not baked in here.
+					currentAttack = (int)enemyData.Atk;
+					// Applies the growth to that attack and truncates, e.g. 115 at rate 0.1 gives
 					// 126.
 					enemyData.Atk = (Damage)(int)((currentAttack) + ((currentAttack) * attackIncreaseRate));
-					// currentAttack keeps the total including the extra percent, for restoring on
+					// currentAttack keeps the grown base attack, for restoring on
 					// GameStart.
-					currentAttack = (int)enemyData.Atk + Mathf.Abs(Mathf.CeilToInt(((int)enemyData.Atk) * enemyData.ExtraAtkPercent));
+					currentAttack = (int)enemyData.Atk;
 				}
 				break;
 
