@@ -45,6 +45,7 @@ public class DataManager : DynamicSingleton<DataManager>, SideStoryStageReposito
     private List<EventDetails> seasonEvents = new List<EventDetails>(0);
     private List<EventDetails> oneTimeEvents = new List<EventDetails>(0);
     private List<EventDetails> unlockableEvents = new List<EventDetails>(0);
+    private Dictionary<EventDetails, List<EventStage>> allEventStages = new Dictionary<EventDetails, List<EventStage>>();
     private EventDetails dailyEvent;
     private WorldBossLeague league;
     private WorldBossLeaderboard worldBossLeaderboard;
@@ -192,11 +193,17 @@ public class DataManager : DynamicSingleton<DataManager>, SideStoryStageReposito
     }
 
     private EventDetails FilterEventStages(EventDetails data, Dictionary<int, int> progress) {
-        // Removes from the list, in place, every stage the player cannot reach yet. The same
-        // EventDetails objects are kept in fields, so each read of the property narrows them
-        // again. Stages dropped here stay dropped until the next sync rebuilds the events.
-        // Example: progress 3 keeps sequences 1 to 4.
-        data.Stages.RemoveAll(delegate(EventStage o) {
+        // Replaces the visible stages with every stage the player can reach, taken from the full
+        // stage list kept for this EventDetails object, so a later read can show newly reached
+        // stages. Example: progress 3 keeps sequences 1 to 4.
+        List<EventStage> allStages;
+        if (!allEventStages.TryGetValue(data, out allStages)) {
+            allStages = new List<EventStage>(data.Stages);
+            allEventStages[data] = allStages;
+        }
+        List<EventStage> stages = new List<EventStage>(allStages);
+        data.Stages = stages;
+        stages.RemoveAll(delegate(EventStage o) {
             // When there is no progress entry for this event, only the first stage stays visible.
             if (progress == null || !progress.ContainsKey(data.Id)) {
                 return o.Sequence != 1;
@@ -1502,9 +1509,9 @@ public class DataManager : DynamicSingleton<DataManager>, SideStoryStageReposito
             {
                 if (error == null)
                 {
-                    // Local deck links are applied only when characters changed. If the update has
-                    // only phantom keys or batons, nothing is written locally or flushed.
-                    if (decksUpdate.characters.Count > 0)
+                    // Local deck links are applied when characters, phantom keys or batons
+                    // changed.
+                    if (decksUpdate.characters.Count > 0 || decksUpdate.phantomKeys.Count > 0 || decksUpdate.batons.Count > 0)
                     {
                         foreach (CharacterDecksUpdate characterDecksUpdate in decksUpdate.characters)
                         {
