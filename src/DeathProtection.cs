@@ -35,7 +35,7 @@ public class DeathProtection : BaseBuff, IDeserialized, IEventListener {
         // stays in effect.
         playerData.finalDamageFilter = (ref Damage damage,bool prediction) => {
             // Predicted damage passes unchanged, so previews still show the lethal hit.
-            if (!prediction && playerData.HpPercent > percent && damage > playerData.Hp) {
+            if (!prediction && playerData.HpPercent > percent && damage >= playerData.Hp) {
                 // Example: 100 HP and 150 damage become 99 damage, leaving 1 HP.
                 damage = playerData.Hp - 1;
                 triggerFX.Play();
