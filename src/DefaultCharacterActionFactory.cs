@@ -172,8 +172,8 @@ public class DefaultCharacterActionFactory : Singleton<DefaultCharacterActionFac
   }
 
   /// <summary>
-  /// The loop runs downward and the last match wins, so the lowest-index reached step is picked.
-  /// For steps [3,5,7] and count 6, index 0 is chosen. With no step reached the count bonus is 0. A
+  /// The loop runs downward and the first match wins, so the highest reached step is picked.
+  /// For steps [3,5,7] and count 6, index 1 is chosen. With no step reached the count bonus is 0. A
   /// level with no mapping throws.
   /// </summary>
   public float GetStoneBonus(StoneLevel level, int stonesCount) {
@@ -182,6 +182,7 @@ public class DefaultCharacterActionFactory : Singleton<DefaultCharacterActionFac
     for(int i = stonesCountSteps.Length-1; i >= 0 ; i--) {
       if(stonesCountSteps[i] <= stonesCount) {
         additionalStoneBonus = stonesCountStepsBouns[i];
+        break;
       }
     }
 
