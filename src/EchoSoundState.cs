@@ -95,7 +95,9 @@ internal class EchoSoundState : IDeserialized, IEventListener {
                 // gets no reflect from this state.
                 if (gameContext.EnemyData.Enemy.Id == enemyId) {
                     // disable auraEffect
-                    auraEffect.SetActive(false);
+                    if (auraEffect != null) {
+                        auraEffect.SetActive(false);
+                    }
                     Singleton<DataInitializer>.Instance.GameContext.Remove("EchoSound" + enemyId.ToString());
                     EventManagerExtensions.DetachListener(EventManager.instance, this, Events.Enemy_TakeDamage);
                     EventManagerExtensions.DetachListener(EventManager.instance, this, Events.Enemy_Death);
