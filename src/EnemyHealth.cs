@@ -16,7 +16,7 @@ public class EnemyHealth : Singleton<EnemyHealth>, IEventListener {
 	public TweenScale hpLabelTweenScale;
 	public Color worldBossHealthColor;
 
-	string HpStringType = "#,###";
+	string HpStringType = "#,##0";
 
 	EnemyData enemyData;
 	bool isPlaying;
