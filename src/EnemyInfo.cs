@@ -1068,7 +1068,7 @@ public class EnemyInfo : BaseMonoBehaviour, IEventListener
       // three stops, so index 0 is the first stop and the count may reach 2 before the last stop
       // is used up. Example: one active and one passive skill gives loopCount 2, so the roll
       // visits first, second and bottom, then enables the slide bar.
-      int loopCount = enemyData.Enemy.ActiveSkillBehaviours.Count + enemyData.Enemy.PassiveSkillBehaviours.Count;
+      int loopCount = Mathf.Min(enemyData.Enemy.ActiveSkillBehaviours.Count + enemyData.Enemy.PassiveSkillBehaviours.Count, rollPositions.Length - 1);
 
       int index = 0;
       // This replaces the handler set in InitInformation, so each finished roll move either
