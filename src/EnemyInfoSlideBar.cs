@@ -184,15 +184,16 @@ public class EnemyInfoSlideBar : BaseMonoBehaviour
     /// </summary>
     public void OnRelease()
     {
-        // This path checks only the drag distance. It does not check IsAllowClick or the click
-        // flag, so each qualifying release calls onOk again.
-        bool releaseAsOk = RelativeDraggableRightBound >= minimumRelativeMove;
+        // This path checks the drag distance, IsAllowClick and the click flag, so onOk fires at
+        // most once and only when confirmation is allowed.
+        bool releaseAsOk = isAllowClick && isInsideAllowClick && RelativeDraggableRightBound >= minimumRelativeMove;
         float endPosition = releaseAsOk ? rightMost : leftMost;
         // The sprite springs to whichever end it committed to, with strength 10.
         SpringPosition.Begin(uiSprite.cachedGameObject, new Vector3(endPosition, 0, 0), 10);
 
         if (releaseAsOk == true)
         {
+            isInsideAllowClick = false;
             if (onOk != null)
             {
                 onOk();
