@@ -38,7 +38,9 @@ internal class FeverDropState : IDeserialized, IEventListener {
                 }
                 break;
             case Events.Enemy_Death:
-                skillEffect.SetActive(false);
+                if (skillEffect != null) {
+                    skillEffect.SetActive(false);
+                }
                 EventManagerExtensions.DetachListener(EventManager.instance, this, Events.Player_TakeDamage);
                 Singleton<DataInitializer>.Instance.GameContext.Remove(FeverDrop.STATE_KEY);
                 EventManagerExtensions.DetachListener(EventManager.instance, this, Events.Enemy_Death);
