@@ -136,7 +136,7 @@ public class FlatFileStageRepository : StageRepository {
             Stage lastPassedStage = this.FindById(userProgress.LastPassedStageId);
             // Passed means at or before the last passed stage in global order. With no progress
             // (id 0 or below), nothing is passed.
-            return lastPassedStage.GlobalSequence >= stage.GlobalSequence;
+            return lastPassedStage != null && lastPassedStage.GlobalSequence >= stage.GlobalSequence;
         }
         return false;
     }
