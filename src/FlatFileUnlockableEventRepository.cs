@@ -60,8 +60,11 @@ public class FlatFileUnlockableEventRepository : UnlockableEventRepository
 		foreach (int unlockStage in unlockStages.Keys) {
 			Stage stage = stageRepository.FindById (unlockStages[unlockStage]);
 			if (stage != null && stageRepository.IsPassed(stage)) {
-				// Throws KeyNotFoundException if an unlock entry has no event with stages in data.
-				ret.Add (data [unlockStage]);
+				// Unlock entries that have no event with stages in data are skipped.
+				EventDetails eventDetails;
+				if (data.TryGetValue (unlockStage, out eventDetails)) {
+					ret.Add (eventDetails);
+				}
 			}
 		}
 
