@@ -11,7 +11,12 @@ public class FollowStone : BaseMonoBehaviour, IEventListener {
 	public bool HandleEvent(IEvent evt) {
 		// After stones are reset, the StoneBehaviour at the locked stone's row and column is
 		// looked up again so following continues on the new one.
-		if (lockedStone != null) GameController.Instance.TryGetStone(lockedStone.RowIndex, lockedStone.ColumnIndex, out stoneBeh);
+		if (lockedStone != null) {
+			if (stoneBeh != null) stoneBeh.OnPooledListeners -= OnPooled;
+			if (GameController.Instance.TryGetStone(lockedStone.RowIndex, lockedStone.ColumnIndex, out stoneBeh)) {
+				stoneBeh.OnPooledListeners += OnPooled;
+			}
+		}
 		return false;
 	}
 	
