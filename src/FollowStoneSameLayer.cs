@@ -43,7 +43,10 @@ public class FollowStoneSameLayer : BaseMonoBehaviour, IEventListener {
 		{
 			// Stones may have moved, so refetch the behaviour at the locked stone's row and
 			// column.
-			GameController.Instance.TryGetStone(lockedStone.RowIndex, lockedStone.ColumnIndex, out stoneBeh);
+			if(stoneBeh != null)
+				stoneBeh.OnPooledListeners -= OnPooled;
+			if(GameController.Instance.TryGetStone(lockedStone.RowIndex, lockedStone.ColumnIndex, out stoneBeh))
+				stoneBeh.OnPooledListeners += OnPooled;
 		}
 
 		return false;
