@@ -12,7 +12,7 @@ public class GUIChangeFontInspector : MonoBehaviour
 
     public void Execute()
     {
-        labels = this.transform.gameObject.GetComponentsInChildren<UILabel>();
+        labels = this.transform.gameObject.GetComponentsInChildren<UILabel>( true );
 
         Debug.Log( "Found Labels : " + labels.Length );
 
@@ -22,7 +22,7 @@ public class GUIChangeFontInspector : MonoBehaviour
             {
                 labels[i].trueTypeFont = to;
 
-                Debug.Log( labels[i].name + " was changed : " + from.name + " to : " + to.name );
+                Debug.Log( labels[i].name + " was changed : " + ( from != null ? from.name : "null" ) + " to : " + to.name );
             }
         }
     }
