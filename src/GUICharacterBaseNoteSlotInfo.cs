@@ -67,7 +67,7 @@ public class GUICharacterBaseNoteSlotInfo : GUIBaseSlotInformation<Character>
     /// <summary>
     /// mCharacter must be assigned before IsBookmark is set, because the IsBookmark setter writes
     /// back into mCharacter. Unlike the non-note slot, this path does not call ResetToBegin, so a
-    /// blink left running by an earlier character keeps its state until SetLevel restarts it.
+    /// blink left running by an earlier character keeps its state until SetLevel restarts or stops it.
     /// </summary>
     protected override void SetValue(Character _value, Sprite _image)
     {
@@ -133,6 +133,10 @@ public class GUICharacterBaseNoteSlotInfo : GUIBaseSlotInformation<Character>
         }
         else
         {
+            if (isPlayLevelmax)
+            {
+                StopLevelMaxAlpha(_character);
+            }
             maxLevelLabel.text = "/ " + _character.MaxLevel.ToString("#,0");
             levelLabel.text = "LV." + _character.Level.ToString("#,0");
         }
