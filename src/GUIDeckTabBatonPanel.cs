@@ -298,6 +298,7 @@ public class GUIDeckTabBatonPanel : MonoBehaviour
 		this.reputationLabel.text = "0";
 		this.levelLabel.gameObject.SetActive(false);
 		this.tagStatusSprite.gameObject.SetActive(false);
+		this.optionLabel.gameObject.SetActive(false);
 		this.addImageSprite.gameObject.SetActive(true);
 		this.SetProfileImageButton();
 		this.isEmptySlot = true;
@@ -371,16 +372,20 @@ public class GUIDeckTabBatonPanel : MonoBehaviour
 	private void LoadBatonLargeImage()
 	{
 		this.loadingAlpher.gameObject.SetActive(true);
-		DefaultImageLoader.Instance.LoadBatonLarge(this.mBaton, delegate(Texture2D image)
+		Baton requested = this.mBaton;
+		DefaultImageLoader.Instance.LoadBatonLarge(requested, delegate(Texture2D image)
 		{
-			// The sprite always covers a 50x50 region of the loaded texture with the pivot at (50,
-			// 50).
-			Sprite sprite3d = Sprite.Create(image, new Rect(0f, 0f, 50f, 50f), new Vector2(50f, 50f));
-			this.profileImage2dSprite.sprite2D = sprite3d;
+			// The sprite covers the whole loaded texture with the pivot at its center. A picture that
+			// arrives after the slot was given another Baton is not shown.
+			if (this.mBaton == requested && image != null)
+			{
+				Sprite sprite3d = Sprite.Create(image, new Rect(0f, 0f, image.width, image.height), new Vector2(0.5f, 0.5f));
+				this.profileImage2dSprite.sprite2D = sprite3d;
+			}
 			this.loadingAlpher.gameObject.SetActive(false);
 			this.loadingAlpher.enabled = true;
 			this.loadingAlpher.ResetToBeginning();
-			Debug.Log("Load " + this.mBaton.Name + " Baton Image Success");
+			Debug.Log("Load " + requested.Name + " Baton Image Success");
 		});
 	}
 	
