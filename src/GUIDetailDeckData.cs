@@ -381,7 +381,7 @@ public class GUIDetailDeckData : MonoBehaviour
     /// </summary>
     public string RemoveCommas(string _val)
     {
-        return _val.Replace(",", string.Empty);
+        return _val.Replace(",", string.Empty).Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator, string.Empty);
     }
 
     /// <summary>
