@@ -28,7 +28,7 @@ public class GUIFadeOnLoop : MonoBehaviour
 		if (isPlay) {
 			// countTime is normalized progress; with duration 0.5, about 2 units per second.
 			countTime += Time.deltaTime / duration;
-			float val = Mathf.Lerp (from, to, curve.Evaluate (countTime));
+			float val = isToggled ? Mathf.Lerp (to, from, curve.Evaluate (countTime)) : Mathf.Lerp (from, to, curve.Evaluate (countTime));
 			Color tmpColor = mWidget.color;
 			tmpColor.a = val;
 			mWidget.color = tmpColor;
