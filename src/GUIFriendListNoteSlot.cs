@@ -105,7 +105,7 @@ public class GUIFriendListNoteSlot : GUIFriendBaseNoteSlotNumerousInfo, GUIIButt
 		if (btnImagePress == null)
 		{
 			// Looked up only once, on the first fill; later fills only rebind the callbacks.
-			UIScrollView component = gameObject.GetComponent<UIScrollView>();
+			UIScrollView component = NGUITools.FindInParents<UIScrollView>(gameObject);
 			btnImagePress = profileImage2dSprite.gameObject.GetComponent<GUIPressImageOnScrollView>();
 			btnImagePress.Init(component);
 		}
