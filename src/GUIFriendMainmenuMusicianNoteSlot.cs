@@ -23,6 +23,7 @@ public class GUIFriendMainmenuMusicianNoteSlot : GUICharacterBaseNoteSlotInfo {
 		// Cleared first so state from an earlier character does not carry over into the new one or
 		// into the empty view.
 		ResetToBegin();
+		isEmptySlot = (_character == null);
 		if(_character != null) {
 			SetValue(_character, _image);
 			CheckStatusTag();
