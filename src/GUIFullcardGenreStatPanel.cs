@@ -23,6 +23,7 @@ public class GUIFullcardGenreStatPanel : GUIBaseFadePanel
 
     public GUIOnMouse2dArea btnOk;
     private TweenScale btnOkScaler;
+    private GUIOnMouse2dArea mSavedBtnOk;
     public GUIOnButtonItemSelected btnBackdrop;
 
     public UILabel titleNameLabel;
@@ -68,6 +69,7 @@ public class GUIFullcardGenreStatPanel : GUIBaseFadePanel
     public void FadeIn(Genre _genre)
     {
         mGenre = _genre;
+        if (btnOk == null) { btnOk = mSavedBtnOk; }
         SetValueOnStart();
     }
 
@@ -82,6 +84,7 @@ public class GUIFullcardGenreStatPanel : GUIBaseFadePanel
     {
         gameObject.SetActive(true);
         PlayMainScaleOnTween(true, null);
+        if (btnOk != null) { mSavedBtnOk = btnOk; }
         btnOk = null;
     }
 
@@ -478,6 +481,7 @@ public class GUIFullcardGenreStatPanel : GUIBaseFadePanel
         if (onCloseFinished != null) { onCloseFinished(); }
         if (onInsideCloseFinished != null) { onInsideCloseFinished(); }
         transform.gameObject.SetActive(false);
+        StopGenreColor(null);
         if (btnOk != null)
         {
             btnOk.GetComponent<UIWidget>().color = Color.white;
