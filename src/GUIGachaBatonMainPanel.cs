@@ -19,9 +19,10 @@ public class GUIGachaBatonMainPanel : GUIBaseFadePanel
     }
 
     /// <summary>
-    /// Not marked Serializable itself; the derived classes are, and carry these fields into the
+    /// Marked Serializable so the derived classes carry these fields into the
     /// inspector.
     /// </summary>
+    [Serializable]
     public class InnerOneTweenValue
     {
         public float delay = 0.0f;
@@ -420,7 +421,7 @@ public class GUIGachaBatonMainPanel : GUIBaseFadePanel
     {
         bool mFinish = false;
 
-        while (!mFinish)
+        while (!mFinish && _effect != null)
         {
             // Fraction of the particle duration played; a looping system restarts time at zero, so
             // it must reach _percent within one cycle.
