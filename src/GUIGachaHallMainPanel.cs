@@ -446,21 +446,21 @@ public class GUIGachaHallMainPanel : MonoBehaviour
                 mBgSound = gameObject.GetComponent<AudioSource>();
             }
 
-            // The phantom key branch also reads mBox, which FadeIn(PhantomKey, int) never sets, so
-            // its class comes from the last box model.
-            switch (mBox)
+            // The phantom key branch takes its class from FadeIn(PhantomKey, int) and sets the box
+            // model the baton panel reads from it.
+            switch (mClass)
             {
-                case BatonBoxModel.COPPER_BOX:
-                    mClass = 1;
+                case 1:
+                    mBox = BatonBoxModel.COPPER_BOX;
                     break;
-                case BatonBoxModel.SILVER_BOX:
-                    mClass = 2;
+                case 2:
+                    mBox = BatonBoxModel.SILVER_BOX;
                     break;
-                case BatonBoxModel.GOLD_BOX:
-                    mClass = 3;
+                case 3:
+                    mBox = BatonBoxModel.GOLD_BOX;
                     break;
-                case BatonBoxModel.EPIC_BOX:
-                    mClass = 4;
+                case 4:
+                    mBox = BatonBoxModel.EPIC_BOX;
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
