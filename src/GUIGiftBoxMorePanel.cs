@@ -788,8 +788,11 @@ public class GUIGiftBoxMorePanel : GUIBaseFadePanel
         }
 
         // Only the last slot removed gets the callback, and the grid is repositioned after all
-        // removal animations, which are taken to share one duration. If mSlots is empty, no
-        // callback fires and clicks stay disabled.
+        // removal animations, which are taken to share one duration. If mSlots is empty, the
+        // finish step runs at once.
+        if (mSlots.Count == 0) {
+            OnAcceptAllFinished();
+        }
         for (int cntE = 0; cntE < mSlots.Count; cntE++) {
             if (cntE < mSlots.Count - 1) {
                 mSlots[cntE].RemoveItem();
