@@ -340,7 +340,7 @@ public class GUIInventoryBatonItemsPanel : GUIBaseFadePanel
 	{
 		if(_isFadeIn)
 		{
-			if(countItems <= 0)
+			if(countItems <= 0 || GetInitialSort(batonItems).Count <= 0)
 				PlayNoitemScaleOnTween(true, null);
 			
 			PlayMainMoveOnTween(true, OnStartFinished);
