@@ -603,7 +603,7 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 
 	public void FadeBack()
 	{
-		FadeBack();
+		this.FadeIn(this.currentBaton, this.mainBatonImage);
 	}
 
 	public void FadeOut()
