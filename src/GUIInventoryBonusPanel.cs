@@ -192,7 +192,7 @@ public class GUIInventoryBonusPanel : MonoBehaviour
 
 	/// <summary>
 	/// Percent values are fractions. With an invariant-style format, 0.125 turns into "12.5%"; the
-	/// "%" is kept and only " %" is stripped. Values of 0.5 (seconds) give "+0.50", and negative
+	/// "%" and any space beside it are stripped. Values of 0.5 (seconds) give "+0.50", and negative
 	/// values keep their own minus sign.
 	/// </summary>
 	private string ConvertBonus(float _value, bool _toPercent)
@@ -202,9 +202,9 @@ public class GUIInventoryBonusPanel : MonoBehaviour
 
 		if (_toPercent)
 		{
-			// Only the spaced form " %" is removed, so the result depends on the current culture's
-			// percent pattern.
-			_mValue = _value.ToString("P1").Replace(" %", string.Empty);
+			// The percent sign is removed wherever the current culture's percent pattern puts it,
+			// along with any space beside it.
+			_mValue = _value.ToString("P1").Replace("%", string.Empty).Trim();
 		}
 		else
 		{
