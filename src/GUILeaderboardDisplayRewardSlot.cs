@@ -147,9 +147,9 @@ public class GUILeaderboardDisplayRewardSlot : MonoBehaviour
                 PlayProfileAlbum();
             }
             else { 
-                // With a single reward the picture is set straight away with no animation; this
-                // also reads album[0] when the album is empty.
-                profileItem2dSprite.sprite2D = album[0];
+                // With a single reward the picture is set straight away with no animation; an
+                // empty album clears the picture.
+                profileItem2dSprite.sprite2D = album.Length > 0 ? album[0] : null;
             }
         });
     }
