@@ -31,6 +31,7 @@ public class GUILeaderboardDisplayUserRankInfoSlot : MonoBehaviour
 
     private Texture2D defaultProfileImage;
     private bool isStopLoadFacebookProfileImage = false;
+    private int mProfileImageRequest = 0;
 
     public void SetValueOnUserRankInfo(LeaderboardRank _rankInfo)
     {
@@ -65,6 +66,7 @@ public class GUILeaderboardDisplayUserRankInfoSlot : MonoBehaviour
     {
         isMyRank = false;
         mRankInfo = null;
+        isStopLoadFacebookProfileImage = true;
 
         if (defaultProfileImage == null) {
             // The guest picture is loaded once and kept for later refills.
@@ -204,12 +206,13 @@ public class GUILeaderboardDisplayUserRankInfoSlot : MonoBehaviour
 
         if (!String.IsNullOrEmpty(_facebookId))
         {
-            // The flag is cleared only for this request; when the row is filled again it is set
-            // first, so a late callback is dropped.
+            // The flag is cleared for this request; a callback from an earlier request is dropped
+            // because its request number no longer matches.
             isStopLoadFacebookProfileImage = false;
+            int _request = ++mProfileImageRequest;
             StartCoroutine(_LoadFacebookProfileImage(_facebookId, delegate(Texture2D img)
             {
-                if (!isStopLoadFacebookProfileImage)
+                if (!isStopLoadFacebookProfileImage && _request == mProfileImageRequest)
                 {
                     profileImageTexture.mainTexture = img;
                     profileImageTexture.SetDimensions(profileWidth, profileHeight);
