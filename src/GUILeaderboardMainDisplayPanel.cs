@@ -2675,7 +2675,7 @@ public class GUILeaderboardMainDisplayPanel : GUIBaseFadePanel
             {
                 if (Server.CurrentTimeMillis >= mWorldbossLeague.EndTime)
                 {
-                    result = false;
+                    result = true;
                 }
                 else
                 {
