@@ -346,9 +346,12 @@ public class GUILeaderboardStaminaMainPanel : MonoBehaviour {
     }
 
     private IEnumerator RemainingTimeCalculating () {
-        // Stops when the countdown passes zero or stamina becomes full; either way ends with
-        // OnStaminaFull.
-        while (remainingTime >= 0 && !player.IsLeaderboardStaminaFull) {
+        // Restarts from the player's remaining seconds when the countdown passes zero; stops
+        // when stamina becomes full and ends with OnStaminaFull.
+        while (!player.IsLeaderboardStaminaFull) {
+            if (remainingTime < 0) {
+                remainingTime = player.RemainingLeaderboardSeconds;
+            }
             // 3725 s shows as 01:02:05: hours 3725/3600, minutes (3725/60)%60, seconds 3725%60.
             int sec = Mathf.FloorToInt(remainingTime % 60);
             int min = Mathf.FloorToInt((remainingTime / 60) % 60);
