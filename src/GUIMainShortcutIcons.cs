@@ -101,6 +101,7 @@ public class GUIMainShortcutIcons : MonoBehaviour
 				};
 		
 				btnOnMouse.onMouseUpInArea = delegate() {
+						DropItem (false);
 						OnItemClick ();
 				};
 		
