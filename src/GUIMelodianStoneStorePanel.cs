@@ -89,7 +89,7 @@ public class GUIMelodianStoneStorePanel : GUIBaseFadePanel
 
 	/// <summary>
 	/// Rebuilds moveSlots for closing. If no slot qualifies the list stays empty, and
-	/// PlaySlotOnTween then indexes Count - 1 on it.
+	/// closing then finishes without sliding any slot.
 	/// </summary>
 	private void GetNewMovers()
 	{
@@ -299,7 +299,7 @@ public class GUIMelodianStoneStorePanel : GUIBaseFadePanel
 		}
 		else
 		{
-			if (countItems > 0)
+			if (countItems > 0 && moveSlots.Count > 0)
 			{
 				PlaySlotOnTween(false, mDirection, OnCloseFinished);
 			}
