@@ -570,8 +570,8 @@ public class GUIMoreShowViewHallMusicianPanel : GUIBaseFadePanel
         {
             if (_confirm)
             {
-                // A confirm other than Cancel leaves input blocked, because onCloseFinished is
-                // never set on that branch.
+                // Cancel and any other confirm fade the box out and apply the bookmark once it has
+                // closed.
                 if (_types == GUIDialogButtonType.Cancel)
                 {
 
@@ -580,6 +580,16 @@ public class GUIMoreShowViewHallMusicianPanel : GUIBaseFadePanel
                     {
                         _slot.IsBookmark = msg.IsBookmark;
                         // The bookmark change is saved at once, whichever way the box was closed.
+                        DynamicSingleton<DataManager>.Instance.Inventory.Flush();
+                        this.AllowClick(true);
+                    };
+                }
+                else
+                {
+                    msg.FadeOut();
+                    msg.onCloseFinished = () =>
+                    {
+                        _slot.IsBookmark = msg.IsBookmark;
                         DynamicSingleton<DataManager>.Instance.Inventory.Flush();
                         this.AllowClick(true);
                     };
