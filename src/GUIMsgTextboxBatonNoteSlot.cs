@@ -61,6 +61,7 @@ public class GUIMsgTextboxBatonNoteSlot : GUIBatonBaseNoteSlotInfo
         }
 
         tagAnimation.Clear();
+        isInBand = false;
         int arrCnt = 0;
 
         // A deck of 0 means any deck, so the tag shows if the baton is in at least one deck. Any
