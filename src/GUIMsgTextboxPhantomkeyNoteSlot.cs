@@ -70,6 +70,7 @@ public class GUIMsgTextboxPhantomkeyNoteSlot : GUIPhantomkeyBaseNoteSlotInfo
         }
 
         tagAnimation.Clear();
+        isInBand = false;
         int arrCnt = 0;
 
         // No_Soul is added before In_Band, so a key with empty durability that is also in a band
