@@ -45,6 +45,7 @@ public class GUINormalOnPressImage : MonoBehaviour
         if ( _isPress == true )
         {
             isOnPressing = true;
+            isOnPress = false;
         }
         else
         {
@@ -76,9 +77,9 @@ public class GUINormalOnPressImage : MonoBehaviour
         if ( isAllowClick == true && onPressed != null )
             onPressed.Invoke();
 
-        // Clearing the flag here lets the release after a hold produce a click, because countTime
-        // is 0 by then.
-        isOnPress = false;
+        // Keeping the flag set here stops the release after a hold from producing a click, because
+        // countTime is 0 by then.
+        isOnPress = true;
     }
 
     public void AllowClick( bool _isAllow )
