@@ -151,7 +151,7 @@ public class GUIOptionContactUsPanel : MonoBehaviour
 		// Removes the handler first so a repeated press cannot queue a second close.
 		btnMainmap.onClick = null;
 		
-		onInsideCloseFinished = () => myManager.OptionMainPanel.FadeOut();
+		onInsideCloseFinished = () => { if (myManager.OptionMainPanel != null) myManager.OptionMainPanel.FadeOut(); };
 		
 		direction = Direction.Right;
 		this.FadeOut();
