@@ -183,7 +183,8 @@ public class GUIPhantomkeyBaseNoteSlotInfo : GUIBaseSlotInformation<PhantomKey> 
     }
 
     protected virtual void StopLevelMaxAlpha(PhantomKey _phantomkey) {
-        // The label alpha is left where the pulse stopped; the next pulse and Update overwrite it.
+        // Restores full alpha so a stopped pulse never leaves the label faded.
+        levelLabel.alpha = 1;
         isPlayLevelmax = false;
     }
 
