@@ -356,9 +356,12 @@ public class GUIPromotionStorePanel : GUIBaseFadePanel {
     protected override void PlaySlotOnTween(bool _isFadeIn, GUIDirection _direction, Action _callback)
     {
         // Reads the last element, so slotsMover must not be empty when this is called.
-        if (slotsMover[slotsMover.Count - 1].onFinished.Count > 0)
+        foreach (TweenPosition m in slotsMover)
         {
-            slotsMover[slotsMover.Count - 1].onFinished.Clear();
+            if (m.onFinished.Count > 0)
+            {
+                m.onFinished.Clear();
+            }
         }
 
         EventDelegate.Callback _onFinish = () =>
