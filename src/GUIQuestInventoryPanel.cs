@@ -56,6 +56,7 @@ public class GUIQuestInventoryPanel : MonoBehaviour
 	{
 		AllowClick(false);
 
+		if(moveSlots.Count > 0) moveSlots[moveSlots.Count-1].onFinished.Clear();
 		moveSlots.Clear();
 		if(itemSlots != null)
 		{
@@ -138,6 +139,7 @@ public class GUIQuestInventoryPanel : MonoBehaviour
 		QuestItemSet[] questSets = DynamicSingleton<QuestItemManager>.Instance.questItemSets;
 	
 		List<int> indexStages = new List<int>();
+		List<StageQuestItem> matchedSets = new List<StageQuestItem>();
 		StageQuestItem prioritySets = null;
 
 		Stage currentStage = data.FindCurrentStage();
@@ -156,6 +158,7 @@ public class GUIQuestInventoryPanel : MonoBehaviour
 							if(stageSets[i].stageSequence == stages[s].Sequence)
 							{
 								indexStages.Add(stages[s].GlobalSequence);
+								matchedSets.Add(stageSets[i]);
 							}
 						}
 					}
@@ -167,12 +170,11 @@ public class GUIQuestInventoryPanel : MonoBehaviour
 		for(int idx=0; idx<indexStages.Count; idx++)
 		{
 			// Picks the latest unlocked stage: the highest GlobalSequence not past the current
-			// stage. Example: indexStages [3, 10, 25] with current 12 gives 10. Indexing stageSets
-			// by idx assumes indexStages gained exactly one entry per stageSets element in order;
-			// a skipped or duplicated stage shifts the match.
+			// stage. Example: indexStages [3, 10, 25] with current 12 gives 10. matchedSets holds
+			// the stage set for each entry of indexStages at the same index.
 			if(currentStage.GlobalSequence >= indexStages[idx] && priorityIndex < indexStages[idx])
 			{
-				prioritySets = stageSets[idx];
+				prioritySets = matchedSets[idx];
 				priorityIndex = indexStages[idx];
 			}
 		}
@@ -240,11 +242,11 @@ public class GUIQuestInventoryPanel : MonoBehaviour
 	{
 		yield return new WaitForSeconds(_time);
 
+		headTitle.FadeIn(GUIHeadTitleBarMainPanel.PanelType.Quest, true);
+
 		if(countItems > 0)
 		{
-			headTitle.FadeIn(GUIHeadTitleBarMainPanel.PanelType.Quest, true);
-
-			FadeIn("True Fade");
+			PlayOnTween(true);
 		}
 		else
 		{
