@@ -481,8 +481,8 @@ public class GUIRandomSellPopupPanel : MonoBehaviour
 
     private void CheckPlayerCoin(RandomShopItem _item)
     {
-        // With too few coins, OK closes this popup and Cancel stays in it with input enabled
-        // again.
+        // With too few coins, OK closes this popup and opens the exchange panel, and Cancel stays
+        // in it with input enabled again.
         if (Player.Instance.Coins < _item.Price)
         {
             var msg = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, true, true);
@@ -494,7 +494,7 @@ public class GUIRandomSellPopupPanel : MonoBehaviour
                 {
                     // The choice is applied in onClosed rather than onSelected so the message box
                     // has finished closing before this popup fades out or accepts clicks.
-                    if (ok) { FadeOut(); } else { AllowClick(true); }
+                    if (ok) { OpenExchangePanel(); } else { AllowClick(true); }
                 });
             };
         }
