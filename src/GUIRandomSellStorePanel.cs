@@ -64,6 +64,8 @@ public class GUIRandomSellStorePanel : GUIBaseFadePanel
 	/// </summary>
 	void GetNewMovers()
 	{
+		if (moveSlots.Count > 0)
+			moveSlots[moveSlots.Count - 1].onFinished.Clear();
 		moveSlots.Clear();
 
 		if (countItems > 0)
