@@ -542,6 +542,8 @@ public class GUIRegionAlternativeBgmMenuPanel : GUIBaseFadePanel
 
 	private void ResetGoodItem( GUIRegionAlternativeBgmMenuSlot _slot )
 	{
+		if(itemSlots == null) return;
+		
 		foreach( GUIRegionAlternativeBgmMenuSlot slot in itemSlots )
 		{
             if (_slot != null)
@@ -624,6 +626,8 @@ public class GUIRegionAlternativeBgmMenuPanel : GUIBaseFadePanel
 		get
 		{
 			bool haveSample = false ;
+			
+			if(itemSlots == null) return haveSample;
 			
 			foreach(GUIRegionAlternativeBgmMenuSlot item in itemSlots)
 			{
