@@ -139,6 +139,8 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
     /// </summary>
     void GetNewMover()
     {
+        if(itemsMover.Count > 0)
+            itemsMover[itemsMover.Count - 1].onFinished.Clear();
         itemsMover.Clear();
 
         foreach (var _item in buttons)
@@ -478,9 +480,15 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
 
     protected override void PlaySlotOnTween(bool _isFadeIn, GUIDirection _direction, Action _callback)
     {
-        // PlaySlotOnTween requires at least one entry in itemsMover, since an empty list makes
-        // this index throw; every Set... method adds up to MAX_MOVE movers, so a region with no
-        // chapters reaches here with none.
+        // With no entry in itemsMover there is nothing to animate, so the callback runs at once;
+        // every Set... method adds up to MAX_MOVE movers, so a region with no chapters reaches
+        // here with none.
+        if (itemsMover.Count == 0)
+        {
+            if (_callback != null)
+                _callback();
+            return;
+        }
         var _lastItem = itemsMover[itemsMover.Count - 1];
 
         // The same tween object is reused across fades, so an earlier completion handler is
