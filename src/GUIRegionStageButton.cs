@@ -22,10 +22,14 @@ public class GUIRegionStageButton : GUIRegionBaseButton {
     private const string Recover_Stone = "Reg no heart";
     private const string Fix_Cost = "Reg fix cost";
 
+    // Countdown currently driving timeLabel, if any.
+    private IEnumerator mEndTimeRoutine;
+
     /// <summary>
     /// Regular stage: no countdown, so the time label is hidden.
     /// </summary>
     public void SetValue(Stage _stage, GUIRegionMainPanel.DataStatus _status) {
+        if (mEndTimeRoutine != null) { StopCoroutine(mEndTimeRoutine); mEndTimeRoutine = null; }
         mValue = _stage;
         this.buttonType = GUIRegionMainPanel.ButtonType.Stage;
 
@@ -50,6 +54,7 @@ public class GUIRegionStageButton : GUIRegionBaseButton {
     
     //--------------------------------------- Tome ---------------------------------------//
     public void SetValue(EventStage _stage, GUIRegionMainPanel.DataStatus _status) {
+        if (mEndTimeRoutine != null) { StopCoroutine(mEndTimeRoutine); mEndTimeRoutine = null; }
         mValue = _stage;
         this.buttonType = GUIRegionMainPanel.ButtonType.Stage;
         
@@ -77,12 +82,15 @@ public class GUIRegionStageButton : GUIRegionBaseButton {
 
         // Runs until the end time passes, then locks the button. A locked event stage still gets
         // the countdown, which locks it again at expiry.
-        StartCoroutine(this.PlayEndTime(_stage.EventDetails.EndTime));
+        this.timeLabel.gameObject.SetActive(true);
+        mEndTimeRoutine = this.PlayEndTime(_stage.EventDetails.EndTime);
+        StartCoroutine(mEndTimeRoutine);
     }
 
     //--------------------------------------- Side Story ---------------------------------------//
     public void SetValue(SideStoryStage _stage, GUIRegionMainPanel.DataStatus _status)
     {
+        if (mEndTimeRoutine != null) { StopCoroutine(mEndTimeRoutine); mEndTimeRoutine = null; }
         mValue = _stage;
         this.buttonType = GUIRegionMainPanel.ButtonType.Stage;
 
