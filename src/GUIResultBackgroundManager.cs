@@ -67,7 +67,7 @@ public class GUIResultBackgroundManager : Singleton<GUIResultBackgroundManager> 
             // The intro's playback position over its clip length; with a 4 second clip and a pass
             // of 0.5 the loop starts at about 2 seconds.
             float mPercent = introBgSound.time / introBgSound.clip.length;
-            if (mPercent >= introBgSoundPass) {
+            if (mPercent >= introBgSoundPass || !introBgSound.isPlaying) {
                 mFinish = true;
             }
             yield return null;
