@@ -85,7 +85,7 @@ public class GUIResultEvent : MonoBehaviour {
 		/// <summary>
 		/// Skip clears the pending finish callbacks, so the chained callbacks of a skipped reveal
 		/// never run. With empty damage the true value is already in place, so only the scale is
-		/// snapped.
+		/// snapped and the tail slide's callback cleared.
 		/// </summary>
 		public void Skip() {
 
@@ -94,6 +94,7 @@ public class GUIResultEvent : MonoBehaviour {
 			this.scaler.transform.localScale = Vector3.one;
 
 			if(isEmptyDamage) {
+				tailValue.mover.onFinished.Clear();
 				return;
 			}
 
@@ -710,7 +711,7 @@ public class GUIResultEvent : MonoBehaviour {
 			bonusAnim.Skip();
 			totalAnim.Skip();
 
-			topTotalScoreLabel.text = finalTotalScore.ToString("#,0");
+			bottomTotalScoreLabel.text = finalTotalScore.ToString("#,0");
 			bottomTotalScoreLabel.color = totalToColour;
 
 			totalScoreAudio.Stop();
