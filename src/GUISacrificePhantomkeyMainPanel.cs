@@ -1117,7 +1117,7 @@ public class GUISacrificePhantomkeyMainPanel : GUIBaseFadePanel
 
         /// <summary>
         /// With a simulated key, only a durability increase replaces the number, shown in the More
-        /// colour. Otherwise the current number stays and only its colour is updated.
+        /// colour. Otherwise the current number is shown, coloured by the simulated key.
         /// </summary>
         public bool DurabilityComparation(PhantomKey _current, PhantomKey _simulate)
         {
@@ -1131,6 +1131,7 @@ public class GUISacrificePhantomkeyMainPanel : GUIBaseFadePanel
                 }
                 else
                 {
+                    soulLabel.text = _current.Durability.ToString("#,0");
                     if (_simulate.IsDurabilityEmpty)
                     {
                         soulLabel.color = GUISpriteNameResident.Instance.Color_Less;
