@@ -98,8 +98,7 @@ public class GUITagStatusAnimation : MonoBehaviour
 
             if ( mBaton != null )
             {
-                statusLabel.gameObject.SetActive( false );
-                optionLabel.gameObject.SetActive( true );
+                PlayOptionTag( tags[index] );
             }
         }
         else
