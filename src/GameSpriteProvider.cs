@@ -36,6 +36,7 @@ public class GameSpriteProvider : SpriteProvider<Character> {
 		}
 
 		List<Texture2D> allTextures = new List<Texture2D>(charactersDetails.Count);
+		List<CharacterDetails> loadedDetails = new List<CharacterDetails>(charactersDetails.Count);
 
 		foreach (CharacterDetails details in charactersDetails) {
 			string imagePath = Keys.GetCharacterImageGameUrl(details);
@@ -46,6 +47,7 @@ public class GameSpriteProvider : SpriteProvider<Character> {
 			} else {
 				Texture2D texture = www.texture;
 				allTextures.Add(texture);
+				loadedDetails.Add(details);
 			}
 			www.Dispose();
 		}
@@ -59,7 +61,7 @@ public class GameSpriteProvider : SpriteProvider<Character> {
 
 		int index = 0;
 		Vector2 pivot = new Vector2(.5f, .5f);
-		foreach (CharacterDetails details in charactersDetails) {
+		foreach (CharacterDetails details in loadedDetails) {
 			// PackTextures returns rectangles as fractions of the atlas, for example x 0.5 of 512
 			// is pixel 256.
 			map[details] = Sprite.Create(atlas, new Rect(rects[index].x * atlas.width, rects[index].y * atlas.height, rects[index].width * atlas.width, rects[index].height * atlas.height), pivot, pixelsToUnits);
