@@ -46,7 +46,12 @@ public class GameStateManager: BaseMonoBehaviour
 	void Awake()
 	{
 		// Removes extra copies placed in a scene once the singleton is set.
-		if (instance != this)
+		if (instance == null)
+		{
+			instance = this;
+			DontDestroyOnLoad (this);
+		}
+		else if (instance != this)
 		{
 			Destroy (this.gameObject);
 		}
