@@ -178,8 +178,8 @@ public abstract class GiftBox : IDeserialized, IEquatable <GiftBox>
 
 	public override int GetHashCode ()
 	{
-		// The hash mixes id, Name and Type, while Equals compares only id.
-		return Hash.HashObject (Hash.HashObject (Hash.HashValue(17, id), Name), Type);
+		// The hash uses only id, as Equals compares only id.
+		return Hash.HashValue(17, id);
 	}
 
 	#endregion
