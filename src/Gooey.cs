@@ -82,7 +82,7 @@ public class Gooey : BaseEnemySkill {
         // percent 0.2 and percentStack 0.1 give level 1 = 0.2, level 2 = 0.3, level 3 = 0.4.
         if (state.stickyPercents.Count == 0) {
             gameController.InputManipulationSkills.Add(1, (InputManipulation)state);
-            for (int i = 1; i <= gameContext.GameData.Rows; ++i) {
+            for (int i = 1; i <= Math.Max(gameContext.GameData.Rows, gameContext.GameData.Columns); ++i) {
                 state.stickyPercents.Add(i, percent + percentStack * (i - 1));
             }
         }
@@ -259,7 +259,7 @@ internal class GooeyState : IDeserialized, InputManipulation, IEventListener {
                 level++;
             }
         }
-        // Level is the number of gooey stones on this line; stickyPercents holds levels 1 to Rows.
+        // Level is the number of gooey stones on this line; stickyPercents holds levels 1 to the larger of Rows and Columns.
         return stickyPercents[level];
     }
 
