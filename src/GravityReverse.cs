@@ -91,10 +91,10 @@ internal class GravityReverseState : IDeserialized, IEventListener {
                 EventManagerExtensions.DetachListener(EventManager.instance, this, Events.GameController_Idle);
                 break;
             case Events.Data_Initialized:
-                // After a load this waits for the next idle, and the GameStart reset is not
+                // After a load this waits for the next idle, and the GameStart reset is
                 // listened for.
                 EventManagerExtensions.AddListener(EventManager.instance, this, Events.GameController_Idle);
-                EventManagerExtensions.DetachListener(EventManager.instance, this, Events.GameStart);
+                EventManagerExtensions.AddListener(EventManager.instance, this, Events.GameStart);
                 EventManagerExtensions.AddListener(EventManager.instance, this, Events.ClearAllDebuff);
                 break;
             case Events.ClearAllDebuff:
