@@ -76,7 +76,7 @@ public class HardLock : BaseEnemySkill
 
         // Reuses a state restored by load or created by an earlier cast; listeners are added only
         // when a new state is made, so they are never registered twice.
-        if (state == null && !gameContext.TryGetValue<HardLockState>(STATE_KEY, out state))
+        if (!gameContext.TryGetValue<HardLockState>(STATE_KEY, out state))
         {
             state = new HardLockState();
             gameContext.SetValue(STATE_KEY, state);
