@@ -4936,7 +4936,8 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
                 yield return null;
             }
 
-            Singleton<GUIServiceBackgroundManager>.Instance.onBack = delegate {
+            backGroundManager = Singleton<GUIServiceBackgroundManager>.Instance;
+            backGroundManager.onBack = delegate {
                 finished = true;
             };
 
@@ -4945,6 +4946,8 @@ public class InGameTutorialController : StateMachineBehaviourEx, IEventListener
                 yield return null;
             }
         }
+
+        fromStagePurpleCardSetted = false;
 
         backGroundManager.SetEnableAllButtonOnMap(false);
         SetEnableHomeAndSettingButton(false);
