@@ -42,6 +42,7 @@ public class ItemSpriteProvider : SpriteProvider<ItemDetails>, SpriteProvider<It
 
 	private IEnumerator _Load(List<ItemDetails> itemsDetails) {
 		List<Texture2D> allTextures = new List<Texture2D>(itemsDetails.Count);
+		List<ItemDetails> loadedDetails = new List<ItemDetails>(itemsDetails.Count);
 
 		// Unlike the character provider, details are not deduplicated; a repeated details value
 		// just overwrites its sprite.
@@ -54,6 +55,7 @@ public class ItemSpriteProvider : SpriteProvider<ItemDetails>, SpriteProvider<It
 			} else {
 				Texture2D texture = www.texture;
 				allTextures.Add(texture);
+				loadedDetails.Add(details);
 			}
 			www.Dispose();
 		}
@@ -66,7 +68,7 @@ public class ItemSpriteProvider : SpriteProvider<ItemDetails>, SpriteProvider<It
 		
 		int index = 0;
 		Vector2 pivot = new Vector2(.5f, .5f);
-		foreach (ItemDetails details in itemsDetails) {
+		foreach (ItemDetails details in loadedDetails) {
 			map[details] = Sprite.Create(atlas, new Rect(rects[index].x * atlas.width, rects[index].y * atlas.height, rects[index].width * atlas.width, rects[index].height * atlas.height), pivot, pixelsToUnits);
 			index++;
 		}
