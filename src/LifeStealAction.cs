@@ -52,7 +52,7 @@ public class LifeStealAction : IDeserialized, CharacterAction, DelayedAction, IE
     public bool HandleEvent(IEvent evt)
     {
         var playerData = Singleton<DataInitializer>.Instance.GameContext.PlayerData;
-        if (playerData.Hp < playerData.MaxHp)
+        if (playerData.Hp < playerData.MaxHp && evt.GetName().Equals(Events.Enemy_TakeDamage.ToString()))
         {
             // Event data must be a Damage convertible to int.
             var damage = (int)(Damage)evt.GetData();
