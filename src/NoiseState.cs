@@ -20,10 +20,11 @@ internal class NoiseState : IDeserialized, IEventListener {
 	
 	internal void ClearAllRubbish() {
 		// Assumes each stone has a matching behaviour at the same index; a stone with no behaviour
-		// would break this pairing.
+		// holds null at its index.
 		for(int i = 0; i < rubbishStones.Count; i++) {
 			Noise.CreateExplodeEffect(GameController.Instance.GetPosition3d(rubbishStones[i].RowIndex, rubbishStones[i].ColumnIndex));
-			rubbishStoneBehaviors[i].Sprite = Singleton<StoneBehaviourFactory>.Instance.UnMaskedSprite(rubbishStones[i].Type, rubbishStones[i].Level);
+			if(i < rubbishStoneBehaviors.Count && rubbishStoneBehaviors[i] != null)
+				rubbishStoneBehaviors[i].Sprite = Singleton<StoneBehaviourFactory>.Instance.UnMaskedSprite(rubbishStones[i].Type, rubbishStones[i].Level);
 		}
 		// Stones are cleared from game data before the lists are emptied, since ClearRubbish takes
 		// the list itself.
@@ -54,6 +55,8 @@ internal class NoiseState : IDeserialized, IEventListener {
 					if(gameController.TryGetStone(rubbishStones[i].RowIndex, rubbishStones[i].ColumnIndex, out stoneBeh)) {
 						stoneBeh.Sprite = Noise_Junk_Sprite;
 						rubbishStoneBehaviors.Add(stoneBeh);
+					} else {
+						rubbishStoneBehaviors.Add(null);
 					}
 				}
 				break;
