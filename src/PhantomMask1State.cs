@@ -40,20 +40,19 @@ internal class PhantomMask1State : IDeserialized, IEventListener {
 	}
 	
 	/// <summary>
-	/// Skips the list index equal to the column; this matches the board column only when every
-	/// stone in the row was masked.
+	/// Skips the stone whose board column equals the column.
 	/// </summary>
 	internal void ClearAllMaskedInRow(int column) {
 		StoneBehaviourFactory factory = Singleton<StoneBehaviourFactory>.Instance;
 		for(int i = 0; i < maskedStonesRow.Count; i++) {
 			if(maskedStonesRow[i] != null && maskedStonesBehaviorRow[i] != null) {
-				if(i == column) continue;
+				if(maskedStonesRow[i].ColumnIndex == column) continue;
 				maskedStonesBehaviorRow[i].Sprite = factory.UnMaskedSprite(maskedStonesRow[i].Type, maskedStonesRow[i].Level);
 				maskedStonesRow[i].IsMasked = false;
 			}
 		}
-		// Both lists are emptied even for skipped entries, so the skipped stone stays masked with
-		// nothing left to unmask it.
+		// Both lists are emptied even for skipped entries; the skipped stone is also held in the
+		// column list.
 		maskedStonesRow.Clear();
 		maskedStonesBehaviorRow.Clear();
 	}
@@ -112,8 +111,8 @@ internal class PhantomMask1State : IDeserialized, IEventListener {
 						if(gameController.TryGetStone(rowStone.RowIndex, rowStone.ColumnIndex, out rowStoneBehaviour)) {
 							// Every masked stone gets the same sprite, index 0.
 							rowStoneBehaviour.Sprite = stoneFactory.SpriteMaskedStone(0);
-							maskedStonesBehaviorRow.Add(rowStoneBehaviour);
 						}
+						maskedStonesBehaviorRow.Add(rowStoneBehaviour);
 					}
 				}
 				for(int i = 0; i < gameData.Rows; i++) {
@@ -123,8 +122,8 @@ internal class PhantomMask1State : IDeserialized, IEventListener {
 						StoneBehaviour colStoneBehaviour;
 						if(gameController.TryGetStone(colStone.RowIndex, colStone.ColumnIndex, out colStoneBehaviour)) {
 							colStoneBehaviour.Sprite = stoneFactory.SpriteMaskedStone(0);
-							maskedStonesBehaviorColumn.Add(colStoneBehaviour);
 						}
+						maskedStonesBehaviorColumn.Add(colStoneBehaviour);
 					}
 				}
 			}
