@@ -21,8 +21,8 @@ class PhantomMask2State : IDeserialized,IEventListener
 		this.immuneToSilent = immuneToSilent;
 	}
 	/// <summary>
-	/// Parallel to maskedStonesBehavior by index; a stone whose behaviour lookup fails is added
-	/// here but not there, so the lists can drift out of step.
+	/// Parallel to maskedStonesBehavior by index; a stone whose behaviour lookup fails has a null
+	/// entry there, so the lists stay in step.
 	/// </summary>
 	internal List<Stone> maskedStones = new List<Stone>();
 
@@ -37,9 +37,12 @@ class PhantomMask2State : IDeserialized,IEventListener
 		StoneBehaviourFactory behaviourFac = Singleton<StoneBehaviourFactory>.Instance;
 		for (int i = 0; i < maskedStones.Count; i++) 
 		{
-			if (maskedStones [i] != null && maskedStonesBehavior[i]!=null) 
+			if (maskedStones [i] != null) 
 			{
-				maskedStonesBehavior [i].Sprite = behaviourFac.UnMaskedSprite (maskedStones [i].Type, maskedStones [i].Level);
+				if (maskedStonesBehavior[i]!=null)
+				{
+					maskedStonesBehavior [i].Sprite = behaviourFac.UnMaskedSprite (maskedStones [i].Type, maskedStones [i].Level);
+				}
 				maskedStones [i].IsMasked = false;
 			}
 		}
@@ -67,8 +70,8 @@ class PhantomMask2State : IDeserialized,IEventListener
 				if (gc.TryGetStone(maskedStone.RowIndex, maskedStone.ColumnIndex, out sb))
 				{
 					sb.Sprite = behaviourFac.SpriteMaskedStone (0);
-					maskedStonesBehavior.Add(sb);
 				}
+				maskedStonesBehavior.Add(sb);
 			}
 		}
 	}
@@ -93,8 +96,8 @@ class PhantomMask2State : IDeserialized,IEventListener
 				if (gc.TryGetStone(maskedStone.RowIndex, maskedStone.ColumnIndex, out sb))
 				{
 					sb.Sprite = behaviourFac.SpriteMaskedStone (0);
-					maskedStonesBehavior.Add(sb);
 				}
+				maskedStonesBehavior.Add(sb);
 			}
 		}
 	}
@@ -152,8 +155,8 @@ class PhantomMask2State : IDeserialized,IEventListener
 							if (gc.TryGetStone(maskedStone.RowIndex, maskedStone.ColumnIndex, out sb))
 							{
 								sb.Sprite = behaviourFac.SpriteMaskedStone (0);
-								maskedStonesBehavior.Add(sb);
 							}
+							maskedStonesBehavior.Add(sb);
 						}
 					}
 				}
@@ -178,10 +181,10 @@ class PhantomMask2State : IDeserialized,IEventListener
 			}
 
 			break;
-		// Restores all masked stones when the touch ends; skipped while silenced.
+		// Restores all masked stones when the touch ends, even while silenced.
 		case Events.Touch_State_End:
 			var enemyData4 = dataContext.EnemyData;
-			if (!isSkillSilence && enemyData4.Enemy.Id==enemyId) 
+			if (enemyData4.Enemy.Id==enemyId) 
 			{
 				ClearAllMasked ();
 			}
