@@ -90,6 +90,10 @@ class PhantomMask3State : IDeserialized,IEventListener
 								sb.Sprite = behaviourFac.SpriteMaskedStone (0);
 								maskedStonesBehavior.Add(sb);
 							}
+							else
+							{
+								maskedStonesBehavior.Add(null);
+							}
 						}
 					}
 				}
