@@ -90,6 +90,8 @@ public class Player
             return;
         }
 
+        GetSelectedAlternativeBgm(region);
+
         if (selectedAlternativeBgms == null)
         {
             selectedAlternativeBgms = new Dictionary<Region, string>();
