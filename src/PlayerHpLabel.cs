@@ -40,8 +40,8 @@ public class PlayerHpLabel: BaseMonoBehaviour, IEventListener
 		if(playerData != null && hp != playerData.Hp)
 		{
 			// Step is a fraction of MaxHp, e.g. speed 2 and 0.016 s gives 3% of MaxHp; truncation
-			// to int can give 0 for small MaxHp, which leaves the count stuck.
-			int interpolatedValue = (int) Mathf.Lerp(0, playerData.MaxHp, animationSpeed * TimeManager.deltaTime);
+			// to int can give 0 for small MaxHp, so the step is kept at least 1.
+			int interpolatedValue = Mathf.Max(1, (int) Mathf.Lerp(0, playerData.MaxHp, animationSpeed * TimeManager.deltaTime));
 			if(hp > playerData.Hp){
 				hp -= interpolatedValue;
 				if(hp < playerData.Hp){
