@@ -150,12 +150,12 @@ public class PlayerStatusCalculator
     /// </summary>
     public int ExtraHp
     {
-        get { return playerData.Hp - Hp; }
+        get { if (isDirty) Calculate(); return playerData.Hp - Hp; }
     }
 
     public int ExtraRec
     {
-        get { return playerData.Recover - Rec; }
+        get { if (isDirty) Calculate(); return playerData.Recover - Rec; }
     }
 
     #endregion おちない
@@ -272,13 +272,14 @@ public class PlayerStatusCalculator
         }
 
 
-        // Reads deck directly, so a baton without a deck throws.
+        // Without a deck, the baton adds only its Hp and Rec to the raw figures.
         if (baton != null)
         {
             originalHp += baton.Hp;
             originalRec += baton.Rec;
             int countMystery = 0;
             List<MusicalInstrument> lstMusicalInstrument = new List<MusicalInstrument>(originalPowers.Keys);
+            if (deck != null)
             foreach (var ch in deck.Values)
             {
                 if (ch.MusicianType== MusicalInstrument.Mystery)
@@ -289,7 +290,7 @@ public class PlayerStatusCalculator
             }
             for (int i = 0; i < lstMusicalInstrument.Count; i++)
             {
-                if(deck.ContainsKey(lstMusicalInstrument[i]))
+                if(deck != null && deck.ContainsKey(lstMusicalInstrument[i]))
                 {
                     if (deck[lstMusicalInstrument[i]].MusicianType != MusicalInstrument.Mystery)
                     {
