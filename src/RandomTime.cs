@@ -123,9 +123,12 @@ internal class RandomTimeState : IDeserialized, IEventListener
             case Events.Enemy_Death:
                 if (gameContext.EnemyData.Enemy.Id == enemyId)
                 {
-                    // Throws if the enemy dies before its appear animation finished, because
-                    // auraEffect is still null.
-                    auraEffect.SetActive(false);
+                    // auraEffect is still null if the enemy dies before its appear animation
+                    // finished.
+                    if (auraEffect != null)
+                    {
+                        auraEffect.SetActive(false);
+                    }
                     // Resets the range to 0 so the next enemy does not inherit this random timing.
                     enemyController.SetRandomRange(  0);
                     EventManager.instance.DetachListener(this, Events.Enemy_Death);
