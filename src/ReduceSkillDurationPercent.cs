@@ -113,9 +113,12 @@ internal class ReduceSkillDurationPercentState : IDeserialized, IEventListener
 
                 if (gameContext.EnemyData.Enemy.Id == enemyId)
                 {
-                    // Throws if the enemy dies before its appear animation finished, because
-                    // auraEffect is still null.
-                    auraEffect.SetActive(false);
+                    // auraEffect is still null if the enemy dies before its appear animation
+                    // finished.
+                    if (auraEffect != null)
+                    {
+                        auraEffect.SetActive(false);
+                    }
 
                     DataInitializer.Instance.GameContext.Remove("ReduceSkillDurationPercent" + enemyId);
 
