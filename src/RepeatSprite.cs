@@ -34,14 +34,14 @@ public class RepeatSprite : MonoBehaviour {
 
 	void Awake()
 	{
-		// Captured before DoRepeat runs, so the Sprite setter only updates children that existed
-		// at Awake.
+		// Captured before DoRepeat runs, and captured again in Start once the tiles exist.
 		renderers = GetComponentsInChildren<SpriteRenderer>();
 	}
 
 	// Use this for initialization
 	void Start () {
 		DoRepeat();
+		renderers = GetComponentsInChildren<SpriteRenderer>();
 	}
 
 	void DoRepeat()
