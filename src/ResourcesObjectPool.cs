@@ -91,7 +91,7 @@ public class ResourcesObjectPool : BaseMonoBehaviour
         {
             for (int i = 0; i < pool[path].Count; i++)
             {
-                if (!pool[path][i].activeSelf)
+                if (pool[path][i] && !pool[path][i].activeSelf)
                 {
                     GameObject obj = pool[path][i];
                     obj.SetActive(true);
