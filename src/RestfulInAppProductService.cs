@@ -199,7 +199,18 @@ public class RestfulInAppProductService : DynamicSingleton<RestfulInAppProductSe
 	{
 		if(ObscuredPrefs.HasKey(TRANSACTION_ID_KEY))
 		{
-			CompleteStoreTransaction(CompleteStoreTransactionCallbackWrapper(callback));
+			inventory = InventoryFactory.Instance.Get();
+			if(inventory == null)
+			{
+				PersistenceInventory.Init(delegate(PersistenceInventory inven2) {
+					inventory = inven2;
+					CompleteStoreTransaction(CompleteStoreTransactionCallbackWrapper(callback));
+				});
+			}
+			else
+			{
+				CompleteStoreTransaction(CompleteStoreTransactionCallbackWrapper(callback));
+			}
             return true;
 		}
 		
