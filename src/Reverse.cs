@@ -91,7 +91,10 @@ internal class ReverseState : IDeserialized, InputManipulation, IEventListener
             case Events.Enemy_Death:
                 if (DataInitializer.Instance.GameContext.EnemyData.Enemy.Id == enemyId)
                 {
-                    auraEffect.SetActive(false);
+                    if (auraEffect != null)
+                    {
+                        auraEffect.SetActive(false);
+                    }
                     // Removes by key, so a different entry stored under priority 3 would also be
                     // removed.
                     gameController.InputManipulationSkills.Remove(priorityOrder);
