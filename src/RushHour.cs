@@ -131,11 +131,13 @@ class RushHourState : IDeserialized, IEventListener {
 					// Gives the time back on death by adding second to the current timeout. With a
 					// 5.0 timeout and second 1.5, GameStart sets 3.5 and death sets it back to
 					// 5.0.
-					gameContext.GameData.setComboTimeOut(gameContext.GameData.ComboTimeout + second);
+					if (!isSkillSilence) {
+						gameContext.GameData.setComboTimeOut(gameContext.GameData.ComboTimeout + second);
+					}
                     // The effects exist only after Enemy_Appear_Animation_Finished for this enemy,
-                    // so a death before that reaches these calls with null fields.
-                    topEffect.SetActive(false);
-                    bottomEffect.SetActive(false);
+                    // so a death before that finds null fields.
+                    if (topEffect != null) topEffect.SetActive(false);
+                    if (bottomEffect != null) bottomEffect.SetActive(false);
                     EventManager.instance.DetachListener(this, Events.GameStart);
                     EventManager.instance.DetachListener(this, Events.Enemy_Death);
                     EventManager.instance.DetachListener(this, Events.Enemy_Appear_Animation_Finished);
@@ -179,8 +181,8 @@ class RushHourState : IDeserialized, IEventListener {
                     // silence cuts it again by second.
                     if (gameContext.EnemyData.Enemy.Id == enemyId) {
                         gameContext.GameData.setComboTimeOut(tempComboTime);
-                        topEffect.SetActive(false);
-                        bottomEffect.SetActive(false);
+                        if (topEffect != null) topEffect.SetActive(false);
+                        if (bottomEffect != null) bottomEffect.SetActive(false);
                     }
                 }
                 break;
@@ -190,8 +192,8 @@ class RushHourState : IDeserialized, IEventListener {
                     gameContext = DataInitializer.Instance.GameContext;
                     if (gameContext.EnemyData.Enemy.Id == enemyId) {
                         gameContext.GameData.setComboTimeOut(tempComboTime - second);
-                        topEffect.SetActive(true);
-                        bottomEffect.SetActive(true);
+                        if (topEffect != null) topEffect.SetActive(true);
+                        if (bottomEffect != null) bottomEffect.SetActive(true);
                     }
                 }
                 break;
