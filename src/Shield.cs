@@ -77,9 +77,10 @@ public class Shield : BaseEnemyPassvieSkill
         // are added once the game context reaches the state through that event.
         EventManager.instance.AddListener(shield, Events.Data_Initialized);
 		
-		// Stored under STATE_KEY plus the sequence number, while the death handler in ShieldState
-		// removes the bare STATE_KEY.
-		gameContext.SetValue (Shield.STATE_KEY + sequence, shield);
+		// Stored under STATE_KEY plus the sequence number, and the death handler in ShieldState
+		// removes the same key.
+		shield.stateKey = Shield.STATE_KEY + sequence;
+		gameContext.SetValue (shield.stateKey, shield);
 	}
 }
 
@@ -93,6 +94,7 @@ partial class ShieldState : IDeserialized, IEventListener {
     private bool isSkillSilence;
     private bool immuneToSilent;
     private string skillLogo;
+    internal string stateKey = Shield.STATE_KEY;
     [DoNotSerialize]
     private GameContext gameContext;
     [DoNotSerialize]
@@ -181,7 +183,7 @@ partial class ShieldState : IDeserialized, IEventListener {
                     EventManager.instance.DetachListener(this, Events.SilencePassiveSkillActive);
                     EventManager.instance.DetachListener(this, Events.SilencePassiveSkillInActive);
                     EventManager.instance.DetachListener(this, Events.Enemy_TakeDamage);
-                    DataInitializer.Instance.GameContext.Remove(Shield.STATE_KEY);
+                    DataInitializer.Instance.GameContext.Remove(this.stateKey);
                 }
                 
 				break;
