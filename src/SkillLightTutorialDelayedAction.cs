@@ -35,7 +35,9 @@ public class SkillLightTutorialDelayedAction : IDeserialized, DelayedAction, IEv
     /// then stops listening so it fires only once.
     /// </summary>
     public bool HandleEvent(IEvent evt) {
-        skillLight.StartCoroutine(WaitLoadCharacterFinish());
+        if (skillLight != null) {
+            skillLight.StartCoroutine(WaitLoadCharacterFinish());
+        }
 
         EventManager.instance.DetachListener(this, Events.GameStart);
         return false;
@@ -49,7 +51,9 @@ public class SkillLightTutorialDelayedAction : IDeserialized, DelayedAction, IEv
     }
 
     public void Execute(GameContext gameContext) {
-        skillLight.Stop();
+        if (skillLight != null) {
+            skillLight.Stop();
+        }
     }
 
     public float Delay {
