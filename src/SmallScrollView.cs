@@ -401,7 +401,7 @@ public class SmallScrollView : MonoBehaviour {
             {
                 lanuageLocalizations.Add(language, new List<string>());
             }
-            lanuageLocalizations[language].Add(textBoxInput.textBoxLabel.text);
+            lanuageLocalizations[language].Insert(addTextBoxs.IndexOf(obj) + 1, textBoxInput.textBoxLabel.text);
         }
 
         GameObject newAddButton = Instantiate(addTextBoxPrefab, new Vector3(0,0,0) ,Quaternion.identity) as GameObject;
