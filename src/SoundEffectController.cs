@@ -4,7 +4,7 @@ using Ixrovel.SymphonicPuzzle;
 using System;
 
 [RequireComponent(typeof(AudioSource))]
-public class SoundEffectController : Singleton<BgmController>, IEventListener {
+public class SoundEffectController : Singleton<SoundEffectController>, IEventListener {
 	
 	public float warningCheckPeriod;
 	public AudioClip[] feverEffects;
