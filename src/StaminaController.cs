@@ -77,7 +77,7 @@ public class StaminaController : DynamicSingleton<StaminaController>
 			else
 			{
 				long currentTime = DateTime.Now.Ticks;
-				long lastApplicationPauseTime = ObscuredPrefs.GetLong(Keys.LastApplicationPauseTimeKey);
+				long lastApplicationPauseTime = ObscuredPrefs.GetLong(Keys.LastApplicationPauseTimeKey, currentTime);
 				
 				TimeSpan lastTimeElapsed = TimeSpan.FromTicks(currentTime - lastApplicationPauseTime);
 				
