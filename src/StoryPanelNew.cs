@@ -54,7 +54,7 @@ public class StoryPanelNew : BaseMonoBehaviour {
 
 	private EnemyGraphic enemyGraphic;
 	private Sprite enemySprite;
-	private string enemyName;
+	private string enemyName = string.Empty;
 	
 	private bool init;
 	private bool didClickSkipButton;
@@ -326,38 +326,38 @@ public class StoryPanelNew : BaseMonoBehaviour {
 				}
 				
 				if (message.batonRewards != null && message.batonRewards.Count > 0) {
-					// The key is the conversation index followed by the message index as text, so
-					// conversation 2, message 3 gives "23". The playback loop below rebuilds the
+					// The key is the conversation index, an underscore and the message index as text, so
+					// conversation 2, message 3 gives "2_3". The playback loop below rebuilds the
 					// same string to find rewards for the line it has just shown.
-					batonRewards.Add(i.ToString() + j.ToString(), message.batonRewards);
+					batonRewards.Add(i.ToString() + "_" + j.ToString(), message.batonRewards);
 				}
 				
 				if (message.batonBoxRewards != null && message.batonBoxRewards.Count > 0) {
-					batonBoxRewards.Add(i.ToString() + j.ToString(), message.batonBoxRewards);
+					batonBoxRewards.Add(i.ToString() + "_" + j.ToString(), message.batonBoxRewards);
 				}
 				
 				if (message.characterRewards != null && message.characterRewards.Count > 0) {
-					characterRewards.Add(i.ToString() + j.ToString(), message.characterRewards);
+					characterRewards.Add(i.ToString() + "_" + j.ToString(), message.characterRewards);
 				}
 				
 				if (message.itemRewards != null && message.itemRewards.Count > 0) {
-					itemRewards.Add(i.ToString() + j.ToString(), message.itemRewards);
+					itemRewards.Add(i.ToString() + "_" + j.ToString(), message.itemRewards);
 				}
 				
 				if (message.phantomKeyRewards != null && message.phantomKeyRewards.Count > 0) {
-					phantomKeyRewards.Add(i.ToString() + j.ToString(), message.phantomKeyRewards);
+					phantomKeyRewards.Add(i.ToString() + "_" + j.ToString(), message.phantomKeyRewards);
 				}
 				
 				if (message.coinReward != null && message.coinReward.number > 0) {
-					coinRewards.Add(i.ToString() + j.ToString(), message.coinReward);
+					coinRewards.Add(i.ToString() + "_" + j.ToString(), message.coinReward);
 				}
 				
 				if (message.chipReward != null && message.chipReward.number > 0) {
-					chipRewards.Add(i.ToString() + j.ToString(), message.chipReward);
+					chipRewards.Add(i.ToString() + "_" + j.ToString(), message.chipReward);
 				}
 				
 				if (message.diamondReward != null && message.diamondReward.number > 0) {
-					diamondRewards.Add(i.ToString() + j.ToString(), message.diamondReward);
+					diamondRewards.Add(i.ToString() + "_" + j.ToString(), message.diamondReward);
 				}
 			}
 		}
@@ -659,8 +659,8 @@ public class StoryPanelNew : BaseMonoBehaviour {
 				}
 				
 				if (isShowReward) {
-					if (batonRewards.ContainsKey(i.ToString() + j.ToString())) {
-						List<BatonReward> rewards = batonRewards[i.ToString() + j.ToString()];
+					if (batonRewards.ContainsKey(i.ToString() + "_" + j.ToString())) {
+						List<BatonReward> rewards = batonRewards[i.ToString() + "_" + j.ToString()];
 						for (int k = 0 ; k < rewards.Count ; k++) {
 							if (didClickSkipButton) {
 								break;
@@ -680,15 +680,15 @@ public class StoryPanelNew : BaseMonoBehaviour {
 						}
 						
 						if (rewards.Count > 0) {
-							batonRewards[i.ToString() + j.ToString()] = rewards;
+							batonRewards[i.ToString() + "_" + j.ToString()] = rewards;
 						} 
 						else {
-							batonRewards.Remove(i.ToString() + j.ToString());
+							batonRewards.Remove(i.ToString() + "_" + j.ToString());
 						}
 					}
 					
-					if (batonBoxRewards.ContainsKey(i.ToString() + j.ToString())) {
-						List<BatonBoxReward> rewards = batonBoxRewards[i.ToString() + j.ToString()];
+					if (batonBoxRewards.ContainsKey(i.ToString() + "_" + j.ToString())) {
+						List<BatonBoxReward> rewards = batonBoxRewards[i.ToString() + "_" + j.ToString()];
 						for (int k = 0 ; k < rewards.Count ; k++) {
 							if (didClickSkipButton) {
 								break;
@@ -704,15 +704,15 @@ public class StoryPanelNew : BaseMonoBehaviour {
 						}
 						
 						if (rewards.Count > 0) {
-							batonBoxRewards[i.ToString() + j.ToString()] = rewards;
+							batonBoxRewards[i.ToString() + "_" + j.ToString()] = rewards;
 						} 
 						else {
-							batonBoxRewards.Remove(i.ToString() + j.ToString());
+							batonBoxRewards.Remove(i.ToString() + "_" + j.ToString());
 						}
 					}
 										
-					if (characterRewards.ContainsKey(i.ToString() + j.ToString())) {
-						List<CharacterReward> rewards = characterRewards[i.ToString() + j.ToString()];
+					if (characterRewards.ContainsKey(i.ToString() + "_" + j.ToString())) {
+						List<CharacterReward> rewards = characterRewards[i.ToString() + "_" + j.ToString()];
 						for (int k = 0 ; k < rewards.Count ; k++) {
 							if (didClickSkipButton) {
 								break;
@@ -728,14 +728,14 @@ public class StoryPanelNew : BaseMonoBehaviour {
 						}
 						
 						if (rewards.Count > 0) {
-							characterRewards[i.ToString() + j.ToString()] = rewards;
+							characterRewards[i.ToString() + "_" + j.ToString()] = rewards;
 						} else {
-							characterRewards.Remove(i.ToString() + j.ToString());
+							characterRewards.Remove(i.ToString() + "_" + j.ToString());
 						}
 					}
 					
-					if (itemRewards.ContainsKey(i.ToString() + j.ToString())) {
-						List<ItemReward> rewards = itemRewards[i.ToString() + j.ToString()];
+					if (itemRewards.ContainsKey(i.ToString() + "_" + j.ToString())) {
+						List<ItemReward> rewards = itemRewards[i.ToString() + "_" + j.ToString()];
 						for (int k = 0 ; k < rewards.Count ; k++) {
 							if (didClickSkipButton) {
 								break;
@@ -751,14 +751,14 @@ public class StoryPanelNew : BaseMonoBehaviour {
 						}
 						
 						if (rewards.Count > 0) {
-							itemRewards[i.ToString() + j.ToString()] = rewards;
+							itemRewards[i.ToString() + "_" + j.ToString()] = rewards;
 						} else {
-							itemRewards.Remove(i.ToString() + j.ToString());
+							itemRewards.Remove(i.ToString() + "_" + j.ToString());
 						}
 					}
 					
-					if (phantomKeyRewards.ContainsKey(i.ToString() + j.ToString())) {
-						List<PhantomKeyReward> rewards = phantomKeyRewards[i.ToString() + j.ToString()];
+					if (phantomKeyRewards.ContainsKey(i.ToString() + "_" + j.ToString())) {
+						List<PhantomKeyReward> rewards = phantomKeyRewards[i.ToString() + "_" + j.ToString()];
 						for (int k = 0 ; k < rewards.Count ; k++) {
 							if (didClickSkipButton) {
 								break;
@@ -774,14 +774,14 @@ public class StoryPanelNew : BaseMonoBehaviour {
 						}
 						
 						if (rewards.Count > 0) {
-							phantomKeyRewards[i.ToString() + j.ToString()] = rewards;
+							phantomKeyRewards[i.ToString() + "_" + j.ToString()] = rewards;
 						} else {
-							phantomKeyRewards.Remove(i.ToString() + j.ToString());
+							phantomKeyRewards.Remove(i.ToString() + "_" + j.ToString());
 						}
 					}
 					
-					if (coinRewards.ContainsKey(i.ToString() + j.ToString())) {
-						CoinReward coinReward = coinRewards[i.ToString() + j.ToString()];
+					if (coinRewards.ContainsKey(i.ToString() + "_" + j.ToString())) {
+						CoinReward coinReward = coinRewards[i.ToString() + "_" + j.ToString()];
 						
 						if (didClickSkipButton) {
 							// This break leaves the whole message loop, not just this block, so
@@ -795,11 +795,11 @@ public class StoryPanelNew : BaseMonoBehaviour {
 						showItemBoxManager.itemSprite.sprite2D = spriteProvider.GetSprite(coinReward);
 						yield return StartCoroutine(ShowReward(spriteProvider, finished));
 						
-						coinRewards.Remove(i.ToString() + j.ToString());
+						coinRewards.Remove(i.ToString() + "_" + j.ToString());
 					}
 					
-					if (chipRewards.ContainsKey(i.ToString() + j.ToString())) {
-						ChipReward chipReward = chipRewards[i.ToString() + j.ToString()];
+					if (chipRewards.ContainsKey(i.ToString() + "_" + j.ToString())) {
+						ChipReward chipReward = chipRewards[i.ToString() + "_" + j.ToString()];
 						
 						if (didClickSkipButton) {
 							break;
@@ -810,11 +810,11 @@ public class StoryPanelNew : BaseMonoBehaviour {
 						showItemBoxManager.itemSprite.sprite2D = spriteProvider.GetSprite(chipReward);
 						yield return StartCoroutine(ShowReward(spriteProvider, finished));
 						
-						chipRewards.Remove(i.ToString() + j.ToString());
+						chipRewards.Remove(i.ToString() + "_" + j.ToString());
 					}
 					
-					if (diamondRewards.ContainsKey(i.ToString() + j.ToString())) {
-						DiamondReward diamondReward = diamondRewards[i.ToString() + j.ToString()];
+					if (diamondRewards.ContainsKey(i.ToString() + "_" + j.ToString())) {
+						DiamondReward diamondReward = diamondRewards[i.ToString() + "_" + j.ToString()];
 						
 						if (didClickSkipButton) {
 							break;
@@ -825,7 +825,7 @@ public class StoryPanelNew : BaseMonoBehaviour {
 						showItemBoxManager.itemSprite.sprite2D = spriteProvider.GetSprite(diamondReward);
 						yield return StartCoroutine(ShowReward(spriteProvider, finished));
 						
-						diamondRewards.Remove(i.ToString() + j.ToString());
+						diamondRewards.Remove(i.ToString() + "_" + j.ToString());
 					}
 				}
 				
