@@ -264,14 +264,12 @@ class TheUnpassState : IDeserialized, InputManipulation, IEventListener
 
             // newStone is overwritten by the created lock; if creation fails, the lock is gone and
             // the count is not lowered.
-            if (gameData.TryCreateUnPass(newStone.RowIndex, newStone.ColumnIndex, out newStone))
+            StoneBehaviour stoneBeh;
+            if (gameController.TryGetStone(newStone.RowIndex, newStone.ColumnIndex, out stoneBeh) &&
+                gameData.TryCreateUnPass(newStone.RowIndex, newStone.ColumnIndex, out newStone))
             {
                 unpassStones.Add(newStone);
-                StoneBehaviour stoneBeh;
-                if (gameController.TryGetStone(newStone.RowIndex, newStone.ColumnIndex, out stoneBeh))
-                {
-                    effects.Add(TheUnpass.CreateEffect(stoneBeh.gameObject));
-                }
+                effects.Add(TheUnpass.CreateEffect(stoneBeh.gameObject));
             }
         }
     }
@@ -347,8 +345,15 @@ class TheUnpassState : IDeserialized, InputManipulation, IEventListener
                 break;
             case Events.ClearAllDebuff:
                 gameContext = DataInitializer.Instance.GameContext;
-                // unpassStones is emptied without destroyUnPass, and the count drops once per
+                // Every lock is released and unpassStones emptied, and the count drops once per
                 // effect object rather than once per lock.
+                foreach (Stone stone in unpassStones)
+                {
+                    if (stone != null)
+                    {
+                        stone.destroyUnPass();
+                    }
+                }
                 unpassStones.Clear();
                 foreach (GameObject go in effects)
                 {
