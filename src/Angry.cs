@@ -37,7 +37,8 @@ public class Angry : BaseEnemyPassvieSkill
 		var state = new AngryState(maxReduceTime, Enemy.Id, ImmuneToSilent);
 		EventManager.instance.AddListener(state, Events.GameStart);
 		// The key is suffixed with the per-instance sequence, not the enemy id.
-		gameContext.SetValue(STATE_KEY + sequence, state);
+		state.stateKey = STATE_KEY + sequence;
+		gameContext.SetValue(state.stateKey, state);
 	}
 
 	public override string SkillLogo
@@ -56,6 +57,7 @@ internal class AngryState : IDeserialized, IEventListener
 	int enemyId;
 	bool isSkillSilence;
 	bool immuneToSilent;
+	internal string stateKey = Angry.STATE_KEY;
 	[DoNotSerialize]
 	ZitherAura aura;
 	protected AngryState() { }
@@ -106,8 +108,7 @@ internal class AngryState : IDeserialized, IEventListener
 			case Events.Enemy_Death:
 				if (enemyId == data.Enemy.Id)
 				{
-					// Removes the bare STATE_KEY, without the sequence suffix used when storing.
-					Singleton<DataInitializer>.Instance.GameContext.Remove(Angry.STATE_KEY);
+					Singleton<DataInitializer>.Instance.GameContext.Remove(stateKey);
 					EventManager.instance.DetachListener(this, Events.Enemy_TakeDamage);
 					EventManager.instance.DetachListener(this, Events.SilencePassiveSkillActive);
 					EventManager.instance.DetachListener(this, Events.SilencePassiveSkillInActive);
