@@ -136,10 +136,13 @@ internal class ReduceRecoverPercentState : IDeserialized, IEventListener
             case Events.Enemy_Death:
                 if (gameContext.EnemyData.Enemy.Id == enemyId)
                 {
-                    // Throws if the enemy dies before its appear animation finished, because both
-                    // aura fields are still null.
-                    auraEffect.SetActive(false);
-                    topAuraEffect.SetActive(false);
+                    // Both aura fields are still null if the enemy dies before its appear animation
+                    // finished.
+                    if (auraEffect != null)
+                    {
+                        auraEffect.SetActive(false);
+                        topAuraEffect.SetActive(false);
+                    }
                     characterActionFactory = BaseMonoBehaviour.FindObjectOfInterface<CharacterActionFactory>();
                     // Removes only one subscription, so any extra copies added by repeated
                     // Data_Initialized events remain.
