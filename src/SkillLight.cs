@@ -296,7 +296,8 @@ public class SkillLightDelayedAction: IDeserialized, DelayedAction, IEventListen
 	{
 		// Waits for the character, because on restore the light may not be assigned one yet when
 		// the game starts.
-		skillLight.StartCoroutine(WaitLoadCharacterFinish());
+		if (skillLight != null)
+			skillLight.StartCoroutine(WaitLoadCharacterFinish());
 		EventManager.instance.DetachListener(this, Events.GameStart);
 		return false;
 	}
@@ -312,7 +313,8 @@ public class SkillLightDelayedAction: IDeserialized, DelayedAction, IEventListen
 	
 	public void Execute(GameContext gameContext)
 	{
-		skillLight.Stop();		
+		if (skillLight != null)
+			skillLight.Stop();		
 	}
 	
 	public float Delay
