@@ -211,5 +211,53 @@ namespace Game.Tests
                 Assert.Null(GameObject.Find("Shockwave_Field_Fx(Clone)"));
             }
         }
+
+        [Fact]
+        public void AnEnemyWhoseAttackGrowsEachHitGrowsItsOwnAttackNotTheRaisedHit()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                world.Patch();
+                GameContext context = StartBattle(TestWorld.Band(TestWorld.Musician()),
+                    TestWorld.Enemy(1, 100, EnemySkill("DamageIncreaseEachAttack", "[{\"name\":\"attackIncreaseRate\",\"type\":\"Float\",\"value\":\"1\"}]")));
+                // A stage buff raises the enemy's hits by half.
+                context.EnemyData.ExtraAtkPercent = 0.5f;
+                int hp = context.PlayerData.Hp;
+
+                EnemyController.Instance.Attack(false);
+                EngineHost.RunFrames(2);
+                EnemyController.Instance.Attack(false);
+                EngineHost.RunFrames(2);
+
+                // 50 raised by half, then the attack doubled to 100 and raised by half.
+                Assert.Equal(hp - 75 - 150, context.PlayerData.Hp);
+            }
+        }
+
+        [Fact]
+        public void ALifeStealingMusicianHealsOnceForTheBlowThatKillsTheEnemy()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                world.Patch();
+                CharacterSkill steal = CharacterSkillFactoryFactory.Get().Get(new CharacterSkillConfig { id = 2, skillTemplate = CharacterSkillTemplate.LifeSteal,
+                    parameters = Parameters("[{\"name\":\"percent\",\"type\":\"Float\",\"value\":\"0.5\"},{\"name\":\"duration\",\"type\":\"Float\",\"value\":\"10\"}]") });
+                PlayerDataBuilderImpl band = TestWorld.Band(TestWorld.Musician(skill: steal));
+                // Three stones instead of six activate a first-level skill.
+                band.ExtraStonesForSkill = -3;
+                GameContext context = StartBattle(band, TestWorld.Enemy(1, 300));
+                EngineHost.NewPrefab("CharacterSkillEffects/Life_steal");
+                context.PlayerData.TakeDamage(new Damage(400, Genre.None, false, 1, true));
+
+                Swipe(context);
+                int hp = context.PlayerData.Hp;
+                context.EnemyData.TakeDamage(new Damage(150, Genre.None, false, 1, true));
+                EngineHost.RunFrames(2);
+
+                // The blow of 150 kills the enemy; half of it comes back, once.
+                Assert.True(context.EnemyData.IsDeath);
+                Assert.Equal(hp + 75, context.PlayerData.Hp);
+            }
+        }
     }
 }
