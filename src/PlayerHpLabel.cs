@@ -7,10 +7,7 @@ public class PlayerHpLabel: BaseMonoBehaviour, IEventListener
 	public float animationSpeed; 
 	private UILabel label; 
 	private PlayerData playerData; 
-	/// <summary>
-	/// The format prints 0 as an empty string.
-	/// </summary>
-	private string HpStringType = "#,###";
+	private string HpStringType = "#,##0";
 	private Vector3 position3d;
 	private int hp;
 	
