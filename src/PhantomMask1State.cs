@@ -61,7 +61,7 @@ internal class PhantomMask1State : IDeserialized, IEventListener {
 		StoneBehaviourFactory factory = Singleton<StoneBehaviourFactory>.Instance;
 		for(int i = 0; i < maskedStonesColumn.Count; i++) {
 			if(maskedStonesColumn[i] != null && maskedStonesBehaviorColumn[i] != null) {
-				if(i == row) continue;
+				if(maskedStonesColumn[i].RowIndex == row) continue;
 				maskedStonesBehaviorColumn[i].Sprite = factory.UnMaskedSprite(maskedStonesColumn[i].Type, maskedStonesColumn[i].Level);
 				maskedStonesColumn[i].IsMasked = false;
 			}
