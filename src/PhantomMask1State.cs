@@ -147,17 +147,17 @@ internal class PhantomMask1State : IDeserialized, IEventListener {
 			break;	
 		case Events.Touch_State_End:
 			enemyData = gameContext.EnemyData;
-			if(!isSkillSilence && enemyData.Enemy.Id == enemyId) {
+			if(enemyData.Enemy.Id == enemyId) {
 				row = gameController.InitialRIndex;
 				column = gameController.InitialCIndex;
-				// Releasing the touch unmasks everything left from this touch.
+				// Releasing the touch unmasks everything left from this touch, even while silenced.
 				ClearAllMasked();
 			}
 			break;
 		case Events.SilencePassiveSkillActive:
 			if(!immuneToSilent) {
-				// Silence only blocks new masking and unmasking; stones already masked stay masked
-				// until death or touch end after silence lifts.
+				// Silence only blocks new masking and unmasking during the drag; stones already
+				// masked are restored when the touch ends.
 				isSkillSilence = true;
 			}
 			break;
