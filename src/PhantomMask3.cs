@@ -101,7 +101,7 @@ class PhantomMask3State : IDeserialized,IEventListener
 			break;
 		case Events.Touch_State_End:
 			var enemyData4 = dataContext.EnemyData;
-			if (!isSkillSilence && enemyData4.Enemy.Id==enemyId) 
+			if (enemyData4.Enemy.Id==enemyId) 
 			{
 				ClearAllMasked ();
 			}
