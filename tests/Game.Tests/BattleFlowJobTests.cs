@@ -597,5 +597,26 @@ namespace Game.Tests
                 Assert.True(GameMenu.IsVisible);
             }
         }
+
+        [Fact]
+        public void TheCardOfAnEnemyWithThreeSkillsStillOpensItsSlideBar()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                NewPlayer(world);
+                var behaviours = new List<EnemyBehaviour>();
+                for (int id = 1; id <= 3; id++)
+                {
+                    behaviours.Add(new EnemyBehaviour { Atk = 50, Cd = 3f, Skill = new GravityReverse(id, "skill", "") });
+                }
+                var enemies = new EnemyDataBuilderImpl { Enemies = new List<Enemy> { new Enemy(1, new EnemyDetails { id = 3 }, 1000, false, behaviours, Genre.None) } };
+                GameContext context = SceneLoader.InitializeGame(GameContextImpl.Create("GameContext"), TestWorld.Band(TestWorld.Musician()), BattleTests.ScriptedBoard(), enemies, null, null);
+                context.EnemyData.Next();
+
+                // As GameController shows the card of the enemy that walks in.
+                NGUITools.AddChild(new GameObject("UIRoot"), Resources.Load<GameObject>("Battle/EnemyInfo")).GetComponent<EnemyInfo>().Show(context.EnemyData);
+                MeetTheEnemy();
+            }
+        }
     }
 }
