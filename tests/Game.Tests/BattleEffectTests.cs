@@ -259,5 +259,33 @@ namespace Game.Tests
                 Assert.Equal(hp + 75, context.PlayerData.Hp);
             }
         }
+
+        [Fact]
+        public void EffectStatesResumedFromASaveEndWithTheirEnemy()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                world.Patch();
+                var behaviours = new List<EnemyBehaviour> {
+                    new EnemyBehaviour { Atk = 50, Cd = 60f, Skill = EnemySkill("FeverDrop") },
+                    new EnemyBehaviour { Atk = 50, Cd = 60f, Skill = EnemySkill("RandomAttackCoolDownTime", "[{\"name\":\"range\",\"type\":\"Integer\",\"value\":\"2\"}]") }
+                };
+                GameContext context = StartBattle(TestWorld.Band(TestWorld.Musician()), new Enemy(1, new EnemyDetails { id = 3 }, 100, false, behaviours, Genre.None));
+                EnemyController.Instance.Attack(true);
+                context.SaveToFile(Keys.GameContextFilename);
+
+                // Resumed before the enemy's entrance ends, so its effects are not built again.
+                EngineHost.Reset();
+                Scene(true);
+                EngineHost.RunFrames(3);
+                context = DataInitializer.Instance.GameContext;
+                Assert.True(context.ContainsKey(FeverDrop.STATE_KEY) && context.ContainsKey(RandomTime.STATE_KEY + 1));
+                context.EnemyData.TakeDamage(new Damage(100, Genre.None, false, 1, true));
+                EngineHost.RunFrames(2);
+
+                Assert.False(context.ContainsKey(FeverDrop.STATE_KEY));
+                Assert.False(context.ContainsKey(RandomTime.STATE_KEY + 1));
+            }
+        }
     }
 }
