@@ -134,6 +134,7 @@ public class GUIStoreMainShortcutIcon : MonoBehaviour
 
         btnOnMouse.onMouseUpInArea = () =>
         {
+            DropItem(false);
             OnItemClick();
         };
     }
