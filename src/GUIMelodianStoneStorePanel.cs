@@ -93,6 +93,8 @@ public class GUIMelodianStoneStorePanel : GUIBaseFadePanel
 	/// </summary>
 	private void GetNewMovers()
 	{
+		if (moveSlots.Count > 0)
+			moveSlots[moveSlots.Count - 1].onFinished.Clear();
 		moveSlots.Clear();
 
 		if (countItems > 0)
