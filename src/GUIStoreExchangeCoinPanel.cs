@@ -66,6 +66,8 @@ public class GUIStoreExchangeCoinPanel : GUIBaseFadePanel
 
     private void GetNewMover()
     {
+        if (itemsMover.Count > 0)
+            itemsMover[itemsMover.Count - 1].onFinished.Clear();
         itemsMover.Clear();
         if (countItems > 0)
         {
