@@ -62,6 +62,7 @@ public class GUIRaiseStaminasStorePanel : GUIBaseFadePanel {
     }
 
     private void GetNewMover() {
+        if (itemsMover.Count > 0) itemsMover[itemsMover.Count - 1].onFinished.Clear();
         itemsMover.Clear();
         foreach (GUIRaiseStaminasStoreSlot slot in itemSlots) {
             if (slot.VerifyInvisibility(mScrollView.panel)) itemsMover.Add(slot.Mover);
