@@ -100,6 +100,7 @@ public class GUIOptionContactUsPanel : MonoBehaviour
 		
 		// Only slots visible in the scroll panel are tweened out. Hidden ones leave with the
 		// object when it is destroyed.
+		if (moveSlots.Count > 0) moveSlots[moveSlots.Count-1].onFinished.Clear();
 		moveSlots.Clear();
 		
 		if (slotItems != null)
