@@ -110,7 +110,7 @@ public class GUIOptionDevelopersPanel : MonoBehaviour
 		
 		// Deferred until the close tween ends, so the options panel fades out only after this one
 		// is gone.
-		onInsideCloseFinished = () => myManager.OptionMainPanel.FadeOut();
+		onInsideCloseFinished = () => { if (myManager.OptionMainPanel != null) myManager.OptionMainPanel.FadeOut(); };
 		
 		this.FadeOut();
 	}
