@@ -91,7 +91,7 @@ public class GUIOptionSoundSettingPanel : MonoBehaviour {
 		
 		btnMainmap.onClick = null;
 		
-		onInsideCloseFinished = delegate() { myManager.OptionMainPanel.FadeOut(); };
+		onInsideCloseFinished = delegate() { if(myManager.OptionMainPanel != null) myManager.OptionMainPanel.FadeOut(); };
 	
 		FadeOut();	
 	}
