@@ -242,7 +242,7 @@ public class GUIRandomSellStorePanel : GUIBaseFadePanel
 		}
 		else
 		{
-			if(countItems > 0)
+			if(countItems > 0 && moveSlots.Count > 0)
 				PlaySlotOnTween(false, OnCloseFinished);
 			else
 			{
