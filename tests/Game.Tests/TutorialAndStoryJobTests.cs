@@ -1298,5 +1298,25 @@ namespace Game.Tests
             }
             Wire(go.AddComponent<GUITransformScaleOnMouseActive>());
         }
+
+        [Fact]
+        public void AStoryOfTwelveConversationsWithCoinsOnTheirLinesPlaysToItsEnd()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                world.NewPlayer();
+                // Conversation 1's eleventh line pays 10 coins, conversation 11's only line pays 20.
+                List<StoryConversation> story = Enumerable.Range(0, 12).Select(i => StoryConversation.FromJSON(
+                    "{\"speaker\":\"Graven\",\"emotion\":\"Smile\",\"side\":\"Left\",\"messages\":[" + string.Join(",", Enumerable.Range(0, i == 1 ? 11 : 1)
+                    .Select(j => "{\"message\":\"Hello\"" + (i == 1 && j == 10 ? ",\"coinReward\":10" : i == 11 ? ",\"coinReward\":20" : "") + "}")) + "]}")).ToList();
+                RegisterStoryPanel();
+                StoryPanelNew panel = StoryPanelNew.Show(NewUIRoot(), story);
+                bool finished = false;
+                panel.onFinished = () => finished = true;
+                Assert.True(TapUntil(() => finished));
+                EngineHost.Step();
+                Assert.True(panel == null);
+            }
+        }
     }
 }
