@@ -417,5 +417,46 @@ namespace Game.Tests
                 Assert.Equal(left, player.Diamonds);
             }
         }
+
+        [Fact]
+        public void TheLeaderboardStaminaCountdownRestartsAfterAPointWhileStaminaIsNotFull()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                // Two world boss plays leave the league's stamina two below its maximum.
+                DataManager data = world.NewPlayer();
+                Assert.Null(TestWorld.Await(done => data.LoadWorldBossLeague(done)));
+                Assert.Null(TestWorld.Await(done => data.PlayWorldBoss(1, (e, d) => done(e))));
+                Assert.Null(TestWorld.Await(done => data.PlayWorldBoss(1, (e, d) => done(e))));
+                Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER, done)));
+                Player player = Player.Instance;
+                int stamina = player.LeaderboardStamina;
+                Assert.Equal(player.MaxLeaderboardStamina - 2, stamina);
+
+                // The map's league stamina panel, as its prefab is; the controller regenerates the points.
+                GUIServiceBackgroundManager hub = TestWorld.Hub();
+                TestWorld.Prefab<GUILeaderboardStaminaMainPanel>(EngineHost.NewPrefab(hub.pref.leaderboardStaminaPath));
+                GUILeaderboardStaminaMainPanel panel = hub.CreateLeaderboardStaminaMainPanel(hub.guiMainRoot);
+                bool shown = false;
+                panel.onStartFinished = () => shown = true;
+                panel.FadeIn();
+                Assert.True(EngineHost.RunUntil(() => shown, 600), "stamina panel not shown");
+                DynamicSingleton<StaminaController>.Instance.CancelAllNotifications();
+                float frame = EngineHost.FrameDelta;
+                try
+                {
+                    EngineHost.FrameDelta = 1f;
+                    Assert.True(EngineHost.RunUntil(() => player.LeaderboardStamina == stamina + 1, player.SecondsPerLeaderboardStamina + 2), "no stamina regenerated");
+                    EngineHost.RunFrames(5);
+                }
+                finally
+                {
+                    EngineHost.FrameDelta = frame;
+                }
+                // One point short of full, the panel counts down to the next point rather than showing FULL.
+                Assert.False(player.IsLeaderboardStaminaFull);
+                Assert.StartsWith("00:29:", panel.remainTimeLabel.text);
+            }
+        }
     }
 }
