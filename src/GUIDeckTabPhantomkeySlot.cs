@@ -167,6 +167,7 @@ public class GUIDeckTabPhantomkeySlot : GUIPhantomkeyBaseNoteSlotInfo, GUIIButto
 		{
 			this.tagAnimation.Stop();	
 		}
+		StopLevelMaxAlpha(mPhantomkey);
 	}
 	
 	protected override void CheckStatusTag ()
