@@ -277,6 +277,33 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void TheBandsKeySlotStopsTheMaxLevelPulseWhenAnotherKeyFillsIt()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                DataManager data = world.Data();
+                UserState user = ServerUser(world);
+                Give(user, new OwnedPhantomKey { Id = 601, DetailId = 1, Level = 1, Durability = 2 });
+                Sync(data);
+                user.PhantomKeys[601].Level = data.Inventory.FindPhantomKeyById(601).MaxLevel;
+                Give(user, new OwnedPhantomKey { Id = 602, DetailId = 1, Level = 1, Durability = 2 });
+                Sync(data);
+                TestWorld.Hub();
+                GUIDeckTabPhantomkeySlot prefab = TestWorld.SlotPrefab<GUIDeckTabPhantomkeySlot>("Deck Key Slot");
+                prefab.profileImage2dSprite.gameObject.AddComponent<GUIPressImageOnStable2D>();
+                GUIDeckTabPhantomkeySlot slot = FunctionBeta.CreatePrefab<GUIDeckTabPhantomkeySlot>(prefab.gameObject, new GameObject("Deck Tab"));
+
+                // The band's key at its max level pulses; then the player puts a level 1 key in its place.
+                slot.SetValueOnPhantomkeySlot(data.Inventory.FindPhantomKeyById(601), null);
+                EngineHost.RunFrames(30);
+                slot.SetValueOnPhantomkeySlot(data.Inventory.FindPhantomKeyById(602), null);
+                EngineHost.RunFrames(120);
+                Assert.Equal("1", slot.levelLabel.text);
+                Assert.Equal(1f, slot.levelLabel.alpha);
+            }
+        }
+
         private static void Sync(DataManager data)
         {
             Assert.Null(TestWorld.Await(done => data.SyncData(GameDataFlags.USER | GameDataFlags.INVENTORY, done)));
