@@ -1,7 +1,7 @@
 using UnityEngine;
 
 [RequireComponent (typeof (AudioSource))]
-public class ConnectSoundEffectController : Singleton<BgmController>, IEventListener {
+public class ConnectSoundEffectController : Singleton<ConnectSoundEffectController>, IEventListener {
 	public
 	const string STATE_KEY = "ConnectSoundEffectController_State";
 
