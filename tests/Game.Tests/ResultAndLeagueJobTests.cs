@@ -369,6 +369,9 @@ namespace Game.Tests
 
                 // The map starts the controller when its start-up chain ends.
                 DynamicSingleton<StaminaController>.Instance.CancelAllNotifications();
+                // The app resumes before it was ever paused, so no time was away.
+                EngineHost.SetApplicationPause(false);
+                Assert.Equal(stamina, player.Stamina);
                 float frame = EngineHost.FrameDelta;
                 try
                 {
