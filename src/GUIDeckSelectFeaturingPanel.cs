@@ -143,6 +143,7 @@ public class GUIDeckSelectFeaturingPanel : GUIBaseFadePanel
 
     void GetsNewMoved()
     {
+        if (moveSlots.Count > 0) moveSlots[moveSlots.Count - 1].onFinished.Clear();
         // Only slots whose VerifyInvisibility returns true against the scroll panel take part in
         // the closing tween.
         moveSlots.Clear();
