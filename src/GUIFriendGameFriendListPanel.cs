@@ -128,6 +128,10 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 	/// </summary>
 	private void GetNewMover()
 	{
+		if (this.itemsMover.Count > 0)
+		{
+			this.itemsMover[this.itemsMover.Count - 1].onFinished.Clear();
+		}
         this.itemsMover.Clear();
 		if (this.countItems > 0)
 		{
