@@ -105,6 +105,9 @@ public class GUIFriendRequestFriendListPanel : GUIBaseFadePanel {
 	/// count bounded for long lists.
 	/// </summary>
 	private void GetNewMover(){
+		if(this.itemsMover.Count > 0){
+			this.itemsMover[this.itemsMover.Count - 1].onFinished.Clear();
+		}
 		this.itemsMover.Clear();
 		if(this.countItems > 0){
 			for(int i = 0 ; i < this.itemSlots.Length ; i++){
