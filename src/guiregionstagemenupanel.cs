@@ -146,6 +146,7 @@ public class GUIRegionStageMenuPanel : GUIBaseFadePanel {
     /// no longer the first four built on open.
     /// </summary>
     private void GetNewMover() {
+        if (this.itemsMover.Count > 0) this.itemsMover[this.itemsMover.Count - 1].onFinished.Clear();
         this.itemsMover.Clear();
 
         foreach (GUIRegionBaseButton item in this.buttons) {
