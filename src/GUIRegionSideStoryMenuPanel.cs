@@ -135,6 +135,8 @@ public class GUIRegionSideStoryMenuPanel : GUIBaseFadePanel
 
     private void GetNewMover()
     {
+        if (itemsMover.Count > 0)
+            itemsMover[itemsMover.Count - 1].onFinished.Clear();
         itemsMover.Clear();
         foreach (GUIRegionBaseButton button in buttons)
         {
