@@ -193,14 +193,14 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void UpdateLanguage(string language, Action<string> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("language", language);
+		WWWForm form = new WWWForm();
+		form.AddField("language", language);
 		string relativeUrl = Server.GetRelativeUrl(updateLanguageUrl);
 		RequestExecutor.Callback callback2 = delegate(string error, string text, byte[] bytes)
 		{
 			callback(error);
 		};
-		RequestExecutor.Execute(relativeUrl, callback2, requestTimeout, wWWForm, CreateAuthenticationHeader(), maxRetrys);
+		RequestExecutor.Execute(relativeUrl, callback2, requestTimeout, form, CreateAuthenticationHeader(), maxRetrys);
 	}
 
 	public void Register(string key, string hash, string lang, string zone, int utcOffset, Sex sex, Action<string, string> callback)
@@ -269,33 +269,33 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 			Debug.LogWarning("no data flags found");
 			return;
 		}
-		WWWForm wWWForm = new WWWForm();
+		WWWForm form = new WWWForm();
 		if (Player.IsTester)
 		{
 			// Tester accounts mark the sync request so the server can treat them separately.
-			wWWForm.AddField("tester", 1);
+			form.AddField("tester", 1);
 		}
 		// The user hash is sent only when USER data is requested. The progress hash is added only
 		// if one is already stored.
 		if ((gameDataFlags & GameDataFlags.USER) == GameDataFlags.USER)
 		{
-			wWWForm.AddField(Keys.UserHashField, ComputeUserHash());
+			form.AddField(Keys.UserHashField, ComputeUserHash());
 			UserProgress userProgress = Player.Instance.UserProgress;
 			if (!string.IsNullOrEmpty(userProgress.hash))
 			{
-				wWWForm.AddField(Keys.UserProgressHashField, userProgress.hash);
+				form.AddField(Keys.UserProgressHashField, userProgress.hash);
 			}
 		}
 		// The inventory hash is sent only when a persisted inventory file exists on disk. Without
 		// that file the server has no local copy to compare against.
 		if ((gameDataFlags & GameDataFlags.INVENTORY) == GameDataFlags.INVENTORY && File.Exists(Keys.PersistenceInventoryFilepath))
 		{
-			wWWForm.AddField(Keys.InventoryHashField, Player.Instance.InventoryHash);
+			form.AddField(Keys.InventoryHashField, Player.Instance.InventoryHash);
 		}
-		wWWForm.AddField("flags", (int)gameDataFlags);
+		form.AddField("flags", (int)gameDataFlags);
 		string relativeUrl = Server.GetRelativeUrl(syncDataUrl);
 		// These fields arrive encrypted and are decrypted in place before the callback runs.
-		Execute(relativeUrl, wWWForm, callback, new string[4]
+		Execute(relativeUrl, form, callback, new string[4]
 		{
 			"inventory",
 			"featurings",
@@ -474,25 +474,25 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void UpdateDecks(DecksUpdate decksUpdate, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		AddDecksUpdateToWWWForm(wWWForm, decksUpdate);
+		WWWForm form = new WWWForm();
+		AddDecksUpdateToWWWForm(form, decksUpdate);
 		string relativeUrl = Server.GetRelativeUrl(updateDecksUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void UpdateTutorialState(Action<string> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("passTutorial", Player.Instance.IsPassTutorial ? 1 : 0);
-		wWWForm.AddField("unlockPhantomKeyCard", Player.Instance.IsUnlockPhantomKeyCard ? 1 : 0);
-		wWWForm.AddField("unlockPurpleCard", Player.Instance.IsUnlockPurpleCard ? 1 : 0);
-		wWWForm.AddField("waitingWorldBossTutorial", Player.Instance.IsWaitingWorldBossTutorial ? 1 : 0);
-		wWWForm.AddField("finishInGameTutorial", Player.Instance.IsFinishInGameTutorial ? 1 : 0);
-		wWWForm.AddField("unlockWorldBoss", Player.Instance.IsUnlockWorldBoss ? 1 : 0);
-		wWWForm.AddField("passChapter1", Player.Instance.IsPassChapter1 ? 1 : 0);
-		wWWForm.AddField("tutorialState", Player.Instance.TutorialState.ToString());
+		WWWForm form = new WWWForm();
+		form.AddField("passTutorial", Player.Instance.IsPassTutorial ? 1 : 0);
+		form.AddField("unlockPhantomKeyCard", Player.Instance.IsUnlockPhantomKeyCard ? 1 : 0);
+		form.AddField("unlockPurpleCard", Player.Instance.IsUnlockPurpleCard ? 1 : 0);
+		form.AddField("waitingWorldBossTutorial", Player.Instance.IsWaitingWorldBossTutorial ? 1 : 0);
+		form.AddField("finishInGameTutorial", Player.Instance.IsFinishInGameTutorial ? 1 : 0);
+		form.AddField("unlockWorldBoss", Player.Instance.IsUnlockWorldBoss ? 1 : 0);
+		form.AddField("passChapter1", Player.Instance.IsPassChapter1 ? 1 : 0);
+		form.AddField("tutorialState", Player.Instance.TutorialState.ToString());
 		string relativeUrl = Server.GetRelativeUrl(updateTutorialStateUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			callback(error);
 		});
@@ -513,26 +513,26 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 	public void PlayDailyEvent(int eventId, int stageId, int deck, FriendData featuring, Action<string, JSONNode> callback, ExtraDrops extraDrops)
 	{
 		string url = dailyEventStageDetailsUrl + "/" + eventId;
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("stage", stageId);
+		WWWForm form = new WWWForm();
+		form.AddField("stage", stageId);
 		// The event id goes in the path, and the stage id is sent as a form field.
-		Play(url, StageType.DailyEvent, deck, featuring, wWWForm, callback, extraDrops, stageId, eventId);
+		Play(url, StageType.DailyEvent, deck, featuring, form, callback, extraDrops, stageId, eventId);
 	}
 
 	public void PlaySeasonEvent(int eventId, int stageId, int deck, FriendData featuring, Action<string, JSONNode> callback, ExtraDrops extraDrops)
 	{
 		string url = seasonEventStageDetailsUrl + "/" + eventId;
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("stage", stageId);
-		Play(url, StageType.SeasonEvent, deck, featuring, wWWForm, callback, extraDrops, stageId, eventId);
+		WWWForm form = new WWWForm();
+		form.AddField("stage", stageId);
+		Play(url, StageType.SeasonEvent, deck, featuring, form, callback, extraDrops, stageId, eventId);
 	}
 
 	public void PlayUnlockableEvent(int eventId, int stageId, int deck, FriendData featuring, Action<string, JSONNode> callback, ExtraDrops extraDrops)
 	{
 		string url = unlockableEventStageDetailsUrl + "/" + eventId;
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("stage", stageId);
-		Play(url, StageType.UnlockableEvent, deck, featuring, wWWForm, callback, extraDrops, stageId, eventId);
+		WWWForm form = new WWWForm();
+		form.AddField("stage", stageId);
+		Play(url, StageType.UnlockableEvent, deck, featuring, form, callback, extraDrops, stageId, eventId);
 	}
 
 	public void PlayOneTimeEvent(int eventId, int deck, FriendData featuring, Action<string, JSONNode> callback, ExtraDrops extraDrops)
@@ -595,11 +595,11 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void Evolve(int characterId, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("character", characterId);
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("character", characterId);
+		form.AddField("sessionId", GenerateSessionId());
 		string relativeUrl = Server.GetRelativeUrl(evolveUrl);
-		Execute(relativeUrl, wWWForm, callback, new string[1]
+		Execute(relativeUrl, form, callback, new string[1]
 		{
 			"character"
 		});
@@ -691,17 +691,17 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 		double num = Player.RoundPercent(extraExp);
 		double num2 = Player.RoundPercent(extraCoins);
 		string value = StagePassedTokenGenerator.Generate(Player.Instance.UserId, text2, text, Player.Instance.Salt, combo, isCurrentStage, num, num2);
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("token", value);
+		WWWForm form = new WWWForm();
+		form.AddField("token", value);
 		// Extras, current and combo are sent only when they are positive or set. The server has to
 		// treat an absent field as zero or false.
 		if (extraExp > 0f)
 		{
-			wWWForm.AddField("extraExp", extraExp.ToString());
+			form.AddField("extraExp", extraExp.ToString());
 		}
 		if (extraCoins > 0f)
 		{
-			wWWForm.AddField("extraCoins", extraCoins.ToString());
+			form.AddField("extraCoins", extraCoins.ToString());
 		}
 		if (fugitives != null && fugitives.Length > 0)
 		{
@@ -709,20 +709,20 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 			{
 				// The same key is repeated once per fugitive, so the server receives it as a list.
 				// An empty or null array adds nothing.
-				wWWForm.AddField("fugitives", fugitives[i]);
+				form.AddField("fugitives", fugitives[i]);
 			}
 		}
 		if (isCurrentStage)
 		{
 			Debug.Log("isCurrent: true");
-			wWWForm.AddField("current", 1);
+			form.AddField("current", 1);
 		}
 		if (combo > 0)
 		{
-			wWWForm.AddField("combo", combo);
+			form.AddField("combo", combo);
 		}
 		string relativeUrl = Server.GetRelativeUrl(url);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			if (error == null)
 			{
@@ -746,12 +746,12 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 	public void WorldBossStagePassed(int score, int damage, Action<string, JSONNode> callback)
 	{
 		string text = GenerateWorldBossStagePassedToken(score, damage);
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("token", text);
-		wWWForm.AddField("score", score);
-		wWWForm.AddField("damage", damage);
+		WWWForm form = new WWWForm();
+		form.AddField("token", text);
+		form.AddField("score", score);
+		form.AddField("damage", damage);
 		string relativeUrl = Server.GetRelativeUrl(worldBossStagePassedUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	private string GenerateWorldBossStagePassedToken(int score, int damage)
@@ -764,27 +764,27 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void SellItems(SellItemsCommand command, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", GenerateSessionId());
 		for (int i = 0; i < command.characters.Count; i++)
 		{
-			wWWForm.AddField($"characters[{i}]", command.characters[i].Id);
+			form.AddField($"characters[{i}]", command.characters[i].Id);
 		}
 		for (int j = 0; j < command.batons.Count; j++)
 		{
-			wWWForm.AddField($"batons[{j}]", command.batons[j].Id);
+			form.AddField($"batons[{j}]", command.batons[j].Id);
 		}
 		for (int k = 0; k < command.phantomKeys.Count; k++)
 		{
-			wWWForm.AddField($"phantomKeys[{k}]", command.phantomKeys[k].Id);
+			form.AddField($"phantomKeys[{k}]", command.phantomKeys[k].Id);
 		}
 		for (int l = 0; l < command.items.Count; l++)
 		{
-			wWWForm.AddField($"items[{l}].item", command.items[l].item.id.ToString());
-			wWWForm.AddField($"items[{l}].quantity", command.items[l].quantity);
+			form.AddField($"items[{l}].item", command.items[l].item.id.ToString());
+			form.AddField($"items[{l}].quantity", command.items[l].quantity);
 		}
 		string relativeUrl = Server.GetRelativeUrl(sellUrl);
-		Execute(relativeUrl, wWWForm, callback, new string[1]
+		Execute(relativeUrl, form, callback, new string[1]
 		{
 			"inventory"
 		});
@@ -806,11 +806,11 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void BuyRandomShopItem(int itemId, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("itemId", itemId);
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("itemId", itemId);
+		form.AddField("sessionId", GenerateSessionId());
 		string relativeUrl = Server.GetRelativeUrl(buyRandomShopItemUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			if (error == null)
 			{
@@ -833,9 +833,9 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void BuyStoreItem(Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", GenerateSessionId());
-		Execute(Server.GetRelativeUrl(buyStoreItemUrl), wWWForm, callback, new string[3]
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", GenerateSessionId());
+		Execute(Server.GetRelativeUrl(buyStoreItemUrl), form, callback, new string[3]
 		{
 			"baton",
 			"character",
@@ -845,10 +845,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void BuyStoreBaton(Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", GenerateSessionId());
 		string relativeUrl = Server.GetRelativeUrl(buyStoreBatonUrl);
-		Execute(relativeUrl, wWWForm, callback, new string[1]
+		Execute(relativeUrl, form, callback, new string[1]
 		{
 			"baton"
 		});
@@ -856,28 +856,28 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void Share(Character character, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("character", character.Id);
+		WWWForm form = new WWWForm();
+		form.AddField("character", character.Id);
 		string relativeUrl = Server.GetRelativeUrl(shareUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void LevelUpBaton(Baton baton, int scrollLevel, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("baton", baton.Id);
-		wWWForm.AddField("scrollLevel", scrollLevel);
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("baton", baton.Id);
+		form.AddField("scrollLevel", scrollLevel);
+		form.AddField("sessionId", GenerateSessionId());
 		string relativeUrl = Server.GetRelativeUrl(levelUpBatonUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void Revive(Action<string, int> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("flag", 1);
+		WWWForm form = new WWWForm();
+		form.AddField("flag", 1);
 		string relativeUrl = Server.GetRelativeUrl(reviveUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			if (error == null)
 			{
@@ -894,10 +894,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void RaiseStamina(Action<string, int> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("flag", 1);
+		WWWForm form = new WWWForm();
+		form.AddField("flag", 1);
 		string relativeUrl = Server.GetRelativeUrl(raiseStaminaUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			if (error == null)
 			{
@@ -912,10 +912,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void ExtendSlot(Action<string> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", GenerateSessionId());
 		string relativeUrl = Server.GetRelativeUrl(extendSlotUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			callback(error);
 		});
@@ -923,10 +923,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void ExtendLimitFriendsNumber(Action<string> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", GenerateSessionId());
 		string relativeUrl = Server.GetRelativeUrl(extendLimitFriendsNumberUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			callback(error);
 		});
@@ -934,10 +934,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void RaiseLeaderboardStamina(Action<string, int> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("flag", 1);
+		WWWForm form = new WWWForm();
+		form.AddField("flag", 1);
 		string relativeUrl = Server.GetRelativeUrl(raiseLeaderboardStaminaUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			if (error == null)
 			{
@@ -952,10 +952,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void UpdateUsername(string username, Action<string> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("username", username);
+		WWWForm form = new WWWForm();
+		form.AddField("username", username);
 		string relativeUrl = Server.GetRelativeUrl(updateUsernameUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			if (error == null)
 			{
@@ -968,10 +968,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void UpdateSex(Sex sex, Action<string> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sex", sex.ToString());
+		WWWForm form = new WWWForm();
+		form.AddField("sex", sex.ToString());
 		string relativeUrl = Server.GetRelativeUrl(updateSexUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			// An empty error string counts as success here, unlike the null checks used elsewhere.
 			if (string.IsNullOrEmpty(error))
@@ -988,34 +988,34 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void GetStartCharacters(Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", GenerateSessionId());
 		string relativeUrl = Server.GetRelativeUrl(getStartCharactersUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void GetStartDiamonds(Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", GenerateSessionId());
 		string relativeUrl = Server.GetRelativeUrl(getStartDiamondsUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void FindUser(string userid, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("userid", userid);
+		WWWForm form = new WWWForm();
+		form.AddField("userid", userid);
 		string relativeUrl = Server.GetRelativeUrl(findUserUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void SendFriendRequest(string friendId, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("friendId", friendId);
+		WWWForm form = new WWWForm();
+		form.AddField("friendId", friendId);
 		string relativeUrl = Server.GetRelativeUrl(sendFriendRequestUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			callback(error, data);
 		});
@@ -1023,10 +1023,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void AcceptFriendRequest(string senderId, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("senderId", senderId);
+		WWWForm form = new WWWForm();
+		form.AddField("senderId", senderId);
 		string relativeUrl = Server.GetRelativeUrl(acceptFriendRequestUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			callback(error, data);
 		});
@@ -1034,10 +1034,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void RejectFriendRequest(string senderId, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("senderId", senderId);
+		WWWForm form = new WWWForm();
+		form.AddField("senderId", senderId);
 		string relativeUrl = Server.GetRelativeUrl(rejectFriendRequestUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			callback(error, data);
 		});
@@ -1045,10 +1045,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void RejectAllFriendRequests(Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("flag", 1);
+		WWWForm form = new WWWForm();
+		form.AddField("flag", 1);
 		string relativeUrl = Server.GetRelativeUrl(rejectAllFriendRequestsUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			callback(error, data);
 		});
@@ -1067,10 +1067,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void RemoveFriend(string friendId, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("friendId", friendId);
+		WWWForm form = new WWWForm();
+		form.AddField("friendId", friendId);
 		string relativeUrl = Server.GetRelativeUrl(removeFriendUrl);
-		Execute(relativeUrl, wWWForm, delegate(string error, JSONNode data)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
 			callback(error, data);
 		});
@@ -1084,15 +1084,15 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 			// only in the editor.
 			Debug.Log(string.Concat("Comsume PhantomKey consumer:", phantomKeyConsumerId, " consumings:", consumingIds.ToArray()));
 		}
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("consumer", phantomKeyConsumerId);
+		WWWForm form = new WWWForm();
+		form.AddField("consumer", phantomKeyConsumerId);
 		for (int i = 0; i < consumingIds.Count; i++)
 		{
 			// Repeating the key sends the ids as a list. Duplicates are sent as they are.
-			wWWForm.AddField("consumings", consumingIds[i]);
+			form.AddField("consumings", consumingIds[i]);
 		}
 		string relativeUrl = Server.GetRelativeUrl(consumePhantomKeysUrl);
-		Execute(relativeUrl, wWWForm, callback, new string[1]
+		Execute(relativeUrl, form, callback, new string[1]
 		{
 			"phantomKey"
 		});
@@ -1100,10 +1100,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void Spin(Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", GenerateSessionId());
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", GenerateSessionId());
 		string relativeUrl = Server.GetRelativeUrl(spinUrl);
-		Execute(relativeUrl, wWWForm, callback, new string[3]
+		Execute(relativeUrl, form, callback, new string[3]
 		{
 			"phantomKey",
 			"baton",
@@ -1126,15 +1126,15 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 	public void OpenGiftBox(List<GiftBox> giftBoxes, Action<string, JSONNode> callback)
 	{
 		string value = GenerateSessionId();
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", value);
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", value);
 		for (int i = 0; i < giftBoxes.Count; i++)
 		{
 			// Each gift box id is added under the same key, so one request opens them all.
-			wWWForm.AddField("giftBoxIds", giftBoxes[i].Id);
+			form.AddField("giftBoxIds", giftBoxes[i].Id);
 		}
 		string relativeUrl = Server.GetRelativeUrl(openGiftBoxUrl);
-		Execute(relativeUrl, wWWForm, callback, new string[3]
+		Execute(relativeUrl, form, callback, new string[3]
 		{
 			"batons",
 			"characters",
@@ -1144,11 +1144,11 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void Exchange(int diamonds, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", GenerateSessionId());
-		wWWForm.AddField("diamonds", diamonds);
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", GenerateSessionId());
+		form.AddField("diamonds", diamonds);
 		string relativeUrl = Server.GetRelativeUrl(exchangeUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void GetImage(string url, Action<string, Texture2D> callback)
@@ -1204,10 +1204,10 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void FacebookConnect(string accessToken, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("accessToken", accessToken);
+		WWWForm form = new WWWForm();
+		form.AddField("accessToken", accessToken);
 		string relativeUrl = Server.GetRelativeUrl(facebookConnectUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void GetFacebookFriends(Action<string, JSONNode> callback)
@@ -1224,20 +1224,20 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void GetAdsReward(string sessionId, string token, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", sessionId);
-		wWWForm.AddField("token", token);
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", sessionId);
+		form.AddField("token", token);
 		string relativeUrl = Server.GetRelativeUrl(getAdsRewardUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void GetAdsChipsReward(string sessionId, string token, Action<string, JSONNode> callback)
 	{
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("sessionId", sessionId);
-		wWWForm.AddField("token", token);
+		WWWForm form = new WWWForm();
+		form.AddField("sessionId", sessionId);
+		form.AddField("token", token);
 		string relativeUrl = Server.GetRelativeUrl(getAdsChipsRewardUrl);
-		Execute(relativeUrl, wWWForm, callback);
+		Execute(relativeUrl, form, callback);
 	}
 
 	public void GetRateUsReward(Action<string, JSONNode> callback)
