@@ -135,11 +135,11 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
         this.itemsMover.Clear();
 		if (this.countItems > 0)
 		{
-			foreach (GUIFriendListNoteSlot gUIFriendListNoteSlot in this.itemSlots)
+			foreach (GUIFriendListNoteSlot slot in this.itemSlots)
 			{
-                if (gUIFriendListNoteSlot.VerifyIsInVisibility(this.mScrollView.panel))
+                if (slot.VerifyIsInVisibility(this.mScrollView.panel))
 				{
-                    this.itemsMover.Add(gUIFriendListNoteSlot.Mover);
+                    this.itemsMover.Add(slot.Mover);
 				}
 			}
 		}
@@ -188,9 +188,9 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 		if (countItems > 0)
 		{
 			GUIFriendListNoteSlot[] array = itemSlots;
-			foreach (GUIFriendListNoteSlot gUIFriendListNoteSlot in array)
+			foreach (GUIFriendListNoteSlot slot in array)
 			{
-				gUIFriendListNoteSlot.AllowClick(_isAllow);
+				slot.AllowClick(_isAllow);
 			}
 			if (headTitle != null)
 			{
@@ -506,11 +506,11 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 		if (countItems > 0)
 		{
 			GUIFriendListNoteSlot[] array = itemSlots;
-			foreach (GUIFriendListNoteSlot gUIFriendListNoteSlot in array)
+			foreach (GUIFriendListNoteSlot slot in array)
 			{
 				// Slots are created under the scroll view for the slide-in and only then moved to
 				// the grid so Reposition lays them out.
-				gUIFriendListNoteSlot.transform.parent = mGrid.transform;
+				slot.transform.parent = mGrid.transform;
 			}
 			mGrid.Reposition();
 			mScrollView.verticalScrollBar.gameObject.SetActive(true);

@@ -683,9 +683,9 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 		if (this.itemSlots != null)
 		{
 			GUIInventoryBatonLevelupItemMiniSlot[] array = this.itemSlots;
-			foreach (GUIInventoryBatonLevelupItemMiniSlot gUIInventoryBatonLevelupItemMiniSlot in array)
+			foreach (GUIInventoryBatonLevelupItemMiniSlot slot in array)
 			{
-				gUIInventoryBatonLevelupItemMiniSlot.AllowClick(_isAllow);
+				slot.AllowClick(_isAllow);
 			}
 		}
 		if (this.btnHeadDisc != null)
@@ -1109,19 +1109,19 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 		if (_miniSlot == null)
 		{
 			GUIInventoryBatonLevelupItemMiniSlot[] array = this.itemSlots;
-			foreach (GUIInventoryBatonLevelupItemMiniSlot gUIInventoryBatonLevelupItemMiniSlot in array)
+			foreach (GUIInventoryBatonLevelupItemMiniSlot slot in array)
 			{
-				gUIInventoryBatonLevelupItemMiniSlot.CancelSelected();
+				slot.CancelSelected();
 			}
 		}
 		else
 		{
 			GUIInventoryBatonLevelupItemMiniSlot[] array = this.itemSlots;
-			foreach (GUIInventoryBatonLevelupItemMiniSlot gUIInventoryBatonLevelupItemMiniSlot2 in array)
+			foreach (GUIInventoryBatonLevelupItemMiniSlot slot in array)
 			{
-				if (!_miniSlot.Equals(gUIInventoryBatonLevelupItemMiniSlot2))
+				if (!_miniSlot.Equals(slot))
 				{
-					gUIInventoryBatonLevelupItemMiniSlot2.CancelSelected();
+					slot.CancelSelected();
 				}
 			}
 		}
@@ -1378,9 +1378,9 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 			if (this.currentBaton.IsLevelMax)
 			{
 				GUIInventoryBatonLevelupItemMiniSlot[] array = this.itemSlots;
-				foreach (GUIInventoryBatonLevelupItemMiniSlot gUIInventoryBatonLevelupItemMiniSlot in array)
+				foreach (GUIInventoryBatonLevelupItemMiniSlot slot in array)
 				{
-					gUIInventoryBatonLevelupItemMiniSlot.Lock();
+					slot.Lock();
 				}
 			}
 		}

@@ -428,29 +428,29 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 			}
 			else
 			{
-				JSONNode jSONNode = null;
+				JSONNode json = null;
 				if (!string.IsNullOrEmpty(text))
 				{
-					jSONNode = JSON.Parse(text);
+					json = JSON.Parse(text);
 				}
 				// A response with an errorCode field is reported as that error even on HTTP
 				// success. An empty body parses to null, which counts as OK, so callback data can
 				// be null.
-				ErrorCode errorCode = GetErrorCode(jSONNode);
+				ErrorCode errorCode = GetErrorCode(json);
 				if (!errorCode.Equals(ErrorCode.ERROR_OK))
 				{
 					callback(Errors.FromErrorCode(errorCode), null);
 				}
 				else
 				{
-					if (jSONNode != null)
+					if (json != null)
 					{
 						// Decryption happens before the inventory hash is saved and before the
 						// callback, so callers always receive plaintext fields.
-						Decrypt(encryptedFields, jSONNode);
-						SaveInventoryHashIfExist(jSONNode);
+						Decrypt(encryptedFields, json);
+						SaveInventoryHashIfExist(json);
 					}
-					callback(null, jSONNode);
+					callback(null, json);
 				}
 			}
 		};
