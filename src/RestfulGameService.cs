@@ -175,7 +175,7 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void RequestRegistrationKey(Action<string, string> callback)
 	{
-		RequestExecutor.Callback callback2 = delegate(string error, string text, byte[] bytes)
+		RequestExecutor.Callback onResponse = delegate(string error, string text, byte[] bytes)
 		{
 			if (error != null)
 			{
@@ -188,7 +188,7 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 		};
 		// The key request is signed with the device id, not a user id. Its body is decrypted
 		// before being passed to the callback.
-		RequestExecutor.Execute(Server.GetRelativeUrl(requestRegisterKeyUrl), callback2, requestTimeout, maxRetrys, CreateAuthenticationHeader(SystemInfo.deviceUniqueIdentifier));
+		RequestExecutor.Execute(Server.GetRelativeUrl(requestRegisterKeyUrl), onResponse, requestTimeout, maxRetrys, CreateAuthenticationHeader(SystemInfo.deviceUniqueIdentifier));
 	}
 
 	public void UpdateLanguage(string language, Action<string> callback)
@@ -196,11 +196,11 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 		WWWForm form = new WWWForm();
 		form.AddField("language", language);
 		string relativeUrl = Server.GetRelativeUrl(updateLanguageUrl);
-		RequestExecutor.Callback callback2 = delegate(string error, string text, byte[] bytes)
+		RequestExecutor.Callback onResponse = delegate(string error, string text, byte[] bytes)
 		{
 			callback(error);
 		};
-		RequestExecutor.Execute(relativeUrl, callback2, requestTimeout, form, CreateAuthenticationHeader(), maxRetrys);
+		RequestExecutor.Execute(relativeUrl, onResponse, requestTimeout, form, CreateAuthenticationHeader(), maxRetrys);
 	}
 
 	public void Register(string key, string hash, string lang, string zone, int utcOffset, Sex sex, Action<string, string> callback)
@@ -417,7 +417,7 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	private void Execute(string url, WWWForm form, Action<string, JSONNode> callback, string[] encryptedFields = null)
 	{
-		RequestExecutor.Callback callback2 = delegate(string error, string text, byte[] bytes)
+		RequestExecutor.Callback onResponse = delegate(string error, string text, byte[] bytes)
 		{
 			if (error != null)
 			{
@@ -455,7 +455,7 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 			}
 		};
 		Hashtable hashtable = CreateAuthenticationHeader();
-		RequestExecutor.Execute(url, callback2, requestTimeout, form, hashtable, maxRetrys);
+		RequestExecutor.Execute(url, onResponse, requestTimeout, form, hashtable, maxRetrys);
 	}
 
 	private string GenerateSessionId()
