@@ -104,7 +104,7 @@ public class CustomGameStatusPercent : BaseBuff, IDeserialized, BatonOption
                     {
                         if (enemyBehaviour.HasSkill && enemyBehaviour.Skill is DurationSkill)
                         {
-                            var durationSkill = (DurationSkill)(object)enemyBehaviour.Skill;
+                            var durationSkill = (DurationSkill)enemyBehaviour.Skill;
                             // Enemy durations are not clamped, so a percent at or below -1 can
                             // make them zero or negative.
                             durationSkill.Duration += Mathf.FloorToInt(percent * durationSkill.Duration);
@@ -157,7 +157,7 @@ class CustomPlayerSkillDurationState : IDeserialized, IEventListener
             var character = characters[i];
             if (character.HasSkill && character.Skill is DurationSkill)
             {
-                var durationSkill = (DurationSkill)(object)character.Skill;
+                var durationSkill = (DurationSkill)character.Skill;
                 // A duration of 10 with percent 0.25 becomes 12, because 2.5 is floored to 2; the
                 // result is clamped at 0.
                 durationSkill.Duration += Mathf.FloorToInt(durationSkill.Duration * percent);
@@ -169,7 +169,7 @@ class CustomPlayerSkillDurationState : IDeserialized, IEventListener
         }
         if (featuring != null && featuring.shared.HasSkill && featuring.shared.Skill is DurationSkill)
         {
-            var durationSkill = (DurationSkill)(object)featuring.shared.Skill;
+            var durationSkill = (DurationSkill)featuring.shared.Skill;
             durationSkill.Duration += Mathf.FloorToInt(durationSkill.Duration * percent);
             if (durationSkill.Duration < 0)
             {

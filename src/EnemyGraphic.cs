@@ -337,8 +337,8 @@ public class EnemyGraphic : Singleton<EnemyGraphic>, IEventListener {
 		if (gameContext.WillDropItems.Count > 0) {
 			foreach (var willDropItem in gameContext.WillDropItems) {
 				if (willDropItem.Sequence == gameContext.EnemyData.Sequence) {
-					var itemDropEffectName = (string)null;
-					var lightItemDropName = (string)null;
+					string itemDropEffectName = null;
+					string lightItemDropName = null;
 
 					switch (willDropItem.ItemType) {
 						case DropItemType.PhantomKeyCard:

@@ -80,7 +80,7 @@ public class EnemyTime : BaseMonoBehaviour, IEventListener {
 			SetEnemyTimeLabelPosition(position2);
 
 			// Rounded up so the label reads 1 until the cooldown reaches zero.
-			var count = (int)Mathf.CeilToInt(enemyController.CoolDown);
+			var count = Mathf.CeilToInt(enemyController.CoolDown);
 			if (count != lastCooldown) {
 				// Alerts fire when the count leaves 4, 3 or 2.
 				if (lastCooldown == 4)

@@ -116,7 +116,7 @@ public class FunctionBeta : MonoBehaviour
     {
         // Default is all five instruments combined as flags, meaning no instrument is filtered
         // out.
-        MusicalInstrument getType = (MusicalInstrument) (MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery);
+        MusicalInstrument getType = MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery;
         
         if (PlayerPrefs.HasKey(_key))
         {
@@ -155,7 +155,7 @@ public class FunctionBeta : MonoBehaviour
     public static Genre GetGenreFlags (string _key)
     {
         // Default is all four genres combined, meaning no genre is filtered out.
-        Genre getType = (Genre) (Genre.Rock | Genre.Jazz | Genre.Classic | Genre.Country);
+        Genre getType = Genre.Rock | Genre.Jazz | Genre.Classic | Genre.Country;
         
         if (PlayerPrefs.HasKey(_key))
         {

@@ -782,9 +782,9 @@ public class GUIRegionChapterMenuPanel : GUIBaseFadePanel
             onInsideCloseFinished = () =>
             {
                 if(mRegion == Region.Tomb)
-                    _mPanel.FadeIn(mRegion, (EventStage)(object)_stage);
+                    _mPanel.FadeIn(mRegion, (EventStage)_stage);
                 else{
-                    Stage stage = (Stage)(object)_stage;
+                    Stage stage = (Stage)_stage;
                     _mPanel.FadeIn(mRegion, stage);
                 }
                     

@@ -296,7 +296,7 @@ public class GUISortMainPanel : MonoBehaviour
 		srvBG = GUIServiceBackgroundManager.Instance;
 		btnHeadDisc = srvBG.HeadDiscButton;
 		guiSound = GUIMainSound.Instance;
-		((TweenAlpha)blurAlpha).GetComponent<UITexture>().alpha = 0.0f;
+		blurAlpha.GetComponent<UITexture>().alpha = 0.0f;
 		// Movers are rebuilt for each panel type; old entries must not be tweened.
 		itemsMover.Clear();
 		if (panelType == PanelType.Musician)
@@ -811,7 +811,7 @@ public class GUISortMainPanel : MonoBehaviour
 	{
 		if (_isFadeIn)
 		{
-			((TweenAlpha)blurAlpha).enabled = true;
+			blurAlpha.enabled = true;
 			// Fade in goes from alphaVal.start to alphaVal.end; fade out below swaps the two.
 			blurAlpha.duration = alphaVal.durationIn;
 			blurAlpha.delay = alphaVal.delayIn;
@@ -822,7 +822,7 @@ public class GUISortMainPanel : MonoBehaviour
 		}
 		else
 		{
-			((TweenAlpha)blurAlpha).enabled = true;
+			blurAlpha.enabled = true;
 			blurAlpha.duration = alphaVal.durationOut;
 			blurAlpha.delay = alphaVal.delayOut;
 			blurAlpha.animationCurve = alphaVal.curveOut;

@@ -67,7 +67,7 @@ class HeartAttackPercentAction : IDeserialized, IEventListener
                     int originDamage = DefaultCharacterActionFactory.Instance.ApplyBonusAndRecoveryFilter (gameContext.PlayerData.Recover, cInfo.stoneGroup.Level, cInfo.stoneGroup.Count);
                     
                     // Rounds down: 250 recovery with percent 0.3 gives 75.
-                    originDamage = (int)Mathf.FloorToInt(originDamage * this.percent);
+                    originDamage = Mathf.FloorToInt(originDamage * this.percent);
                     
                     // The hit has no genre, so no genre scaling applies to it.
                     Damage damage = new Damage (originDamage, Genre.None, false, 1, false, cInfo.stoneGroup.Type, cInfo.stoneGroup.Level);

@@ -104,7 +104,7 @@ public class PersistenceInventory : BaseMonoBehaviour, ExtraDropBuff, Inventory,
 	/// </summary>
 	public bool HandleEvent (IEvent evt)
 	{
-		var ev = (Events)EnumHelper.Parse<Events>(evt.GetName());
+		var ev = EnumHelper.Parse<Events>(evt.GetName());
 		if(ev == Events.ChangeLanguage)
 		{
 			StartCoroutine(DelayedFetchData());
