@@ -143,7 +143,7 @@ public class GUIDeckTabIconTabPanel : MonoBehaviour
 	{
 		// Fewer than 6 decks shifts the grid by 22.5 per empty slot by default, e.g. 4 decks give
 		// a y of -45.
-		int emptyTabs = 6 - this.decks.Count;
+		int emptyTabs = MAX_TAB - this.decks.Count;
 		float y = (float)emptyTabs * this.average;
 		this.mGrid.transform.localPosition = new Vector3(0f, y, 0f);
 	}

@@ -253,7 +253,7 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 						itemSlots[j].gameObject.SetActive(true);
 						// Only the first five filled slots slide in; the rest are already in place
 						// when the fade ends.
-						if (j < 5)
+						if (j < MAX_MOVER)
 						{
 							itemsMover.Add(itemSlots[j].Mover);
 						}

@@ -179,7 +179,7 @@ public class GUIOptionMenuPanel : MonoBehaviour {
 				slotItems[i].SetValueOnMenu(menutype);
 				
 				// At most six slots get a slide tween; later ones stay where they were placed.
-				if(i < 6)
+				if(i < Fit_Move)
 				{
 					moveSlots.Add(slotItems[i].GetMoved);
 				}

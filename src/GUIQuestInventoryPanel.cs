@@ -211,7 +211,7 @@ public class GUIQuestInventoryPanel : MonoBehaviour
 
 				// Only the first six slots (Fit_Move) animate in; the rest are placed directly
 				// when slots are moved into the grid after the tween.
-				if(i < 6) moveSlots.Add(itemSlots[i].GetMoved);
+				if(i < Fit_Move) moveSlots.Add(itemSlots[i].GetMoved);
 
 				itemSlots[i].onClicked = OnButtonMenuClick;
 

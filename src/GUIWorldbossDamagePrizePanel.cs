@@ -190,7 +190,7 @@ public class GUIWorldbossDamagePrizePanel : GUIBaseFadePanel
 			rewardContentInfoPanel.gameObject.SetActive(false);
 			notRewardContentInfoPanel.gameObject.SetActive(true);
 			// The no-reward message is laid out like three lines, so the title stays where it is.
-			SetContentPosition(3);
+			SetContentPosition(MAX_REWARDS_LINE);
 		}
 	}
 
@@ -199,7 +199,7 @@ public class GUIWorldbossDamagePrizePanel : GUIBaseFadePanel
 		// Each reward line missing from the three-line layout moves the title by contentAverage.
 		// With the default -14 and 1 reward: missingLines is 2, so offsetY is -28. With 3 rewards
 		// nothing moves, and with 5 rewards missingLines is -2, so the title moves +28.
-		int missingLines = 3 - _item;
+		int missingLines = MAX_REWARDS_LINE - _item;
 		float offsetY = contentAverage * missingLines;
 		// This adds to the current position rather than setting it, so each call shifts the title
 		// again. It is meant to run once per panel, from SetValueOnStart.

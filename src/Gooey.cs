@@ -187,11 +187,11 @@ internal class GooeyState : IDeserialized, InputManipulation, IEventListener {
                 for (int i = 0; i < rows.Count; ++i) {
                     effects.Add(Gooey.CreateEffect(gameController.GetPosition3d(rows[i], columns[i])));
                 }
-                gameController.InputManipulationSkills.Add(1, this);
+                gameController.InputManipulationSkills.Add(priorityOrder, this);
                 break;
             case Events.Enemy_Death:
                 enemyDeath = true;
-                gameController.InputManipulationSkills.Remove(1);
+                gameController.InputManipulationSkills.Remove(priorityOrder);
                 clearAllGooeyStones();
                 
                 

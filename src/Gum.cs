@@ -74,7 +74,7 @@ public class Gum : BaseEnemySkill {
         if (state.stickyPercents.Count == 0) {
             // The gum input hook uses key 2 and gooey uses 1, so both can slow swipes at the same
             // time.
-            gameController.InputManipulationSkills.Add(2, state);
+            gameController.InputManipulationSkills.Add(GumState.priorityOrder, state);
             // Levels run from 1 to Rows - 1 here, one fewer than Gooey fills in.
             for (int i = 1; i < gameContext.GameData.Rows; ++i) {
                 state.stickyPercents.Add(i, state.percent + state.percentStack * (i - 1));

@@ -37,7 +37,7 @@ public class TakeDamageMoveFloor : BaseMonoBehaviour, IEventListener {
             int increasedToStep = (int)evt.GetData();
             // Only reaching step 4 turns the floor golden; any decrease brings back the normal
             // floor.
-            if (increasedToStep == 4) {
+            if (increasedToStep == GameData.MAX_FEVER_STEP) {
                 this.repeatSprite.Sprite = goldenFloor;
             }
             break;
@@ -46,7 +46,7 @@ public class TakeDamageMoveFloor : BaseMonoBehaviour, IEventListener {
             break;
             // Restores the golden floor when the game loads at fever step 4.
             case Events.Data_Initialized:
-            if (DataInitializer.Instance.GameContext.GameData.FeverStep == 4) {
+            if (DataInitializer.Instance.GameContext.GameData.FeverStep == GameData.MAX_FEVER_STEP) {
                 this.repeatSprite.Sprite = goldenFloor;
             }
             break;
