@@ -81,7 +81,7 @@ public class Gooey : BaseEnemySkill {
         // stickyPercents maps the number of gooey stones in a line to its slow fraction. Example:
         // percent 0.2 and percentStack 0.1 give level 1 = 0.2, level 2 = 0.3, level 3 = 0.4.
         if (state.stickyPercents.Count == 0) {
-            gameController.InputManipulationSkills.Add(1, state);
+            gameController.InputManipulationSkills.Add(GooeyState.priorityOrder, state);
             for (int i = 1; i <= Math.Max(gameContext.GameData.Rows, gameContext.GameData.Columns); ++i) {
                 state.stickyPercents.Add(i, percent + percentStack * (i - 1));
             }
