@@ -56,10 +56,9 @@ public class GUIDeckTabIconTabPanel : MonoBehaviour
 		
 		if(this.countItem > 0)
 		{
-			GUIDeckTabIconTabIcon[] array = this.tabIcons;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < this.tabIcons.Length; i++)
 			{
-				GUIDeckTabIconTabIcon item = array[i];
+				GUIDeckTabIconTabIcon item = this.tabIcons[i];
 				item.AllowClick(_isAllow);
 			}
 		}

@@ -187,8 +187,7 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 		// list it is never enabled.
 		if (countItems > 0)
 		{
-			GUIFriendListNoteSlot[] array = itemSlots;
-			foreach (GUIFriendListNoteSlot slot in array)
+			foreach (GUIFriendListNoteSlot slot in itemSlots)
 			{
 				slot.AllowClick(_isAllow);
 			}
@@ -505,8 +504,7 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 		yield return new WaitForEndOfFrame();
 		if (countItems > 0)
 		{
-			GUIFriendListNoteSlot[] array = itemSlots;
-			foreach (GUIFriendListNoteSlot slot in array)
+			foreach (GUIFriendListNoteSlot slot in itemSlots)
 			{
 				// Slots are created under the scroll view for the slide-in and only then moved to
 				// the grid so Reposition lays them out.

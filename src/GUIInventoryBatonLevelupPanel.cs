@@ -682,8 +682,7 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 		}
 		if (this.itemSlots != null)
 		{
-			GUIInventoryBatonLevelupItemMiniSlot[] array = this.itemSlots;
-			foreach (GUIInventoryBatonLevelupItemMiniSlot slot in array)
+			foreach (GUIInventoryBatonLevelupItemMiniSlot slot in this.itemSlots)
 			{
 				slot.AllowClick(_isAllow);
 			}
@@ -1108,16 +1107,14 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 	{
 		if (_miniSlot == null)
 		{
-			GUIInventoryBatonLevelupItemMiniSlot[] array = this.itemSlots;
-			foreach (GUIInventoryBatonLevelupItemMiniSlot slot in array)
+			foreach (GUIInventoryBatonLevelupItemMiniSlot slot in this.itemSlots)
 			{
 				slot.CancelSelected();
 			}
 		}
 		else
 		{
-			GUIInventoryBatonLevelupItemMiniSlot[] array = this.itemSlots;
-			foreach (GUIInventoryBatonLevelupItemMiniSlot slot in array)
+			foreach (GUIInventoryBatonLevelupItemMiniSlot slot in this.itemSlots)
 			{
 				if (!_miniSlot.Equals(slot))
 				{
@@ -1377,8 +1374,7 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 			// then ignores them.
 			if (this.currentBaton.IsLevelMax)
 			{
-				GUIInventoryBatonLevelupItemMiniSlot[] array = this.itemSlots;
-				foreach (GUIInventoryBatonLevelupItemMiniSlot slot in array)
+				foreach (GUIInventoryBatonLevelupItemMiniSlot slot in this.itemSlots)
 				{
 					slot.Lock();
 				}

@@ -249,8 +249,7 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 		int num = instance.Chips + instance.Coins + instance.DecksLimit + instance.Diamonds + instance.Exp + instance.FriendsLimit + instance.Level + instance.MaxStamina + instance.MaxLeaderboardStamina + instance.MaxWeight + instance.SecondsPerLeaderboardStamina + instance.SecondsPerStamina + instance.NextLevelExp + instance.HighestCombo + instance.SharedCharacterId + instance.TotalReputation + (instance.IsRateUsRewarded ? 0 : 1) + (instance.IsPassMaintenanceMode ? 1 : 0) + Mathf.RoundToInt(instance.BatonLevelUpSuccessRateBonus * 100f);
 		// Deck entries are added to the same sum. Their order does not matter, but their values
 		// do.
-		HashSet<int> decks = instance.Decks;
-		foreach (int num2 in decks)
+		foreach (int num2 in instance.Decks)
 		{
 			num += num2;
 		}
@@ -629,8 +628,7 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 			string text2 = $"batons[{num++}]";
 			data.AddField($"{text2}.baton", baton.baton);
 			int num3 = 0;
-			HashSet<int> decks = baton.decks;
-			foreach (int value in decks)
+			foreach (int value in baton.decks)
 			{
 				data.AddField($"{text2}.decks[{num3++}]", value);
 			}
@@ -641,8 +639,7 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 			string text3 = $"phantomKeys[{num++}]";
 			data.AddField($"{text3}.phantomKey", phantomKey.phantomKey);
 			int num4 = 0;
-			HashSet<int> decks2 = phantomKey.decks;
-			foreach (int value2 in decks2)
+			foreach (int value2 in phantomKey.decks)
 			{
 				data.AddField($"{text3}.decks[{num4++}]", value2);
 			}
