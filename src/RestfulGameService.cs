@@ -246,16 +246,16 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 		// overflow and wrap silently, and client and server must add exactly the same fields. The
 		// rate-us flag contributes 0 when set and 1 when not set, and the success-rate bonus is
 		// scaled by 100 and rounded, so 0.125 adds 13.
-		int num = instance.Chips + instance.Coins + instance.DecksLimit + instance.Diamonds + instance.Exp + instance.FriendsLimit + instance.Level + instance.MaxStamina + instance.MaxLeaderboardStamina + instance.MaxWeight + instance.SecondsPerLeaderboardStamina + instance.SecondsPerStamina + instance.NextLevelExp + instance.HighestCombo + instance.SharedCharacterId + instance.TotalReputation + (instance.IsRateUsRewarded ? 0 : 1) + (instance.IsPassMaintenanceMode ? 1 : 0) + Mathf.RoundToInt(instance.BatonLevelUpSuccessRateBonus * 100f);
+		int checksum = instance.Chips + instance.Coins + instance.DecksLimit + instance.Diamonds + instance.Exp + instance.FriendsLimit + instance.Level + instance.MaxStamina + instance.MaxLeaderboardStamina + instance.MaxWeight + instance.SecondsPerLeaderboardStamina + instance.SecondsPerStamina + instance.NextLevelExp + instance.HighestCombo + instance.SharedCharacterId + instance.TotalReputation + (instance.IsRateUsRewarded ? 0 : 1) + (instance.IsPassMaintenanceMode ? 1 : 0) + Mathf.RoundToInt(instance.BatonLevelUpSuccessRateBonus * 100f);
 		// Deck entries are added to the same sum. Their order does not matter, but their values
 		// do.
-		foreach (int num2 in instance.Decks)
+		foreach (int deckId in instance.Decks)
 		{
-			num += num2;
+			checksum += deckId;
 		}
 		// The stored username, or the literal "null" when none is stored, is prefixed to the sum
 		// before hashing with the salt.
-		string token = ObscuredPrefs.GetString("username", "null") + num;
+		string token = ObscuredPrefs.GetString("username", "null") + checksum;
 		return TokenGenerator.Generate(token, salt);
 	}
 
@@ -365,14 +365,14 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void GetWorldBossLeague(Action<string, JSONNode> callback)
 	{
-		string text = getWorldBossLeagueUrl;
+		string url = getWorldBossLeagueUrl;
 		if (Player.IsTester)
 		{
 			// Here the flag is appended before the URL is made relative, unlike in the leaderboard
 			// request.
-			text += "?tester=1";
+			url += "?tester=1";
 		}
-		string relativeUrl = Server.GetRelativeUrl(text);
+		string relativeUrl = Server.GetRelativeUrl(url);
 		Execute(relativeUrl, null, delegate(string error, JSONNode data)
 		{
 			callback(error, data);
@@ -606,42 +606,42 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	private void AddDecksUpdateToWWWForm(WWWForm data, DecksUpdate decksUpdate)
 	{
-		int num = 0;
+		int listIndex = 0;
 		foreach (CharacterDecksUpdate character in decksUpdate.characters)
 		{
 			// Indexed field names such as characters[0].deckPositions[1].deckId let the server
 			// bind nested lists. Indices restart at 0 for each list.
-			string text = $"characters[{num++}]";
-			data.AddField($"{text}.character", character.character);
-			int num2 = 0;
+			string characterField = $"characters[{listIndex++}]";
+			data.AddField($"{characterField}.character", character.character);
+			int positionIndex = 0;
 			foreach (DeckPosition deckPosition in character.deckPositions)
 			{
-				data.AddField($"{text}.deckPositions[{num2}].deckId", deckPosition.DeckId);
-				data.AddField($"{text}.deckPositions[{num2}].type", (int)deckPosition.Type);
-				num2++;
+				data.AddField($"{characterField}.deckPositions[{positionIndex}].deckId", deckPosition.DeckId);
+				data.AddField($"{characterField}.deckPositions[{positionIndex}].type", (int)deckPosition.Type);
+				positionIndex++;
 			}
 		}
 		// The counter is reset so each top-level list starts at index 0.
-		num = 0;
+		listIndex = 0;
 		foreach (BatonDecksUpdate baton in decksUpdate.batons)
 		{
-			string text2 = $"batons[{num++}]";
-			data.AddField($"{text2}.baton", baton.baton);
-			int num3 = 0;
-			foreach (int value in baton.decks)
+			string batonField = $"batons[{listIndex++}]";
+			data.AddField($"{batonField}.baton", baton.baton);
+			int deckIndex = 0;
+			foreach (int deckId in baton.decks)
 			{
-				data.AddField($"{text2}.decks[{num3++}]", value);
+				data.AddField($"{batonField}.decks[{deckIndex++}]", deckId);
 			}
 		}
-		num = 0;
+		listIndex = 0;
 		foreach (PhantomKeyDecksUpdate phantomKey in decksUpdate.phantomKeys)
 		{
-			string text3 = $"phantomKeys[{num++}]";
-			data.AddField($"{text3}.phantomKey", phantomKey.phantomKey);
-			int num4 = 0;
-			foreach (int value2 in phantomKey.decks)
+			string phantomKeyField = $"phantomKeys[{listIndex++}]";
+			data.AddField($"{phantomKeyField}.phantomKey", phantomKey.phantomKey);
+			int deckIndex = 0;
+			foreach (int deckId in phantomKey.decks)
 			{
-				data.AddField($"{text3}.decks[{num4++}]", value2);
+				data.AddField($"{phantomKeyField}.decks[{deckIndex++}]", deckId);
 			}
 		}
 	}
@@ -681,15 +681,15 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 	{
 		// This reads the secret stored by the last successful Play response. If none was saved,
 		// the token is generated from whatever default ObscuredPrefs returns.
-		string text = ObscuredPrefs.GetString(Keys.ServerSecret);
-		string text2 = (featuring != null) ? featuring.userId : null;
+		string secret = ObscuredPrefs.GetString(Keys.ServerSecret);
+		string featuringUserId = (featuring != null) ? featuring.userId : null;
 		// The token is built from the rounded percentages, while the form fields below send the
 		// raw float text. Both sides must therefore round the same way.
-		double num = Player.RoundPercent(extraExp);
-		double num2 = Player.RoundPercent(extraCoins);
-		string value = StagePassedTokenGenerator.Generate(Player.Instance.UserId, text2, text, Player.Instance.Salt, combo, isCurrentStage, num, num2);
+		double roundedExtraExp = Player.RoundPercent(extraExp);
+		double roundedExtraCoins = Player.RoundPercent(extraCoins);
+		string token = StagePassedTokenGenerator.Generate(Player.Instance.UserId, featuringUserId, secret, Player.Instance.Salt, combo, isCurrentStage, roundedExtraExp, roundedExtraCoins);
 		WWWForm form = new WWWForm();
-		form.AddField("token", value);
+		form.AddField("token", token);
 		// Extras, current and combo are sent only when they are positive or set. The server has to
 		// treat an absent field as zero or false.
 		if (extraExp > 0f)
@@ -742,9 +742,9 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void WorldBossStagePassed(int score, int damage, Action<string, JSONNode> callback)
 	{
-		string text = GenerateWorldBossStagePassedToken(score, damage);
+		string token = GenerateWorldBossStagePassedToken(score, damage);
 		WWWForm form = new WWWForm();
-		form.AddField("token", text);
+		form.AddField("token", token);
 		form.AddField("score", score);
 		form.AddField("damage", damage);
 		string relativeUrl = Server.GetRelativeUrl(worldBossStagePassedUrl);
@@ -1053,12 +1053,12 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void GetFriendRequests(Action<string, JSONNode> callback)
 	{
-		WWWForm data = new WWWForm();
-		data.AddField("flag", 1);
+		WWWForm form = new WWWForm();
+		form.AddField("flag", 1);
 		string relativeUrl = Server.GetRelativeUrl(getFriendRequestsUrl);
-		Execute(relativeUrl, data, delegate(string error, JSONNode data2)
+		Execute(relativeUrl, form, delegate(string error, JSONNode data)
 		{
-			callback(error, error == null ? data2["friendRequests"] : null);
+			callback(error, error == null ? data["friendRequests"] : null);
 		});
 	}
 
@@ -1110,21 +1110,21 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void GetWorldBossLeaderboard(Action<string, JSONNode> callback)
 	{
-		string text = Server.GetRelativeUrl(worldBossLeaderboardUrl);
+		string url = Server.GetRelativeUrl(worldBossLeaderboardUrl);
 		if (Player.IsTester)
 		{
 			// The tester flag is appended as a query string after the relative URL has been built.
 			// It must be the first query parameter.
-			text += "?tester=1";
+			url += "?tester=1";
 		}
-		Execute(text, null, callback);
+		Execute(url, null, callback);
 	}
 
 	public void OpenGiftBox(List<GiftBox> giftBoxes, Action<string, JSONNode> callback)
 	{
-		string value = GenerateSessionId();
+		string sessionId = GenerateSessionId();
 		WWWForm form = new WWWForm();
-		form.AddField("sessionId", value);
+		form.AddField("sessionId", sessionId);
 		for (int i = 0; i < giftBoxes.Count; i++)
 		{
 			// Each gift box id is added under the same key, so one request opens them all.
