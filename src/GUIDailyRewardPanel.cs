@@ -118,7 +118,7 @@ public class GUIDailyRewardPanel : GUIBaseFadePanel
 		this.mTable.enabled = false;
 		this.SetOkButton();
 		this.mScrollView = NGUITools.FindInParents<UIScrollView>(this.mTable.gameObject);
-		int num = 0;
+		int index = 0;
 		DataManager instance = DynamicSingleton<DataManager>.Instance;
 		// Keys are consecutive from 0 in the fixed order Login, Chip, Featuring, FriendRequest, so
 		// they double as row indexes; with only Chip and FriendRequest pending the keys are 0 and
@@ -126,23 +126,23 @@ public class GUIDailyRewardPanel : GUIBaseFadePanel
 		Dictionary<int, GUIDailyRewardPanel.Rewards> dictionary = new Dictionary<int, GUIDailyRewardPanel.Rewards>();
 		if (instance.LoginDaysCount > 0)
 		{
-			dictionary.Add(num, GUIDailyRewardPanel.Rewards.Login);
-			num++;
+			dictionary.Add(index, GUIDailyRewardPanel.Rewards.Login);
+			index++;
 		}
 		if (instance.HaveChipsReward)
 		{
-			dictionary.Add(num, GUIDailyRewardPanel.Rewards.Chip);
-			num++;
+			dictionary.Add(index, GUIDailyRewardPanel.Rewards.Chip);
+			index++;
 		}
 		if (instance.HaveFeaturingPoint)
 		{
-			dictionary.Add(num, GUIDailyRewardPanel.Rewards.Featuring);
-			num++;
+			dictionary.Add(index, GUIDailyRewardPanel.Rewards.Featuring);
+			index++;
 		}
 		if (Player.Instance.FriendRequestsCount > 0)
 		{
-			dictionary.Add(num, GUIDailyRewardPanel.Rewards.FriendRequest);
-			num++;
+			dictionary.Add(index, GUIDailyRewardPanel.Rewards.FriendRequest);
+			index++;
 		}
 		Debug.Log("Reward Data Count :" + dictionary.Count);
 		// With nothing pending the array is empty, no rows are built, and the panel still opens.

@@ -240,14 +240,14 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 					itemSlots[j].name = j + 1 + "_Friend List Slot";
 					if (j < itemsInitSort.Count)
 					{
-						FriendData val = itemsInitSort[j];
+						FriendData friend = itemsInitSort[j];
 						if (itemsInitSort[j].shared != null)
 						{
-							itemSlots[j].SetValueOnFriendSlot(val, images.GetSprite(val.shared), view);
+							itemSlots[j].SetValueOnFriendSlot(friend, images.GetSprite(friend.shared), view);
 						}
 						else
 						{
-							itemSlots[j].SetValueOnFriendSlot(val, null, view);
+							itemSlots[j].SetValueOnFriendSlot(friend, null, view);
 						}
 						itemSlots[j].gameObject.SetActive(true);
 						// Only the first five filled slots slide in; the rest are already in place
@@ -292,11 +292,11 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 		// The sort order comes from player prefs, but the instrument and genre filters are always
 		// reset to every value listed here.
 		GUISortFilterTypes sortFilterType = FunctionBeta.GetSortFilterType(GUIPlayerPrefKey.Instance.Musician_Friends_Sort_Key);
-		MusicalInstrument val = MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery;
-		Genre val2 = Genre.Rock | Genre.Jazz | Genre.Classic | Genre.Country;
-		lastMusicianType = FunctionBeta.getEnumValue(val);
-		lastGenre = FunctionBeta.getEnumValue(val2);
-		return GUISortFunction.GetInitSort(_input, sortFilterType, val, val2);
+		MusicalInstrument musicianTypes = MusicalInstrument.String | MusicalInstrument.Keyboard | MusicalInstrument.Wind | MusicalInstrument.Percussion | MusicalInstrument.Mystery;
+		Genre genres = Genre.Rock | Genre.Jazz | Genre.Classic | Genre.Country;
+		lastMusicianType = FunctionBeta.getEnumValue(musicianTypes);
+		lastGenre = FunctionBeta.getEnumValue(genres);
+		return GUISortFunction.GetInitSort(_input, sortFilterType, musicianTypes, genres);
 	}
 
 	private void NoitemSetText(GUISortFilterTypes? _filter)
@@ -381,39 +381,39 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 				_callback();
 			}
 		};
-		float num = (int)_direction;
+		float slideOffsetX = (int)_direction;
 		if (_isFadeIn)
 		{
-			float num2 = slotMoveVal.delayIn;
+			float delay = slotMoveVal.delayIn;
 			foreach (TweenPosition item in itemsMover)
 			{
 				item.enabled = true;
 				item.duration = slotMoveVal.durationIn;
-				item.delay = num2;
+				item.delay = delay;
 				item.animationCurve = slotMoveVal.curveIn;
 				// The fade-in runs from the direction's x offset to x = 0, keeping each slot's
 				// current y and z.
-				item.from = new Vector3(num, item.transform.localPosition.y, item.transform.localPosition.z);
+				item.from = new Vector3(slideOffsetX, item.transform.localPosition.y, item.transform.localPosition.z);
 				item.to = new Vector3(0f, item.transform.localPosition.y, item.transform.localPosition.z);
 				item.ResetToBeginning();
 				// Stagger: with delayIn 0.1 and delaySpace 0.05, the five slots start at 0.1,
 				// 0.15, 0.2, 0.25 and 0.3 seconds.
-				num2 += slotMoveVal.delaySpace;
+				delay += slotMoveVal.delaySpace;
 			}
 		}
 		else
 		{
-			float num3 = slotMoveVal.delayOut;
-			foreach (TweenPosition item2 in itemsMover)
+			float delay = slotMoveVal.delayOut;
+			foreach (TweenPosition item in itemsMover)
 			{
-				item2.enabled = true;
-				item2.duration = slotMoveVal.durationOut;
-				item2.delay = num3;
-				item2.animationCurve = slotMoveVal.curveOut;
-				item2.from = item2.transform.localPosition;
-				item2.to = new Vector3(num, item2.transform.localPosition.y, item2.transform.localPosition.z);
-				item2.ResetToBeginning();
-				num3 += slotMoveVal.delaySpace;
+				item.enabled = true;
+				item.duration = slotMoveVal.durationOut;
+				item.delay = delay;
+				item.animationCurve = slotMoveVal.curveOut;
+				item.from = item.transform.localPosition;
+				item.to = new Vector3(slideOffsetX, item.transform.localPosition.y, item.transform.localPosition.z);
+				item.ResetToBeginning();
+				delay += slotMoveVal.delaySpace;
 			}
 		}
 		// SetOnFinished replaces any earlier handlers instead of adding to them.
@@ -623,12 +623,12 @@ public class GUIFriendGameFriendListPanel : GUIBaseFadePanel
 			loadingBox.FadeOut();
 			if (_error != null)
 			{
-				PopupWindow msg2 = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, true, true, 1, false);
-				msg2.HeaderLabel = _error;
-				msg2.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.try_again);
-				msg2.onSelected = delegate(bool ok)
+				PopupWindow errorWindow = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.OK_CANCEL, true, true, 1, false);
+				errorWindow.HeaderLabel = _error;
+				errorWindow.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.try_again);
+				errorWindow.onSelected = delegate(bool ok)
 				{
-					msg2.onClosed = delegate
+					errorWindow.onClosed = delegate
 					{
 						if (ok)
 						{

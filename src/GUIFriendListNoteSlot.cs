@@ -199,11 +199,11 @@ public class GUIFriendListNoteSlot : GUIFriendBaseNoteSlotNumerousInfo, GUIIButt
     protected override void CheckStatusTag()
     {
         base.CheckStatusTag();
-        int num = 0;
+        int tagIndex = 0;
         // Always writes index 0, so New replaces the first tag set by the base call.
-        tagAnimation.tags[num] = GUITagStatusType.New;
-        tagAnimation.spriteNames[num] = tagAnimation.getTagSpriteName(GUITagStatusType.New);
-        num++;
+        tagAnimation.tags[tagIndex] = GUITagStatusType.New;
+        tagAnimation.spriteNames[tagIndex] = tagAnimation.getTagSpriteName(GUITagStatusType.New);
+        tagIndex++;
         tagAnimation.Play();
     }
 

@@ -1360,16 +1360,16 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 	}
 
 	/// <summary>
-	/// Runs at the end of the baton effect. The flag records success before resultBaton is cleared,
+	/// Runs at the end of the baton effect. succeeded records success before resultBaton is cleared,
 	/// because the branch below needs it after the reset.
 	/// </summary>
 	private void OnLevelupFinished()
 	{
-		bool flag = false;
+		bool succeeded = false;
 		if (this.resultBaton != null)
 		{
 			this.currentBaton = this.resultBaton;
-			flag = true;
+			succeeded = true;
 			// Once the baton reaches max level, every scroll mini slot is locked. OnMiniSlotClick
 			// then ignores them.
 			if (this.currentBaton.IsLevelMax)
@@ -1383,7 +1383,7 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 		this.resultBaton = null;
 		this.batonHeadSlot.SetValue(this.currentBaton, this.mainBatonImage);
 		this.SetConfirmButton();
-		if (flag)
+		if (succeeded)
 		{
 			this.lastUpgradeBonusPercent = Player.Instance.BatonLevelUpSuccessRateBonus;
 			this.SimulateSuccessRate();
@@ -1414,10 +1414,10 @@ public class GUIInventoryBatonLevelupPanel : GUIBaseFadePanel
 	private void IncreseBonusMessageBox()
 	{
 		float maxBonusPercent = Player.Instance.BatonLevelUpSuccessRateBonus;
-		float num = maxBonusPercent - this.lastUpgradeBonusPercent;
+		float bonusGain = maxBonusPercent - this.lastUpgradeBonusPercent;
 		PopupWindow popupWindow = PopupWindow.Show(NGUITools.GetRoot(this.gameObject), PopupWindow.Layout.OK_ONLY, true, true);
 		popupWindow.HeaderLabel = Localization.Get(LocalizeRuntimeMenu.Instance.levelup_bonus_head);
-		popupWindow.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.levelup_bonus_desc).Replace("{old}", num.ToString("P0")).Replace("{new}", maxBonusPercent.ToString("P0"));
+		popupWindow.DescriptionLabel = Localization.Get(LocalizeRuntimeMenu.Instance.levelup_bonus_desc).Replace("{old}", bonusGain.ToString("P0")).Replace("{new}", maxBonusPercent.ToString("P0"));
 		popupWindow.onClosed = delegate
 		{
 			this.lastUpgradeBonusPercent = maxBonusPercent;
