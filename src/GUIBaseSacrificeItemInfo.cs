@@ -123,24 +123,24 @@ public class GUIBaseSacrificeItemInfo : MonoBehaviour
 			this.tagAnimation.InitSet(this.tagStausSprite, this.tagStatusLabel);
 		}
 		this.tagAnimation.Clear();
-		int num = 0;
+		int tagIndex = 0;
 		// Reset on every call so a key that has left all decks no longer reports IsInBand from an
 		// earlier refresh.
 		this.isInBand = false;
 		if (this.phantomkey.Decks.Count > 0)
 		{
-			GUITagStatusType gUITagStatusType = GUITagStatusType.In_Band;
-			this.tagAnimation.tags[num] = gUITagStatusType;
-			this.tagAnimation.spriteNames[num] = this.tagAnimation.getTagSpriteName(gUITagStatusType);
+			GUITagStatusType tagType = GUITagStatusType.In_Band;
+			this.tagAnimation.tags[tagIndex] = tagType;
+			this.tagAnimation.spriteNames[tagIndex] = this.tagAnimation.getTagSpriteName(tagType);
 			this.isInBand = true;
-			num++;
+			tagIndex++;
 		}
 		if (this.phantomkey.IsDurabilityEmpty)
 		{
-			GUITagStatusType gUITagStatusType2 = GUITagStatusType.No_Soul;
-			this.tagAnimation.tags[num] = gUITagStatusType2;
-			this.tagAnimation.spriteNames[num] = this.tagAnimation.getTagSpriteName(gUITagStatusType2);
-			num++;
+			GUITagStatusType tagType = GUITagStatusType.No_Soul;
+			this.tagAnimation.tags[tagIndex] = tagType;
+			this.tagAnimation.spriteNames[tagIndex] = this.tagAnimation.getTagSpriteName(tagType);
+			tagIndex++;
 		}
 		this.tagAnimation.Play();
 	}

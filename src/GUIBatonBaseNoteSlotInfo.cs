@@ -164,8 +164,8 @@ public class GUIBatonBaseNoteSlotInfo : GUIBaseSlotInformation<Baton>
 		}
 		else
 		{
-			int num = _baton.Options.Length;
-			if (num > 0)
+			int optionCount = _baton.Options.Length;
+			if (optionCount > 0)
 			{
 				this.nameLabel.color = instance.Has_Option_Color;
 			}
@@ -274,18 +274,18 @@ public class GUIBatonBaseNoteSlotInfo : GUIBaseSlotInformation<Baton>
 	{
 		GUISpriteNameResident instance = GUISpriteNameResident.Instance;
 		this.optionLabel.gameObject.SetActive(true);
-		int num = 0;
+		int optionCount = 0;
 		if (_baton.HasFixedOption)
 		{
 			this.optionLabel.color = instance.Fixed_Option_Color;
 			// A fixed option counts as one extra on top of the regular options. For example, 2
 			// options plus fixed shows "(+3 OPTION)".
-			num = 1 + _baton.Options.Length;
+			optionCount = 1 + _baton.Options.Length;
 		}
 		else
 		{
-			num = _baton.Options.Length;
-			if (num > 0)
+			optionCount = _baton.Options.Length;
+			if (optionCount > 0)
 			{
 				this.optionLabel.color = instance.Has_Option_Color;
 			}
@@ -296,7 +296,7 @@ public class GUIBatonBaseNoteSlotInfo : GUIBaseSlotInformation<Baton>
 				this.optionLabel.gameObject.SetActive(false);
 			}
 		}
-		this.optionLabel.text = "(+" + num.ToString("#,0") + " OPTION)";
+		this.optionLabel.text = "(+" + optionCount.ToString("#,0") + " OPTION)";
 	}
 
 	protected virtual void ResetToBegin()
@@ -357,20 +357,20 @@ public class GUIBatonBaseNoteSlotInfo : GUIBaseSlotInformation<Baton>
 		if (this.isPlayLevelmax)
 		{
 			this._countTimes += Time.deltaTime / this.levelMaxVal.duration;
-			float a = this.levelMaxVal.@from + this._average * this.levelMaxVal.curve.Evaluate(this._countTimes);
-			Color b = (!this._colourChanged) ? this.levelMaxVal.toggleLevelMax : this.levelMaxVal.toggleDefault;
-			b.a = a;
-			this.maxLevelLabel.color = b;
-			this.levelLabel.color = b;
-			this.profileLevelLabel.alpha = a;
+			float alpha = this.levelMaxVal.@from + this._average * this.levelMaxVal.curve.Evaluate(this._countTimes);
+			Color colour = (!this._colourChanged) ? this.levelMaxVal.toggleLevelMax : this.levelMaxVal.toggleDefault;
+			colour.a = alpha;
+			this.maxLevelLabel.color = colour;
+			this.levelLabel.color = colour;
+			this.profileLevelLabel.alpha = alpha;
 			if (this._countTimes >= this.levelMaxVal.toggle && !this._changed)
 			{
 				// _started false means MAX is currently shown, so the flip shows the numeric
 				// level. The next flip restores MAX.
-				string text = (!this._started) ? ("/" + Server.BatonMaxLevel.ToString("#,0")) : string.Empty;
-				string text2 = (!this._started) ? ("LV." + this.mBaton.Level.ToString("#,0")) : "LV.MAX";
-				this.maxLevelLabel.text = text;
-				this.levelLabel.text = text2;
+				string maxLevelText = (!this._started) ? ("/" + Server.BatonMaxLevel.ToString("#,0")) : string.Empty;
+				string levelText = (!this._started) ? ("LV." + this.mBaton.Level.ToString("#,0")) : "LV.MAX";
+				this.maxLevelLabel.text = maxLevelText;
+				this.levelLabel.text = levelText;
 				this.profileLevelLabel.text = ((!this._started) ? this.mBaton.Level.ToString("#,0") : "M");
 				this._started = !this._started;
 				this._changed = true;

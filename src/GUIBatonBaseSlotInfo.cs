@@ -150,15 +150,15 @@ public class GUIBatonBaseSlotInfo : GUIBaseSlotInformation<Baton>
 
 	protected virtual void SetOption(Baton _baton)
 	{
-		int num = 0;
+		int fixedOptionCount = 0;
 		if (_baton.HasFixedOption)
 		{
 			this.isHasOption = true;
-			num = 1;
+			fixedOptionCount = 1;
 		}
 		else
 		{
-			num = 0;
+			fixedOptionCount = 0;
 			if (_baton.Options.Length > 0)
 			{
 				this.isHasOption = true;
@@ -170,7 +170,7 @@ public class GUIBatonBaseSlotInfo : GUIBaseSlotInformation<Baton>
 		}
 		// Shows the total option count, with a fixed option adding 1. isHasOption is true if
 		// either source exists.
-		this.optionLabel.text = (num + _baton.Options.Length).ToString("#,0");
+		this.optionLabel.text = (fixedOptionCount + _baton.Options.Length).ToString("#,0");
 	}
 
 	protected virtual void ResetToBegin()
@@ -205,30 +205,30 @@ public class GUIBatonBaseSlotInfo : GUIBaseSlotInformation<Baton>
 		case GUISortFilterTypes.Hp:
 		{
 			// Shows base plus bonus, for example Hp 1200 with ExtraHp 300 gives "1,500".
-			int num = _baton.Hp + _baton.ExtraHp;
+			int hp = _baton.Hp + _baton.ExtraHp;
 			this.defaultUnderPanels.gameObject.SetActive(true);
-			this.displayLabel.text = num.ToString("#,0");
+			this.displayLabel.text = hp.ToString("#,0");
 			break;
 		}
 		case GUISortFilterTypes.Rec:
 		{
-			int num = _baton.Rec + _baton.ExtraRec;
+			int rec = _baton.Rec + _baton.ExtraRec;
 			this.defaultUnderPanels.gameObject.SetActive(true);
-			this.displayLabel.text = num.ToString("#,0");
+			this.displayLabel.text = rec.ToString("#,0");
 			break;
 		}
 		case GUISortFilterTypes.Atk:
 		{
-			int num = _baton.Atk + _baton.ExtraAtk;
+			int atk = _baton.Atk + _baton.ExtraAtk;
 			this.defaultUnderPanels.gameObject.SetActive(true);
-			this.displayLabel.text = num.ToString("#,0");
+			this.displayLabel.text = atk.ToString("#,0");
 			break;
 		}
 		case GUISortFilterTypes.Cri:
 		{
-			float num2 = _baton.Critical + _baton.ExtraCritical;
+			float critical = _baton.Critical + _baton.ExtraCritical;
 			this.defaultUnderPanels.gameObject.SetActive(true);
-			this.displayLabel.text = num2.ToString("P0");
+			this.displayLabel.text = critical.ToString("P0");
 			break;
 		}
 		case GUISortFilterTypes.LevelPlayer:
@@ -275,8 +275,8 @@ public class GUIBatonBaseSlotInfo : GUIBaseSlotInformation<Baton>
 			this.levelLabel.alpha = alpha;
 			if (this._countTimes >= this.levelMaxVal.toggle && !this._changed)
 			{
-				string text = (!this._started) ? this.mBaton.Level.ToString("#,0") : "M";
-				this.levelLabel.text = text;
+				string levelText = (!this._started) ? this.mBaton.Level.ToString("#,0") : "M";
+				this.levelLabel.text = levelText;
 				this._started = !this._started;
 				this._changed = true;
 			}
