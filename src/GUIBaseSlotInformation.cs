@@ -101,10 +101,10 @@ public abstract class GUIBaseSlotInformation<T> : MonoBehaviour
 		_g = Mathf.Clamp(_g, 0, 255);
 		_b = Mathf.Clamp(_b, 0, 255);
 		_a = Mathf.Clamp(_a, 0, 255);
-		float r = (float)_r / 255f;
-		float g = (float)_g / 255f;
-		float b = (float)_b / 255f;
-		float a = (float)_a / 255f;
+		float r = _r / 255f;
+		float g = _g / 255f;
+		float b = _b / 255f;
+		float a = _a / 255f;
 		return new Color(r, g, b, a);
 	}
 
