@@ -3981,11 +3981,11 @@ public class DataManager : DynamicSingleton<DataManager>, SideStoryStageReposito
             }
             else
             {
-                GetWorldBossLeaderboard(delegate(string error2, WorldBossLeaderboard leaderboard)
+                GetWorldBossLeaderboard(delegate(string leaderboardError, WorldBossLeaderboard leaderboard)
                 {
-                    if (error2 != null)
+                    if (leaderboardError != null)
                     {
-                        callback(error2, null);
+                        callback(leaderboardError, null);
                     }
                     else
                     {

@@ -76,8 +76,8 @@ public class EnemyTime : BaseMonoBehaviour, IEventListener {
 			// Velocity resets each frame, so SmoothDamp only eases per frame and never carries
 			// speed over.
 			float velocity = 0;
-			var position2 = Mathf.SmoothDamp(cachedTransform.localPosition.x, position, ref velocity, smoothTime, Mathf.Infinity, TimeManager.deltaTime);
-			SetEnemyTimeLabelPosition(position2);
+			var smoothedPosition = Mathf.SmoothDamp(cachedTransform.localPosition.x, position, ref velocity, smoothTime, Mathf.Infinity, TimeManager.deltaTime);
+			SetEnemyTimeLabelPosition(smoothedPosition);
 
 			// Rounded up so the label reads 1 until the cooldown reaches zero.
 			var count = Mathf.CeilToInt(enemyController.CoolDown);

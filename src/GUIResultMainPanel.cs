@@ -268,10 +268,10 @@ public class GUIResultMainPanel : MonoBehaviour, GUIIFadeMainPanel
 			else
 			{
 				Player.Instance.IsRateUsRewarded = true;
-				PopupWindow popupWindow2 = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.NO_BUTTON);
-				popupWindow2.headerLabel.text = Localization.Get("rate_us_reward_head");
-				popupWindow2.descriptionLabel.text = Localization.Get("rate_us_reward_text");
-				popupWindow2.onClosed = delegate
+				PopupWindow rewardWindow = PopupWindow.Show(NGUITools.GetRoot(gameObject), PopupWindow.Layout.NO_BUTTON);
+				rewardWindow.headerLabel.text = Localization.Get("rate_us_reward_head");
+				rewardWindow.descriptionLabel.text = Localization.Get("rate_us_reward_text");
+				rewardWindow.onClosed = delegate
 				{
 					FadeOutLogic();
 				};

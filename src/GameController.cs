@@ -1672,9 +1672,9 @@ public class GameController : StateMachineBehaviourEx, IEventListener
         {
             PopupWindow errorWindow = PopupWindow.Show(uiRoot, PopupWindow.Layout.OK_CANCEL, true, false, 1, false);
             // OK sends the request again once the error popup has closed. Cancel gives up.
-            errorWindow.onSelected = ok2 =>
+            errorWindow.onSelected = ok =>
             {
-                if (ok2)
+                if (ok)
                 {
                     // Retry.
                     errorWindow.onClosed = () =>

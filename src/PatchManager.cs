@@ -586,9 +586,9 @@ public class PatchManager : StateMachineBehaviourEx
                         timezone,
                         timestamp,
                         Player.Instance.PlayerSex,
-                        delegate(string error2, string userid)
+                        delegate(string registerError, string userid)
                         {
-                            if (error2 != null)
+                            if (registerError != null)
                             {
                                 currentState = State.RegistrationError;
                             }

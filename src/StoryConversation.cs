@@ -74,8 +74,8 @@ public class StoryConversation {
 
         // Every conversation must have a messages array.
         List<RewardMessage> messages = new List<RewardMessage>(node["messages"].Count);
-        foreach (JSONNode node2 in node["messages"].AsArray) {
-            var message = RewardMessage.FromJSON(node2, fixedBatonBoxes);
+        foreach (JSONNode messageNode in node["messages"].AsArray) {
+            var message = RewardMessage.FromJSON(messageNode, fixedBatonBoxes);
             messages.Add(message);
         }
         conversation.Messages = messages;
@@ -88,8 +88,8 @@ public class StoryConversation {
             JSONClass locJsonClass = node["localizations"] as JSONClass;
             foreach (KeyValuePair<string, JSONNode> kvp in locJsonClass) {
                 conversation.Localizations[kvp.Key] = new List<string>(kvp.Value.Count);
-                foreach (JSONNode node2 in kvp.Value.AsArray) {
-                    conversation.Localizations[kvp.Key].Add(node2);
+                foreach (JSONNode textNode in kvp.Value.AsArray) {
+                    conversation.Localizations[kvp.Key].Add(textNode);
                 }
             }
         }

@@ -152,13 +152,13 @@ public class UserProgress {
     /// ints on read. The index counter is never used.
     /// </summary>
     private static JSONNode CreateFromDictionary(Dictionary<int, int> dict) {
-        JSONClass array = new JSONClass();
+        JSONClass jsonClass = new JSONClass();
         int index = 1;
         foreach (int key in dict.Keys) {
-            array.Add(key.ToString(), new JSONData(dict[key]));
+            jsonClass.Add(key.ToString(), new JSONData(dict[key]));
             index++;
         }
-        return array;
+        return jsonClass;
     }
 
     private static JSONArray CreateFromSet(HashSet<int> set) {
