@@ -552,8 +552,8 @@ public class GUIDeckTabBatonPanel : MonoBehaviour
 			// level number and "M" over successive cycles.
 			if (this.mCountTimes >= this.levelMaxVal.toggle && !this.mChanged)
 			{
-				string text = (!this.mStarted) ? this.mBaton.Level.ToString("#,0") : "M";
-				this.levelLabel.text = text;
+				string levelText = (!this.mStarted) ? this.mBaton.Level.ToString("#,0") : "M";
+				this.levelLabel.text = levelText;
 				this.mStarted = !this.mStarted;
 				this.mChanged = true;
 			}

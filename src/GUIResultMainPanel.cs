@@ -293,15 +293,15 @@ public class GUIResultMainPanel : MonoBehaviour, GUIIFadeMainPanel
 		{
 			chapterNameLabel.text = DynamicSingleton<SceneLoader>.Instance.SelectedStage.ChapterName.ToUpper();
 			stageNameLabel.text = DynamicSingleton<SceneLoader>.Instance.SelectedStage.Name.ToUpper();
-			bool flag = false;
+			bool hasBandPanel = false;
 			if (DynamicSingleton<DataManager>.Instance.Deck.Count > 0)
 			{
 				bandPanel.Init();
-				flag = true;
+				hasBandPanel = true;
 			}
 			// True makes the player panel the first panel shown, because there is no band panel
 			// ahead of it.
-			playerPanel.Init(!flag);
+			playerPanel.Init(!hasBandPanel);
 		}
 		else
 		{

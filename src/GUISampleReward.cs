@@ -54,20 +54,20 @@ public class GUISampleReward : IReward
 	{
 		get
 		{
-			string text = this.m_title;
+			string title = this.m_title;
 			// A null or empty title falls back to the free-reward heading for the type.
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(title))
 			{
 				if (this.m_type == global::GiftBoxType.DIAMONDS)
 				{
-					text = Localization.Get("ms_free_head");
+					title = Localization.Get("ms_free_head");
 				}
 				if (this.m_type == global::GiftBoxType.CHIPS)
 				{
-					text = Localization.Get("chip_free_head");
+					title = Localization.Get("chip_free_head");
 				}
 			}
-			return text;
+			return title;
 		}
 	}
 }
