@@ -123,35 +123,35 @@ public class GUIDailyRewardPanel : GUIBaseFadePanel
 		// Keys are consecutive from 0 in the fixed order Login, Chip, Featuring, FriendRequest, so
 		// they double as row indexes; with only Chip and FriendRequest pending the keys are 0 and
 		// 1.
-		Dictionary<int, GUIDailyRewardPanel.Rewards> dictionary = new Dictionary<int, GUIDailyRewardPanel.Rewards>();
+		Dictionary<int, GUIDailyRewardPanel.Rewards> pendingRewards = new Dictionary<int, GUIDailyRewardPanel.Rewards>();
 		if (instance.LoginDaysCount > 0)
 		{
-			dictionary.Add(index, GUIDailyRewardPanel.Rewards.Login);
+			pendingRewards.Add(index, GUIDailyRewardPanel.Rewards.Login);
 			index++;
 		}
 		if (instance.HaveChipsReward)
 		{
-			dictionary.Add(index, GUIDailyRewardPanel.Rewards.Chip);
+			pendingRewards.Add(index, GUIDailyRewardPanel.Rewards.Chip);
 			index++;
 		}
 		if (instance.HaveFeaturingPoint)
 		{
-			dictionary.Add(index, GUIDailyRewardPanel.Rewards.Featuring);
+			pendingRewards.Add(index, GUIDailyRewardPanel.Rewards.Featuring);
 			index++;
 		}
 		if (Player.Instance.FriendRequestsCount > 0)
 		{
-			dictionary.Add(index, GUIDailyRewardPanel.Rewards.FriendRequest);
+			pendingRewards.Add(index, GUIDailyRewardPanel.Rewards.FriendRequest);
 			index++;
 		}
-		Debug.Log("Reward Data Count :" + dictionary.Count);
+		Debug.Log("Reward Data Count :" + pendingRewards.Count);
 		// With nothing pending the array is empty, no rows are built, and the panel still opens.
-		this.itemBlogs = new GUIDailyRewardDescriptionBlog[dictionary.Count];
+		this.itemBlogs = new GUIDailyRewardDescriptionBlog[pendingRewards.Count];
 		for (int i = 0; i < this.itemBlogs.Length; i++)
 		{
 			this.itemBlogs[i] = FunctionBeta.CreatePrefab<GUIDailyRewardDescriptionBlog>(this.rewardDescriptionBlogPrefab, this.mTable.transform);
 			this.itemBlogs[i].name = i + 1 + "_Daily Reward Blog";
-			this.itemBlogs[i].SetValueOnRewardBlog(dictionary[i]);
+			this.itemBlogs[i].SetValueOnRewardBlog(pendingRewards[i]);
 			// Only the last row hides its gold bar; with three rows, rows 0 and 1 show it and row
 			// 2 does not.
 			if (i >= this.itemBlogs.Length - 1)

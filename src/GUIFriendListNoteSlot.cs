@@ -105,9 +105,9 @@ public class GUIFriendListNoteSlot : GUIFriendBaseNoteSlotNumerousInfo, GUIIButt
 		if (btnImagePress == null)
 		{
 			// Looked up only once, on the first fill; later fills only rebind the callbacks.
-			UIScrollView component = NGUITools.FindInParents<UIScrollView>(gameObject);
+			UIScrollView scrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
 			btnImagePress = profileImage2dSprite.gameObject.GetComponent<GUIPressImageOnScrollView>();
-			btnImagePress.Init(component);
+			btnImagePress.Init(scrollView);
 		}
 		btnImagePress.onClicked = delegate
 		{

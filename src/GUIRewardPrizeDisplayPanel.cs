@@ -117,8 +117,8 @@ public class GUIRewardPrizeDisplayPanel : GUIBaseFadePanel
 		// filled with the selected stage's name.
 		if (this.reward is GUISampleReward)
 		{
-			GUISampleReward gUISampleReward = (GUISampleReward)this.reward;
-			this.titleNameLabel.text = gUISampleReward.Title;
+			GUISampleReward sampleReward = (GUISampleReward)this.reward;
+			this.titleNameLabel.text = sampleReward.Title;
 		}
 		else
 		{
