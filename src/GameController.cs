@@ -2439,8 +2439,8 @@ public class GameController : StateMachineBehaviourEx, IEventListener
             for (int i = 0; i < columns; i++)
             {
                 var stone = stones[rowIndex, i];
-                var tempExtraSize = expandStoneSize - defaultScale[i];
-                stone.cachedTransfrom.localScale = new Vector3(defaultScale[i].x + tempExtraSize.x * tempScale, defaultScale[i].y + tempExtraSize.y * tempScale, defaultScale[i].z + tempExtraSize.z * tempScale);
+                var tempExtraSize = expandStoneSize - defaultScale[rowIndex];
+                stone.cachedTransfrom.localScale = new Vector3(defaultScale[rowIndex].x + tempExtraSize.x * tempScale, defaultScale[rowIndex].y + tempExtraSize.y * tempScale, defaultScale[rowIndex].z + tempExtraSize.z * tempScale);
             }
             yield return null;
         }
@@ -2462,8 +2462,8 @@ public class GameController : StateMachineBehaviourEx, IEventListener
                 if (i != columnIndex)
                 {
                     var stone = stones[rowIndex, i];
-                    var tempExtraSize = expandStoneSize - defaultScale[i];
-                    stone.cachedTransfrom.localScale = new Vector3(defaultScale[i].x + tempExtraSize.x * tempScale, defaultScale[i].y + tempExtraSize.y * tempScale, defaultScale[i].z + tempExtraSize.z * tempScale);
+                    var tempExtraSize = expandStoneSize - defaultScale[rowIndex];
+                    stone.cachedTransfrom.localScale = new Vector3(defaultScale[rowIndex].x + tempExtraSize.x * tempScale, defaultScale[rowIndex].y + tempExtraSize.y * tempScale, defaultScale[rowIndex].z + tempExtraSize.z * tempScale);
                 }
             }
             yield return null;
@@ -2528,8 +2528,8 @@ public class GameController : StateMachineBehaviourEx, IEventListener
             for (int i = 0; i < columns; i++)
             {
                 var stone = stones[rowIndex, i];
-                var tempExtraSize = expandStoneSize - defaultScale[i];
-                stone.cachedTransfrom.localScale = new Vector3(defaultScale[i].x + tempExtraSize.x * tempScale, defaultScale[i].y + tempExtraSize.y * tempScale, defaultScale[i].z + tempExtraSize.z * tempScale);
+                var tempExtraSize = expandStoneSize - defaultScale[rowIndex];
+                stone.cachedTransfrom.localScale = new Vector3(defaultScale[rowIndex].x + tempExtraSize.x * tempScale, defaultScale[rowIndex].y + tempExtraSize.y * tempScale, defaultScale[rowIndex].z + tempExtraSize.z * tempScale);
             }
             yield return null;
         }
@@ -2545,7 +2545,7 @@ public class GameController : StateMachineBehaviourEx, IEventListener
         for (int i = 0; i < columns; i++)
         {
             var stone = stones[rowIndex, i];
-            stone.cachedTransfrom.localScale = defaultScale[i];
+            stone.cachedTransfrom.localScale = defaultScale[rowIndex];
         }
     }
 
@@ -2556,7 +2556,7 @@ public class GameController : StateMachineBehaviourEx, IEventListener
             if (i != columnIndex)
             {
                 var stone = stones[rowIndex, i];
-                stone.cachedTransfrom.localScale = defaultScale[i];
+                stone.cachedTransfrom.localScale = defaultScale[rowIndex];
             }
         }
     }
@@ -2586,9 +2586,9 @@ public class GameController : StateMachineBehaviourEx, IEventListener
         }
         for (int i = 0; i < columns; i++)
         {
-            var tempExtraSize = expandStoneSize - defaultScale[i];
+            var tempExtraSize = expandStoneSize - defaultScale[rowIndex];
             var stone = stones[rowIndex, i];
-            stone.cachedTransfrom.localScale = new Vector3(defaultScale[i].x + tempExtraSize.x * tempScale, defaultScale[i].y + tempExtraSize.y * tempScale, defaultScale[i].z + tempExtraSize.z * tempScale);
+            stone.cachedTransfrom.localScale = new Vector3(defaultScale[rowIndex].x + tempExtraSize.x * tempScale, defaultScale[rowIndex].y + tempExtraSize.y * tempScale, defaultScale[rowIndex].z + tempExtraSize.z * tempScale);
         }
     }
 
@@ -2597,9 +2597,9 @@ public class GameController : StateMachineBehaviourEx, IEventListener
         var tempScale = animationCurveExpandStones.Evaluate(timerStoneExpand * scaleTimerAndCurveTime);
         for (int i = 0; i < columns; i++)
         {
-            var tempExtraSize = expandStoneSize - defaultScale[i];
+            var tempExtraSize = expandStoneSize - defaultScale[rowIndex];
             var stone = stones[rowIndex, i];
-            stone.cachedTransfrom.localScale = new Vector3(defaultScale[i].x + tempExtraSize.x * tempScale, defaultScale[i].y + tempExtraSize.y * tempScale, defaultScale[i].z + tempExtraSize.z * tempScale);
+            stone.cachedTransfrom.localScale = new Vector3(defaultScale[rowIndex].x + tempExtraSize.x * tempScale, defaultScale[rowIndex].y + tempExtraSize.y * tempScale, defaultScale[rowIndex].z + tempExtraSize.z * tempScale);
         }
     }
 

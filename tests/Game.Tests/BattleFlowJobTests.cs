@@ -128,7 +128,8 @@ namespace Game.Tests
             controller.bottomRight = new Vector2(3f, -3f);
             controller.topLeft = new Vector2(-3f, 3f);
             controller.topRight = new Vector2(3f, 3f);
-            controller.stoneMaxSize = controller.stoneMinSize = 1f;
+            controller.stoneMaxSize = 1.2f;
+            controller.stoneMinSize = 0.8f;
             controller.expandStoneSize = Vector3.one;
             controller.animationCurveExpandStones = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
             controller.fittingSpeed = 1f;
@@ -436,6 +437,18 @@ namespace Game.Tests
                     {
                         Assert.True(GameController.Instance.TryGetStone(row, column, out stone));
                         Assert.Equal(battle.GameData.GetStoneAt(new StonePosition(row, column)).Type, stone.Type);
+                    }
+                }
+
+                // A stone held and let go: its row and column grow and shrink back, each stone to its own row's size.
+                Swipe(2, 1, 0);
+                EngineHost.RunFrames(5);
+                for (int row = 0; row < 6; row++)
+                {
+                    for (int column = 0; column < 6; column++)
+                    {
+                        Assert.True(GameController.Instance.TryGetStone(row, column, out stone));
+                        Assert.Equal(Mathf.Lerp(1.2f, 0.8f, row / 5f), stone.cachedTransfrom.localScale.x);
                     }
                 }
 
