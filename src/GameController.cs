@@ -3403,8 +3403,8 @@ public class GameController : StateMachineBehaviourEx, IEventListener
                 actions[index].Execute(this.GetPosition3d(combination.combinePosition));
                 // Removed as soon as it has run, so a reload does not run it again.
                 this.gcState.combines.Remove(combination);
-                index++;
             }
+            index++;
         }
 
         foreach (var removedStones in gcState.destroys.ToArray())
