@@ -648,33 +648,33 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 
 	public void StagePassed(Action<string, JSONNode> callback, FriendData featuring, int combo, bool isCurrentStage, float extraExp = 0f, float extraCoins = 0f, int[] fugitives = null)
 	{
-		StagePassed(stagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins);
+		StagePassed(stagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins, fugitives);
 	}
 
 	public void SideStoryStagePassed(Action<string, JSONNode> callback, FriendData featuring, int combo, bool isCurrentStage, float extraExp = 0f, float extraCoins = 0f, int[] fugitives = null)
 	{
-		StagePassed(sideStoryStagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins);
+		StagePassed(sideStoryStagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins, fugitives);
 	}
 
 	public void DailyEventStagePassed(Action<string, JSONNode> callback, FriendData featuring, int combo, bool isCurrentStage, float extraExp = 0f, float extraCoins = 0f, int[] fugitives = null)
 	{
-		StagePassed(dailyEventStagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins);
+		StagePassed(dailyEventStagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins, fugitives);
 	}
 
 	public void SeasonEventStagePassed(Action<string, JSONNode> callback, FriendData featuring, int combo, bool isCurrentStage, float extraExp = 0f, float extraCoins = 0f, int[] fugitives = null)
 	{
-		StagePassed(seasonEventStagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins);
+		StagePassed(seasonEventStagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins, fugitives);
 	}
 
 	public void OneTimeEventStagePassed(Action<string, JSONNode> callback, FriendData featuring, int combo, float extraExp = 0f, float extraCoins = 0f, int[] fugitives = null)
 	{
 		// One-time event passes are always reported as the current stage.
-		StagePassed(oneTimeEventStagePassedUrl, featuring, combo, true, callback, extraExp, extraCoins);
+		StagePassed(oneTimeEventStagePassedUrl, featuring, combo, true, callback, extraExp, extraCoins, fugitives);
 	}
 
 	public void UnlockableEventStagePassed(Action<string, JSONNode> callback, FriendData featuring, int combo, bool isCurrentStage, float extraExp = 0f, float extraCoins = 0f, int[] fugitives = null)
 	{
-		StagePassed(unlockableEventStagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins);
+		StagePassed(unlockableEventStagePassedUrl, featuring, combo, isCurrentStage, callback, extraExp, extraCoins, fugitives);
 	}
 
 	private void StagePassed(string url, FriendData featuring, int combo, bool isCurrentStage, Action<string, JSONNode> callback, float extraExp, float extraCoins, int[] fugitives = null)
@@ -687,7 +687,7 @@ public class RestfulGameService : BaseMonoBehaviour, GameService
 		// raw float text. Both sides must therefore round the same way.
 		double roundedExtraExp = Player.RoundPercent(extraExp);
 		double roundedExtraCoins = Player.RoundPercent(extraCoins);
-		string token = StagePassedTokenGenerator.Generate(Player.Instance.UserId, featuringUserId, secret, Player.Instance.Salt, combo, isCurrentStage, roundedExtraExp, roundedExtraCoins);
+		string token = StagePassedTokenGenerator.Generate(Player.Instance.UserId, featuringUserId, secret, Player.Instance.Salt, combo, isCurrentStage, roundedExtraExp, roundedExtraCoins, fugitives);
 		WWWForm form = new WWWForm();
 		form.AddField("token", token);
 		// Extras, current and combo are sent only when they are positive or set. The server has to
