@@ -1772,6 +1772,10 @@ public class TutorialController : StateMachineBehaviourEx, IEventListener
                             finished = true;
                         }
                     }
+                    else
+                    {
+                        finished = true;
+                    }
                     while (bossBornEffect.particleSystem.isPlaying)
                     {
                         yield return new WaitForSeconds(1.65f);
@@ -1785,8 +1789,8 @@ public class TutorialController : StateMachineBehaviourEx, IEventListener
                     }
                     Destroy(bossBornEffect);
 
-                    // finished only becomes true on the boss-theme path. Without a
-                    // BossThemeProvider that has a theme, this loop keeps waiting.
+                    // Without a boss theme there is nothing to wait for; with one, this waits
+                    // until the music has faded out and the boss tracks are set.
                     while (!finished)
                     {
                         yield return null;

@@ -69,14 +69,17 @@ namespace Game.Tests
             Assert.Equal("th-1", conversation.Messages[0].message);
         }
 
-        [Fact]
-        public void TheTutorialBattleIsBuiltFromTheScenesScriptedBuilders()
+        /// <summary>With the boss theme, and without one: the boss appears either way.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void TheTutorialBattleIsBuiltFromTheScenesScriptedBuilders(bool bossTheme)
         {
             using (TestWorld world = new TestWorld())
             {
                 SceneLoader loader = DynamicSingleton<SceneLoader>.Instance;
                 StoneType[] scripted = { StoneType.Keyboard, StoneType.Keyboard, StoneType.Percussion };
-                RegisterTutorialScene(scripted);
+                RegisterTutorialScene(scripted, bossTheme);
                 loader.LoadGameTutorialScene();
                 Assert.True(EngineHost.RunUntil(() => Singleton<DataInitializer>.InstanceExists && DataInitializer.Instance.IsInit, 600), "the tutorial scene did not load");
                 Assert.Equal(StageType.GameTutorial, loader.SelectedStage.StageType);
@@ -130,10 +133,10 @@ namespace Game.Tests
         /// <summary>
         /// The tutorial scene's prefabs: the battle's (BattleFlowJobTests), whose board controller the tutorial creates
         /// itself from its own prefab, and the tutorial's: the scripted builders, the heroes, the text boxes with their
-        /// tweens and anchors, the speakers' roots and portraits, the walk animation, the boss theme, the hints and
+        /// tweens and anchors, the speakers' roots and portraits, the walk animation, the boss theme if asked, the hints and
         /// effects (the boss's are one-shot particle systems) and the boss's aura.
         /// </summary>
-        private static void RegisterTutorialScene(StoneType[] scripted)
+        private static void RegisterTutorialScene(StoneType[] scripted, bool bossTheme)
         {
             BattleFlowJobTests.RegisterScenes();
             GameObject battle = Resources.Load<GameObject>("Battle/Scene");
@@ -220,7 +223,10 @@ namespace Game.Tests
             tutorial.bossAttackPrefab = tutorial.bossBornPrefab = tutorial.bossDiePrefab = effect.gameObject;
             EngineHost.NewPrefab(Keys.GetPhantomKeyEffectPrefabPath("Sordini"));
             TestWorld.Child(scene, "Walk").AddComponent<Animator>().gameObject.AddComponent<FieldWalkAnimation>().speed = new AnimationCurve(new Keyframe(0f, 1f));
-            TestWorld.Child(scene, "BossTheme").AddComponent<BossThemeProvider>().themeResource = "Battle/Theme";
+            if (bossTheme)
+            {
+                TestWorld.Child(scene, "BossTheme").AddComponent<BossThemeProvider>().themeResource = "Battle/Theme";
+            }
 
             foreach (Speaker speaker in Enum.GetValues(typeof(Speaker)))
             {
