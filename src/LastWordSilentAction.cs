@@ -64,6 +64,7 @@ internal class LastWordSilentAction : IDeserialized,DelayedAction, IEventListene
             case Events.Data_Initialized:
                 // Rebuilds the effect after load, because the effect field is not saved.
                 effect = LastWord.CreateEffect();
+                EventManager.instance.DetachListener(this, Events.Data_Initialized);
                 break;
         }
         return false;

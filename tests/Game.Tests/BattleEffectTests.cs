@@ -209,6 +209,16 @@ namespace Game.Tests
                 Assert.True(DataInitializer.Instance.GameContext.PlayerData.IsSilence);
                 Assert.NotNull(GameObject.Find("Lastword_balloon(Clone)"));
                 Assert.Null(GameObject.Find("Shockwave_Field_Fx(Clone)"));
+
+                // The silence ends with its balloon; the next battle's start shows none.
+                EventManager.instance.TriggerEvent(new Ixrovel.SymphonicPuzzle.BaseEvent(Events.GameStart));
+                Assert.True(EngineHost.RunUntil(() => !DataInitializer.Instance.GameContext.PlayerData.IsSilence, 300));
+                Assert.Null(GameObject.Find("Lastword_balloon(Clone)"));
+                UnityEngine.Object.Destroy(DataInitializer.Instance.gameObject);
+                EngineHost.Step();
+                new GameObject("DataInitializer").AddComponent<DataInitializer>();
+                EngineHost.RunFrames(3);
+                Assert.Null(GameObject.Find("Lastword_balloon(Clone)"));
             }
         }
 
