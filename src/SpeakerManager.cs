@@ -74,13 +74,12 @@ public class SpeakerManager : BaseMonoBehaviour {
         // SetOnFinished replaces any earlier handler, so only the latest move reports back.
         tweenPos.SetOnFinished(delegate
         {
+            // The reset runs before the listener is called, so a listener that starts the exit
+            // straight away finds the tween already rewound. It runs with no listener too, so the
+            // next move starts from the beginning.
+            ResetTweenPosCenterLeftMoveIn();
             if (onStartFinished != null)
             {
-                // The reset runs before the listener is called, so a listener that starts the exit
-                // straight away finds the tween already rewound. The reset and the callback only
-                // run when onStartFinished is set; with no listener the tween keeps its entry from
-                // and to values.
-                ResetTweenPosCenterLeftMoveIn();
                 onStartFinished();
             }
         });
@@ -94,9 +93,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosCenterRightMoveIn();
             if (onStartFinished != null)
             {
-                ResetTweenPosCenterRightMoveIn();
                 onStartFinished();
             }
         });
@@ -110,9 +109,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosCenterLeftMoveOut();
             if (onCloseFinished != null)
             {
-                ResetTweenPosCenterLeftMoveOut();
                 onCloseFinished();
             }
         });
@@ -126,9 +125,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosCenterRightMoveOut();
             if (onCloseFinished != null)
             {
-                ResetTweenPosCenterRightMoveOut();
                 onCloseFinished();
             }
         });
@@ -142,9 +141,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosLeftMoveIn();
             if (onStartFinished != null)
             {
-                ResetTweenPosLeftMoveIn();
                 onStartFinished();
             }
         });
@@ -158,9 +157,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosRightMoveIn();
             if (onStartFinished != null)
             {
-                ResetTweenPosRightMoveIn();
                 onStartFinished();
             }
         });
@@ -174,9 +173,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosLeftMoveOut();
             if (onCloseFinished != null)
             {
-                ResetTweenPosLeftMoveOut();
                 onCloseFinished();
             }
         });
@@ -190,9 +189,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosRightMoveOut();
             if (onCloseFinished != null)
             {
-                ResetTweenPosRightMoveOut();
                 onCloseFinished();
             }
         });
@@ -206,9 +205,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosCenterLeftMoveIn();
             if(onStartFinished != null)
             {
-                ResetTweenPosCenterLeftMoveIn();
                 onStartFinished();
             }
         });
@@ -222,9 +221,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosCenterRightMoveIn();
             if(onStartFinished != null)
             {
-                ResetTweenPosCenterRightMoveIn();
                 onStartFinished();
             }
         });
@@ -238,9 +237,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosCenterLeftMoveOut();
             if(onCloseFinished != null)
             {
-                ResetTweenPosCenterLeftMoveOut();
                 onCloseFinished();
             }
         });
@@ -254,9 +253,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosCenterRightMoveOut();
             if(onCloseFinished != null)
             {
-                ResetTweenPosCenterRightMoveOut();
                 onCloseFinished();
             }
         });
@@ -270,9 +269,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosLeftMoveIn();
             if (onStartFinished != null)
             {
-                ResetTweenPosLeftMoveIn();
                 onStartFinished();
             }
         });
@@ -286,9 +285,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosRightMoveIn();
             if (onStartFinished != null)
             {
-                ResetTweenPosRightMoveIn();
                 onStartFinished();
             }
         });
@@ -302,9 +301,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosLeftMoveOut();
             if (onCloseFinished != null)
             {
-                ResetTweenPosLeftMoveOut();
                 onCloseFinished();
             }
         });
@@ -318,9 +317,9 @@ public class SpeakerManager : BaseMonoBehaviour {
         tweenPos.PlayForward();
         tweenPos.SetOnFinished(delegate
         {
+            ResetTweenPosRightMoveOut();
             if (onCloseFinished != null)
             {
-                ResetTweenPosRightMoveOut();
                 onCloseFinished();
             }
         });

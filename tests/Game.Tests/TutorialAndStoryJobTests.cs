@@ -69,6 +69,30 @@ namespace Game.Tests
             Assert.Equal("th-1", conversation.Messages[0].message);
         }
 
+        /// <summary>As the tutorial's boss scene moves its left portrait: in, out with no listener, then in again,
+        /// which slides from off screen rather than jumping to its spot.</summary>
+        [Fact]
+        public void APortraitSentOutWithNoListenerSlidesInAgain()
+        {
+            using (TestWorld world = new TestWorld())
+            {
+                GameObject portrait = new GameObject("Graven_Think");
+                TweenPosition tween = TestWorld.Tween<TweenPosition>(portrait);
+                SpeakerManager speaker = portrait.AddComponent<SpeakerManager>();
+                speaker.LeftSideMoveIn();
+                speaker.onStartFinished = () => { };
+                Assert.True(EngineHost.RunUntil(() => !tween.enabled, 60));
+                speaker.MoveOutLeftSide();
+                Assert.True(EngineHost.RunUntil(() => !tween.enabled, 60));
+                Assert.Equal(-250f, portrait.transform.localPosition.x);
+
+                speaker.LeftSideMoveIn();
+                EngineHost.Step();
+                Assert.True(tween.enabled);
+                Assert.InRange(portrait.transform.localPosition.x, -249f, 194f);
+            }
+        }
+
         /// <summary>With the boss theme, and without one: the boss appears either way.</summary>
         [Theory]
         [InlineData(true)]
